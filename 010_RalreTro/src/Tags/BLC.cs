@@ -1,0 +1,17 @@
+using System.Xml.Linq;
+
+namespace RalreTro.Tags
+{
+    public class BLC : VxTag
+    {
+        public BLC()
+        { }
+
+        public override bool Parse(XElement evtElement)
+        {
+            // Children with an unknown tag name are dropped.
+            VxParse.GetAllChilds(evtElement, AddElement);      // created elements are added
+            return true;
+        }
+    }
+}

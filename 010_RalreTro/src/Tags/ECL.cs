@@ -1,0 +1,11 @@
+namespace RalreTro.Tags
+{
+    public class ECL : VxTagInt
+    {
+        public ECL() : this(VxGlobal.ErrorClass.Message_General)
+        { }
+
+        public ECL(VxGlobal.ErrorClass errorClass) : base((int)errorClass)
+        { }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Xml.Linq;
+
+namespace RalreTro.Tags
+{
+    public class ONR : VxTag
+    {
+        public ONR()
+        { }
+
+        // only a wrapper-tag
+        public override bool Parse(XElement evtElement)
+        {
+            // Children with an unknown tag name are dropped.
+            VxParse.GetAllChilds(evtElement, AddElement);      // created elements are added
+            return true;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Xml.Linq;
+
+namespace RalreTro.Tags {
+  /// <summary>
+  /// Class for tag &lt;PRO&gt;	PRO-Element	Processdata
+  /// </summary>
+  public class PRO : VxTag {
+    /// <summary>
+    /// ctor for parsing
+    /// </summary>
+    public PRO() { }
+
+    public override bool Parse(XElement evtElement) {
+      // Every child element is parsed and added as it is; no field is extracted.
+      VxParse.GetAllChilds(evtElement, AddElement);
+      return true;
+    }
+  }
+
+}

@@ -1,0 +1,14 @@
+namespace RalreTro.Tags
+{
+    /// <summary>
+    /// XML declaration line. It sets the shared static indent to 0 when created.
+    /// </summary>
+    public class XmlTitle : VxTag
+    {
+        public XmlTitle()
+        {
+            Indent = 0;
+            Tag= @"<?xml version=""1.0"" encoding=""utf-8""?>";
+        }
+    }
+}

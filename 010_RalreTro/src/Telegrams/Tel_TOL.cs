@@ -1,0 +1,28 @@
+using RalreTro.Tags;
+
+namespace RalreTro.Telegrams
+{
+    /// <summary>
+    /// Tool release request; each overload only adds channel and force to the TOL tag.
+    /// </summary>
+    public class Tel_TOL : VxTelegram
+    {
+        public Tel_TOL(bool released) : base(VxHeader.MessageType.RequestWithReply)
+        {
+            TOL tol = new TOL(released);
+            AddTag(tol);
+        }
+
+        public Tel_TOL(bool released, int channel) : base(VxHeader.MessageType.RequestWithReply)
+        {
+            TOL tol = new TOL(released, channel);
+            AddTag(tol);
+        }
+
+        public Tel_TOL(bool released, int channel, bool force) : base(VxHeader.MessageType.RequestWithReply)
+        {
+            TOL tol = new TOL(released, channel, force);
+            AddTag(tol);
+        }
+    }
+}
