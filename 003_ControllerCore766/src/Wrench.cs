@@ -138,7 +138,7 @@ namespace ControllerCore766
 			string t = s;
 			// Reads the number after the first four characters, e.g. "W766" style prefixes;
 			// strings shorter than five characters give Unknown.
-			return GetType( StwBasics.Parser.ParseInt( t.Substring( 4, t.Length - 4 ) ) );
+			return GetType( AlredorBasics.Parser.ParseInt( t.Substring( 4, t.Length - 4 ) ) );
 		}
 
 		public static WrenchModel ParseModel( string s )
@@ -202,7 +202,7 @@ namespace ControllerCore766
 			string[] split = type.ToString().Split( '_' );
 			if ( split.Length != 2 )
 				return WrenchSize.Unknown;
-			return GetSize( StwBasics.Parser.ParseInt( split[1] ) );
+			return GetSize( AlredorBasics.Parser.ParseInt( split[1] ) );
 		}
 
 		public static string GetSizeString( WrenchType type )

@@ -1,6 +1,6 @@
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using System;
 using System.IO;
@@ -50,7 +50,7 @@ namespace GuideMaster
             MyDbg.WriteLine();
             MyDbg.WriteLine(ConsoleColor.Yellow, string.Format("Version: {0}.{1}.{2}  created: {3}", 
                 Global.versionNumber, Global.versionMinor, Global.buildNumber,
-                ExtensionMethods.Left(Global.lastBuildTime, 19)));
+                AlredorBasics.ExtensionMethods.Left(Global.lastBuildTime, 19)));
             MyDbg.WriteLine();
             MyDbg.WriteLine("User: '" + Environment.UserName + "'");
 

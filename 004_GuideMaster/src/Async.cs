@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using MyDebug;
 using OpenProtocolInterpreter.Communication;
-using StwBasics;
+using AlredorBasics;
 using System.Drawing;
 
 namespace GuideMaster

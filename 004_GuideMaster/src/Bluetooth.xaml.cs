@@ -1,7 +1,7 @@
 using MsgBoxDialog;
 using MyDebug;
 using OpenProtocolInterpreter;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using System;
@@ -297,7 +297,7 @@ namespace GuideMaster
                     if (string.IsNullOrEmpty(Id)) return "-";
                     // 17 is the length of a colon-separated six-byte address: 6×2 hex digits plus
                     // 5 colons.
-                    return ExtensionMethods.Right(Id, 17);
+                    return AlredorBasics.ExtensionMethods.Right(Id, 17);
                 }
             }
 

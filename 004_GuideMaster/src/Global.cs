@@ -11,7 +11,7 @@ using MyDebug;
 using OpenProtocolInterpreter;
 using Security;
 using BelriRia;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.ButtonMenu;
 using SolteLor.ImageGroup;

@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 using ControllerCore766;
 using CsvHelper;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 
 namespace GuideMaster

@@ -8,7 +8,7 @@ using ControllerCore766;
 
 using GuideMaster.Attributes;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using static GuideMaster.Global;
 
 

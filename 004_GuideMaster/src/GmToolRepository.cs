@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using System.Linq;
 using static GuideMaster.Global;
 

@@ -28,7 +28,7 @@ using SolteLor;
 using SolteLor.ButtonMenu;
 using SolteLor.UserReport;
 using TalriZo;
-using StwBasics;
+using AlredorBasics;
 using OpenProtocolInterpreter;
 using ControllerCore766.OpenProtocol;
 using RalreTro;

@@ -11,7 +11,7 @@ using MyDebug;
 using PlowLib;
 using Security;
 using BelriRia;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using TalriZo;

@@ -21,7 +21,7 @@ using GuideMaster.ImageAssistant;
 using GuideMaster.Menus.Execution;
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using TalriZo;

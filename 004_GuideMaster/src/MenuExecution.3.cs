@@ -12,7 +12,7 @@ using GuideMaster.Connections;
 using GuideMaster.Menus.Execution;
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 

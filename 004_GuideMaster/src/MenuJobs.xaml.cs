@@ -16,7 +16,7 @@ using OpenProtocolInterpreter.Job;
 using MsgBoxDialog;
 using OpenProtocolInterpreter;
 using ControllerCore766.OpenProtocol;
-using StwBasics;
+using AlredorBasics;
 using System.Security.Cryptography.X509Certificates;
 using SolteLor;
 using ControllerCore766;

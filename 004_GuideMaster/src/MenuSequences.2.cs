@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using MyDebug;
 using SolteLor;
 using SolteLor.Helper;
-using static StwBasics.ExtensionMethods;
+using static AlredorBasics.ExtensionMethods;
 
 namespace GuideMaster
 {

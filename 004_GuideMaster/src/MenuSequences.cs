@@ -1,6 +1,6 @@
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using LicenseControl;
 using MeasureUnit;
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using System;

@@ -1,7 +1,7 @@
 using GuideMaster.Menus.Execution;
 using MsgBoxDialog;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.ButtonMenu;
 using SolteLor.Helper;

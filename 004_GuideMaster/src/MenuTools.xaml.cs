@@ -319,7 +319,7 @@ namespace GuideMaster
                 gmTool = ((GmTool)DataGridTools.Items[index]).FlatCopy();
                 gmTool.Id = Global.gmToolRepository.GetFreeId();
                 // The name gets a number in « » so it differs from names already in the list.
-                gmTool.Name = StwBasics.Basics.GetNumbered(gmTool.Name, toolList, t => t.Name, " «%1»");
+                gmTool.Name = AlredorBasics.Basics.GetNumbered(gmTool.Name, toolList, t => t.Name, " «%1»");
             }
 
             if (index < 0)
@@ -632,7 +632,7 @@ namespace GuideMaster
             }
 
             // Set for Controller Update
-            StwBasics.ExtensionMethods.ForEach(importedRepo.observableGmToolList, t => t.ChangeState = GmChangeState.New);
+            AlredorBasics.ExtensionMethods.ForEach(importedRepo.observableGmToolList, t => t.ChangeState = GmChangeState.New);
             repo.observableGmToolList = importedRepo.observableGmToolList;
             Global.SetAllTools(repo);
             UpdateControllerUpdateButton();

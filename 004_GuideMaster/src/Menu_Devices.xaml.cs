@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TalriZo;
-using StwBasics;
+using AlredorBasics;
 using MyDebug;
 
 namespace GuideMaster

@@ -16,7 +16,7 @@ using OpenProtocolInterpreter;
 using OpenProtocolInterpreter.Communication;
 using OpenProtocolInterpreter.Job;
 using OpenProtocolInterpreter.ParameterSet;
-using StwBasics;
+using AlredorBasics;
 
 namespace GuideMaster
 {

@@ -2,7 +2,7 @@ using ControllerCore766.XmlInformation;
 using GuideMaster.RalreTroGui;
 using SolteLor;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using MenuDevices_BaseStation;
-using StwBasics;
+using AlredorBasics;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;

@@ -3,7 +3,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using StwBasics;
+using AlredorBasics;
 using SolteLor;
 using SolteLor.ExecutionDialog;
 
@@ -153,7 +153,7 @@ namespace GuideMaster
         /// </summary>
         public override string GetDescription(string language = null, DescriptionOptions options = DescriptionOptions.Default)
         {
-            var sb = new StwBasics.TextEnumeration(TextEnumeration.Format.Space);
+            var sb = new AlredorBasics.TextEnumeration(TextEnumeration.Format.Space);
 
             if (options.HasFlag(DescriptionOptions.Type) && Image != MessageBoxImage.None)
                 sb.Add(string.Concat(UC_EditDialog.GetName(Image, language), ": "));

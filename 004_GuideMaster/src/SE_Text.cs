@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using StwBasics;
+using AlredorBasics;
 using TalriZo;
 using System.Linq;
 using System.Linq.Expressions;

@@ -13,7 +13,7 @@ namespace GuideMaster
 	using OpenProtocolInterpreter;
 	using OpenProtocolInterpreter.ParameterSet;
 	using OpenProtocolInterpreter.Tightening;
-	using StwBasics;
+	using AlredorBasics;
 	using SolteLor;
 	using TalriZo;
 

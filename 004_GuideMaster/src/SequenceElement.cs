@@ -1,5 +1,5 @@
 using ControllerCore766;
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,7 @@
 using ControllerCore766;
 using GuideMaster.Menus;
 using LicenseControl;
-using StwBasics;
+using AlredorBasics;
 using SolteLor.ImageGroup;
 using SolteLor.Translations;
 using System;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using SolteLor;
-using V = StwBasics.VwUtility;
 using MyDebug;
 using SolteLor.Helper;
 using OpenProtocolInterpreter.Tightening;

@@ -6,7 +6,7 @@ using System.Net.NetworkInformation;
 using System.Globalization;
 using System.Xml.Serialization;
 
-using StwBasics;
+using AlredorBasics;
 
 namespace HardwareValidation
 {

@@ -1,5 +1,5 @@
 using MsgBoxDialog;
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Alredor.Basics;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.Windows.Input;
 using System.Windows.Media;

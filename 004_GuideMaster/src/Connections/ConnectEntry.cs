@@ -1,5 +1,5 @@
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 using SolteLor.Pipes;
 using TalriZo;
 using System;

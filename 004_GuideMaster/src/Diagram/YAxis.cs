@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using StwBasics;
+using AlredorBasics;
 
 namespace GuideMaster.Diagram
 {

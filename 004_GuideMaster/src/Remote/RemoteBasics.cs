@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows;
 using Renci.SshNet;
 using Renci.SshNet.Sftp;
-using StwBasics;
+using AlredorBasics;
 using MsgBoxDialog;
 using MyDebug;
 

@@ -1,5 +1,5 @@
 using System;
-using StwBasics;
+using AlredorBasics;
 using Renci.SshNet;
 using Renci.SshNet.Sftp;
 

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using TalriZo;
-using StwBasics;
+using AlredorBasics;
 using MyDebug;
 using MsgBoxDialog;
 using System.Windows;

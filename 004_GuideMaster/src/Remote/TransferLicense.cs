@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using HardwareValidation;
-using StwBasics;
+using AlredorBasics;
 using MyDebug;
 using System;
 using System.IO;

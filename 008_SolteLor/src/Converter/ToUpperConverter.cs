@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-using StwBasics;
+using AlredorBasics;
 
 namespace SolteLor.Converter {
     /// <summary>

@@ -1,6 +1,6 @@
 using MyDebug;
 using MsgBoxDialog;
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using StwBasics;
+using AlredorBasics;
 
 namespace SolteLor.ExecutionDialog {
     /// <summary>

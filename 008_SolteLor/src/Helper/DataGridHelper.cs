@@ -1,4 +1,4 @@
-using StwBasics;
+using AlredorBasics;
 using MyDebug;
 using SolteLor;
 using System;

@@ -1,4 +1,4 @@
-using StwBasics;
+using AlredorBasics;
 using System;
 using System.Linq;
 using System.Windows.Controls;

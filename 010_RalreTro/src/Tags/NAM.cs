@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using StwBasics;
+using AlredorBasics;
 
 namespace RalreTro.Tags {
   /// <summary>

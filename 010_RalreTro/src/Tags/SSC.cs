@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Linq;
-using StwBasics;
+using AlredorBasics;
 
 namespace RalreTro.Tags {
   /// <summary>

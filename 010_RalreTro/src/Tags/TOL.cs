@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using MyDebug;
-using StwBasics;
+using AlredorBasics;
 
 namespace RalreTro.Tags {
   /// <summary>

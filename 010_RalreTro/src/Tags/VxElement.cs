@@ -1,4 +1,4 @@
-using StwBasics;
+using AlredorBasics;
 using System.Collections.Generic;
 
 namespace RalreTro.Tags

@@ -1,4 +1,4 @@
-using StwBasics;
+using AlredorBasics;
 using System.Xml.Linq;
 
 namespace RalreTro.Tags

@@ -1,6 +1,6 @@
 using OpenProtocolInterpreter;
 using Spire.Pdf.Grid;
-using StwBasics;
+using AlredorBasics;
 
 namespace GuideMaster.PDF.Columns
 {

@@ -1,6 +1,6 @@
 using Spire.Pdf.Graphics;
 using Spire.Pdf.Grid;
-using StwBasics;
+using AlredorBasics;
 
 namespace GuideMaster.PDF.Columns
 {
