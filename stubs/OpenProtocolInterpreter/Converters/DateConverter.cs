@@ -1,0 +1,26 @@
+// Replaces: OpenProtocolInterpreter (NuGet package, not served here), class
+// OpenProtocolInterpreter.Converters.DateConverter.
+// Written from the callers in 003_ControllerCore766 and 004_GuideMaster.
+using System;
+using System.Globalization;
+
+namespace OpenProtocolInterpreter.Converters
+{
+    /// <summary>
+    /// Time stamps as 19 characters "yyyy-MM-dd:HH:mm:ss"; an empty field reads as DateTime.MinValue.
+    /// </summary>
+    public class DateConverter : IValueConverter<DateTime>
+    {
+        public const string FORMAT = "yyyy-MM-dd:HH:mm:ss";
+
+        public DateTime Convert(string value)
+        {
+            string s = (value ?? string.Empty).Trim();
+            if (s.Length == 0)
+                return DateTime.MinValue;
+            return DateTime.ParseExact(s, FORMAT, CultureInfo.InvariantCulture);
+        }
+
+        public string Convert(DateTime value) => value.ToString(FORMAT, CultureInfo.InvariantCulture);
+    }
+}
