@@ -1,37 +1,39 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class
 // OpenProtocolInterpreter.Converters.DecimalTrucatedConverter (spelling as the callers write it).
-// Written from the callers in 003_ControllerCore766.
+// Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public description
+// of Open Protocol, which sends torque values as whole numbers of hundredths (value x 100).
 using System;
 using System.Globalization;
 
 namespace OpenProtocolInterpreter.Converters
 {
     /// <summary>
-    /// Decimals as text with a point and a fixed number of decimal places, cut (not rounded)
-    /// to that number: 12.349 with 2 places is "12.34".
+    /// Decimals as whole numbers of 1/10^decimals, cut (not rounded): with 2 places 12.349 is sent
+    /// as "1234" and "001234" reads as 12.34. Text with a decimal point reads as written.
     /// </summary>
     public class DecimalTrucatedConverter : IValueConverter<decimal>
     {
-        private readonly int _decimalPlaces;
+        private readonly decimal _factor;
 
         public DecimalTrucatedConverter(int decimalPlaces)
         {
-            _decimalPlaces = decimalPlaces;
+            _factor = 1m;
+            for (int i = 0; i < decimalPlaces; i++)
+                _factor *= 10m;
         }
 
         public decimal Convert(string value)
         {
             string s = (value ?? string.Empty).Trim();
-            return s.Length == 0 ? 0m : decimal.Parse(s, NumberStyles.Number, CultureInfo.InvariantCulture);
+            if (s.Length == 0)
+                return 0m;
+            decimal d = decimal.Parse(s, NumberStyles.Number, CultureInfo.InvariantCulture);
+            return s.Contains('.') ? d : d / _factor;
         }
 
         public string Convert(decimal value)
         {
-            decimal factor = 1m;
-            for (int i = 0; i < _decimalPlaces; i++)
-                factor *= 10m;
-            decimal truncated = Math.Truncate(value * factor) / factor;
-            return truncated.ToString("F" + _decimalPlaces, CultureInfo.InvariantCulture);
+            return Math.Truncate(value * _factor).ToString("0", CultureInfo.InvariantCulture);
         }
     }
 }
