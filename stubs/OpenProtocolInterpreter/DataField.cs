@@ -28,29 +28,26 @@ namespace OpenProtocolInterpreter
         }
 
         /// <summary>Padding used by fields declared without one: spaces on the right.</summary>
-        public const char DEFAULT_PADDING_CHAR = ' ';
-        public const PaddingOrientations DEFAULT_PADDING_ORIENTATION = PaddingOrientations.RightPadded;
+        internal const char DEFAULT_PADDING_CHAR = ' ';
+        internal const PaddingOrientations DEFAULT_PADDING_ORIENTATION = PaddingOrientations.RightPadded;
 
         /// <summary>Field id (the prefix sent is id + 1, two digits).</summary>
-        public int Field { get; }
+        internal int Field { get; }
 
         /// <summary>Absolute position of the field (of its prefix, if it has one) in the message.</summary>
-        public int Index { get; set; }
+        internal int Index { get; }
 
         /// <summary>Width of the value in characters (without the prefix).</summary>
-        public int Size { get; set; }
+        internal int Size { get; }
 
-        public bool HasPrefix { get; }
-        public char PaddingChar { get; }
-        public PaddingOrientations PaddingOrientation { get; }
+        internal bool HasPrefix { get; }
+        internal char PaddingChar { get; }
+        internal PaddingOrientations PaddingOrientation { get; }
 
         /// <summary>
         /// The value as set, or as read from a message (then with its padding, exactly as received).
         /// </summary>
         public string Value { get; private set; }
-
-        /// <summary>Characters the field takes in the message: prefix and value.</summary>
-        public int TotalSize => (HasPrefix ? 2 : 0) + Size;
 
         public DataField(int field, int index, int size, bool hasPrefix)
             : this(field, index, size, DEFAULT_PADDING_CHAR, DEFAULT_PADDING_ORIENTATION, hasPrefix)
@@ -94,7 +91,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// The value padded (or cut) to <see cref="Size"/> characters.
         /// </summary>
-        public string PaddedValue()
+        internal string PaddedValue()
         {
             string v = Value ?? string.Empty;
             if (v.Length > Size)
@@ -112,7 +109,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// The field as it goes into the message: 2-digit prefix (field id + 1) and padded value.
         /// </summary>
-        public string Pack()
+        internal string Pack()
         {
             string prefix = HasPrefix ? (Field + 1).ToString("D2", CultureInfo.InvariantCulture) : string.Empty;
             return prefix + PaddedValue();
@@ -122,7 +119,7 @@ namespace OpenProtocolInterpreter
         /// Reads the value of this field from a message at <see cref="Index"/>; a message that ends
         /// inside the field gives what is there.
         /// </summary>
-        public void Parse(string package)
+        internal void Parse(string package)
         {
             int start = Index + (HasPrefix ? 2 : 0);
             if (start >= package.Length)

@@ -119,11 +119,6 @@ namespace OpenProtocolInterpreter
             return this;
         }
 
-        public virtual Mid Parse(byte[] package)
-        {
-            return Parse(Encoding.ASCII.GetString(package));
-        }
-
         /// <summary>
         /// Takes header values from a frame.
         /// </summary>

@@ -3,18 +3,16 @@
 // Written from the callers in 003_ControllerCore766 and 004_GuideMaster.
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace OpenProtocolInterpreter
 {
     /// <summary>
-    /// Which side's messages an interpreter shall know.
+    /// Which side's messages an interpreter shall know; the callers only use Both (messages of
+    /// controller and integrator).
     /// </summary>
     public enum InterpreterMode
     {
         Both,
-        Controller,
-        Integrator,
     }
 
     /// <summary>
@@ -37,9 +35,6 @@ namespace OpenProtocolInterpreter
             _messages[mid] = type;
         }
 
-        /// <summary>True when a class is registered for the MID number.</summary>
-        public bool IsRegistered(int mid) => _messages.ContainsKey(mid);
-
         /// <summary>
         /// Parses a frame (a trailing NUL is allowed) into the class registered for its MID.
         /// Throws for frames that are too short or of a MID nobody registered.
@@ -54,13 +49,6 @@ namespace OpenProtocolInterpreter
             var instance = (Mid)Activator.CreateInstance(type);
             return instance.Parse(package);
         }
-
-        public Mid Parse(byte[] package) => Parse(Encoding.ASCII.GetString(package));
-
-        /// <summary>
-        /// Parses a frame that must be of class <typeparamref name="T"/>.
-        /// </summary>
-        public T Parse<T>(string package) where T : Mid => (T)Parse(package);
     }
 
     /// <summary>
@@ -69,7 +57,8 @@ namespace OpenProtocolInterpreter
     public static class MidInterpreterMessagesExtensions
     {
         /// <summary>
-        /// Registers every standard message of this library.
+        /// Registers every standard message of this library (those of both sides; Both is the only
+        /// mode).
         /// </summary>
         public static MidInterpreter UseAllMessages(this MidInterpreter interpreter, InterpreterMode mode = InterpreterMode.Both)
         {

@@ -185,12 +185,6 @@ namespace OpenProtocolInterpreter.Communication
 
         public Mid0004() : base(MID, 1) { }
 
-        public Mid0004(int failedMid, Error errorCode) : this()
-        {
-            FailedMid = failedMid;
-            ErrorCode = errorCode;
-        }
-
         public int FailedMid
         {
             get => GetField(1, (int)DataFields.FAILED_MID).GetValue(_intConverter);
@@ -234,11 +228,6 @@ namespace OpenProtocolInterpreter.Communication
         }
 
         public Mid0005() : base(MID, 1) { }
-
-        public Mid0005(int midAccepted) : this()
-        {
-            MidAccepted = midAccepted;
-        }
 
         public int MidAccepted
         {

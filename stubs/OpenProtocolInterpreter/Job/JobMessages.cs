@@ -4,8 +4,6 @@
 // Job ids are 2 digits in revision 1 and 4 digits from revision 2 on.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
 using OpenProtocolInterpreter.Converters;
 
 namespace OpenProtocolInterpreter.Job
@@ -92,12 +90,6 @@ namespace OpenProtocolInterpreter.Job
 
         public Mid0031() : this(2) { }
         public Mid0031(int revision) : base(MID, revision) { }
-
-        public Mid0031(IEnumerable<int> jobIds, int revision) : this(revision)
-        {
-            JobIds = jobIds.ToList();
-            TotalJobs = JobIds.Count;
-        }
 
         public override string Pack()
         {

@@ -3,7 +3,6 @@
 // Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public
 // description of Open Protocol.
 using System.Collections.Generic;
-using System.Linq;
 using OpenProtocolInterpreter.Converters;
 
 namespace OpenProtocolInterpreter.ParameterSet
@@ -32,12 +31,6 @@ namespace OpenProtocolInterpreter.ParameterSet
         public List<int> ParameterSets { get; set; } = new List<int>();
 
         public Mid0011() : base(MID, 1) { }
-
-        public Mid0011(IEnumerable<int> parameterSets) : this()
-        {
-            ParameterSets = parameterSets.ToList();
-            TotalParameterSets = ParameterSets.Count;
-        }
 
         public override string Pack()
         {

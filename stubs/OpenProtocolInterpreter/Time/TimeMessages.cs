@@ -35,11 +35,6 @@ namespace OpenProtocolInterpreter.Time
 
         public Mid0081() : base(MID, 1) { }
 
-        public Mid0081(DateTime time) : this()
-        {
-            Time = time;
-        }
-
         public DateTime Time
         {
             get => GetField(1, (int)DataFields.TIME).GetValue(_dateConverter);
