@@ -16,7 +16,7 @@ namespace OpenProtocolInterpreter
     public class Header
     {
         /// <summary>Number of characters of the header.</summary>
-        public const int HEADER_LENGTH = 20;
+        internal const int HEADER_LENGTH = 20;
 
         /// <summary>Length of the whole message (header and data, without the NUL terminator).</summary>
         public int Length { get; set; }
@@ -49,7 +49,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// The header as its 20 characters.
         /// </summary>
-        public string Pack()
+        internal string Pack()
         {
             var sb = new StringBuilder(HEADER_LENGTH);
             sb.Append(Digits(Length, 4));
@@ -68,7 +68,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// Reads a header from the first 20 characters of a message.
         /// </summary>
-        public static Header Parse(string package)
+        internal static Header Parse(string package)
         {
             if (package == null || package.Length < HEADER_LENGTH)
                 throw new ArgumentException($"Open Protocol message shorter than {HEADER_LENGTH} characters", nameof(package));

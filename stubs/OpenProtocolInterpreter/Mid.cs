@@ -17,7 +17,7 @@ namespace OpenProtocolInterpreter
     /// </summary>
     public abstract class Mid
     {
-        private readonly Dictionary<int, List<DataField>> _revisionsByFields;
+        private readonly Dictionary<int, List<DataField>> _fieldsByRevision;
 
         /// <summary>The header; never null.</summary>
         public Header HeaderData { get; }
@@ -25,7 +25,7 @@ namespace OpenProtocolInterpreter
         protected Mid(int mid, int revision)
         {
             HeaderData = new Header { Mid = mid, Revision = revision };
-            _revisionsByFields = RegisterDatafields() ?? new Dictionary<int, List<DataField>>();
+            _fieldsByRevision = RegisterDatafields() ?? new Dictionary<int, List<DataField>>();
         }
 
         //------------------------------------------------------------------------------------------
@@ -43,7 +43,7 @@ namespace OpenProtocolInterpreter
         /// </summary>
         protected DataField GetField(int revision, int field)
         {
-            if (!_revisionsByFields.TryGetValue(revision, out var fields))
+            if (!_fieldsByRevision.TryGetValue(revision, out var fields))
                 throw new ArgumentOutOfRangeException(nameof(revision), $"MID {HeaderData.Mid} has no fields for revision {revision}");
             var dataField = fields.FirstOrDefault(f => f.Field == field);
             if (dataField == null)
@@ -54,10 +54,10 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// The fields a message of the current revision carries, in message order.
         /// </summary>
-        protected IEnumerable<DataField> ActiveFields()
+        private protected IEnumerable<DataField> ActiveFields()
         {
             int revision = Math.Max(1, HeaderData.Revision);
-            return _revisionsByFields.Where(kv => kv.Key <= revision).OrderBy(kv => kv.Key).SelectMany(kv => kv.Value);
+            return _fieldsByRevision.Where(kv => kv.Key <= revision).OrderBy(kv => kv.Key).SelectMany(kv => kv.Value);
         }
 
         //------------------------------------------------------------------------------------------
@@ -67,9 +67,7 @@ namespace OpenProtocolInterpreter
         /// </summary>
         public virtual string Pack()
         {
-            var sb = new StringBuilder();
-            sb.Append(PackData(Header.HEADER_LENGTH));
-            return BuildPackage(sb.ToString());
+            return BuildPackage(PackData(Header.HEADER_LENGTH));
         }
 
         /// <summary>
@@ -83,7 +81,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// The registered fields of the current revision, each at its index (gaps become spaces).
         /// </summary>
-        protected string PackData(int start)
+        private protected string PackData(int start)
         {
             var sb = new StringBuilder();
             foreach (var field in ActiveFields())
@@ -99,7 +97,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// Header (with the length set) followed by <paramref name="data"/>.
         /// </summary>
-        protected string BuildPackage(string data)
+        private protected string BuildPackage(string data)
         {
             HeaderData.Length = Header.HEADER_LENGTH + data.Length;
             return HeaderData.Pack() + data;
@@ -122,7 +120,7 @@ namespace OpenProtocolInterpreter
         /// <summary>
         /// Takes header values from a frame.
         /// </summary>
-        protected void ProcessHeader(string package)
+        private protected void ProcessHeader(string package)
         {
             var header = Header.Parse(package);
             if (header.Mid != HeaderData.Mid)
@@ -137,7 +135,7 @@ namespace OpenProtocolInterpreter
             HeaderData.MessageNumber = header.MessageNumber;
         }
 
-        protected static string TrimTerminator(string package)
+        private protected static string TrimTerminator(string package)
         {
             return (package ?? string.Empty).TrimEnd('\0');
         }
