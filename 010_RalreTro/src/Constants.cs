@@ -26,6 +26,6 @@ namespace RalreTro
         public static readonly byte xmlVersionByte = 0x15; 
 
         public static readonly string newLine = Environment.NewLine;
-        public static readonly string vendorCodeObbetix = "ALREDOR";
+        public static readonly string vendorCodeObbetix = "STW";
         }
     }

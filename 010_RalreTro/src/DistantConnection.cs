@@ -230,7 +230,16 @@ namespace RalreTro
                 return false;
                 }
 
-            int sentBytes = client.Send( msg );
+            int sentBytes;
+            try
+                {
+                sentBytes = client.Send( msg );
+                }
+            catch (Exception e)
+                {
+                MyDbg.WriteLine( $"Exception on Send: {e.Message}" );
+                return false;
+                }
             CallMessageSentEventHandler();
 
             // A short send counts as failure. Nothing retries the remaining bytes.
@@ -282,7 +291,7 @@ namespace RalreTro
 
             if (totalRecBytes > 0)
                 {
-                MyDbg.MyProt.WriteLine( ConsoleColor.Red, $"cleared {totalRecBytes} byte from distant PortA receive buffer" );
+                MyProt.WriteLine( ConsoleColor.Red, $"cleared {totalRecBytes} byte from distant PortA receive buffer" );
                 }
 
                 MyDbg.WriteLine( $"ClearReceiveBuffer() done -----------------------------------------------------------------------------------------" );
@@ -310,12 +319,17 @@ namespace RalreTro
             // this one must be set, otherwise it's going to be forever
             client.ReceiveTimeout = 3000;
 
-            int recBytes;
+            int recBytes = 0;
             try
                 {
-                // A single Receive call may return fewer than VxHeader.Size bytes even when more
-                // are arriving; such a partial header is rejected, not completed.
-                recBytes = client.Receive( headerBuffer, VxHeader.Size, SocketFlags.None );
+                // A single Receive call may return fewer than VxHeader.Size bytes, so it is
+                // repeated until the header is complete or the peer has closed.
+                int n;
+                do
+                    {
+                    n = client.Receive( headerBuffer, recBytes, VxHeader.Size - recBytes, SocketFlags.None );
+                    recBytes += n;
+                    } while (n > 0 && recBytes < VxHeader.Size);
                     MyDbg.WriteLine( $"received {recBytes} bytes from distant {portName} (Header)" );
                 }
             catch (Exception e)

@@ -43,9 +43,10 @@ namespace RalreTro
             get => mode;
             set
                 {
-                // Transfer is always re-applied, even when it is already set, so each transfer
-                // restarts the 150 ms flash timer.
-                if (mode == Status.Transfer || mode != value)
+                // Transfer and the IO/NIO results are always re-applied, even when already set, so
+                // each transfer restarts the 150 ms flash timer and each result is shown again
+                // after the 2 s dimming.
+                if (mode == Status.Transfer || mode == Status.TighteningIo || mode == Status.TighteningNio || mode != value)
                     {
                     var oldValue = mode;
                     var newValue = value;
@@ -91,8 +92,8 @@ namespace RalreTro
             delegateLedChange2 = change;
 
             // Both timers share the one callback and only turn the lamp colour back to None. Mode
-            // itself stays at the old status, so setting that status again (apart from Transfer)
-            // raises no event.
+            // itself stays at the old status, so setting that status again (apart from Transfer
+            // and the IO/NIO results) raises no event.
             transferWatchDog = new WatchDog( "LED-Timer", transferMilliSeconds, WatchDogTimedOut, false );
             tighteningWatchDog = new WatchDog( "LED-Timer", tighteningMilliSeconds, WatchDogTimedOut, false );
             }

@@ -153,9 +153,8 @@ namespace RalreTro
         {
             if (xe != null && xe.HasElements)
             {
-                // The loop stops at the first sibling that is not an element, such as text or a
-                // comment, so later elements are skipped.
-                for (var item = xe.FirstNode as XElement; item != null; item = item.NextNode as XElement)
+                // Only element children are visited; text or comment nodes between them are skipped.
+                foreach (var item in xe.Elements())
                 {
                     VxTag tag2 = VxTag.CreateTag(item.Name.LocalName);
                     if (tag2 != null)

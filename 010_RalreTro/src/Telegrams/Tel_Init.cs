@@ -14,7 +14,7 @@ namespace RalreTro.Telegrams
             AddTag(new RST());
             AddTag(new LSN(false));
             AddTag(new SYN(DateTime.Now));
-            AddTag(new SDR(enableBinSTR: true, enableBinCSR: true, enableBinERR: true, enableBinONC: false, enableBinONR: false, enableBinBLC: true));
+            AddTag(new SDR(smg: true, ser: true, spc: true, sal: false, sds: false, snu: true));
             AddTag(new PDC(1, 5));
         }
     }

@@ -25,7 +25,7 @@ namespace RalreTro.Telegrams
         /// </summary>
         public int Size { get { return GetContent().Length; } }
 
-        public enum ContainerType { Empty, PNR_MSG, PRC_SST }
+        public enum ContainerType { Empty, PNR_MSG, PRC_SST, AT = PNR_MSG }
 
         public VxTelegram(VxHeader.MessageType type, ContainerType container = ContainerType.PNR_MSG)
         {
