@@ -59,7 +59,6 @@ namespace MyDebug
 		{
 			// Custom and Protocol are off by default and must be enabled explicitly.
 			debugOutputs = Outputs.Console | Outputs.Debug | Outputs.File;
-			lineCount = 0;
 			linesPerFile = 1000;
 			maxFiles = 100;
 			maxSessions = 10;
@@ -130,6 +129,7 @@ namespace MyDebug
 			if (debugOutputs.HasFlag(Outputs.Debug))
 			{
 				time = DateTime.Now.ToString(timeFormat, cultureInfo);
+				System.Diagnostics.Debug.WriteLine(String.Format("{0:D8} {1}: {2}", lineCount, time, text));
 			}
 			//---------------------------------------------------------------------------
 			if (debugOutputs.HasFlag(Outputs.File))
@@ -258,7 +258,7 @@ namespace MyDebug
 				// Example with linesPerFile 1000 and maxFiles 100: at line 150000 this gives
 				// 50000, so 00050000.txt is deleted.
 				int lc = ((lineCount - (maxFiles * linesPerFile)) / linesPerFile) * linesPerFile;
-				if (lc > 0)
+				if (lc >= 0)
 				{
 					txt = String.Format("{0:D8}.txt", lc);
 					try

@@ -79,11 +79,12 @@ namespace MyDebug
 			[CallerFilePath] string sourceFilePath = "",
 			[CallerLineNumber] int sourceLineNumber = 0)
 		{
+			int lineCount = MyDbgBase.lineCount;
 			myDbgBase.WriteLine(color, text, memberName, sourceFilePath, sourceLineNumber);
-			// Undoes the increment from the protocol file write so the copy in the main log gets
-			// the same line number; since the counter is shared, both files number this line
-			// alike.
-			MyDbgBase.lineCount--;
+			// Undoes the increment from the protocol file write (if there was one) so the copy in
+			// the main log gets the same line number; since the counter is shared, both files number
+			// this line alike.
+			if (MyDbgBase.lineCount != lineCount) { MyDbgBase.lineCount--; }
 			// Same caller information is forwarded so the copy in the main log points at the
 			// original call site.
 			MyDbg.myDbgBase.WriteLine(color, text, memberName, sourceFilePath, sourceLineNumber);

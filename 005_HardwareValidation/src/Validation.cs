@@ -175,12 +175,12 @@ namespace HardwareValidation
             }
 
             DateTime now = DateTime.Now;
-            if (now > license.FinalEndDate) {
+            if (now > (license.FinalEndDate ?? license.ExpireDate)) {
                 info._validity = GetLoc("License_Expired", language) + " " + license.ExpireDate.Value.ToShortDateString();
                 info._status = LicenseInfo.LicenseInfoStatus.Expired;
                 info._warnLevel = LicenseInfo.LicenseWarnLevel.Error;
             }
-            else if (now > license.WarnDate) {
+            else if (now > (license.WarnDate ?? license.ExpireDate)) {
                 info._validity = GetLoc("License_ExpiresSoon", language) + " " + license.ExpireDate.Value.ToShortDateString();
                 info._status = LicenseInfo.LicenseInfoStatus.ExpiresSoon;
                 info._warnLevel = LicenseInfo.LicenseWarnLevel.Warn;
@@ -350,7 +350,7 @@ namespace HardwareValidation
             if (String.IsNullOrEmpty(decrypted))
                 return null;
 
-            if (decrypted.Substring(0, licenseKeyword.Length) == licenseKeyword) {
+            if (decrypted.Left(licenseKeyword.Length) == licenseKeyword) {
                 license = GetLicenseFromOld(decrypted, licenseIdentifier);
             }
             else {
