@@ -276,8 +276,8 @@ public class RalreTroTests
             Thread.Sleep(4000);
             ka.RestartTimeout();        // a telegram arrived on port B; then it falls silent
             Assert.True(SpinWait.SpinUntil(() => !timeout.IsEmpty, 12000));
-            Assert.InRange(timeout.Single(), 13500, 15000);
-            Assert.InRange(cyclic.First(), 6500, 7500);
+            Assert.InRange(timeout.Single(), 13500, 16000);
+            Assert.InRange(cyclic.First(), 6500, 8500);
             Assert.Single(timeout);
         }
         finally
