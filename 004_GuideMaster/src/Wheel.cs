@@ -27,6 +27,11 @@ namespace GuideMaster
 
         public enum RimModes { Neutral, Active, Green, Red }
 
+        /// <summary>
+        /// Position of a wheel; the value is its index in Car's wheel list and in the result arrays.
+        /// </summary>
+        public enum WheelPos { RightFront = 0, RightBack = 1, LeftBack = 2, LeftFront = 3 }
+
         private RimModes rimMode;
 
         public RimModes RimMode
