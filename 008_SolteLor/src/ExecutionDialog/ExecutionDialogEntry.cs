@@ -205,6 +205,7 @@ namespace SolteLor.ExecutionDialog
             }
         }
 
+        [XmlIgnore]
         public Grid AssistGrid { get; private set; }
 
         [XmlIgnore]
@@ -333,6 +334,7 @@ namespace SolteLor.ExecutionDialog
             }
 
             ExecDialog execDialog = new ExecDialog(this);
+            execDialog.Text_TextBlock.Text = text;
             // execDialog.Tag and box.Tag link the dialog and its box both ways.
             execDialog.Tag = box; // to stop changing the text when closedf
             box.Tag = execDialog;
