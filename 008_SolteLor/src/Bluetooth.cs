@@ -17,7 +17,7 @@ namespace SolteLor
         public const int ComboBoxWidth = 108;
         [Flags]
         public enum Com0ComFlags { IsPublic = 1, IsPrivate = 2, IsBus = 4, All = 255, }
-        public enum ModuleType { Unknown, Wrench766, Wrench714, SmartCheck }
+        public enum ModuleType { Unknown, Wrench766, Wrench714, SmartCheck, HM_10 }
         private ModuleType PreferredModuleType { get; set; }
 
         public Bluetooth(ModuleType preferredType)
@@ -46,7 +46,9 @@ namespace SolteLor
             { ModuleType.Unknown, preferredIdentifiersUnknown },
             { ModuleType.Wrench766, preferredIdentifiers766 },
             { ModuleType.Wrench714, preferredIdentifiers714 },
-            { ModuleType.SmartCheck, preferredIdentifiersSmartCheck}
+            { ModuleType.SmartCheck, preferredIdentifiersSmartCheck},
+            // no caption of its own is known, so like Unknown it gives no preferred port
+            { ModuleType.HM_10, preferredIdentifiersUnknown }
         };
 
         /// <summary>

@@ -13,10 +13,13 @@ namespace SolteLor {
         public enum Types {
             Transfer =1,
             Barcode,
+            TransferToMid = Transfer,
         }
         public enum EnableModes {
             Manually = 0,
             Window,
+            ModeBarcode = Window,
+            ModeEnable = Manually,
         }
         private bool isEnabled;
         private bool isVisible;

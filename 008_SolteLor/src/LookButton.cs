@@ -74,6 +74,11 @@ namespace SolteLor
             MainSave,
             MainManual,
             MainInfo,
+
+            /// <summary>
+            /// Name the callers use (ButtonType="Menu") for the options button of a bar.
+            /// </summary>
+            Menu = BarSelect,
             #endregion
         }
 

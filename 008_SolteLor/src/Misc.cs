@@ -83,6 +83,14 @@ namespace SolteLor
       return true;
     }
 
+    /// <summary>
+    /// Checks the symbol fonts the LookButtons use and shows a dialog if some are missing.
+    /// </summary>
+    public static bool CheckFonts()
+    {
+      return CheckFonts(Fonts.Webdings | Fonts.Wingdings123, null, true);
+    }
+
     public static bool AppRunsAsAdmin()
     {
       WindowsIdentity identity = WindowsIdentity.GetCurrent();
@@ -174,9 +182,8 @@ namespace SolteLor
       Uri uri = new Uri("SolteLor;component/" + fileName, UriKind.Relative);
       ResourceDictionary resourceDictionary = new ResourceDictionary();
       resourceDictionary.Source = uri;
-      // A new dictionary is not the same instance as one already merged, so this check does not
-      // stop a repeated call from merging the same file again.
-      if (!Application.Current.Resources.MergedDictionaries.Contains(resourceDictionary))
+      // Compares by Source, so a repeated call does not merge the same file again.
+      if (!Application.Current.Resources.MergedDictionaries.Any(d => d.Source == uri))
       {
         Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
       }
@@ -218,9 +225,10 @@ namespace SolteLor
       locString = locString.Replace("\\n", Environment.NewLine);//	"\\n" --> Environment.NewLine
       for (int i = 0; i < args.Length; i++)
       {
-        // Placeholders are 1-based: "%1" takes args[0]. Replacing in order means "%1" also matches
-        // the start of "%10", so with ten or more args "%10" would get args[0] followed by "0".
-        locString = locString.Replace(String.Format("%{0}", i + 1), args[i].ToString());
+        // Placeholders are 1-based: "%1" takes args[0]. The highest index is replaced first, so
+        // "%1" never matches the start of "%10".
+        int j = args.Length - 1 - i;
+        locString = locString.Replace(String.Format("%{0}", j + 1), args[j].ToString());
       }
       return locString;
     }

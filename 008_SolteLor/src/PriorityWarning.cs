@@ -30,7 +30,10 @@ namespace SolteLor
     {
       Off,
       Warn,
-      Alert
+      Alert,
+      Error = Alert,
+      Warning = Warn,
+      MarkedTask = Warn
     }
 
     #region fields

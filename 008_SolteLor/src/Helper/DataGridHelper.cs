@@ -133,7 +133,10 @@ namespace SolteLor.Helper
         /// Bit flags that can be combined, e.g. ResetOrder | Visibility = 0x5. All sets every bit,
         /// so any option added later is included.
         /// </summary>
-        [Flags] public enum DataGridContextMenuOptions { ResetOrder = 0x1, ResetSort = 0x2, Visibility = 0x4, All = 0xFF };
+        [Flags] public enum DataGridContextMenuOptions { ResetOrder = 0x1, ResetSort = 0x2, Visibility = 0x4, All = 0xFF,
+            // names used by the callers for the column options above
+            ContextMenuAll = All, Full = All, ColumnControl = ResetOrder | ResetSort | Visibility, FixedColumns = ResetSort | Visibility,
+            HideFilterRows = ColumnControl, Elements_Controller = ColumnControl, CopyDelete_NegLogic = ColumnControl };
 
         /// <summary>
         /// Erzeugt ein DataGrid-Kontextmenu, originales ContextMenu wird überschrieben

@@ -307,7 +307,8 @@ namespace SolteLor.Pipes
     public enum PipeType
     {
       Wrench766,
-      SmartCheck
+      SmartCheck,
+      Bluetooth = Wrench766
     }
 
     //***********************************************************************
