@@ -500,11 +500,22 @@ namespace GuideMaster
         /// <returns></returns>
         public static string GetVersionString()
         {
-            string s;
-            // Assembled as "2.0" + ".72" = "2.0.72".
-            s = "2.0";
-            s += ".72";
-            return s;
+            return $"{versionNumber}.{versionMinor}.{buildNumber}";
+        }
+
+        public static readonly int versionNumber = Constants.version;
+        public static readonly int versionMinor = Constants.revision;
+        public static readonly int buildNumber = Constants.subrevision;
+        public static readonly string lastBuildTime = BuildDate.buildDate;
+
+        /// <summary>
+        /// Programmversion in ihren drei Teilen
+        /// </summary>
+        public static class AppVersion
+        {
+            public static int VersionMain => versionNumber;
+            public static int VersionSub => versionMinor;
+            public static int VersionPatch => buildNumber;
         }
 
         #endregion

@@ -16,6 +16,11 @@ namespace GuideMaster.Menus.Execution
         /// </summary>
         public Settings GlobalSettings => Global.settings;
         #endregion GlobalSettings
+        /// <summary>
+        /// The context menu lives in the resources of the grid inside the border, where x:Name
+        /// creates no field.
+        /// </summary>
+        public ContextMenu ParameterContextMenu => (ContextMenu)((Grid)((Border)Content).Child).Resources["ParameterContextMenu"];
         #region GUI bindings
 
         #region IsOnlineGui
