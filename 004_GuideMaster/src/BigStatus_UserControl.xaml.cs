@@ -70,7 +70,7 @@ namespace GuideMaster
         {
             // Only a hidden assistant is acted on; any other visibility keeps the layout Init
             // built.
-            if (this.assistControl.AssistVisibility == AssistVisibility.AssistHidden)
+            if (this.assistControl.AssistVisibility == AssistControl.ImageAssistantVisibilities.Hidden)
             {
                 this.assistControl.Hide();
             }
