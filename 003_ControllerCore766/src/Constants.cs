@@ -79,6 +79,7 @@ namespace ControllerCore766
             Track = 1,
             Peak = 2,
             Click = 3,
+            Undefined = Invalid,    // name used by TalriZo
         }
 
         public enum TighteningType
@@ -114,6 +115,7 @@ namespace ControllerCore766
             BaseStationZone = -16,
             BaseStationPower = -17,
             BatchSize0Endless = -18,
+            BatchSize0Inf = BatchSize0Endless,   // name used by GuideMaster
         }
         public enum Units
         {
@@ -124,6 +126,7 @@ namespace ControllerCore766
             Nm = 0,         //Newton meters  = Msystem: Metric,    Unit of force: Newton,     Unit of distance: meter
             lbf_in = 1,     //in(poundforce) = Msystem: Inch/Pound,Unit of force: poundforce,Unit of distance: inch
             lbf_ft = 2,     //ft(poundforce) = Msystem: Inch/Pound,Unit of force: poundforce,Unit of distance: feet
+            Unknown = -1,   //no unit given (GuideMaster's controller tool list); has no entry in the tables below
         }
         /// <summary>
         /// Unit strings used in commands; the GUI variant below uses a middle dot and must not be

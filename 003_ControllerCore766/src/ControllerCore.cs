@@ -56,6 +56,8 @@ namespace ControllerCore766
         /// The static instance must be assigned and loadSave created before the repositories,
         /// because their constructors read ControllerCore.controllerCore.loadSave.GetDataPath().
         /// </summary>
+        public ControllerCore() : this(null) { }
+
         public ControllerCore(string dataFolderName)
         {
             controllerCore = this;

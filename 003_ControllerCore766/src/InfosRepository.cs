@@ -24,8 +24,6 @@ namespace ControllerCore766
 
         public InfosRepository()
         {
-            // The path is captured once; a later SetDataPath in SaveAll does not reach this
-            // instance, so infos keeps going to the original folder.
             dataPath = ControllerCore.controllerCore.loadSave.GetDataPath();
             infos = new Infos();
         }
@@ -39,7 +37,7 @@ namespace ControllerCore766
             // the next call blocks forever.
             loadSaveMutex.WaitOne();
             //create complete path
-            string fullPath = Path.Combine(dataPath, Constants.infosFileName);
+            string fullPath = ControllerCore.controllerCore.loadSave.GetFullName(Constants.infosFileName);
             XmlSerializer ser = new XmlSerializer(typeof(Infos));
             try
             {
@@ -66,7 +64,7 @@ namespace ControllerCore766
         public bool Load()
         {
             loadSaveMutex.WaitOne(); 
-            string fullPath = Path.Combine(dataPath, Constants.infosFileName);
+            string fullPath = ControllerCore.controllerCore.loadSave.GetFullName(Constants.infosFileName);
             XmlSerializer ser = new XmlSerializer(typeof(Infos));
             try
             {

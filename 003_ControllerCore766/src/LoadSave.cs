@@ -57,7 +57,8 @@ namespace ControllerCore766
         /// <summary>
         /// Creates the folder as a side effect. On Windows a given dataFolderName is used directly,
         /// otherwise the folder under ProgramData on the drive root of the assembly. On Unix
-        /// dataFolderName is ignored. On any other platform an empty string is returned.
+        /// a given dataFolderName is used as well (under the root if relative), otherwise
+        /// home/&lt;user&gt;/controller766. On any other platform an empty string is returned.
         /// </summary>
         public string GetDataPath()
         {
@@ -82,7 +83,7 @@ namespace ControllerCore766
             {
                 path = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 path = System.IO.Path.GetPathRoot(path);
-                path = System.IO.Path.Combine(path, ControllerCore.xmlPathLinux);
+                path = System.IO.Path.Combine(path, dataFolderName ?? ControllerCore.xmlPathLinux);
                 System.IO.Directory.CreateDirectory(path);
             }
 

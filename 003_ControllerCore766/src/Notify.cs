@@ -29,7 +29,8 @@ namespace ControllerCore766
             FileSystemWatcher newWatcher = new FileSystemWatcher(path, filter)
             {
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
-                    | NotifyFilters.LastWrite | NotifyFilters.LastAccess
+                    | NotifyFilters.LastWrite | NotifyFilters.LastAccess,
+                EnableRaisingEvents = true
             };
 
             // Add event handlers.
@@ -59,11 +60,11 @@ namespace ControllerCore766
 
 
         /// <summary>
-        /// Does nothing, so after Stop the watcher stays off and later file changes are no longer
-        /// reported.
+        /// Switches the watcher back on after Stop.
         /// </summary>
         public void Start()
         {
+            watcher.EnableRaisingEvents = true;
         }
 
         public void Stop()

@@ -61,7 +61,7 @@ namespace ControllerCore766
             loadSaveMutex.WaitOne();
             if (!notify)  notifyOptions?.Stop();
 
-            string filename = Path.Combine(dataPath, "options.xml");
+            string filename = ControllerCore.controllerCore.loadSave.GetFullName("options.xml");
             XmlSerializer serializer = new XmlSerializer(typeof(Options));
             try
             {
@@ -92,7 +92,7 @@ namespace ControllerCore766
             WriteLine("OptionsRepository.Load()");
             loadSaveMutex.WaitOne();
 
-            string filename = Path.Combine(dataPath, "options.xml");
+            string filename = ControllerCore.controllerCore.loadSave.GetFullName("options.xml");
             XmlSerializer serializer = new XmlSerializer(typeof(Options));
             try
             {

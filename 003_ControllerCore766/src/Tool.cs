@@ -78,9 +78,7 @@ namespace ControllerCore766
         [Display(Name = "Unit")]
         public Constants.Units unit { get; set; }
 
-        [XmlIgnore]
         public int minTorque_mNm { get; set; }
-        [XmlIgnore]
         public int maxTorque_mNm { get; set; }
 
         [XmlIgnore]

@@ -68,6 +68,7 @@ namespace ControllerCore766
 			Wrench765_65 = 17,
 			Wrench765_80 = 18,
 			Wrench765_100 = 19,
+			Undefined = Unknown,	// name used by GuideMaster
 		}
 		//										// Größe:   1	2	  4		6		10	   20		40		65		80		100
 		private static double[] nmArray = new double[] { 1, 2, 4, 6, 10, 20, 40, 65, 80, 100 };
@@ -208,7 +209,7 @@ namespace ControllerCore766
 		public static string GetSizeString( WrenchType type )
 		{
 			if ( type != WrenchType.Unknown )
-				return nmArray[(int)type].ToString();
+				return nmArray[(int)GetFixedType( type )].ToString();
 			return "?";
 		}
 

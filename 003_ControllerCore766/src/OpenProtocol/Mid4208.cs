@@ -56,7 +56,15 @@ namespace ControllerCore766.OpenProtocol
             Unit,
             KeepAliveRequired,
             DebugLevel,
-            OldTighteningResults
+            OldTighteningResults,
+            /// <summary>
+            /// Names used by GuideMaster for the same entries.
+            /// </summary>
+            AddOk = AddOkay,
+            WatchDog = Watchdog,
+            OldTighteningsCount = OldTighteningResults,
+            ErrorRetries = Retries,
+            TimeoutResult = Timeout
         }
 
         /// <summary>

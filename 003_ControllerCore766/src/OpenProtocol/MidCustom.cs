@@ -85,12 +85,18 @@ namespace ControllerCore766.OpenProtocol
 			unknown = 0,
 			Windows = 1,
 			Linux = 2,
+			// name used by GuideMaster
+			Unknown = unknown,
 		}
 		public enum HwType
 		{
 			unknown = 0,
 			Computer = 1,
 			Controller = 2,
+			// names used by GuideMaster
+			Unknown = unknown,
+			WindowsPC = Computer,
+			Hardware = Controller,
 		}
 
 		// default-Konstruktor
