@@ -54,6 +54,78 @@ namespace ControllerCore766.OpenProtocol
         }
 
         /// <summary>
+        /// Gets or sets whether a tightening is retightened automatically.
+        /// </summary>
+        public bool AutoRetighten
+        {
+            get => GetField(1, (int)DataFields.AUTO_RETIGHTEN).GetValue(_boolConverter);
+            set => GetField(1, (int)DataFields.AUTO_RETIGHTEN).SetValue(_boolConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets whether an additional OK is added.
+        /// </summary>
+        public bool AddOkay
+        {
+            get => GetField(1, (int)DataFields.ADD_OKAY).GetValue(_boolConverter);
+            set => GetField(1, (int)DataFields.ADD_OKAY).SetValue(_boolConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets whether batch size 0 means endless.
+        /// </summary>
+        public bool BatchSize0Endless
+        {
+            get => GetField(1, (int)DataFields.BATCHSIZE0_ENDLESS).GetValue(_boolConverter);
+            set => GetField(1, (int)DataFields.BATCHSIZE0_ENDLESS).SetValue(_boolConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the number of retries.
+        /// </summary>
+        public int Retries
+        {
+            get => GetField(1, (int)DataFields.RETRIES).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.RETRIES).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the timeout in milliseconds.
+        /// </summary>
+        public int Timeout
+        {
+            get => GetField(1, (int)DataFields.TIMEOUT).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.TIMEOUT).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the watchdog level (0 = off).
+        /// </summary>
+        public int Watchdog
+        {
+            get => GetField(1, (int)DataFields.WATCHDOG).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.WATCHDOG).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the default unit.
+        /// </summary>
+        public int Unit
+        {
+            get => GetField(1, (int)DataFields.UNIT).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.UNIT).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the number of old tightening results (revision 2).
+        /// </summary>
+        public int OldTighteningResults
+        {
+            get => GetField(2, (int)DataFields.OLD_TIGHTENIG_RESULTS).GetValue(_intConverter);
+            set => GetField(2, (int)DataFields.OLD_TIGHTENIG_RESULTS).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
         /// Registers the Datafields belonging to all implemented revisions.
         /// </summary>
         /// <returns>A Dictionary which contains revision as key and an ordered list of datafields as value.</returns>

@@ -49,6 +49,15 @@ namespace ControllerCore766.OpenProtocol
         }
 
         /// <summary>
+        /// Gets or sets the id of the job to be deleted.
+        /// </summary>
+        public int JobId
+        {
+            get => GetField(1, (int)DataFields.JOB_ID).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.JOB_ID).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
         /// Registers the Datafields belonging to all implemented revisions.
         /// </summary>
         /// <returns>A Dictionary which contains revision as key and an ordered list of datafields as value.</returns>

@@ -49,6 +49,42 @@ namespace ControllerCore766.OpenProtocol
         }
 
         /// <summary>
+        /// Gets or sets the licence info status.
+        /// </summary>
+        public int InfoStatus
+        {
+            get => GetField(1, (int)DataFields.INFO_STATUS).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.INFO_STATUS).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the licence warn level.
+        /// </summary>
+        public int WarnLevel
+        {
+            get => GetField(1, (int)DataFields.WARN_LEVEL).GetValue(_intConverter);
+            set => GetField(1, (int)DataFields.WARN_LEVEL).SetValue(_intConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the expiry date of the licence.
+        /// </summary>
+        public DateTime ExpireDate
+        {
+            get => GetField(1, (int)DataFields.EXPIRE_DATE).GetValue(_datetimeConverter);
+            set => GetField(1, (int)DataFields.EXPIRE_DATE).SetValue(_datetimeConverter, value);
+        }
+
+        /// <summary>
+        /// Gets or sets whether an XML licence is valid (revision 2).
+        /// </summary>
+        public bool XmlLicenseValid
+        {
+            get => GetField(2, (int)DataFields.XMLLICENSE_VALID).GetValue(_boolConverter);
+            set => GetField(2, (int)DataFields.XMLLICENSE_VALID).SetValue(_boolConverter, value);
+        }
+
+        /// <summary>
         /// Creates a new instance of Mid with the last
         /// revision number.
         /// </summary>

@@ -120,6 +120,36 @@ namespace ControllerCore766.OpenProtocol
 			get => GetField( 1, 4 ).Value; set => GetField( 1, 4 ).SetValue( value );
 		}
 
+		public OsType OperatingSystem // id: 0, pos: 20
+		{
+			get => (OsType)GetField( 1, 0 ).GetValue( _intConverter ); set => GetField( 1, 0 ).SetValue( _intConverter, (int)value );
+		}
+
+		public HwType HardwareType // id: 1, pos: 23
+		{
+			get => (HwType)GetField( 1, 1 ).GetValue( _intConverter ); set => GetField( 1, 1 ).SetValue( _intConverter, (int)value );
+		}
+
+		public bool SystemSize64 // id: 2, pos: 26
+		{
+			get => GetField( 1, 2 ).GetValue( _boolConverter ); set => GetField( 1, 2 ).SetValue( _boolConverter, value );
+		}
+
+		public int ControllerSystem // id: 3, pos: 29
+		{
+			get => GetField( 1, 3 ).GetValue( _intConverter ); set => GetField( 1, 3 ).SetValue( _intConverter, value );
+		}
+
+		public bool LicenseOkay // id: 5, pos: 52
+		{
+			get => GetField( 1, 5 ).GetValue( _boolConverter ); set => GetField( 1, 5 ).SetValue( _boolConverter, value );
+		}
+
+		public bool DhcpActive // id: 6, pos: 55
+		{
+			get => GetField( 1, 6 ).GetValue( _boolConverter ); set => GetField( 1, 6 ).SetValue( _boolConverter, value );
+		}
+
 		/// <summary>
 		/// Each field starts three characters after the previous one ends; the positions here and
 		/// in the other messages keep that spacing.
@@ -239,6 +269,11 @@ namespace ControllerCore766.OpenProtocol
 		public Mid4204( int revision ) : base( MID, revision )
 		{
 			_intConverter = new Int32Converter();
+		}
+
+		public int PsetId // id: 0, pos: 20
+		{
+			get => GetField( 1, 0 ).GetValue( _intConverter ); set => GetField( 1, 0 ).SetValue( _intConverter, value );
 		}
 
 		protected override Dictionary<int, List<DataField>> RegisterDatafields()
