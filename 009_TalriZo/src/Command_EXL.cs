@@ -31,16 +31,16 @@ namespace TalriZo
         static Dictionary<ControllerCore766.Wrench.WrenchType, double> extTypes =
             new Dictionary<ControllerCore766.Wrench.WrenchType, double>
             {
-                { ControllerCore766.Wrench.WrenchType.KM1, 17.5 },
-                { ControllerCore766.Wrench.WrenchType.KM2, 17.5 },
-                { ControllerCore766.Wrench.WrenchType.KM4, 17.5 },
-                { ControllerCore766.Wrench.WrenchType.KM6, 17.5 },
-                { ControllerCore766.Wrench.WrenchType.KM10, 17.5 },
-                { ControllerCore766.Wrench.WrenchType.KFP20, 25.0 },
-                { ControllerCore766.Wrench.WrenchType.KFP40, 25.0 },
-                { ControllerCore766.Wrench.WrenchType.KFP65, 55.0 },
-                { ControllerCore766.Wrench.WrenchType.KFP80, 55.0 },
-                { ControllerCore766.Wrench.WrenchType.KFP100, 55.0 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_1, 17.5 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_2, 17.5 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_4, 17.5 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_6, 17.5 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_10, 17.5 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_20, 25.0 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_40, 25.0 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_65, 55.0 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_80, 55.0 },
+                { ControllerCore766.Wrench.WrenchType.Wrench766_100, 55.0 },
             };
 
         public double ExtensionLength { get; private set; }
@@ -70,10 +70,10 @@ namespace TalriZo
         protected override bool ParseResultFromSet(string result)
         {
             ExtensionLength = 0;
-            // The reply looks like "OK,<value>". Substring(3) skips "OK" and its separator.
+            // The reply looks like "OK,<value>". The part after "OK" and its separator is parsed.
             if (ResultString.Left(2) == "OK")
             {
-                ParseResultFromGet(ResultString.Substring(3));
+                ParseResultFromGet(ResultString.Right(ResultString.Length - 3));
                 return true;
             }
             return false;

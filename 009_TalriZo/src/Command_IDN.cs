@@ -37,7 +37,7 @@ namespace TalriZo
             // The reply looks like "OK,<ident>". The ident after the separator is stored.
             if (ResultString.Left(2) == "OK")
             {
-                ParseResultFromGet(ResultString.Substring(3));
+                ParseResultFromGet(ResultString.Right(ResultString.Length - 3));
                 return true;
             }
             return false;
@@ -61,12 +61,11 @@ namespace TalriZo
 
             // then add x and try again
             CommandString += "x";
-            // If the retry with "x" also fails, the "x" stays appended.
-            if (base.ExecuteCommand(serNum) == false) return false;
+            bool result = base.ExecuteCommand(serNum);
 
             // remove the x for future usage
             CommandString = CommandString.Left(CommandString.Length - 1);
-            return true;
+            return result;
         }
     }
 }

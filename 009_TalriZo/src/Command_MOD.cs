@@ -39,7 +39,7 @@ namespace TalriZo
             // recognised still returns true.
             if (ResultString.Left(2) == "OK")
             {
-                ParseResultFromGet(ResultString.Substring(3));
+                ParseResultFromGet(ResultString.Right(ResultString.Length - 3));
                 return true;
             }
 

@@ -15,6 +15,7 @@ namespace TalriZo
             GrayOnBlack = 7,
             WhiteOnGray = 8,
             BlueOnBlack = 9,
+            RedOnYellow = 10,
         }
 
         public Command_MSG(SerialCore serialCore) : base(serialCore) { }

@@ -25,7 +25,7 @@ namespace TalriZo
 
             if (ResultString.Left(2) == "OK")
             {
-                ParseResultFromGet(ResultString.Substring(3));
+                ParseResultFromGet(ResultString.Right(ResultString.Length - 3));
                 return true;
             }
             return false;

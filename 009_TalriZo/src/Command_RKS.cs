@@ -11,7 +11,8 @@ namespace TalriZo
             MENU = 1,
             HOME = 2,
             TARE = 3,
-            OK = 4
+            OK = 4,
+            SK_STERN = 5,
         }
 
         public Keys KeyPressed { get; private set; }

@@ -27,7 +27,7 @@ namespace TalriZo
             // The reply looks like "OK,<value>".
             if (ResultString.Left(2) == "OK")
             {
-                ParseResultFromGet(ResultString.Substring(3));
+                ParseResultFromGet(ResultString.Right(ResultString.Length - 3));
 
                 return true;
             }

@@ -113,7 +113,7 @@ namespace TalriZo
             int zone = (176 - rfModuleAddress);    // zone number
             // Both addresses must name the same zone, as 239 with 175 does for zone 1. The unset
             // pair 235/224 gives 5 against -48, so it returns 0.
-            if ((240 - baseStationHardwareAddress) == zone)
+            if ((240 - baseStationHardwareAddress) == zone && zone == GetZone(rfModuleAddress))
             {
                 return zone;
             }

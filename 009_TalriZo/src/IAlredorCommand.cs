@@ -1,0 +1,9 @@
+namespace TalriZo
+{
+    /// <summary>
+    /// The command interface under the name the commands implement.
+    /// </summary>
+    public interface IAlredorCommand : IStwCommand
+    {
+    }
+}
