@@ -193,11 +193,11 @@ namespace GuideMaster
         }
         #endregion
         /// <summary>
-        /// Only enables the button. Setting NoChange leaves it as it was.
+        /// Only enables the button. Setting Unchanged leaves it as it was.
         /// </summary>
         void ChangeStateSet()
         {
-            if (ChangeState != GmChangeState.NoChange)
+            if (ChangeState != GmChangeState.Unchanged)
                 Global.menuJobs.UpdateController.IsEnabled = true;
         }
 

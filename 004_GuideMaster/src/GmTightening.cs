@@ -532,9 +532,9 @@ namespace GuideMaster
 
         private void ChangeStateSet()
         {
-            // Any state other than Undefined enables the controller update button. Nothing here
+            // Any state other than Unchanged enables the controller update button. Nothing here
             // disables it again.
-            if (ChangeState != GmChangeState.Undefined)
+            if (ChangeState != GmChangeState.Unchanged)
                 Global.menuTightenings.UpdateController_Button.IsEnabled = true;
         }
 
