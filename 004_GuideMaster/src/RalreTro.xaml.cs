@@ -93,7 +93,7 @@ namespace GuideMaster
         /// </summary>
         private void NotifyFromVx(VxTag tag)
         {
-            (menuMain as MenuMain).Dispatcher.BeginInvoke(new Delegate(() => UpdateGuiFromVx(tag)));
+            (menuMain as MainWindow).Dispatcher.BeginInvoke(new Delegate(() => UpdateGuiFromVx(tag)));
         }
 
         private void UpdateGuiFromVx(VxTag tag)
