@@ -23,6 +23,8 @@ namespace GuideMaster
             base.OnStartup(e);
 
             Global.args = e.Args;
+            // {Loc key} in the XAML reads the program's texts; set before the first window is built.
+            SolteLor.Translations.LocExtension.ResourceManager = Properties.Resource.ResourceManager;
 
             Global.settingsForAll = new SettingsForAll("OBBETIX\\GuideMaster");
             Global.dataFolderName = Global.settingsForAll.CurrentDataPath;
@@ -147,6 +149,25 @@ namespace GuideMaster
         {
             MyDbg.WriteLine("# # # # # # # # # # # # # unhandled exception cought: # # # # # # # # # # # # #");
             MyDbg.WriteLine((e.ExceptionObject as Exception).Message);
+        }
+
+        /// <summary>
+        /// MyTitleGridStyle (App.xaml): a style cannot set row and column definitions, so the title
+        /// grid gets them here: one row per used row, the last one takes the rest; the title in
+        /// column 0, the buttons of Part2 in column 1.
+        /// </summary>
+        private void TitleGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            var grid = (System.Windows.Controls.Grid)sender;
+            if (grid.RowDefinitions.Count > 0)
+                return;
+            int rows = 1;
+            foreach (UIElement child in grid.Children)
+                rows = Math.Max(rows, System.Windows.Controls.Grid.GetRow(child) + 1);
+            for (int i = 0; i < rows; i++)
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition { Height = i < rows - 1 ? GridLength.Auto : new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            grid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto });
         }
     }
 }
