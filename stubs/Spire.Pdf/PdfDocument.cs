@@ -164,7 +164,7 @@ namespace Spire.Pdf
         public string Author { get; set; }
         public string Subject { get; set; }
         public string Creator { get; set; }
-        /// <summary>Producer entry; PDFsharp writes its own name there when it saves</summary>
+        /// <summary>Producer entry; PDFsharp puts its own name first when it saves ("PDFsharp ... (Original: ...)")</summary>
         public string Producer { get; set; }
 
         /// <summary>
