@@ -10,6 +10,7 @@ using MsgBoxDialog;
 using MyDebug;
 using AlredorBasics;
 using Resource = LicenseControl.Properties.Resource;
+using Validation = HardwareValidation.Validation;
 
 namespace LicenseControl
 {
@@ -431,7 +432,7 @@ namespace LicenseControl
                      {
                         if (licenseInfo.IsForThisProgram || Flags.HasFlag(IncludeFlags.ForeignPrograms))
                         {
-                           if (licenseInfo.Status != LicenseInfo.LicenseInfoStatus.FinallyExpired || Flags.HasFlag(IncludeFlags.FinallyExpired))
+                           if (licenseInfo.Status != LicenseInfo.LicenseInfoStatus.Expired || Flags.HasFlag(IncludeFlags.FinallyExpired))
                            {
                               licenseInfoList.Add(licenseInfo);
                            }
@@ -550,9 +551,9 @@ namespace LicenseControl
          Brush foreground;
          switch(licenseInfo.WarnLevel)
          {
-            case LicenseInfo.LicenseWarnLevel.Red: { foreground = Brushes.Red; break; }
-            case LicenseInfo.LicenseWarnLevel.LightRed: { foreground = Brushes.IndianRed; break; }
-            case LicenseInfo.LicenseWarnLevel.Normal: { foreground = Brushes.DarkGreen; break; }
+            case LicenseInfo.LicenseWarnLevel.Error: { foreground = Brushes.Red; break; }
+            case LicenseInfo.LicenseWarnLevel.Warn: { foreground = Brushes.IndianRed; break; }
+            case LicenseInfo.LicenseWarnLevel.Okay: { foreground = Brushes.DarkGreen; break; }
             default: foreground = Brushes.Black; break;
          }
          currentSingleGui.License_TextBlock.Text = licenseInfo.Validity;

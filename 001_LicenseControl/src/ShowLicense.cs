@@ -63,9 +63,9 @@ namespace LicenseControl
       MsgBox    msgBox3 = new MsgBox(null, null, MessageBoxButton.OK, MessageBoxImage.None);
       msgBox3.FontSize  = 16;
       msgBox3.AddTextBlock(LicenseGui.GetLoc("Control_Info_LicenseFile"), license.FileName ?? "");
-      // Creator data and customer data exist only in v20 licences, so other revisions skip both
+      // Creator data and customer data exist only in XML licences, so other revisions skip both
       // blocks.
-      if (license.Revision == License.RevisionType.v20)
+      if (license.Revision == License.RevisionType.Xml)
       {
         string text = "";
         if (ShowInternals)
@@ -85,7 +85,7 @@ namespace LicenseControl
         LicenseIdentifier.IdentifierNumber programId = LicenseIdentifier.GetIdentifierNumber(program);
         // Identifiers unknown to LicenseIdentifier are shown as "? (raw)" so the entry is never
         // dropped from the list.
-        string text2 = ((programId != LicenseIdentifier.IdentifierNumber.undefined) ? LicenseIdentifier.GetLicenseName(programId) : ("? (" + program + ")"));
+        string text2 = ((programId != LicenseIdentifier.IdentifierNumber.NotFound) ? LicenseIdentifier.GetLicenseName(programId) : ("? (" + program + ")"));
         if (ShowInternals)
         {
           text2 = text2 + " " + "(" + program + ")";
@@ -101,9 +101,9 @@ namespace LicenseControl
       // Any warn level not listed here, including future ones, falls back to black.
       switch (i.WarnLevel)
       {
-        case LicenseInfo.LicenseWarnLevel.Expired: foreground = Brushes.Red;break;
-        case LicenseInfo.LicenseWarnLevel.ExpireFar: foreground = Brushes.IndianRed;break;
-        case LicenseInfo.LicenseWarnLevel.Valid: foreground = Brushes.DarkGreen;break;
+        case LicenseInfo.LicenseWarnLevel.Error: foreground = Brushes.Red;break;
+        case LicenseInfo.LicenseWarnLevel.Warn: foreground = Brushes.IndianRed;break;
+        case LicenseInfo.LicenseWarnLevel.Okay: foreground = Brushes.DarkGreen;break;
         default: foreground = Brushes.Black;break;
       }
       d.Foreground = foreground;
@@ -142,7 +142,7 @@ namespace LicenseControl
         // Singular or plural is chosen by the program count, not the dependency count.
         d = msgBox3.AddTextBlock((license.Programs.Count > 1) ? LicenseGui.GetLoc("Control_Info_Dependancies") : LicenseGui.GetLoc("Control_Info_Dependancy"), string.Join("\n", license.Dependencies));
       }
-      if (license.Revision == License.RevisionType.v20)
+      if (license.Revision == License.RevisionType.Xml)
       {
         Customer customer = license.Customer;
         // Empty customer fields are skipped so the block has no blank lines.

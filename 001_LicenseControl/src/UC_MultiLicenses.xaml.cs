@@ -241,7 +241,7 @@ namespace LicenseControl
     private void AddLicense_Button_Click(object sender, RoutedEventArgs e)
     {
       MyDbg.WriteLine("AddLicense_Button_Click");
-      string licenseFilePathName = FileDialog.GetFileNameFromDialogLoad(LicenseGui.GetLoc("Control_SelectLicenseFile"), FileDialog.StdSuffix.Lic);
+      string licenseFilePathName = FileDialog.GetFileNameFromDialogLoad(LicenseGui.GetLoc("Control_SelectLicenseFile"), FileDialog.StdSuffix.Licenses);
       if (string.IsNullOrEmpty(licenseFilePathName))
       {
         return;
