@@ -118,6 +118,8 @@ namespace LicenseControl
          }
          foreach(LicenseInfo info in licenseInfoList)
          {
+            // "Not installed" rows have no validation to update.
+            if (info.IsDummy) { continue; }
             info.Validation?.AddHardwareId(s);
             info.UpdateHardwareFound();  
          }
@@ -129,6 +131,7 @@ namespace LicenseControl
          hardwareIdList.Remove(s);
          foreach(LicenseInfo info in licenseInfoList)
          {
+            if (info.IsDummy) { continue; }
             info.Validation?.RemHardwareId(s);
             info.UpdateHardwareFound();
          }
@@ -380,21 +383,21 @@ namespace LicenseControl
                   MyDbg.WriteLine($"new: {licenseInfo.Status}    old: {exist?.Status.ToString() ?? "-"}");
                   if (exist != null)
                   {
-                     // check if one license has already expired
-                     if (licenseInfo.Status == LicenseInfo.LicenseInfoStatus.Expired && exist.Status != LicenseInfo.LicenseInfoStatus.Expired)
+                     // check if one license has already expired or is not usable here
+                     if (!licenseInfo.IsValid && exist.IsValid)
                      {
                         // the exist license has not expired yet, so the new one is double
-                        exist.IsDouble = true;
-                     }
-                     if (licenseInfo.Status != LicenseInfo.LicenseInfoStatus.Expired && exist.Status == LicenseInfo.LicenseInfoStatus.Expired)
-                     {
-                        // the new license has not expired yet, so the exist one is now double
                         licenseInfo.IsDouble = true;
                      }
+                     if (licenseInfo.IsValid && !exist.IsValid)
+                     {
+                        // the new license has not expired yet, so the exist one is now double
+                        exist.IsDouble = true;
+                     }
 
-                     // new and old license have already expired, so the license
-                     // with the latest creation date wins
-                     if (licenseInfo.Status == LicenseInfo.LicenseInfoStatus.Expired && exist.Status == LicenseInfo.LicenseInfoStatus.Expired)
+                     // new and old license have already expired or are not usable, so the
+                     // license with the latest creation date wins
+                     if (!licenseInfo.IsValid && !exist.IsValid)
                      {
                         // On equal creation dates the newer file loses and the existing entry
                         // stays the holder.
@@ -410,10 +413,11 @@ namespace LicenseControl
 
                      // new and old license are still valid, so the license with the
                      // latest expire date wins
-                     if (licenseInfo.Status != LicenseInfo.LicenseInfoStatus.Expired && exist.Status != LicenseInfo.LicenseInfoStatus.Expired)
+                     if (licenseInfo.IsValid && exist.IsValid)
                      {
-                        // On equal expiry dates the existing entry stays the holder.
-                        if (licenseInfo.License.ExpireDate > exist.License.ExpireDate)
+                        // On equal expiry dates the existing entry stays the holder; a license
+                        // without expire date never expires, so it counts as the latest.
+                        if ((licenseInfo.License.ExpireDate ?? DateTime.MaxValue) > (exist.License.ExpireDate ?? DateTime.MaxValue))
                         {
                            exist.IsDouble = true;
                         }

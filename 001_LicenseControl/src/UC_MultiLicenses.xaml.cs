@@ -163,6 +163,11 @@ namespace LicenseControl
       {
         return;
       }
+      // "Not installed" rows have no licence file to delete.
+      if ((((Button)sender).DataContext as LicenseInfo)?.License == null)
+      {
+        return;
+      }
       if (!licenseGui.AreYouSure())
       {
         return;
@@ -226,8 +231,8 @@ namespace LicenseControl
         return;
       }
       Misc.ShowBusyPointer();
-      // Every row in the list is removed, including inactive ones.
-      foreach (LicenseInfo item in licenseInfoList)
+      // Every installed row is removed, including inactive ones; "not installed" rows have no file.
+      foreach (LicenseInfo item in licenseInfoList.FindAll(l => !l.IsDummy))
       {
         item.Invalidate();
         licenseGui.Activate(item, false);
@@ -259,6 +264,8 @@ namespace LicenseControl
       // Activation must follow the reload so the new file appears in the licence list.
       licenseGui.ActivateNewLicenses(licenseFileName);
       licenseGui.SaveActiveLicenses();
+      // IsActive raises no change notification, so the rows are bound again to show the activation.
+      SetLicenseGrid();
       Misc.ShowNormalPointer();
 
     }
