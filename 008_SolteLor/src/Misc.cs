@@ -253,8 +253,9 @@ namespace SolteLor
 
     public static void RestartApp()
     {
-      // The new copy starts before this one shuts down, so with MultiStart in use it may see this
-      // copy still running.
+      // The single-start guard is released first, so the new copy, started before this one has
+      // shut down, does not find this copy still running.
+      MultiStart.Current?.Allow();
       Process.Start(Basics.ProgramPathAndName);
       Application.Current.Shutdown();
     }

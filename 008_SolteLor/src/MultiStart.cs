@@ -26,6 +26,11 @@ namespace SolteLor
     public string Message { get; set; }
 
     public bool AlreadyRunning { get; private set; }
+
+    /// <summary>
+    /// The guard of this process (for Misc.RestartApp).
+    /// </summary>
+    internal static MultiStart Current { get; private set; }
     #endregion properties
 
     public bool WarnMultiStart { get; set; }
@@ -39,8 +44,13 @@ namespace SolteLor
       ProgramName = programName;
       waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, ProgramName + "_running", out bool createdNew);
       AlreadyRunning = !createdNew;
-      // A background wait loop; in the first copy it reacts each time a later copy sets the event.
-      Task.Run(() => { ProgramTask(); });
+      Current = this;
+      // A background wait loop, only in the first copy: it reacts each time a later copy sets the
+      // event (a waiter in the later copy could take the auto-reset signal itself).
+      if (!AlreadyRunning)
+      {
+        Task.Run(() => { ProgramTask(); });
+      }
     }
 
     // to use in case of single start with no window
