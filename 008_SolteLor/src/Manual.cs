@@ -68,11 +68,13 @@ namespace SolteLor
         {
             var fileName = "";
             bool OK = false;
-            // Order sets priority: GUI language, current culture, English, then German; a null
-            // GuiLanguage makes ToUpper throw.
+            // Order sets priority: GUI language, current culture, English, then German; an unset
+            // GuiLanguage is skipped.
             var languages = new string[] { GuiLanguage, CultureInfo.CurrentCulture.TwoLetterISOLanguageName, "en", "de" }; 
             foreach(var  language in languages)
             {
+                if (string.IsNullOrEmpty(language))
+                    continue;
                 // Example: language "en" in folder C:\App gives C:\App\Manual\Manual_EN.pdf.
                 fileName = CreatePathAndName(appPath, language.ToUpper());
                 MyDbg.WriteLine("  check '" + fileName + "'");
