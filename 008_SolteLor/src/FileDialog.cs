@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using AlredorBasics;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SolteLor
 {
@@ -44,7 +45,20 @@ namespace SolteLor
             Text        = 1 << 9,
             Folder      = 1 << 10,
             Pdf         = 1 << 11,
-            All         = 1 << 30
+            All         = 1 << 30,
+
+            // other names the callers use for the same filters
+            XmlFiles    = Xml,
+            XML         = Xml,
+            xml         = Xml,
+            CsvFiles    = Csv,
+            PdfFiles    = Pdf,
+            PngFiles    = Png,
+            TextFiles   = Text,
+            Txt         = Text,
+            ZipFile     = Zip,
+            Directory   = Folder,
+            Lic         = Licenses
         }
 
         public FileDialog()
@@ -93,8 +107,9 @@ namespace SolteLor
         static string GetSuffix(StdSuffix stdSuffix)
         {
             var sufix = new TextEnumeration(TextEnumeration.Format.VerticalBar);
-            // Filters follow enum order, not the order in which flags were combined.
-            foreach (StdSuffix item in Enum.GetValues(typeof(StdSuffix)))
+            // Filters follow enum order, not the order in which flags were combined; a value with
+            // several names counts once.
+            foreach (StdSuffix item in Enum.GetValues(typeof(StdSuffix)).Cast<StdSuffix>().Distinct())
             {
                 if ((stdSuffix & item) != 0)
                 {
