@@ -138,7 +138,7 @@ namespace LicenseControl.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to invalid from.
+        ///   Looks up a localized string similar to final end.
         /// </summary>
         internal static string Control_Info_Invalid {
             get {
@@ -201,7 +201,7 @@ namespace LicenseControl.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to warning.
+        ///   Looks up a localized string similar to warning from.
         /// </summary>
         internal static string Control_Info_Warning {
             get {
