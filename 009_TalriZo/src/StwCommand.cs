@@ -1,5 +1,4 @@
 using System;
-using MyDebug;
 
 namespace TalriZo
 {
@@ -86,9 +85,7 @@ namespace TalriZo
         public bool ExecuteCommand(int serNum, bool verbose)
         {
             ResultString = serialCore.SendGet(CommandString, serNum, verbose);
-            bool result = ParseResult(ResultString);
-            if (verbose) MyDbg.WriteLine($"{Name}: '{CommandString}' -> '{ResultString}' {result}");
-            return result;
+            return ParseResult(ResultString);
         }
 
 
