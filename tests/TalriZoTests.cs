@@ -82,8 +82,10 @@ namespace Tests
 				Assert.True(err.ExecuteCommand());
 				Assert.Equal(Command_ERR.Errors.NO_ERRORS, err.Error);
 
+				// a wrench on the cable takes no serial number prefix
 				Command_BAT bat = new Command_BAT(sc);
-				Assert.True(bat.ExecuteCommand());
+				Assert.True(bat.ExecuteCommand(wrench.SerNum));
+				Assert.Equal("BAT", wrench.Received[^1]);
 				Assert.Equal(85, bat.BatteryLevel);
 			}
 			finally
@@ -96,11 +98,11 @@ namespace Tests
 		[Fact]
 		public void TighteningSetUpAndResult()
 		{
-			using WrenchStandIn wrench = new WrenchStandIn();
-			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			using WrenchStandIn wrench = new WrenchStandIn(baseStation: true);
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.Wrench);
 			try
 			{
-				// addressed by serial number, as the execution does with tool.SerNum
+				// through the base station, addressed by serial number as the execution does with tool.SerNum
 				Command_JNT set = new Command_JNT(sc, 900, 1000, 1150);
 				Assert.True(set.ExecuteCommand(wrench.SerNum));
 				Assert.Equal((900, 1000, 1150), (wrench.JointMin, wrench.JointSet, wrench.JointMax));
@@ -119,7 +121,9 @@ namespace Tests
 				Assert.True(get.ExecuteCommand(wrench.SerNum));
 				Assert.Equal(StwCommand.TighteningResultStatus.MS_Fail, get.Status);
 
-				// another serial number: no unit answers
+				Assert.Equal(wrench.SerNum.ToString("D9") + "JNT", wrench.Received[^1]);
+
+				// another serial number: no wrench answers
 				sc.Timeout = 200;
 				Assert.False(get.ExecuteCommand(wrench.SerNum + 1));
 			}

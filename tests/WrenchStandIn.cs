@@ -84,6 +84,9 @@ namespace Tests
 		public int Power { get; private set; } = 3;
 		public bool Led { get; private set; } = true;
 		public bool Aes { get; private set; }
+		/// <summary>
+		/// Every line received, as it came (with its serial number, if any).
+		/// </summary>
 		public List<string> Received { get; } = new List<string>();
 
 		//---------------------------------------------------------------------------
@@ -170,6 +173,10 @@ namespace Tests
 		//---------------------------------------------------------------------------
 		private void Answer(string line)
 		{
+			lock (stateLock)
+			{
+				Received.Add(line);
+			}
 			string prefix = "";
 			if (line.Length > 9 && int.TryParse(line.Substring(0, 9), out int serNum) && line.Substring(0, 9) != "000000000")
 			{
@@ -184,7 +191,6 @@ namespace Tests
 			string reply;
 			lock (stateLock)
 			{
-				Received.Add(line);
 				reply = replaceNextReply ? nextReply : Reply(line);
 				replaceNextReply = false;
 			}

@@ -175,13 +175,15 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Sends the command (serial number 0: no prefix) and waits Timeout ms for the reply.
+        /// Sends the command and waits Timeout ms for the reply. The serial number addresses a
+        /// wrench behind a base station, RF module or another transport; serial number 0 and a
+        /// wrench on the port itself take no prefix.
         /// </summary>
         /// <returns>the reply without CR and without the echoed serial number, or null</returns>
         public string SendGet(string cmd, int serNum, bool verbose)
         {
             if (cmd == null) return null;
-            string prefix = (serNum > 0) ? serNum.ToString("D9") : "";
+            string prefix = (serNum > 0 && ConnectedDevice != ConnectedDeviceType.DeviceTypeWrench) ? serNum.ToString("D9") : "";
             string line = prefix + cmd;
             string reply;
 
