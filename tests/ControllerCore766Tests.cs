@@ -101,6 +101,13 @@ namespace Tests
             var core = new ControllerCore(folder);
             core.toolRepository.AddTool(NewTool(core, 1, 4546));
 
+            // reading the file is no change: one load adds the tool once
+            int added = 0;
+            core.toolRepository.addToolPort = port => Interlocked.Increment(ref added);
+            Assert.True(core.toolRepository.LoadList());
+            Thread.Sleep(300);
+            Assert.Equal(1, added);
+
             // another program writes the file: the watcher reloads it
             string file = Path.Combine(folder, Constants.toolListFileName);
             File.WriteAllText(file, File.ReadAllText(file).Replace("Tool 1", "Renamed"));

@@ -25,11 +25,12 @@ namespace ControllerCore766
             if (handler == null)
                 handler = OnChanged;
 
-            // Create a new FileSystemWatcher and set its properties.
+            // Create a new FileSystemWatcher and set its properties. No LastAccess: reading the
+            // file on a reload would report it again.
             FileSystemWatcher newWatcher = new FileSystemWatcher(path, filter)
             {
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
-                    | NotifyFilters.LastWrite | NotifyFilters.LastAccess,
+                    | NotifyFilters.LastWrite,
                 EnableRaisingEvents = true
             };
 
