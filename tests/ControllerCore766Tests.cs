@@ -138,6 +138,7 @@ namespace Tests
             Assert.Equal(WrenchSize.Size_40, GetSize(WrenchType.Wrench765_40));
             Assert.Equal(WrenchType.Wrench766_100, GetFixedType(WrenchType.Wrench765_100));
             Assert.Equal("???", new Wrench(WrenchType.Wrench765_10, Constants.Units.Nm).Name);
+            Assert.Equal("???", new Wrench(WrenchType.Wrench766_10, Constants.Units.Unknown).Name);
             Assert.Equal("?", GetSizeString(WrenchType.Unknown));
             Assert.Equal(WrenchSize.Unknown, GetSize(5));
             Assert.Equal(WrenchType.Unknown, ParseType("W76"));

@@ -28,6 +28,16 @@ namespace ControllerCore766
             Controller = 16,
             System32 = 32,
             System64 = 64,
+            // names used by GuideMaster (MID 0002 system type)
+            PcOrHw = IsIdentifier,
+            Generic = Controller,
+            Bit64 = System64,
+            // hardware variants GuideMaster only masks out; their bits are not in the repository,
+            // these are the next free ones
+            RaspberryPi = 128,
+            Guideline = 256,
+            Apex = 512,
+            Hmi1Core = 1024,
         }
         /// <summary>
         /// Station id reserved for the special MID 0240 messages whose subtype is listed in

@@ -109,8 +109,8 @@ namespace ControllerCore766
 			Unit = unit;
 			int t = (int)type;
 			// Types 10 to 19 fall outside the tables, so they get the "???" name and no range; map
-			// them with GetFixedType first.
-			if ( type == WrenchType.Unknown || t >= nmArray.Length )
+			// them with GetFixedType first. A unit without a table (Units.Unknown) gets the same.
+			if ( type == WrenchType.Unknown || t >= nmArray.Length || GetArray( unit ) == null )
 			{
 				Name = "???";
 				FullName = "???";
@@ -229,8 +229,7 @@ namespace ControllerCore766
 
 		private double[] GetArray( Constants.Units unit )
 		{
-			// Any other unit leaves this null, and the constructor would then fail on the range
-			// lookup.
+			// Any other unit leaves this null; the constructor then gives the "???" name.
 			double[] rangeArray = null;
 			switch ( unit )
 			{
