@@ -8,8 +8,8 @@ using System.Threading;
 namespace ControllerCore766
 {
     /// <summary>
-    /// Holds runtime controller data and saves it to infos.xml in the data path taken at
-    /// construction.
+    /// Holds runtime controller data and saves it to infos.xml in the current data path of
+    /// loadSave.
     /// </summary>
     public class InfosRepository
     {
