@@ -52,12 +52,12 @@ namespace ControllerCore766
         public JobRepository jobRepository;
         public static ControllerCore controllerCore;
 
+        public ControllerCore() : this(null) { }
+
         /// <summary>
         /// The static instance must be assigned and loadSave created before the repositories,
         /// because their constructors read ControllerCore.controllerCore.loadSave.GetDataPath().
         /// </summary>
-        public ControllerCore() : this(null) { }
-
         public ControllerCore(string dataFolderName)
         {
             controllerCore = this;
