@@ -14,7 +14,14 @@ namespace Tests
 	{
 		//---------------------------------------------------------------------------
 		/// <summary>
-		/// Connects as GuideMaster does (port given as the preferred one, 1 retry, 1 s timeout).
+		/// Reply timeout of the tests: longer than GuideMaster's 1 s, so a busy machine does not
+		/// fail them; a reply ends the wait at once.
+		/// </summary>
+		private const int ReplyTimeout = 5000;
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// Connects as GuideMaster does (port given as the preferred one, 1 retry).
 		/// </summary>
 		private static SerialCore Connect(WrenchStandIn standIn, SerialCore.Device_Group_Member group)
 		{
@@ -23,7 +30,7 @@ namespace Tests
 				PreferredPortName = standIn.PortName,
 				ConnectRetries = 1,
 				DeviceGroupMembers = group,
-				Timeout = 1000,
+				Timeout = ReplyTimeout,
 			};
 			Assert.True(sc.Connect());
 			Assert.Equal(standIn.PortName, sc.PortName);
@@ -204,6 +211,30 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// A wrench on the port where a base station is looked for refuses "^" and is identified
+		/// by "SNR" (the base station page then refuses it).
+		/// </summary>
+		[Fact]
+		public void IdentifiesWrenchWhereBaseStationIsLookedFor()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = new SerialCore { PreferredPortName = wrench.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.Wrench, Timeout = ReplyTimeout };
+			try
+			{
+				Assert.True(sc.Connect());
+				Assert.Equal(SerialCore.ConnectedDeviceType.DeviceTypeWrench, sc.ConnectedDevice);
+				Assert.Equal(new[] { "^", "SNR" }, wrench.Received);
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+			Assert.Equal(SerialCore.ConnectedDeviceType.None, sc.ConnectedDevice);
+			Assert.False(sc.Port.IsOpen);
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// Zone addresses: zone 1..20 count down from 239 / 175, the unset zone is 235 / 224; a pair
 		/// that names no zone 1..20 is the unset zone, not a negative index.
 		/// </summary>
@@ -231,7 +262,7 @@ namespace Tests
 		public void RfModuleIgnoresSnrBroadcasts()
 		{
 			using WrenchStandIn module = new WrenchStandIn(baseStation: true) { BroadcastSnr = true };
-			SerialCore sc = new SerialCore { PreferredPortName = module.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.GatewayOrRfModule };
+			SerialCore sc = new SerialCore { PreferredPortName = module.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.GatewayOrRfModule, Timeout = ReplyTimeout };
 			sc.AddReceiveIgnore("SNR");
 			try
 			{
@@ -272,7 +303,7 @@ namespace Tests
 
 			// a line that arrives while waiting ends the wait
 			using System.Threading.Timer timer = new System.Threading.Timer(_ => repository.Add("late"), null, 100, System.Threading.Timeout.Infinite);
-			Assert.Equal("late", repository.GetReceiveCmd(2000)?.Command);
+			Assert.Equal("late", repository.GetReceiveCmd(5000)?.Command);
 		}
 
 		//---------------------------------------------------------------------------

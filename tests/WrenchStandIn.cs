@@ -223,7 +223,7 @@ namespace Tests
 
 			if (cmd.StartsWith("^"))
 			{
-				return BaseStation ? ReplyBase(cmd, a) : null;
+				return BaseStation ? ReplyBase(cmd, a) : "ERR";
 			}
 			switch (cmd)
 			{
