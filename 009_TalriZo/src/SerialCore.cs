@@ -47,7 +47,6 @@ namespace TalriZo
         private readonly List<string> receiveIgnores = new List<string>();
         private readonly object sendLock = new object();
         private Thread receiveThread;
-        private volatile bool receiveStop;
 
         public SerialPort Port { get; private set; }
         public string PortName { get; private set; }
@@ -242,7 +241,6 @@ namespace TalriZo
             {
                 Port = new SerialPort(portName, BaudRate, Parity.None, 8, StopBits.One);
                 Port.Encoding = Encoding.ASCII;
-                Port.ReadTimeout = 100;
                 Port.WriteTimeout = Math.Max(Timeout, 100);
                 Port.Open();
             }
@@ -254,18 +252,17 @@ namespace TalriZo
             }
             PortName = portName;
             receivedCommands.Clear();
-            receiveStop = false;
             receiveThread = new Thread(ReceiveLoop) { IsBackground = true, Name = "SerialCore receive " + portName };
             receiveThread.Start(Port);
             return true;
         }
 
 
+        /// <summary>
+        /// Closing the port ends the receive thread's pending read.
+        /// </summary>
         private void Close()
         {
-            receiveStop = true;
-            receiveThread?.Join(1000);
-            receiveThread = null;
             if (Port != null)
             {
                 try
@@ -276,6 +273,8 @@ namespace TalriZo
                 {
                 }
             }
+            receiveThread?.Join(1000);
+            receiveThread = null;
         }
 
 
@@ -285,42 +284,43 @@ namespace TalriZo
         /// </summary>
         private void ReceiveLoop(object portObject)
         {
-            SerialPort port = (SerialPort)portObject;
+            Stream stream = ((SerialPort)portObject).BaseStream;
+            byte[] buffer = new byte[256];
             StringBuilder line = new StringBuilder();
 
-            while (!receiveStop)
+            while (true)
             {
-                int b;
+                int count;
                 try
                 {
-                    b = port.ReadByte();
+                    count = stream.Read(buffer, 0, buffer.Length);
                 }
-                catch (TimeoutException)
-                {
-                    continue;
-                }
-                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException || ex is ObjectDisposedException)
+                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException || ex is ObjectDisposedException || ex is OperationCanceledException)
                 {
                     break;
                 }
-                if (b < 0) break;
+                if (count <= 0) break;
 
-                if (b == '\n') continue;
-                if (b != '\r')
+                for (int n = 0; n < count; n++)
                 {
-                    line.Append((char)b);
-                    continue;
-                }
+                    char c = (char)buffer[n];
+                    if (c == '\n') continue;
+                    if (c != '\r')
+                    {
+                        line.Append(c);
+                        continue;
+                    }
 
-                string s = line.ToString();
-                line.Clear();
-                string body = s.StartsWithSerialNumber() ? s.Substring(9) : s;
-                bool ignore;
-                lock (receiveIgnores)
-                {
-                    ignore = receiveIgnores.Any(i => body.StartsWith(i));
+                    string s = line.ToString();
+                    line.Clear();
+                    string body = s.StartsWithSerialNumber() ? s.Substring(9) : s;
+                    bool ignore;
+                    lock (receiveIgnores)
+                    {
+                        ignore = receiveIgnores.Any(i => body.StartsWith(i));
+                    }
+                    if (!ignore) receivedCommands.Add(s);
                 }
-                if (!ignore) receivedCommands.Add(s);
             }
         }
     }
