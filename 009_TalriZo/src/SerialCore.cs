@@ -110,19 +110,14 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Opens the given (Bluetooth) COM port without a scan and takes the given device type.
-        /// A serial number other than 0 must answer "SNR".
+        /// Opens the given (Bluetooth) COM port without a scan or identification and takes the
+        /// given device type; the serial number (0: none) is not checked here.
         /// </summary>
         public bool ConnectBluetooth(string portName, ConnectedDeviceType deviceType, int serNum)
         {
             Disconnect();
             if (!Open(portName)) return false;
 
-            if (serNum != 0 && !new Command_SNR(this).ExecuteCommand(serNum))
-            {
-                Close();
-                return false;
-            }
             ConnectedDevice = deviceType;
             return true;
         }
