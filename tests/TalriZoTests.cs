@@ -382,5 +382,22 @@ namespace Tests
 			Assert.True(new Command_PWD(sc, "1234").ExecuteCommand());
 			Assert.True(new Command_SDT(sc, 600).ExecuteCommand());
 		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// IDN tries its line once more with an "x" appended; the line is the same afterwards,
+		/// whether the retry succeeded or not.
+		/// </summary>
+		[Fact]
+		public void IdnRetryKeepsItsLine()
+		{
+			System.Collections.Generic.List<string> sent = new System.Collections.Generic.List<string>();
+			SerialCore sc = new SerialCore { OverrideSendGet = line => { sent.Add(line); return "ERR"; } };
+
+			Command_IDN idn = new Command_IDN(sc, "Line 7");
+			Assert.False(idn.ExecuteCommand());
+			Assert.Equal(new[] { "IDN,Line 7          ", "IDN,Line 7          x" }, sent);
+			Assert.Equal("IDN,Line 7          ", idn.CommandString);
+		}
 	}
 }
