@@ -52,6 +52,8 @@ namespace ControllerCore766
         public JobRepository jobRepository;
         public static ControllerCore controllerCore;
 
+        public ControllerCore() : this(null) { }
+
         /// <summary>
         /// The static instance must be assigned and loadSave created before the repositories,
         /// because their constructors read ControllerCore.controllerCore.loadSave.GetDataPath().

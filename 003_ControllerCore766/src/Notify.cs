@@ -25,11 +25,13 @@ namespace ControllerCore766
             if (handler == null)
                 handler = OnChanged;
 
-            // Create a new FileSystemWatcher and set its properties.
+            // Create a new FileSystemWatcher and set its properties. No LastAccess: reading the
+            // file on a reload would report it again.
             FileSystemWatcher newWatcher = new FileSystemWatcher(path, filter)
             {
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
-                    | NotifyFilters.LastWrite | NotifyFilters.LastAccess
+                    | NotifyFilters.LastWrite,
+                EnableRaisingEvents = true
             };
 
             // Add event handlers.
@@ -59,11 +61,11 @@ namespace ControllerCore766
 
 
         /// <summary>
-        /// Does nothing, so after Stop the watcher stays off and later file changes are no longer
-        /// reported.
+        /// Switches the watcher back on after Stop.
         /// </summary>
         public void Start()
         {
+            watcher.EnableRaisingEvents = true;
         }
 
         public void Stop()

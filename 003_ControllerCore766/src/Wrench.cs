@@ -68,6 +68,7 @@ namespace ControllerCore766
 			Wrench765_65 = 17,
 			Wrench765_80 = 18,
 			Wrench765_100 = 19,
+			Undefined = Unknown,	// name used by GuideMaster
 		}
 		//										// Größe:   1	2	  4		6		10	   20		40		65		80		100
 		private static double[] nmArray = new double[] { 1, 2, 4, 6, 10, 20, 40, 65, 80, 100 };
@@ -108,8 +109,8 @@ namespace ControllerCore766
 			Unit = unit;
 			int t = (int)type;
 			// Types 10 to 19 fall outside the tables, so they get the "???" name and no range; map
-			// them with GetFixedType first.
-			if ( type == WrenchType.Unknown || t >= nmArray.Length )
+			// them with GetFixedType first. A unit without a table (Units.Unknown) gets the same.
+			if ( type == WrenchType.Unknown || t >= nmArray.Length || GetArray( unit ) == null )
 			{
 				Name = "???";
 				FullName = "???";
@@ -208,7 +209,7 @@ namespace ControllerCore766
 		public static string GetSizeString( WrenchType type )
 		{
 			if ( type != WrenchType.Unknown )
-				return nmArray[(int)type].ToString();
+				return nmArray[(int)GetFixedType( type )].ToString();
 			return "?";
 		}
 
@@ -228,8 +229,7 @@ namespace ControllerCore766
 
 		private double[] GetArray( Constants.Units unit )
 		{
-			// Any other unit leaves this null, and the constructor would then fail on the range
-			// lookup.
+			// Any other unit leaves this null; the constructor then gives the "???" name.
 			double[] rangeArray = null;
 			switch ( unit )
 			{
