@@ -14,7 +14,14 @@ namespace Tests
 	{
 		//---------------------------------------------------------------------------
 		/// <summary>
-		/// Connects as GuideMaster does (port given as the preferred one, 1 retry, 1 s timeout).
+		/// Reply timeout of the tests: longer than GuideMaster's 1 s, so a busy machine does not
+		/// fail them; a reply ends the wait at once.
+		/// </summary>
+		private const int ReplyTimeout = 5000;
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// Connects as GuideMaster does (port given as the preferred one, 1 retry).
 		/// </summary>
 		private static SerialCore Connect(WrenchStandIn standIn, SerialCore.Device_Group_Member group)
 		{
@@ -23,7 +30,7 @@ namespace Tests
 				PreferredPortName = standIn.PortName,
 				ConnectRetries = 1,
 				DeviceGroupMembers = group,
-				Timeout = 1000,
+				Timeout = ReplyTimeout,
 			};
 			Assert.True(sc.Connect());
 			Assert.Equal(standIn.PortName, sc.PortName);
@@ -82,8 +89,10 @@ namespace Tests
 				Assert.True(err.ExecuteCommand());
 				Assert.Equal(Command_ERR.Errors.NO_ERRORS, err.Error);
 
+				// a wrench on the cable takes no serial number prefix
 				Command_BAT bat = new Command_BAT(sc);
-				Assert.True(bat.ExecuteCommand());
+				Assert.True(bat.ExecuteCommand(wrench.SerNum));
+				Assert.Equal("BAT", wrench.Received[^1]);
 				Assert.Equal(85, bat.BatteryLevel);
 			}
 			finally
@@ -96,11 +105,11 @@ namespace Tests
 		[Fact]
 		public void TighteningSetUpAndResult()
 		{
-			using WrenchStandIn wrench = new WrenchStandIn();
-			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			using WrenchStandIn wrench = new WrenchStandIn(baseStation: true);
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.Wrench);
 			try
 			{
-				// addressed by serial number, as the execution does with tool.SerNum
+				// through the base station, addressed by serial number as the execution does with tool.SerNum
 				Command_JNT set = new Command_JNT(sc, 900, 1000, 1150);
 				Assert.True(set.ExecuteCommand(wrench.SerNum));
 				Assert.Equal((900, 1000, 1150), (wrench.JointMin, wrench.JointSet, wrench.JointMax));
@@ -119,7 +128,9 @@ namespace Tests
 				Assert.True(get.ExecuteCommand(wrench.SerNum));
 				Assert.Equal(StwCommand.TighteningResultStatus.MS_Fail, get.Status);
 
-				// another serial number: no unit answers
+				Assert.Equal(wrench.SerNum.ToString("D9") + "JNT", wrench.Received[^1]);
+
+				// another serial number: no wrench answers
 				sc.Timeout = 200;
 				Assert.False(get.ExecuteCommand(wrench.SerNum + 1));
 			}
@@ -200,6 +211,30 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// A wrench on the port where a base station is looked for refuses "^" and is identified
+		/// by "SNR" (the base station page then refuses it).
+		/// </summary>
+		[Fact]
+		public void IdentifiesWrenchWhereBaseStationIsLookedFor()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = new SerialCore { PreferredPortName = wrench.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.Wrench, Timeout = ReplyTimeout };
+			try
+			{
+				Assert.True(sc.Connect());
+				Assert.Equal(SerialCore.ConnectedDeviceType.DeviceTypeWrench, sc.ConnectedDevice);
+				Assert.Equal(new[] { "^", "SNR" }, wrench.Received);
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+			Assert.Equal(SerialCore.ConnectedDeviceType.None, sc.ConnectedDevice);
+			Assert.False(sc.Port.IsOpen);
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// Zone addresses: zone 1..20 count down from 239 / 175, the unset zone is 235 / 224; a pair
 		/// that names no zone 1..20 is the unset zone, not a negative index.
 		/// </summary>
@@ -227,7 +262,7 @@ namespace Tests
 		public void RfModuleIgnoresSnrBroadcasts()
 		{
 			using WrenchStandIn module = new WrenchStandIn(baseStation: true) { BroadcastSnr = true };
-			SerialCore sc = new SerialCore { PreferredPortName = module.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.GatewayOrRfModule };
+			SerialCore sc = new SerialCore { PreferredPortName = module.PortName, DeviceGroupMembers = SerialCore.Device_Group_Member.GatewayOrRfModule, Timeout = ReplyTimeout };
 			sc.AddReceiveIgnore("SNR");
 			try
 			{
@@ -268,7 +303,7 @@ namespace Tests
 
 			// a line that arrives while waiting ends the wait
 			using System.Threading.Timer timer = new System.Threading.Timer(_ => repository.Add("late"), null, 100, System.Threading.Timeout.Infinite);
-			Assert.Equal("late", repository.GetReceiveCmd(2000)?.Command);
+			Assert.Equal("late", repository.GetReceiveCmd(5000)?.Command);
 		}
 
 		//---------------------------------------------------------------------------
@@ -346,6 +381,23 @@ namespace Tests
 			Assert.True(new Command_MOD(sc, Constants.MeasuringMode.Click).ExecuteCommand());
 			Assert.True(new Command_PWD(sc, "1234").ExecuteCommand());
 			Assert.True(new Command_SDT(sc, 600).ExecuteCommand());
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// IDN tries its line once more with an "x" appended; the line is the same afterwards,
+		/// whether the retry succeeded or not.
+		/// </summary>
+		[Fact]
+		public void IdnRetryKeepsItsLine()
+		{
+			System.Collections.Generic.List<string> sent = new System.Collections.Generic.List<string>();
+			SerialCore sc = new SerialCore { OverrideSendGet = line => { sent.Add(line); return "ERR"; } };
+
+			Command_IDN idn = new Command_IDN(sc, "Line 7");
+			Assert.False(idn.ExecuteCommand());
+			Assert.Equal(new[] { "IDN,Line 7          ", "IDN,Line 7          x" }, sent);
+			Assert.Equal("IDN,Line 7          ", idn.CommandString);
 		}
 	}
 }

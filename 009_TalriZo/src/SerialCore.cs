@@ -47,7 +47,6 @@ namespace TalriZo
         private readonly List<string> receiveIgnores = new List<string>();
         private readonly object sendLock = new object();
         private Thread receiveThread;
-        private volatile bool receiveStop;
 
         public SerialPort Port { get; private set; }
         public string PortName { get; private set; }
@@ -111,19 +110,14 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Opens the given (Bluetooth) COM port without a scan and takes the given device type.
-        /// A serial number other than 0 must answer "SNR".
+        /// Opens the given (Bluetooth) COM port without a scan or identification and takes the
+        /// given device type; the serial number (0: none) is not checked here.
         /// </summary>
         public bool ConnectBluetooth(string portName, ConnectedDeviceType deviceType, int serNum)
         {
             Disconnect();
             if (!Open(portName)) return false;
 
-            if (serNum != 0 && !new Command_SNR(this).ExecuteCommand(serNum))
-            {
-                Close();
-                return false;
-            }
             ConnectedDevice = deviceType;
             return true;
         }
@@ -175,13 +169,15 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Sends the command (serial number 0: no prefix) and waits Timeout ms for the reply.
+        /// Sends the command and waits Timeout ms for the reply. The serial number addresses a
+        /// wrench behind a base station, RF module or another transport; serial number 0 and a
+        /// wrench on the port itself take no prefix.
         /// </summary>
         /// <returns>the reply without CR and without the echoed serial number, or null</returns>
         public string SendGet(string cmd, int serNum, bool verbose)
         {
             if (cmd == null) return null;
-            string prefix = (serNum > 0) ? serNum.ToString("D9") : "";
+            string prefix = (serNum > 0 && ConnectedDevice != ConnectedDeviceType.DeviceTypeWrench) ? serNum.ToString("D9") : "";
             string line = prefix + cmd;
             string reply;
 
@@ -240,7 +236,6 @@ namespace TalriZo
             {
                 Port = new SerialPort(portName, BaudRate, Parity.None, 8, StopBits.One);
                 Port.Encoding = Encoding.ASCII;
-                Port.ReadTimeout = 100;
                 Port.WriteTimeout = Math.Max(Timeout, 100);
                 Port.Open();
             }
@@ -252,18 +247,17 @@ namespace TalriZo
             }
             PortName = portName;
             receivedCommands.Clear();
-            receiveStop = false;
             receiveThread = new Thread(ReceiveLoop) { IsBackground = true, Name = "SerialCore receive " + portName };
             receiveThread.Start(Port);
             return true;
         }
 
 
+        /// <summary>
+        /// Closing the port ends the receive thread's pending read.
+        /// </summary>
         private void Close()
         {
-            receiveStop = true;
-            receiveThread?.Join(1000);
-            receiveThread = null;
             if (Port != null)
             {
                 try
@@ -274,6 +268,8 @@ namespace TalriZo
                 {
                 }
             }
+            receiveThread?.Join(1000);
+            receiveThread = null;
         }
 
 
@@ -283,42 +279,43 @@ namespace TalriZo
         /// </summary>
         private void ReceiveLoop(object portObject)
         {
-            SerialPort port = (SerialPort)portObject;
+            Stream stream = ((SerialPort)portObject).BaseStream;
+            byte[] buffer = new byte[256];
             StringBuilder line = new StringBuilder();
 
-            while (!receiveStop)
+            while (true)
             {
-                int b;
+                int count;
                 try
                 {
-                    b = port.ReadByte();
+                    count = stream.Read(buffer, 0, buffer.Length);
                 }
-                catch (TimeoutException)
-                {
-                    continue;
-                }
-                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException || ex is ObjectDisposedException)
+                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException || ex is ObjectDisposedException || ex is OperationCanceledException)
                 {
                     break;
                 }
-                if (b < 0) break;
+                if (count <= 0) break;
 
-                if (b == '\n') continue;
-                if (b != '\r')
+                for (int n = 0; n < count; n++)
                 {
-                    line.Append((char)b);
-                    continue;
-                }
+                    char c = (char)buffer[n];
+                    if (c == '\n') continue;
+                    if (c != '\r')
+                    {
+                        line.Append(c);
+                        continue;
+                    }
 
-                string s = line.ToString();
-                line.Clear();
-                string body = s.StartsWithSerialNumber() ? s.Substring(9) : s;
-                bool ignore;
-                lock (receiveIgnores)
-                {
-                    ignore = receiveIgnores.Any(i => body.StartsWith(i));
+                    string s = line.ToString();
+                    line.Clear();
+                    string body = s.StartsWithSerialNumber() ? s.Substring(9) : s;
+                    bool ignore;
+                    lock (receiveIgnores)
+                    {
+                        ignore = receiveIgnores.Any(i => body.StartsWith(i));
+                    }
+                    if (!ignore) receivedCommands.Add(s);
                 }
-                if (!ignore) receivedCommands.Add(s);
             }
         }
     }
