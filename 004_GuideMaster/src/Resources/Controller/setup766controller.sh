@@ -4,7 +4,7 @@
 # (Remote/ScriptCommands.cs, Remote/ScriptUpdate.cs):
 #   usbpower on|off
 #   autorestart set <hour> <minute> | autorestart off | autorestart get   (get prints H:MM, ":" when off)
-#   controller install <package.tar.bz2> <version>
+#   controller install <package.tar.bz2> <version>   (version: first line of the package's check file)
 # Exit code 0 is okay; GuideMaster reports exit code n as error 1000+n.
 script_version=1.0.0
 
@@ -55,9 +55,8 @@ controller() {
 	killall Controller766 2>/dev/null
 	mkdir -p "$controller_dir" || return 6
 	tar -xjf "$package" -C "$controller_dir" || return 7
-	echo "$version" > "$controller_dir/version.txt"
 	rm -f "$package"
-	nohup "$controller_dir/Controller766" >/dev/null 2>&1 &
+	nohup "$controller_dir/Controller766" </dev/null >/dev/null 2>&1 &
 	return 0
 }
 
