@@ -4,7 +4,6 @@ namespace GuideMaster
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using TaskBody = GuideMaster.GlobalDefs;
     using MyDebug;
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace GuideMaster
         public static readonly string versionString = String.Format("{0}.{1}.{2}", version, revision, subrevision);
 
         public const string programName = "GuideMaster";
-        public const SolteLor.ProgramVariants.Variants defaultProgramVariant = SolteLor.ProgramVariants.Variants.wc_0;
+        public const SolteLor.ProgramVariants.Variants defaultProgramVariant = SolteLor.ProgramVariants.Variants.Obbetix;
         public const int minWindowWidth = 960;
         public const int minWindowHeight = 700;
 

@@ -37,7 +37,6 @@ using Security;
 using HardwareValidation;
 using GuideMaster.EVBEVEL.Skins;
 using System.Runtime.Versioning;
-using ControllerCore766.ToolDatabase;
 using GuideMaster.ImageAssistant;
 
 namespace GuideMaster

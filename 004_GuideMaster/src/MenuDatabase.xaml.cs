@@ -8,14 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MsgBoxDialog;
 using MyDebug;
-using PlowLib;
 using Security;
 using BelriRia;
 using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using TalriZo;
-using Utils;
 using RalreTro;
 
 namespace GuideMaster

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using ControllerCore766.Wrench;
+using static ControllerCore766.Wrench;
 using CsvHelper;
 using GuideMaster.Connections;
 using GuideMaster.Diagram;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ControllerCore766.Commander;
 using GuideMaster.Connections;
 using GuideMaster.Menus.Execution;
 using MsgBoxDialog;

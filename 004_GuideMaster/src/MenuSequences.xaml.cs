@@ -1,7 +1,7 @@
 using GuideMaster.ImageAssistant;
 using GuideMaster.Menus.Sequences;
 using LicenseControl;
-using MeasureUnit;
+using static GuideMaster.MeasureUnit;
 using MsgBoxDialog;
 using MyDebug;
 using AlredorBasics;

@@ -5,7 +5,6 @@ using AlredorBasics;
 using SolteLor;
 using SolteLor.ButtonMenu;
 using SolteLor.Helper;
-using SolteLor.Pictures;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -13,7 +13,6 @@ using TalriZo;
 using ControllerCore766;
 using MsgBoxDialog;
 using GuideMaster.Connections;
-using GuideMaster.Models.Entity.Current;
 using OpenProtocolInterpreter;
 using OpenProtocolInterpreter.PLCUserData;
 

@@ -1,4 +1,3 @@
-using ControllerCore766.XmlInformation;
 using GuideMaster.RalreTroGui;
 using SolteLor;
 using MyDebug;
@@ -15,7 +14,7 @@ using OpenProtocolInterpreter.Job;
 using static GuideMaster.Global;
 using ControllerCore766;
 using ControllerCore766.OpenProtocol;
-using ControllerCore766.OpenProtocol.Mid4208;
+using static ControllerCore766.OpenProtocol.Mid4208;
 
 namespace GuideMaster
 {

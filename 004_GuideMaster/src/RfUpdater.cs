@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using MenuDevices_BaseStation;
+using static GuideMaster.MenuDevices_BaseStation;
 using AlredorBasics;
 using System.Linq;
 using System.Reflection;

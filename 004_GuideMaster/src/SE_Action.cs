@@ -8,7 +8,6 @@ using MyDebug;
 using GuideMaster.Connections;
 using OpenProtocolInterpreter.Tool;
 using OpenProtocolInterpreter.UserInterface;
-using OpenProtocolInterpreter.Barcode;
 using System.Windows;
 
 namespace GuideMaster

@@ -2,13 +2,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Threading;
-using Montage.Controls;
 
 using SolteLor;
 using AlredorBasics;
 
-using GmBasics;
-using Montage;
 
 using MyDebug;
 

@@ -11,8 +11,6 @@ using SolteLor;
 using AlredorBasics;
 using MyDebug;
 
-using GmBasics;
-using VeryBasics;
 using GuideMaster.ImageAssistant;
 
 namespace GuideMaster

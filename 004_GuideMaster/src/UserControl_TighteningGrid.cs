@@ -1,4 +1,3 @@
-using Montage;
 using SolteLor;
 using System.ComponentModel;
 using System.Windows;

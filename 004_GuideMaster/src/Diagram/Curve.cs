@@ -1,4 +1,3 @@
-using GuideMaster.Forms;
 using MyDebug;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using static GuideMaster.Diagram.MenuExecution;
+using static GuideMaster.MenuExecution;
 
 namespace GuideMaster.Diagram
 {

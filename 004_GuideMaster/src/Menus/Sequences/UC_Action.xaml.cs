@@ -1,4 +1,3 @@
-using GuideMaster.Menus.Items;
 using MyDebug;
 using SolteLor;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using GuideMaster.Menus.Items;
 using SolteLor;
 using System.ComponentModel;
 using System.Linq;
