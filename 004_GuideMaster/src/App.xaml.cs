@@ -35,7 +35,7 @@ namespace GuideMaster
             // be resolved first.
             MyDbg.FolderName = Path.Combine(Global.dataFolderName, "debug");
 
-            MyDbg.DebugOutputs = Outputs.DEBUG_CONSOLE | Outputs.DEBUG_FILE;
+            MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
 
             // Take care of double starting
             Global.multiStart = new MultiStart("GuideMaster");
@@ -54,7 +54,7 @@ namespace GuideMaster
             MyDbg.WriteLine();
             MyDbg.WriteLine("User: '" + Environment.UserName + "'");
 
-            Global.programVariants = new ProgramVariants(e.Args);
+            Global.programVariants = new ProgramVariants(e.Args, Constants.defaultProgramVariant);
 
             // define global brushes
             Current.Resources["ObbetixGreenBrush"] = Global.programVariants.MajorBrush;

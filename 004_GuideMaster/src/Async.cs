@@ -124,7 +124,7 @@ namespace GuideMaster
                 return;
             if (Global.vxConnection != null)
             {
-                Global.vxConnection.ledActivityC.Mode = RalreTro.Led.Status.LedInactive;
+                Global.vxConnection.ledActivityC.Mode = RalreTro.Led.Status.Transfer;
             } 
             // Begin sending the data to the remote device.  
             try
@@ -193,7 +193,7 @@ namespace GuideMaster
                 {
                     if (Global.vxConnection != null)
                     {
-                        Global.vxConnection.ledActivityC.Mode = RalreTro.Led.Status.LedInactive;
+                        Global.vxConnection.ledActivityC.Mode = RalreTro.Led.Status.Transfer;
                     }
                     // There might be more data, so store the data received so far.  
                     state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));

@@ -186,7 +186,7 @@ namespace GuideMaster
         {
             TalriZo.SerialCore sConbn;
             // Connect and check if it was ok
-            sConbn = Global.connectManager.Connect(ConnectionType.Bluetooth, Global.menuDevices.ConnectionLost);
+            sConbn = Global.connectManager.Connect(ConnectionType.Bluetooth, Global.menuDevices.ConnectionLost)?.SerCore;
             // null means the pipe connection could not be made. The status turns red and the GUI
             // stays disabled.
             if (sConbn == null)
@@ -258,7 +258,7 @@ namespace GuideMaster
             GmTool tool = new GmTool();
             tool.ConnectType = ConnectionType.Bluetooth;
             // Only ConnectType is set on the tool passed to GetSerialCore.
-            Global.SendCommandDialog(Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands, must_wrenchCommands: true);
+            Global.SendCommandDialog(Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands);
         }
 
         #endregion connect/disconnect/send

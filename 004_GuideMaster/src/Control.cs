@@ -43,7 +43,7 @@ namespace GuideMaster
 			execution.CreateProtocol();
 			string protocol = execution.GetProtocol();
 
-			string fileName = FileDialog.GetFileNameFromDialogSave("Save Execution-Protocol", FileDialog.StdSuffix.TextFiles, "Execution-Protocol");
+			string fileName = FileDialog.GetFileNameFromDialogSave("Save Execution-Protocol", FileDialog.StdSuffix.Text, "Execution-Protocol");
 			if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrEmpty(protocol))
 			{
 				try

@@ -147,7 +147,7 @@ namespace GuideMaster
                 Global.ControllerHasV6Scripts = SystemUpdate.HandleUpdate(hostIp);
 
             int port;
-            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Control)
+            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Multi)
             {
                 // In Control mode the stored port must parse and be neither 0 nor 4544. 4544 is
                 // the fixed port used for Setup mode, so Control can never share it. A stored "00"
@@ -361,7 +361,7 @@ namespace GuideMaster
 
             Brush disabledTextColor = Brushes.Gray;
             Brush enabledTextColor = Brushes.Black;
-            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Control)
+            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Multi)
             {
                 HostPortTextBox.Text = Global.settings.HostPort;
                 HostPortTextBox.IsEnabled = true;
@@ -535,7 +535,7 @@ namespace GuideMaster
         private void SoftwareUpdate_Click(object sender, RoutedEventArgs e)
         {
             bool ok = false;
-            int errorcode = (int)RemoteBasics.ErrorCode.Okay;
+            int errorcode = (int)RemoteBasics.ErrorCode.NoError;
             string errorMsg = "";
 
             string hostIp = HostIp_TextBox.Text;
@@ -550,7 +550,7 @@ namespace GuideMaster
             // leaves no old content behind.
             Basics.DeleteDir(tempFolder);
             string filename = FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("Device_Controller_Update_SelectUpdateFile"),
-                                                                    FileDialog.StdSuffix.ZipAllFiles);
+                                                                    FileDialog.StdSuffix.Archives | FileDialog.StdSuffix.All);
             if (string.IsNullOrEmpty(filename))
             {
                 MyDbg.WriteLine("keine Datei ausgewählt");

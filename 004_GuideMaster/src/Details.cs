@@ -163,12 +163,12 @@ namespace GuideMaster
             if (mid == null)
                 return;
             // Error and acknowledge messages override any colour the caller passed.
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0004.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Communication.Mid0004.MID)
                 color = colorError;
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0005.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Communication.Mid0005.MID)
                 color = colorOkay;
             // For this message the parameter set id is added to the readable line.
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0018.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.ParameterSet.Mid0018.MID)
             {
                 OpenProtocolInterpreter.ParameterSet.Mid0018 myTest = (OpenProtocolInterpreter.ParameterSet.Mid0018)mid;
                 dummy = " " + myTest.ParameterSetId;
@@ -195,13 +195,13 @@ namespace GuideMaster
             string dummy = "";
             if (mid == null)
                 return;
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0004.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Communication.Mid0004.MID)
                 color = colorError;
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0005.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Communication.Mid0005.MID)
                 color = colorOkay;
             // For this message the parameter set id and batch counter are added to the readable
             // line.
-            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Mid0061.MID)
+            if (mid.HeaderData.Mid == OpenProtocolInterpreter.Tightening.Mid0061.MID)
             {
                 OpenProtocolInterpreter.Tightening.Mid0061 myTest = (OpenProtocolInterpreter.Tightening.Mid0061)mid;
                 dummy = ": ParameterSetId " + myTest.ParameterSetId + ", BatchCounter " + myTest.BatchCounter;

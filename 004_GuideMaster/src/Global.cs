@@ -545,13 +545,13 @@ namespace GuideMaster
 
         public static bool ProLicenseIsActive(bool useDialogs = true)
         {
-            return LicenseIsActive(StwIdentifiers.Identifier_3_2_GmPro, useDialogs);
+            return LicenseIsActive(LicenseIdentifier.IdentifierNumber.GuideMasterPro, useDialogs);
               
         }
 
         public static bool DiagramLicenseIsActive(bool useDialogs = true)
         {
-            return LicenseIsActive(StwIdentifiers.Identifier_3_2_GmDiagram, useDialogs);
+            return LicenseIsActive(LicenseIdentifier.IdentifierNumber.GuideMasterDiagram, useDialogs);
              
         }
 

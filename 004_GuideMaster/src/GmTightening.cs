@@ -409,7 +409,7 @@ namespace GuideMaster
                     }
                 }
 
-                if (this.type != MeasureType.GmMeasureType.Torque)
+                if (this.type != MeasureType.GmMeasureType.JNT)
                 {
                     if (this.angleMin == 0 && this.angleMax == 0)
                     {

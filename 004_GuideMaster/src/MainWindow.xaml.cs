@@ -64,7 +64,7 @@ namespace GuideMaster
         public MainWindow()
         {
             initActive  = true;
-            identifiers = new LicenseIdentifier.IdentifierNumber[] { LicenseIdentifier.IdentifierNumber.GuideMaster, LicenseIdentifier.IdentifierNumber.MassProduction };
+            identifiers = new LicenseIdentifier.IdentifierNumber[] { LicenseIdentifier.IdentifierNumber.GuideMasterPro, LicenseIdentifier.IdentifierNumber.GuideMasterDiagram, LicenseIdentifier.IdentifierNumber.GuideMasterImageAssistant };
             Global.menuMain = this;
             MyDbg.WriteLine("MainWindow()...");
             
@@ -252,7 +252,7 @@ namespace GuideMaster
                 return;
 
             string s             = "";
-            string infoMainLine  = Global.licenseGui.GetProText (LicenseIdentifier.IdentifierNumber.GuideMaster);
+            string infoMainLine  = Global.licenseGui.GetProText (LicenseIdentifier.IdentifierNumber.GuideMasterPro);
             string common        = Global.settingsForAll.IsCommon ? "  ○" : "";
             string multiStart    = Global.multiStart.AlreadyRunning ? ("     " + Global.GetLoc("Main_Program_Started_Twice_Title")) : "";
             Window.Title         = "GuideMaster " + infoMainLine + "     " + Global.GetVersionString()  +  s + common + multiStart;
@@ -260,7 +260,7 @@ namespace GuideMaster
 
         void LicenseChanged (object sender, LicenseChangeInfo ci)
             {
-            if (ci.Id == LicenseIdentifier.IdentifierNumber.GuideMaster)
+            if (ci.Id == LicenseIdentifier.IdentifierNumber.GuideMasterPro)
                 UpdateMainTitle();
             
             UpdateLicenseBlink (ci);
@@ -314,7 +314,7 @@ namespace GuideMaster
             if (!licenseInfo.IsValid  ||  !licenseInfo.IsActive)
                 return;
 
-            if (licenseInfo.Status == LicenseInfo.LicenseInfoStatus.WillInvalidate)
+            if (licenseInfo.Status == LicenseInfo.LicenseInfoStatus.ExpiresSoon)
             {
                 string licenseName = LicenseIdentifier.GetLicenseName(id);
 

@@ -193,7 +193,7 @@ namespace GuideMaster
                 return;
 
             String filePattern = GetImportExportFileName();
-            String fileName = FileDialog.GetFileNameFromDialogSave("Save " + filePattern, FileDialog.StdSuffix.xml,
+            String fileName = FileDialog.GetFileNameFromDialogSave("Save " + filePattern, FileDialog.StdSuffix.Xml,
                                                                    filePattern, null);
             // A null file name means the dialog was cancelled.
             if (fileName == null)
@@ -216,7 +216,7 @@ namespace GuideMaster
                 return;
 
             String filePattern = GetImportExportFileName();
-            String fileName = FileDialog.GetFileNameFromDialogLoad("Load " + filePattern, FileDialog.StdSuffix.xml,
+            String fileName = FileDialog.GetFileNameFromDialogLoad("Load " + filePattern, FileDialog.StdSuffix.Xml,
                                                                    filePattern, null);
             if (fileName == null)
             {

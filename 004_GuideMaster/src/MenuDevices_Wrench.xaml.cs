@@ -584,7 +584,7 @@ namespace GuideMaster
       // ERR
       Command_ERR err = new Command_ERR(Global.serialCore);
       err.ExecuteCommand();
-      if (err.Error != Command_ERR.Errors.NONE)
+      if (err.Error != Command_ERR.Errors.NO_ERRORS)
       {
         WrenchErrors_TextBlock.Text = err.ResultString;
         WrenchErrors_TextBlock.Style = Global.textStyleWarn;
@@ -697,7 +697,7 @@ namespace GuideMaster
       while (true)
       {
         if (taskAbort.WaitOne(loopMilliSeconds - 100)) break;
-        if (Global.buttonMenu.SelectedMenu == Constants.menus.DEVICES)
+        if (Global.buttonMenu.SelectedMenu == MenuNumbers.Device)
         {
           SetLedLive(Brushes.Yellow);
           UpdateTime();

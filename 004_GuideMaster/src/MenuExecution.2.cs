@@ -387,7 +387,7 @@ namespace GuideMaster
 			if (gmTighteningOff != null)
 			{
 				int toolId;
-				if (gmTighteningOff.tighteningType == TighteningTypes.Tightening)
+				if (gmTighteningOff.tighteningType == GmTightening.GmTighteningType.Tightening)
 				{
 					MyDbg.WriteLine("  Tightening");
 					if (gmTighteningOff.ToolRef != 0)
@@ -421,7 +421,7 @@ namespace GuideMaster
 			Execution.UpdateExecutionStatus("");
 			assistControl.CurrentAssistEntry?.SetVisualModeForAll(Marker.MarkerMode.Neutral);
 			assistControl.CurrentAssistEntry?.HideInfo();
-			assistControl.AssistantUserControl.TighteningSelectionChangedForImageAssistant(GetSelectedTightening());
+			assistControl.AssistantUserControl.TighteningSelectionChangedForImageAssistant(GetSelectedTightening(), false);
 		}
 
 		public ObservableCollection<SequenceElement> GetSequenceElementList()
@@ -472,7 +472,7 @@ namespace GuideMaster
 			}
 
 			ResetAllAssistEntries();
-			assistControl.AssistantUserControl.TighteningSelectionChangedForImageAssistant(GetSelectedTightening());
+			assistControl.AssistantUserControl.TighteningSelectionChangedForImageAssistant(GetSelectedTightening(), false);
 		}
 		private void ResetAllAssistEntries()
 		{
@@ -658,7 +658,7 @@ namespace GuideMaster
 				MsgBox.ShowError(Global.GetLoc("Execution_Options_NoElementSelected"));
 				return;
 			}
-			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Options_SaveAsXml"), FileDialog.StdSuffix.XmlFiles, "Sequence-Elements-List");
+			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Options_SaveAsXml"), FileDialog.StdSuffix.Xml, "Sequence-Elements-List");
 			if (fileName == null)
 			{
 				MyDbg.WriteLine("aborted");
@@ -690,7 +690,7 @@ namespace GuideMaster
 				MsgBox.ShowError(Global.GetLoc("Execution_Options_NoElementSelected"));
 				return;
 			}
-			string filename = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Options_SaveAsPdf"), FileDialog.StdSuffix.PdfFiles, "Sequence-Elements-List");
+			string filename = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Options_SaveAsPdf"), FileDialog.StdSuffix.Pdf, "Sequence-Elements-List");
 			if (string.IsNullOrEmpty(filename))
 				return;
 			HandleExecutionAsPdf(currentExecutionSequence, show: Global.settings.Pdf.ShowPdfAfterExport, fileName: filename);
@@ -1433,7 +1433,7 @@ namespace GuideMaster
 		private void SaveDiagramAsImage_Click(object sender, RoutedEventArgs e)
 		{
 			TextBlock title = CurveTitle_TextBlock;
-			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Diagram_SaveAsImage"), FileDialog.StdSuffix.PngFiles, "Diagram.png");
+			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Diagram_SaveAsImage"), FileDialog.StdSuffix.Png, "Diagram.png");
 			if (string.IsNullOrEmpty(fileName))
 				return;
 			string oldTitle = title.Text;
@@ -1450,7 +1450,7 @@ namespace GuideMaster
 		/// </summary>
 		private void SaveDiagramAsCsv_Click(object sender, RoutedEventArgs e)
 		{
-			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Diagram_SaveAsCsv"), FileDialog.StdSuffix.CsvFiles, "Diagram.csv");
+			string fileName = FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Execution_Diagram_SaveAsCsv"), FileDialog.StdSuffix.Csv, "Diagram.csv");
 			if (string.IsNullOrEmpty(fileName))
 				return;
 

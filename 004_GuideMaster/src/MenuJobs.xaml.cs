@@ -414,7 +414,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");
@@ -430,7 +430,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");

@@ -632,7 +632,7 @@ namespace GuideMaster
                 return;
 
             string what = "Sequence-List";
-            string filename = FileDialog.GetFileNameFromDialogSave($"Save {what}", FileDialog.StdSuffix.XML, what);
+            string filename = FileDialog.GetFileNameFromDialogSave($"Save {what}", FileDialog.StdSuffix.Xml, what);
             if (filename == null)
             {
                 MyDbg.WriteLine("aborted");
@@ -651,7 +651,7 @@ namespace GuideMaster
                 return;
 
             string what = "Sequence-List";
-            string filename = FileDialog.GetFileNameFromDialogLoad($"Load {what}", FileDialog.StdSuffix.XML, what);
+            string filename = FileDialog.GetFileNameFromDialogLoad($"Load {what}", FileDialog.StdSuffix.Xml, what);
             if (filename == null)
             {
                 MyDbg.WriteLine("aborted");
@@ -978,7 +978,7 @@ namespace GuideMaster
             if (!haveTabElement)
                 tooltipText += $"\n● {Global.GetLoc("Sequences_Misc_NoElement_TT")}";
             if (needProLicense && !Global.ProLicenseIsActive(false))
-                tooltipText += $"\n● {LicenseIdentifier.GetLicenseRequiredText(LicenseIdentifier.IdentifierNumber.FeatureNotAvail)}";
+                tooltipText += $"\n● {LicenseIdentifier.GetLicenseRequiredText(LicenseIdentifier.IdentifierNumber.GuideMasterPro)}";
             AppendToSequence_Button.ToolTip = tooltipText;
 
             tooltipText = Global.GetLoc("Sequences_Misc_Send_TT");
@@ -998,7 +998,7 @@ namespace GuideMaster
             if (!haveSendableElement)
                 tooltipText += $"\n● {Global.GetLoc("Sequences_Misc_NoElement_TT")}";
             if (needProLicense && !Global.ProLicenseIsActive(false))
-                tooltipText += $"\n● {LicenseIdentifier.GetLicenseRequiredText(LicenseIdentifier.IdentifierNumber.FeatureNotAvail)}";
+                tooltipText += $"\n● {LicenseIdentifier.GetLicenseRequiredText(LicenseIdentifier.IdentifierNumber.GuideMasterPro)}";
             SendToToolButton.ToolTip = tooltipText;
         }
     }

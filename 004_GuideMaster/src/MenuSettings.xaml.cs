@@ -229,7 +229,7 @@ namespace GuideMaster
             {
             // Only deactivation of the Image licence matters here. Activating it leaves
             // ImageAssistantEnabled as it is.
-            if (ci.Id == LicenseControl.LicenseIdentifier.Image && ci.IsActive == false)
+            if (ci.Id == LicenseControl.LicenseIdentifier.IdentifierNumber.GuideMasterImageAssistant && ci.IsActive == false)
                 {
                 Global.settings.ImageAssistantEnabled = false;
                 }
@@ -246,7 +246,7 @@ namespace GuideMaster
             ComboBox cb = (ComboBox)sender;
             Global.settings.GuiLanguage = (string)cb.SelectedValue;
             // restart program
-            Global.RestartAppWithDialog();
+            Global.RestartAppWithDialog(true);
             }
 
         /// <summary>
@@ -590,7 +590,7 @@ namespace GuideMaster
             string fileName = SolteLor.FileDialog.GetFileNameFromDialogSave(
                 title: Global.GetLoc("Settings_Options_ExportProgramData"),
                 stdSuffix: SolteLor.FileDialog.StdSuffix.Zip,
-                stdFileName: zipFileName);
+                fileName: zipFileName);
             
             MyDbg.WriteLine($"fileName: '{fileName}'");
             

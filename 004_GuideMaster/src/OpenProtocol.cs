@@ -38,8 +38,8 @@ namespace GuideMaster
 			Linux64		= 264,
 		}
 
-		private static readonly string controllerLicenseIdentifier   = LicenseControl.LicenseIdentifier.GetIdentifierName(LicenseControl.LicenseIdentifier.IdentifierNumber.ControllerApp);
-		private static readonly string controllerLicenseName         = LicenseControl.LicenseIdentifier.GetLicenseName(LicenseControl.LicenseIdentifier.IdentifierNumber.ControllerApp);
+		private static readonly string controllerLicenseIdentifier   = LicenseControl.LicenseIdentifier.GetIdentifierName(LicenseControl.LicenseIdentifier.IdentifierNumber.ToolControllerOpc);
+		private static readonly string controllerLicenseName         = LicenseControl.LicenseIdentifier.GetLicenseName(LicenseControl.LicenseIdentifier.IdentifierNumber.ToolControllerOpc);
 
 		public static NetworkStream				stream;
 
@@ -202,15 +202,15 @@ namespace GuideMaster
 				mid_4202.MacAddress = mid0002.RBUType;
 				mid_4202.LicenseOkay = true;
 
-				SystemIdentifier systemType = mid0002.SystemType;
+				SystemIdentifier systemType = (SystemIdentifier)mid0002.SystemType;
 				// With PcOrHw set, SystemSubType carries the controller system number, and the
 				// remaining SystemType flags give hardware, OS and bit width.
-				if (systemType.HasFlag(SystemIdentifier.PcOrHw))
+				if (systemType.HasFlag(SystemIdentifier.IsIdentifier))
 				{
 					mid_4202.ControllerSystem = ((int)mid0002.SystemSubType);
-					systemType &= (~SystemIdentifier.PcOrHw);
+					systemType &= (~SystemIdentifier.IsIdentifier);
 
-					if (systemType.HasFlag(SystemIdentifier.Generic))
+					if (systemType.HasFlag(SystemIdentifier.Controller))
 					{
 						systemType &= (~SystemIdentifier.RaspberryPi);
 						systemType &= (~SystemIdentifier.Guideline);
@@ -221,7 +221,7 @@ namespace GuideMaster
 					else
 						mid_4202.HardwareType = Mid4202.HwType.WindowsPC;
 
-					mid_4202.SystemSize64 = systemType.HasFlag(SystemIdentifier.Bit64);
+					mid_4202.SystemSize64 = systemType.HasFlag(SystemIdentifier.System64);
 					mid_4202.OperatingSystem = systemType.HasFlag(SystemIdentifier.Linux)
 						? Mid4202.OsType.Linux
 						: Mid4202.OsType.Windows;
@@ -711,8 +711,8 @@ namespace GuideMaster
 					toolReference  = (int) truncatedValue;
 
 					t.ToolRef = toolReference;
-					t.Mode    = measuringModeEnum;
-					t.Type    = tighteningTypeEnum;
+					t.Mode    = (MeasureMode.GmMeasureMode) measuringModeEnum;
+					t.Type    = (MeasureType.GmMeasureType) tighteningTypeEnum;
 					t.Unit    = (MeasureUnit.GmUnit) unit;
 
 					MyDbg.WriteLine($"  Pset {pset}  FirstTarget: {mid_0013.FirstTarget}: '{t.Name}' {t.Mode} {t.Type} {t.Unit} {t.ToolRef}");

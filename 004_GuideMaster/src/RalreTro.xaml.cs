@@ -92,7 +92,7 @@ namespace GuideMaster
         /// </summary>
         private void NotifyFromVx(VxTag tag)
         {
-            (menuMain as MenuMain).Dispatcher.BeginInvoke(new Delegate(() => UpdateGuiFromVx(tag)));
+            (menuMain as MainWindow).Dispatcher.BeginInvoke(new Delegate(() => UpdateGuiFromVx(tag)));
         }
 
         private void UpdateGuiFromVx(VxTag tag)
@@ -168,21 +168,21 @@ namespace GuideMaster
             // TCP-Port C for RalreTro
             if (settings.UsedVxPorts == Settings.UsedVxPort.C || settings.UsedVxPorts == Settings.UsedVxPort.ABC)
             {
-                vxConnection.ledConnectC.Mode = Led.Status.Connecting;
+                vxConnection.ledConnectC.Mode = Led.Status.Try;
                 // Fixed value. The read-only Port C box shows the same number and is not read.
                 const int port = 4544;
                 connectionRepository = new ConnectionRepository(hostname, port);
                 // Port C is opened through Open Protocol, not through the XML connection.
                 if (! OpenProtocol.OpenConnection(hostname, port))
                 {
-                    vxConnection.ledConnectC.Mode = Led.Status.Error;
+                    vxConnection.ledConnectC.Mode = Led.Status.Fail;
                     MyDebug.MyDbg.WriteLine(ConsoleColor.Red, "  OpenConnection() failed");
                     ClearInfos();
                     menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, GetLoc("Device_ConnectionFailed"));
                     return false;
                 }
                 else
-                    vxConnection.ledConnectC.Mode = Led.Status.Connected;
+                    vxConnection.ledConnectC.Mode = Led.Status.Tcp;
                 MyDebug.MyDbg.WriteLine(ConsoleColor.Green, "  opened connection on PortC");
             }
 
@@ -197,7 +197,7 @@ namespace GuideMaster
             // Precondition: vxConnection is non-null, i.e. ConnectRalreTro has created it. The Open
             // Protocol link is closed before the XML connection is closed and dropped.
             OpenProtocol.CloseConnection();
-            vxConnection.ledConnectC.Mode = Led.Status.Off;
+            vxConnection.ledConnectC.Mode = Led.Status.None;
             vxConnection.Close();
             vxConnection = null;
             ClearInfos();

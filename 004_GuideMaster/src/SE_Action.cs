@@ -188,18 +188,18 @@ namespace GuideMaster
 
                         if (splitText.Length == 1) // 1-line command
                         {
-                            cmd = new Command_MSG(sc, 3, Command_MSG.Colors.Red, text);
+                            cmd = new Command_MSG(sc, 3, Command_MSG.Colors.RedOnBlack, text);
                             retVal = SendIt(tool, cmd);
                         }
                         else if (splitText.Length == 3) // 3-line command
                         {
-                            cmd = new Command_MSG(sc, 3, Command_MSG.Colors.Red, splitText[1]);
+                            cmd = new Command_MSG(sc, 3, Command_MSG.Colors.RedOnBlack, splitText[1]);
                             // Each send overwrites retVal and NewStatus, so only the line 4
                             // message decides the return value.
                             retVal = SendIt(tool, cmd);
-                            cmd = new Command_MSG(sc, 2, Command_MSG.Colors.Yellow, splitText[0]);
+                            cmd = new Command_MSG(sc, 2, Command_MSG.Colors.YellowOnBlack, splitText[0]);
                             retVal = SendIt(tool, cmd);
-                            cmd = new Command_MSG(sc, 4, Command_MSG.Colors.Yellow, splitText[2]);
+                            cmd = new Command_MSG(sc, 4, Command_MSG.Colors.YellowOnBlack, splitText[2]);
                             retVal = SendIt(tool, cmd);
                         }
                     }

@@ -39,7 +39,7 @@ namespace GuideMaster
             /// get serialized.
             /// </summary>
             [XmlIgnore()]
-            public string localeColor => TextColor.GetLocaleColorName(keyColor);
+            public string localeColor => TextColor.GetLocaleColorName(keyColor, null);
 
             public TextInput(bool selected)
                 : this(selected, "", TextColor.GmTextColors.White)
@@ -59,11 +59,11 @@ namespace GuideMaster
         //
         private static Dictionary<TextColor.GmTextColors, TalriZo.Command_MSG.Colors> colorDictionary = new Dictionary<TextColor.GmTextColors, TalriZo.Command_MSG.Colors>()
         {
-            { TextColor.GmTextColors.White, Command_MSG.Colors.White },
-            { TextColor.GmTextColors.Yellow, Command_MSG.Colors.Yellow },
-            { TextColor.GmTextColors.Red, Command_MSG.Colors.Red },
-            { TextColor.GmTextColors.Green, Command_MSG.Colors.Green },
-            { TextColor.GmTextColors.Blue, Command_MSG.Colors.PAC }
+            { TextColor.GmTextColors.White, Command_MSG.Colors.WhiteOnBlack },
+            { TextColor.GmTextColors.Yellow, Command_MSG.Colors.YellowOnBlack },
+            { TextColor.GmTextColors.Red, Command_MSG.Colors.RedOnBlack },
+            { TextColor.GmTextColors.Green, Command_MSG.Colors.GreenOnBlack },
+            { TextColor.GmTextColors.Blue, Command_MSG.Colors.BlueOnBlack }
         };
 
         TextInput line1;

@@ -408,7 +408,7 @@ namespace GuideMaster
 								// Centres the headline in 10 characters by padding half the gap on
 								// the left. For example, a 4-character text gets 3 leading spaces.
 								headline = headline.PadLeft(headline.Length + (10 - headline.Length) / 2);
-								var cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.Red, $"{headline}");
+								var cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.RedOnBlack, $"{headline}");
 								var cmdFLS = new Command_FLS(serialCore, Command_FLS.Colors.Red, 2, true);
 								cmdMsg.ExecuteCommand(tool.SerNum);
 								cmdFLS.ExecuteCommand(tool.SerNum);
@@ -433,9 +433,9 @@ namespace GuideMaster
 									box.BorderThickness = 6;
 									mbr = box.Show();
 								}, System.Windows.Threading.DispatcherPriority.Background);
-								cmdMsg = new Command_MSG(serialCore, 1, Command_MSG.Colors.Yellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench1_ASCIImax20")));
+								cmdMsg = new Command_MSG(serialCore, 1, Command_MSG.Colors.YellowOnBlack, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench1_ASCIImax20")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
-								cmdMsg = new Command_MSG(serialCore, 2, Command_MSG.Colors.Yellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench2_ASCIImax20")));
+								cmdMsg = new Command_MSG(serialCore, 2, Command_MSG.Colors.YellowOnBlack, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench2_ASCIImax20")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
 								cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.RedOnYellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench3_ASCIImax10")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
@@ -808,7 +808,7 @@ namespace GuideMaster
 			// command is sent.
 			if (!sdjOK || (int)tightening.Mode != (int)cmdSDJ.Defaults.MeasureMode)
 			{
-				var cmdMOD = new Command_MOD(serialCore, tightening.Mode);
+				var cmdMOD = new Command_MOD(serialCore, (ControllerCore766.Constants.MeasuringMode)tightening.Mode);
 				Global.detailWindow.AppendSend(cmdMOD, tool);
 				isOK = cmdMOD.ExecuteCommand(tool.SerNum);
 				Global.detailWindow.AppendReceive(cmdMOD, tool, isOK);

@@ -170,7 +170,7 @@ namespace GuideMaster
             var ce = Global.connectManager.Connect(tool);
             var serial = Global.connectManager.GetSerialCore(tool);
             int measuredTime = 0;
-            var key = Command_RKS.Keys.Empty;
+            var key = Command_RKS.Keys.NONE;
             var wantedKeys = new System.Collections.Generic.List<Command_RKS.Keys>();
 
             var cmdNotifyRead = new Command_DKS(serial);
@@ -185,10 +185,10 @@ namespace GuideMaster
             MyDebug.MyDbg.WriteLine($"delayTime: {delayTime}ms");
 
             // Only Contains is used on this list, so the order of adding does not matter.
-            if (WaitForKeyMENU) wantedKeys.Add(Command_RKS.Keys.KeyMenu);
-            if (WaitForKeyHOME) wantedKeys.Add(Command_RKS.Keys.KeyHome);
-            if (WaitForKeyTARE) wantedKeys.Add(Command_RKS.Keys.KeyTare);
-            if (WaitForKeyOKAY) wantedKeys.Add(Command_RKS.Keys.KeyOk);
+            if (WaitForKeyMENU) wantedKeys.Add(Command_RKS.Keys.MENU);
+            if (WaitForKeyHOME) wantedKeys.Add(Command_RKS.Keys.HOME);
+            if (WaitForKeyTARE) wantedKeys.Add(Command_RKS.Keys.TARE);
+            if (WaitForKeyOKAY) wantedKeys.Add(Command_RKS.Keys.OK);
 
             Global.detailWindow.AppendSend(cmdNotifyRead, tool);
             success = cmdNotifyRead.ExecuteCommand(tool.SerNum);
@@ -256,16 +256,16 @@ namespace GuideMaster
                     // Unset.
                     switch (key)
                     {
-                        case Command_RKS.Keys.KeyOk:
+                        case Command_RKS.Keys.OK:
                             ResultConditionSubType = ConditionSubType.Ok;
                             break;
-                        case Command_RKS.Keys.KeyHome:
+                        case Command_RKS.Keys.HOME:
                             ResultConditionSubType = ConditionSubType.Home;
                             break;
-                        case Command_RKS.Keys.KeyMenu:
+                        case Command_RKS.Keys.MENU:
                             ResultConditionSubType = ConditionSubType.Menu;
                             break;
-                        case Command_RKS.Keys.KeyTare:
+                        case Command_RKS.Keys.TARE:
                             ResultConditionSubType = ConditionSubType.Tare;
                             break;
                     }

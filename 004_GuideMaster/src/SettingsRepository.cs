@@ -601,7 +601,7 @@ namespace GuideMaster
             // Two-letter code of the current culture, for example "en".
             s.GuiLanguage = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
             // The unit follows whether the current region uses the metric system.
-            s.GuiUnit = RegionInfo.CurrentRegion.IsMetric ? MeasureUnit.GmUnit.Metric : MeasureUnit.GmUnit.Imperial;
+            s.GuiUnit = RegionInfo.CurrentRegion.IsMetric ? MeasureUnit.GmUnit.Nm : MeasureUnit.GmUnit.lbf_ft;
             s.SelectedMenu = MenuNumbers.None;
             s.AdminModeActive = false;
             s.ProOption = false;

@@ -64,7 +64,7 @@ namespace GuideMaster
         private void LogoSelect_Click(object sender, RoutedEventArgs e)
         {
             var filename = FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("PDF_Settings_SelectLogo_TT"),
-                FileDialog.StdSuffix.SettingImport, "", null);
+                FileDialog.StdSuffix.Images, "", null);
             // Null or empty means the dialog returned no file, so the previous logo setting is
             // kept.
             if (!string.IsNullOrEmpty(filename))
@@ -78,7 +78,7 @@ namespace GuideMaster
         private void SignatureSelect_Click(object sender, RoutedEventArgs e)
         {
             var filename = FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("PDF_Settings_SelectSignatureMark_TT"),
-                FileDialog.StdSuffix.SettingImport, "", null);
+                FileDialog.StdSuffix.Images, "", null);
             // Null or empty means no file was chosen, so the previous signature mark setting is
             // kept.
             if (!string.IsNullOrEmpty(filename))

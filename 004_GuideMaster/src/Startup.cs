@@ -35,7 +35,7 @@ namespace GuideMaster
             MyDebug.MyDbg.WriteLine("DoStartup()...");
 
             Remote.LocalIps.GetLocalIps();
-            Global.controllerCore = new ControllerCore();
+            Global.controllerCore = new ControllerCore(Global.dataFolderName);
             
             // Only the delegate is stored here; it is evaluated later, after the licences are
             // loaded.
@@ -59,11 +59,9 @@ namespace GuideMaster
             Thread.CurrentThread.CurrentUICulture = Global.guiCultureInfo;
 
             // Init licences
-            var includeFlags = LicenseGui.IncludeFlags.Standard
-                               | LicenseGui.IncludeFlags.ShowExpireDays
-                               | LicenseGui.IncludeFlags.NoExpiredProFeatures;
+            var includeFlags = LicenseGui.IncludeFlags.ThisProgram;
             String licenseFolderName = System.IO.Path.Combine(Global.dataFolderName, @"Licenses");
-            Global.licenseGui = new LicenseGui(LicenseIdentifier.ProgramNumber.GuideMaster, licenseFolderName, LicenseGui.LicenseGuiType.TheoreticalOrDatabaseLicense, includeFlags, language: Global.settings.GuiLanguage);
+            Global.licenseGui = new LicenseGui(LicenseIdentifier.ProgramNumber.GuideMaster, licenseFolderName, LicenseGui.LicenseGuiType.Multi, includeFlags, languageId: Global.settings.GuiLanguage);
             Global.licenseGui.LoadLicenses();
 
             // Moves the old ProOption flag into the licence store. The flag is cleared so the
@@ -71,7 +69,7 @@ namespace GuideMaster
             if (Global.settings.ProOption)
             {
                 // Add Pro Option to new ConfigFile
-                Global.licenseGui.Activate(LicenseIdentifier.IdentifierNumber.Pro_01, true);
+                Global.licenseGui.Activate(LicenseIdentifier.IdentifierNumber.GuideMasterPro, true);
                 Global.settings.ProOption = false;
             }
 
@@ -150,7 +148,7 @@ namespace GuideMaster
         /// </summary>
         public void LoadParams()
         {
-            Global.executionParamRepository = new ExecutionParamRepository(Global.settings);
+            Global.executionParamRepository = new ExecutionParamRepository(Global.settings, null);
             Global.executionParamRepository.Load();
         }
 

@@ -481,7 +481,7 @@ namespace GuideMaster
     private string SelectImage(string path)
     {
       string fileName = FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("ImgAss_LoadImage"),
-        path: path);
+        FileDialog.StdSuffix.Images, directory: path);
       MyDbg.WriteLine($"Result: '{fileName}'");
 
       if (string.IsNullOrEmpty(fileName))

@@ -78,7 +78,7 @@ namespace GuideMaster
                 return;
             string details = Global.detailWindow.GetProtocol();
             // The default name gains "-raw" in raw mode, giving "Execution-Details-raw".
-            string path = FileDialog.GetFileNameFromDialogSave("Save Execution-Details", FileDialog.StdSuffix.Txt, "Execution-Details" + ((Global.settings.RawDetails)?"-raw":""), null);
+            string path = FileDialog.GetFileNameFromDialogSave("Save Execution-Details", FileDialog.StdSuffix.Text, "Execution-Details" + ((Global.settings.RawDetails)?"-raw":""), null);
             if (!string.IsNullOrEmpty(path))
             {
                 // A cancelled dialog or an empty protocol writes nothing; write errors are only
@@ -101,8 +101,8 @@ namespace GuideMaster
         {
             CheckBox box = (CheckBox)sender;
             Global.settings.RawDetails = box.IsChecked.Value;
-            // Unchecked selects the male output mode.
-            Global.detailWindow.SetOutputMode(box.IsChecked.Value ? Details.OutputMode.raw : Details.OutputMode.male);
+            // Unchecked selects the standard output mode.
+            Global.detailWindow.SetOutputMode(box.IsChecked.Value ? Details.OutputMode.Raw : Details.OutputMode.Std);
         }
         #endregion events
 

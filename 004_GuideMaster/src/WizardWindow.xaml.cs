@@ -36,7 +36,7 @@ namespace GuideMaster
             int lastindex;
 
             // Both type combos share one model list for the unit given by the unit combo's index.
-            var models = Wrench.GetWrenches((Constants.Units)UnitCombo.SelectedIndex);
+            var models = Wrench.GetWrenches((ControllerCore766.Constants.Units)UnitCombo.SelectedIndex);
 
             // The previous index is reapplied after the list is swapped, so a unit change keeps
             // the same position in the new list.

@@ -37,7 +37,7 @@ namespace GuideMaster.Diagram
         /// Writes the grid as PNG at its current on-screen size. A grid that has not been laid out
         /// has a size of 0, which RenderTargetBitmap rejects.
         /// </summary>
-        public static void SaveAsImage(string fileName, Grid grid)
+        public static void SaveAsImage(string fileName, System.Windows.Controls.Grid grid)
         {
             int width = (int)grid.ActualWidth;
             int height = (int)grid.ActualHeight;

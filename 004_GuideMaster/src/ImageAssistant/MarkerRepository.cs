@@ -166,7 +166,7 @@ namespace GuideMaster.ImageAssistant
             Path p = o as Path;
             if (p != null)
                 res = p.Tag as Marker;
-            OutlineTextElement t = o as OutlineTextElement;
+            SolteLor.OutlineTextElement t = o as SolteLor.OutlineTextElement;
             if (t != null)
                 res = t.Tag as Marker;
             return res;

@@ -82,7 +82,7 @@ namespace GuideMaster.PDF
                     {
                         ExecutionSuccess = true,
                     },
-                    new SE_Text(new SE_Text.TextInput(true, CreateSequencePdf.GetLocPdf("PDF_Demo_HelloWorld"), TextColor.GmTextColors.Green))
+                    new SE_Text(new SE_Text.TextInput(true, CreateSequencePdf.GetLocPdf("PDF_Demo_HelloWorld"), TextColor.GmTextColors.Green), new SE_Text.TextInput(false), new SE_Text.TextInput(false), new SE_Text.TextInput(false), new SE_Text.TextInput(false))
                     {
                         ExecutionTimeStart = DateTime.Now,
                         ExecutionTimeEnd = DateTime.Now + new TimeSpan(0, 0, 0, 0, 120),

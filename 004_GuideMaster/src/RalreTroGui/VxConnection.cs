@@ -67,11 +67,11 @@ namespace GuideMaster.RalreTroGui
             xmlPortB.delegateReceived = ReceivedDataAtPortB;
 
             distantConnection = new RalreTro.DistantConnection(distantIpAddress, distantPortNumber, ActivityA, "PortA");
-            ledConnectA.Mode = Led.Status.yellow;
+            ledConnectA.Mode = Led.Status.Try;
             bool success = distantConnection.Open();
             if (success)
             {
-                ledConnectA.Mode = Led.Status.green;
+                ledConnectA.Mode = Led.Status.Tcp;
                 // Subscribed only after a successful open. Every telegram sent on port A restarts
                 // the cyclic keep-alive period.
                 distantConnection.MessageSent += MessageSentToDistantPortA;
@@ -81,7 +81,7 @@ namespace GuideMaster.RalreTroGui
                 // Close also stops port B, which was already started above. The red LED is set
                 // after Close because Close leaves ledConnectA off.
                 Close();
-                ledConnectA.Mode = Led.Status.red;
+                ledConnectA.Mode = Led.Status.Fail;
             }
 
             return success;
@@ -101,13 +101,13 @@ namespace GuideMaster.RalreTroGui
             RalreTro.Telegrams.Tel_Init telegram = new RalreTro.Telegrams.Tel_Init();
             RalreTro.Telegrams.VxTelegram responseTelegram = SendGetDistant(telegram);
             bool success = responseTelegram != null;
-            ledConnectA.Mode = success ? Led.Status.bright_green : Led.Status.red;
+            ledConnectA.Mode = success ? Led.Status.Xml : Led.Status.Fail;
             return success;
         }
 
         public void ActivityA()
         {
-            ledActivityA.Mode = Led.Status.yellow_short1;
+            ledActivityA.Mode = Led.Status.Transfer;
         }
 
         delegate void OPDelegate();
@@ -129,7 +129,7 @@ namespace GuideMaster.RalreTroGui
         private void ReceivedDataAtPortB(byte[] data)
         {
             MyDbg.WriteLine("Received Data @ PortB");
-            ledActivityB.Mode = Led.Status.yellow_short1;
+            ledActivityB.Mode = Led.Status.Transfer;
 
             RalreTro.VxHeader vh = new RalreTro.VxHeader();
             bool success = vh.ParseData(data);
@@ -207,7 +207,7 @@ namespace GuideMaster.RalreTroGui
                     // this again.
                     if (success && !Global.firstTelegramReceived)
                     {
-                        ledConnectB.Mode = Led.Status.bright_green;
+                        ledConnectB.Mode = Led.Status.Xml;
                         Global.menuDevices.SetDeviceStatusLive(MenuDevices.DeviceStatusColor.PaleGreen, Global.GetLoc("Device_ConnectedWith") + " XML-Controller");
                         vxKeepAlive.Start();
                         MyDbg.WriteLine("started KeepAlive watchdog");
@@ -246,15 +246,15 @@ namespace GuideMaster.RalreTroGui
             MyProt.WriteLine(ConsoleColor.Magenta, $"PortB connected: {ledOn}");
             if (ledOn)
             {
-                ledConnectB.Mode = Led.Status.green;
+                ledConnectB.Mode = Led.Status.Tcp;
                 // Port B going live is the trigger to announce ourselves on port A. This call
                 // blocks until a response arrives or none comes.
                 SendInitTelegram();
             }
             else
             {
-                ledConnectB.Mode = Led.Status.off;
-                ledActivityB.Mode = Led.Status.off;
+                ledConnectB.Mode = Led.Status.None;
+                ledActivityB.Mode = Led.Status.None;
                 // Without a client on port B there is nothing to watch, so the watchdog stops.
                 vxKeepAlive.Stop();
             }
@@ -262,7 +262,7 @@ namespace GuideMaster.RalreTroGui
 
         private void SetTransferLedB()
         {
-            ledActivityB.Mode = Led.Status.yellow_short1;
+            ledActivityB.Mode = Led.Status.Transfer;
         }
 
         public void Close()
@@ -276,12 +276,12 @@ namespace GuideMaster.RalreTroGui
                 vxKeepAlive.Stop();
             }
             // The LED shows yellow while the distant connection closes, then off.
-            ledConnectA.Mode = Led.Status.yellow;
+            ledConnectA.Mode = Led.Status.Try;
             if (distantConnection != null)
             {
                 distantConnection.Close();
             }
-            ledConnectA.Mode = Led.Status.off;
+            ledConnectA.Mode = Led.Status.None;
             if (xmlPortB != null)
             {
                 xmlPortB.Stop();
@@ -365,13 +365,13 @@ namespace GuideMaster.RalreTroGui
                         {
                             // EST may hold a value that is not ComesGoes, in which case the state
                             // is logged as unknown.
-                            VxTagComesGoes.ComesGoes comesGoes = error["EST"] is VxTagComesGoes.ComesGoes ? (VxTagComesGoes.ComesGoes)error["EST"] : VxTagComesGoes.ComesGoes.unknown;
-                            MyProt.WriteLine(comesGoes == VxTagComesGoes.ComesGoes.comes ? (ConsoleColor)30 : ConsoleColor.Red, $"received error {new EST(comesGoes)}: class {error["ECL"]}, code {error["ERC"]}, '{error["ERT"]}', channel {error["KNR"]}");
+                            VxTagComesGoes.ComesGoes comesGoes = error["EST"] is VxTagComesGoes.ComesGoes ? (VxTagComesGoes.ComesGoes)error["EST"] : VxTagComesGoes.ComesGoes.Undefined;
+                            MyProt.WriteLine(comesGoes == VxTagComesGoes.ComesGoes.Comes ? (ConsoleColor)30 : ConsoleColor.Red, $"received error {new EST(comesGoes)}: class {error["ECL"]}, code {error["ERC"]}, '{error["ERT"]}', channel {error["KNR"]}");
                         }
                         MSG msg = group.GetChild("MSG") as MSG;
                         if (msg != null)
                         {
-                            VxTagComesGoes.ComesGoes comesGoes = msg["MGS"] is VxTagComesGoes.ComesGoes ? (VxTagComesGoes.ComesGoes)msg["MGS"] : VxTagComesGoes.ComesGoes.unknown;
+                            VxTagComesGoes.ComesGoes comesGoes = msg["MGS"] is VxTagComesGoes.ComesGoes ? (VxTagComesGoes.ComesGoes)msg["MGS"] : VxTagComesGoes.ComesGoes.Undefined;
                             MyProt.WriteLine(ConsoleColor.Yellow, $"received message {new MSG(comesGoes)}: class {msg["MCL"]}, code {msg["MGC"]}, '{msg["MGT"]}', channel {msg["KNR"]}");
                         }
                         PCL paramChange = group.GetChild("PCL") as PCL;
@@ -495,7 +495,7 @@ namespace GuideMaster.RalreTroGui
                 MyProt.WriteLine(ConsoleColor.Red, $"KeepAlive watchdog timed out");
             }
             // A watchdog timeout only turns the port B activity LED red. The link stays open.
-            ledActivityB.Mode = Led.Status.red;
+            ledActivityB.Mode = Led.Status.Fail;
         }
     }
 }

@@ -35,11 +35,11 @@ namespace GuideMaster.Remote
 
             if (zip)
             {
-                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.ZipFile, zipName);
+                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Zip, zipName);
             }
             else
             {
-                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Directory, name);
+                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Folder, name);
             }
             // Returns false before any connection is made, with no message shown.
             if (destination == null)

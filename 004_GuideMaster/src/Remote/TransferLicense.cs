@@ -43,7 +43,7 @@ namespace GuideMaster.Remote
 
             string? fileName = (SolteLor.FileDialog.GetFileNameFromDialogLoad(
                 Global.GetLoc("Device_SelectLicense"),
-                SolteLor.FileDialog.StdSuffix.Auswahl,
+                SolteLor.FileDialog.StdSuffix.Licenses,
                 "",
                 null));
             if (fileName == null)
@@ -121,7 +121,7 @@ namespace GuideMaster.Remote
                 return false;
             }
             License license = lii.License;
-            string identName = LicenseIdentifier.GetIdentifierName(LicenseIdentifier.IdentifierNumber.ToolControllerKey);
+            string identName = LicenseIdentifier.GetIdentifierName(LicenseIdentifier.IdentifierNumber.ToolControllerOpc);
             if (!license.Programs.Contains(identName))
             {
                 MsgBox.ShowError("not a ToolController license");
