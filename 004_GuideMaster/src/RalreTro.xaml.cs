@@ -317,7 +317,7 @@ namespace GuideMaster
 
         private VxTelegram GetWorkPiece()
         {
-            PID pid = new PID(name1: "Bezeichnung", stamp1: "ID-1", name2: "Steuercode");
+            PID pid = new PID("Bezeichnung", "ID-1", "Steuercode");
             MyDebug.MyDbg.WriteLine(pid);
 
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
@@ -343,7 +343,7 @@ namespace GuideMaster
 
         private VxTelegram GetScrewCase()
         {
-            SID sid= new SID(name1: "Sitzbank", stamp1: "47a", stamp2: "123456");
+            SID sid= new SID("Sitzbank", "47a", "123456");
             MyDebug.MyDbg.WriteLine(sid);
 
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
@@ -370,7 +370,7 @@ namespace GuideMaster
         private void GetDataButton_Click(object sender, RoutedEventArgs e)
         {
             UDR udr = new UDR(
-                pba: true, plbb: true, plbn: true, ppp: false, ucc: true);
+                uwi: true, usi: true, upi: true, ugi: true, ucn: false, uid: true, urs: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             MyDebug.MyDbg.WriteLine(udr);
@@ -387,7 +387,7 @@ namespace GuideMaster
         {
             Button bu = sender as Button;
             UDR udr = new UDR(
-                pba: true, plbb: true, plbn: true, ppp: false, ucc: true);
+                uwi: true, usi: true, upi: true, ugi: true, ucn: false, uid: true, urs: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             bu.ToolTip = udr;
@@ -396,7 +396,7 @@ namespace GuideMaster
         private void GetDataButtonUCN_Click(object sender, RoutedEventArgs e)
         {
             UDR udr = new UDR(
-                ppp: true);
+                ucn: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             MyDebug.MyDbg.WriteLine(udr);
@@ -413,7 +413,7 @@ namespace GuideMaster
         {
             Button bu = sender as Button;
             UDR udr = new UDR(
-                ppp: true);
+                ucn: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             bu.ToolTip = $"Zählerstände abfragen (CNT)\n{udr}";
@@ -516,7 +516,7 @@ namespace GuideMaster
 
         private void MidError_Button_Click(object sender, RoutedEventArgs e)
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             MyDebug.MyDbg.WriteLine(element);
@@ -538,7 +538,7 @@ namespace GuideMaster
 
         private VxTelegram GetRevError()
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             // Setting this REV value is what turns a normal start telegram into the REV error
@@ -565,7 +565,7 @@ namespace GuideMaster
 
         private VxTelegram GetPnrError()
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             // Looked up after AddTag. If the telegram holds no element named PNR, nothing is
@@ -604,9 +604,9 @@ namespace GuideMaster
         {
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(new SYN(DateTime.Now));
-            PID pid = new PID(name1: "T5", stamp1: "123456789");
+            PID pid = new PID("T5", "123456789");
             tel.AddTag(pid);
-            SID sid = new SID(name1: "Gelenkwelle", stamp1: "SF036");
+            SID sid = new SID("Gelenkwelle", "SF036");
             tel.AddTag(sid);
             tel.AddTag(GetPRS());
             // GetTOL returns null when the channel box holds only unparsable entries, and the
@@ -873,7 +873,7 @@ namespace GuideMaster
             if (okCh)
                 ch = channelparsed;
 
-            return new PRS(pset, siostatus: sio, channel: ch, name1: name, stamp1: stamp);
+            return new PRS(pset, sio, knr: ch, tap: name, tnr: stamp);
         }
         #endregion        
         #endregion
