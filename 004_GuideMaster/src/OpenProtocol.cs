@@ -205,12 +205,12 @@ namespace GuideMaster
 				SystemIdentifier systemType = (SystemIdentifier)mid0002.SystemType;
 				// With PcOrHw set, SystemSubType carries the controller system number, and the
 				// remaining SystemType flags give hardware, OS and bit width.
-				if (systemType.HasFlag(SystemIdentifier.IsIdentifier))
+				if (systemType.HasFlag(SystemIdentifier.PcOrHw))
 				{
 					mid_4202.ControllerSystem = ((int)mid0002.SystemSubType);
-					systemType &= (~SystemIdentifier.IsIdentifier);
+					systemType &= (~SystemIdentifier.PcOrHw);
 
-					if (systemType.HasFlag(SystemIdentifier.Controller))
+					if (systemType.HasFlag(SystemIdentifier.Generic))
 					{
 						systemType &= (~SystemIdentifier.RaspberryPi);
 						systemType &= (~SystemIdentifier.Guideline);
@@ -221,7 +221,7 @@ namespace GuideMaster
 					else
 						mid_4202.HardwareType = Mid4202.HwType.WindowsPC;
 
-					mid_4202.SystemSize64 = systemType.HasFlag(SystemIdentifier.System64);
+					mid_4202.SystemSize64 = systemType.HasFlag(SystemIdentifier.Bit64);
 					mid_4202.OperatingSystem = systemType.HasFlag(SystemIdentifier.Linux)
 						? Mid4202.OsType.Linux
 						: Mid4202.OsType.Windows;
