@@ -574,7 +574,7 @@ namespace GuideMaster
 
             Global.ShowBusyPointer();
 
-            string fileNameUpdate = SolteLor.FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("Device_Base_SelectUpdateFile"), SolteLor.FileDialog.StdSuffix.All);
+            string fileNameUpdate = SolteLor.FileDialog.GetFileNameFromDialogLoad(Global.GetLoc("Device_Base_SelectUpdateFile"), SolteLor.FileDialog.StdSuffix.Zip | SolteLor.FileDialog.StdSuffix.All);
 
             if (string.IsNullOrEmpty(fileNameUpdate))
             {
