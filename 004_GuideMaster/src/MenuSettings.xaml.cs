@@ -5,7 +5,6 @@ using AlredorBasics;
 using SolteLor;
 using SolteLor.ButtonMenu;
 using SolteLor.Helper;
-using SolteLor.Pictures;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -230,7 +229,7 @@ namespace GuideMaster
             {
             // Only deactivation of the Image licence matters here. Activating it leaves
             // ImageAssistantEnabled as it is.
-            if (ci.Id == LicenseControl.LicenseIdentifier.Image && ci.IsActive == false)
+            if (ci.Id == LicenseControl.LicenseIdentifier.IdentifierNumber.GuideMasterImageAssistant && ci.IsActive == false)
                 {
                 Global.settings.ImageAssistantEnabled = false;
                 }
@@ -247,7 +246,7 @@ namespace GuideMaster
             ComboBox cb = (ComboBox)sender;
             Global.settings.GuiLanguage = (string)cb.SelectedValue;
             // restart program
-            Global.RestartAppWithDialog();
+            Global.RestartAppWithDialog(true);
             }
 
         /// <summary>
@@ -591,7 +590,7 @@ namespace GuideMaster
             string fileName = SolteLor.FileDialog.GetFileNameFromDialogSave(
                 title: Global.GetLoc("Settings_Options_ExportProgramData"),
                 stdSuffix: SolteLor.FileDialog.StdSuffix.Zip,
-                stdFileName: zipFileName);
+                fileName: zipFileName);
             
             MyDbg.WriteLine($"fileName: '{fileName}'");
             
