@@ -37,14 +37,16 @@ namespace GuideMaster
         private readonly EventWaitHandle connectDone = new EventWaitHandle(false, EventResetMode.AutoReset);
         private readonly EventWaitHandle sendDone = new EventWaitHandle(false, EventResetMode.AutoReset);
         /// <summary>
-        /// Static, so all Async instances share this handle. Manual reset keeps it signalled while
-        /// the queue holds entries, and ReadString resets it only when the queue becomes empty.
+        /// One per connection, like its queue. Manual reset keeps it signalled while the queue
+        /// holds entries, and ReadString resets it only when the queue becomes empty.
         /// </summary>
-        private static readonly EventWaitHandle midReceivedHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+        private readonly EventWaitHandle midReceivedHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
         private readonly List<string> midReceiveList;
         private readonly List<MidAction> midActionList;
         private readonly Mutex midReceiveListMutex;
         private readonly Connection connection;
+        // Start of a message whose rest comes with the next receive event.
+        private string receiveRest = "";
 
         public Async(Connection connection)
         {
@@ -242,6 +244,8 @@ namespace GuideMaster
             // 20-character header. The length leaves out the terminating character, so a message
             // takes length + 1 characters. For example, two messages of length 20 plus one stray
             // character are cut after 21 and 42 characters, and the last character stops the loop.
+            s = receiveRest + s;
+            receiveRest = "";
             while (s.Length >= 20 + 1)
             {
                 // An unreadable header ends parsing, and the rest of the batch is dropped.
@@ -257,8 +261,9 @@ namespace GuideMaster
                 }
                 if (length > s.Length - 1)
                 {
-                    // received mid is too short, needs another receive event, not handled yet
+                    // received mid is too short, kept until the next receive event completes it
                     MyDbg.WriteLine(ConsoleColor.Red, $"  mismatch: {length} >= {s.Length}");
+                    receiveRest = s;
                     break;
                 }
                 // define mid and remaining string

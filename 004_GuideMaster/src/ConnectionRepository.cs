@@ -69,6 +69,15 @@ namespace GuideMaster
         }
 
         /// <summary>
+        /// Returns the controller connection, registered under the port the repository was created with.
+        /// </summary>
+        /// <returns>Connection.</returns>
+        public Connection GetControlConnection()
+        {
+            return GetConnection(portNumber);
+        }
+
+        /// <summary>
         /// Creates and opens all the tools with their ports.
         /// </summary>
         /// <param name="tools">Collection of tools created by the user.</param>

@@ -147,7 +147,7 @@ namespace GuideMaster
                 Global.ControllerHasV6Scripts = SystemUpdate.HandleUpdate(hostIp);
 
             int port;
-            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Control)
+            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Single)
             {
                 // In Control mode the stored port must parse and be neither 0 nor 4544. 4544 is
                 // the fixed port used for Setup mode, so Control can never share it. A stored "00"
@@ -361,7 +361,7 @@ namespace GuideMaster
 
             Brush disabledTextColor = Brushes.Gray;
             Brush enabledTextColor = Brushes.Black;
-            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Control)
+            if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Single)
             {
                 HostPortTextBox.Text = Global.settings.HostPort;
                 HostPortTextBox.IsEnabled = true;
@@ -418,7 +418,7 @@ namespace GuideMaster
                     mid = new Mid4212(true, idc.StaticIp, idc.SubnetMask, idc.Gateway, idc.Dns, revision: 2);
             }
 
-            Connection conn = Global.connectionRepository.GetConnection(4544);
+            Connection conn = Global.connectionRepository.GetControlConnection();
             if (conn == null)
             {
                 MyDbg.WriteLine("no connection");
@@ -488,7 +488,7 @@ namespace GuideMaster
             // Any reply counts as success; its content is not examined. Afterwards the device is
             // disconnected locally.
             Mid0270 requestStopTool = new Mid0270();
-            Connection conn = Global.connectionRepository.GetConnection(4544);
+            Connection conn = Global.connectionRepository.GetControlConnection();
             if (conn == null)
             {
                 MyDbg.WriteLine("no connection");
@@ -653,7 +653,7 @@ namespace GuideMaster
                 return;
             }
 
-            Connection conn = Global.connectionRepository.GetConnection(4544);
+            Connection conn = Global.connectionRepository.GetControlConnection();
             if (conn == null)
             {
                 MyDbg.WriteLine("no connection");
@@ -777,7 +777,7 @@ namespace GuideMaster
                 return;
             }
 
-            Connection conn = Global.connectionRepository.GetConnection(4544);
+            Connection conn = Global.connectionRepository.GetControlConnection();
             if (conn == null)
             {
                 MyDbg.WriteLine("no connection");
@@ -867,10 +867,10 @@ namespace GuideMaster
                 return false;
             }
 
-            // Options, IP, clock and reboot requests all use the connection registered under port
-            // 4544, whatever port ConnectController opened with. If none is registered, the
-            // request is dropped and only logged.
-            Connection conn = Global.connectionRepository.GetConnection(4544);
+            // Options, IP, clock and reboot requests all use the control connection, registered
+            // under the port ConnectController opened. If none is registered, the request is
+            // dropped and only logged.
+            Connection conn = Global.connectionRepository.GetControlConnection();
             if (conn == null)
             {
                 MyDbg.WriteLine("no connection");

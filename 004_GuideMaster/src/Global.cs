@@ -356,14 +356,9 @@ namespace GuideMaster
         public static void GuiTransferLoaded(object sender, RoutedEventArgs e)
         {
             MyDbg.WriteLine($"#################################### loaded {sender}");
-            // InitAfterAllLoaded runs once, when the count reaches exactly guisToLoad (17). Later
-            // Loaded events push the count past 17 and do not run it again.
+            // Only counted; InitAfterAllLoaded runs once at the end of Window_ContentRendered,
+            // when every Loaded event has come.
             guiLoadedCounter++;
-            if (guiLoadedCounter == guisToLoad)
-            {
-                MyDbg.WriteLine($"#################################### loaded all");
-                menuMain.InitAfterAllLoaded();
-            }
         }
 
         #endregion

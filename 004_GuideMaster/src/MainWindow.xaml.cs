@@ -583,6 +583,7 @@ namespace GuideMaster
 
             Misc.CheckFonts();
             Global.menuSequences.MainWindowContentRendered();
+            InitAfterAllLoaded();
             // Set last, so code checking contentRendered sees fully built menus.
             Global.contentRendered = true;
             MyDbg.WriteLine("Window_ContentRendered() done");

@@ -257,7 +257,7 @@ namespace GuideMaster
 
             Mid mid;
 
-            Connection cn = Global.connectionRepository.GetConnection(4544);
+            Connection cn = Global.connectionRepository.GetControlConnection();
 
             if (cn == null)
             {

@@ -455,7 +455,7 @@ namespace GuideMaster
                 }
             };
             // Send first
-            Connection connection = Global.connectionRepository.GetConnection(4544);
+            Connection connection = Global.connectionRepository.GetControlConnection();
             connection.SendMid(mid);
             Mid midReply = connection.GetReply();
             if (midReply == null)

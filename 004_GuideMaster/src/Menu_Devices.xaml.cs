@@ -76,8 +76,8 @@ namespace GuideMaster
                 MyDbg.WriteLine(">>>>>>>>>> Content --> 'Trennen'");
                 Global.menuMain.ConnectDisconnect_Button.Content = Global.GetLoc("Device_Connection_Disconnect");
                 // Controller settings are enabled only for a tool controller that is not
-                // Distributed and has a valid controller license.
-                if (Global.IsToolController(Global.menuDevices.GetSelectedConnectionType()) && Global.settings.ConnectionPortType != Constants.ConnPortType.Distributed && Global.controllerLicenseOkay)
+                // in Control (Single) mode and has a valid controller license.
+                if (Global.IsToolController(Global.menuDevices.GetSelectedConnectionType()) && Global.settings.ConnectionPortType != Settings.ConnectionPorts.Single && Global.controllerLicenseOkay)
                 {   // controller -> enable controller setting controls
                     Global.menuDevicesController.ControllerSettings_Grid.IsEnabled = true;
                     Global.menuDevicesController.InfoPanelController.IsEnabled = true;

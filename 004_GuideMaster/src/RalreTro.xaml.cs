@@ -177,6 +177,9 @@ namespace GuideMaster
                 {
                     vxConnection.ledConnectC.Mode = Led.Status.Error;
                     MyDebug.MyDbg.WriteLine(ConsoleColor.Red, "  OpenConnection() failed");
+                    // Ports A and B opened above are closed again, the device counts as not connected.
+                    vxConnection.Close();
+                    vxConnection = null;
                     ClearInfos();
                     menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, GetLoc("Device_ConnectionFailed"));
                     return false;

@@ -198,7 +198,8 @@ namespace GuideMaster.RalreTroGui
                 {
                     RalreTro.Telegrams.Tel_Reply replyTelegram = new RalreTro.Telegrams.Tel_Reply(vh.MID, RalreTro.VxHeader.ErrorCode.c00_ok);
                     success = HandleReceivedData(data, replyTelegram);
-                    replyTelegram.Header.COD = success ? RalreTro.VxHeader.ErrorCode.c00_ok : RalreTro.VxHeader.ErrorCode.c04_internalXmlError;
+                    // A code the parser has set (XML syntax, XML version) stays in the reply.
+                    if (!success) replyTelegram.Header.COD = RalreTro.VxHeader.ErrorCode.c04_internalXmlError;
                     success = SendReply(replyTelegram);
                     MyProt.WriteLine(ConsoleColor.Magenta, $"replied to received telegram (success: {success})\n");
 
