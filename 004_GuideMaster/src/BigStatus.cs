@@ -498,6 +498,8 @@ namespace GuideMaster
                 // the window closes.
                 box.CalledOnClose = this.BigStatusClosed;
                 box.CanResize = true;
+                // The window stays open beside the running execution; Show returns at once.
+                box.DontWaitForButton = true;
 
                 this.bigStatusUserControl = new BigStatus_UserControl(this);
                 this.bigStatusUserControl.DataContext = this;

@@ -251,7 +251,7 @@ namespace GuideMaster
                 {
                     MsgBox.ParentWindow = Global.evbevelMainWindow;
                     var res = MsgBox.Show("Das PDF-Dokument konnte nicht angezeigt werden.\nErneut versuchen?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question);
-                    if (res != System.Windows.MessageBoxResult.OK)
+                    if (res != System.Windows.MessageBoxResult.Yes)
                         break;
                 }
             }

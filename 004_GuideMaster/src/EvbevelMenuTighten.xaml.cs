@@ -260,32 +260,34 @@ namespace GuideMaster {
         private int currentNutNumber = -1;
 
         /// <summary>
-        /// A negative step resets the display to the first nut of wheel 0. Otherwise a step is
-        /// split into wheel and nut position; with 5 nuts, step 7 is nut position 2 on wheel index
-        /// 1. Wheel indices follow the list 0 to 3 regardless of selectedWheels.
+        /// A negative step resets the display to the first nut of the first selected wheel. Otherwise a step is
+        /// split into wheel and nut position; with 5 nuts, step 7 is nut position 2 on the second
+        /// selected wheel.
         /// </summary>
         private void SetGuiFromTighteningStep(int step, double torque, ResultStatus status) {
             Wheel wheel;
             List<Wheel> wheelList = Global.evbevelOrder.wheels;
             MyDebug.MyDbg.WriteLine($"SetGuiFromTighteningStep(step: {step}, torque: {torque}, status: {status}");
             if (step < 0) {
-                wheel = wheelList[0];
+                wheel = wheelList[Global.evbevelOrder.GetFirstSelectedWheelNumber()];
                 WheelPanel.Children.Clear();
                 WheelPanel.Children.Add(new WheelButton(wheel));
                 wheel.Clear();
                 wheel.SetNut(wheel.GetNutNumber(0), WheelNut.NutStyle.Active);
-                carButton.Car.SelectedIndex = 0;
+                carButton.Car.SelectedIndex = Global.evbevelOrder.GetFirstSelectedWheelNumber();
                 return;
             }
 
             int nuts = wheelList[0].Nuts;
 
+            // Indices of the selected wheels in order; step / nuts counts through them.
+            int[] selectedWheelIndices = Enumerable.Range(0, 4).Where(i => Global.evbevelOrder.selectedWheels[i]).ToArray();
             int currentNutIndex = step % nuts;
-            int currentWheelIndex = step / nuts;
+            int currentWheelIndex = step / nuts < selectedWheelIndices.Length ? selectedWheelIndices[step / nuts] : 4;
 
             MyDebug.MyDbg.WriteLine($"  nuts: {nuts}, currentNutIndex: {currentNutIndex}, currentWheelIndex: {currentWheelIndex}");
 
-            // Steps past four wheels (from 20 on with 5 nuts) are ignored.
+            // Steps past the selected wheels (from 20 on with 5 nuts and four wheels) are ignored.
             if (currentWheelIndex > 3) {
                 return;
             }
@@ -321,8 +323,8 @@ namespace GuideMaster {
             WheelPanel.Children.Clear();
             WheelPanel.Children.Add(new WheelButton(wheel));
             wheel.SetNut(wheel.GetNutNumber(0), WheelNut.NutStyle.Active);
-            // With 5 nuts, step 4 selects wheel 1, and step 19 gives 4, which ends the car.
-            carButton.Car.SelectedIndex = (step + 1) / nuts;
+            // With 5 nuts, step 4 selects the second selected wheel; past the last one, 4 ends the car.
+            carButton.Car.SelectedIndex = (step + 1) / nuts < selectedWheelIndices.Length ? selectedWheelIndices[(step + 1) / nuts] : 4;
 
             if (carButton.Car.SelectedIndex > 3) {
                 wheel.Clear();
@@ -336,8 +338,8 @@ namespace GuideMaster {
         }
 
         private Brush GetCarBackgroundFromAllWheels() {
-            CarWheel wheel = carButton.Car.carWheels.FirstOrDefault(w => w.Style != CarWheel.CarWheelStyle.Green);
-            // Lime only when every car wheel is Green, otherwise Red.
+            CarWheel wheel = carButton.Car.carWheels.FirstOrDefault(w => w.Style != CarWheel.CarWheelStyle.Green && w.Style != CarWheel.CarWheelStyle.Neutral);
+            // Lime only when every selected car wheel is Green (unselected ones stay Neutral), otherwise Red.
             return wheel == null ? Brushes.Lime : Brushes.Red;
         }
 

@@ -112,7 +112,7 @@ namespace GuideMaster
         /// <summary>
         /// Shallow Copy
         /// </summary>
-        public SE_Dialog Clone()
+        public override SE_Dialog Clone()
         {
             // The clone shares the same Tightening object as the original; DeepClone replaces it.
             return (SE_Dialog)base.Clone();

@@ -79,7 +79,7 @@ namespace GuideMaster
 		/// <summary>
 		/// The result list is copied, so adding to one clone's list leaves the other's unchanged.
 		/// </summary>
-		public SE_Tightening Clone()
+		public override SE_Tightening Clone()
 		{
 			var se = (SE_Tightening)base.Clone();
 			se.TighteningResultList = new List<GmResultValues>(TighteningResultList);
@@ -189,6 +189,8 @@ namespace GuideMaster
 			if (batchSize == 0) batchSize = 1;
 			if (batchSize < 0) batchSize = Int32.MaxValue;
 			int loopCountCurrent = 1;
+			// Set when the retry dialog is cancelled: the failure is already stored.
+			bool retryCancelled = false;
 			ConnectEntry connectEntry = Global.connectManager.Connect(tool);
 			var serialCore = Global.connectManager.GetSerialCore(tool);
 
@@ -479,6 +481,7 @@ namespace GuideMaster
 									// the outer loop stops once this joint has been recorded as
 									// failed or fixed.
 									loopCountCurrent = batchSize;
+									retryCancelled = true;
 									break;
 								}
 							}
@@ -525,7 +528,7 @@ namespace GuideMaster
 					NewStatus = new ExtendedStatus(prefix, Synonym.FailValue, statusStr2, statusStr3, ExtendedStatus.Color.Red);
 					ResultConditionSubType = ConditionSubType.Fail;
 					TighteningResultList.Add(new GmResultValues(tighteningTimestamp, ResultStatus.Fail, torque, angle));
-					AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
+					if (!retryCancelled) AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
 					CallTighteningDoneCallback(loopCountCurrent, tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
 
 					tightening.ImageAssist?.SetVisualMode(loopCountCurrent, Marker.MarkerMode.NIO);
@@ -535,7 +538,7 @@ namespace GuideMaster
 					NewStatus = new ExtendedStatus(prefix, Global.GetLoc("Sequences_Condition_Fixed"), statusStr2, statusStr3, ExtendedStatus.Color.Red);
 					ResultConditionSubType = ConditionSubType.Fixed;
 					TighteningResultList.Add(new GmResultValues(tighteningTimestamp, ResultStatus.Fixed, torque, angle));
-					AddToDatabaseAsync(tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
+					if (!retryCancelled) AddToDatabaseAsync(tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
 					CallTighteningDoneCallback(loopCountCurrent, tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
 
 					tightening.ImageAssist?.SetVisualMode(loopCountCurrent, Marker.MarkerMode.NIO);
@@ -704,7 +707,7 @@ namespace GuideMaster
 								TighteningResultList.Add(new GmResultValues(mid61.Timestamp, ResultStatus.Fail, TighteningTorque.Value, TighteningAngle.Value));
 							}
 							Global.detailWindow.Append(NewStatus.TotalText);
-							AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, mid61.Torque, mid61.Angle);
+							AddToDatabaseAsync(tightening, tool, ResultConditionSubType == ConditionSubType.Fixed ? ResultStatus.Fixed : ResultStatus.Fail, mid61.Torque, mid61.Angle);
 							// The subscription is dropped before retrying, since the retry
 							// subscribes again.
 							if (Global.settings.RetryAfterFail)

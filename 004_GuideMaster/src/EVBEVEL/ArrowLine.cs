@@ -104,18 +104,18 @@ namespace GuideMaster.EVBEVEL
 		private int currentWheel;
 
 		/// <summary>
-		/// Four wheels times the nuts per wheel. Unset or any other type counts as 16.
+		/// Selected wheels times the nuts per wheel. Unset or any other type counts as 4 nuts.
 		/// </summary>
 		public int NutsPerCar
 		{
 			get
 			{
-				return wheelType switch
+				return selectedWheels.Count(s => s) * wheelType switch
 				{
-					Wheel.WheelType.OneNut => 4,
-					Wheel.WheelType.FourNuts => 16,
-					Wheel.WheelType.FiveNuts => 20,
-					_ => 16,
+					Wheel.WheelType.OneNut => 1,
+					Wheel.WheelType.FourNuts => 4,
+					Wheel.WheelType.FiveNuts => 5,
+					_ => 4,
 				};
 			}
 		}

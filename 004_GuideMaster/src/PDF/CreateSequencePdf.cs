@@ -689,7 +689,7 @@ namespace GuideMaster.PDF {
 				if(!success) {
 					MsgBox.ParentWindow = Global.menuMain;
 					string text3 = Global.GetLoc("PDF_Doc_UnableToShowDocument");
-					if(MsgBox.ShowQuestion(Global.GetLoc("PDF_Doc_UnableToShowDocument")) != MessageBoxResult.OK) {
+					if(MsgBox.ShowQuestion(Global.GetLoc("PDF_Doc_UnableToShowDocument")) != MessageBoxResult.Yes) {
 						break;
 					}
 				}
