@@ -128,7 +128,8 @@ namespace GuideMaster
 
 		internal void StopExecution_Click(object sender, RoutedEventArgs e)
 		{
-			if (!execution.Stop(true))
+			// A stop button of a window left open after a manual stop finds no execution.
+			if (execution == null || !execution.Stop(true))
 				return;
 			execution = null;
 			ExecutionRunning(false);

@@ -85,7 +85,7 @@ namespace GuideMaster
 
         /// <summary>
         /// Replaces the collection instance instead of filling it, so bindings to the old one must
-        /// be renewed. Loaded steps come back with gmJob unset.
+        /// be renewed. Loaded steps get their job back in gmJob.
         /// </summary>
         public bool Load(string fileName)
         {
@@ -95,6 +95,7 @@ namespace GuideMaster
                 TextReader reader = new StreamReader(fileName);
                 observableGmJobList = (ObservableCollection<GmJob>)xs.Deserialize(reader);
                 reader.Close();
+                foreach (GmJob job in observableGmJobList) job.StepList?.ForEach(s => s.gmJob = job);
 
                 MyDbg.WriteLine(
                     $"loaded {observableGmJobList.Count} gmJobs"

@@ -404,7 +404,8 @@ namespace GuideMaster
             var qName = ParameterTextBox.Text;
             if (!string.IsNullOrEmpty(qName))
             {
-                int selectedProgramIndex = ParameterComboBox.SelectedIndex;
+                // The combo lists the parameters in list order; their strings are stored by id.
+                int selectedProgramIndex = Global.executionParamRepository.observableParamList.FirstOrDefault(p => p.DatabaseComboBoxItem == ParameterComboBox.SelectedItem)?.Id ?? -1;
 
                 // If the combo index has no matching parameter slot, or nothing is selected, the
                 // text filter does not restrict the row.

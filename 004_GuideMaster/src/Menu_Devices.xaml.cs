@@ -527,6 +527,8 @@ namespace GuideMaster
         public void DisconnectTcpIp()
         {
             Global.connectManager.Disconnect(connectEntry);
+            // The serial core speaks over its own port again.
+            Global.serialCore.OverrideSendGet = null;
             Global.menuDevices.SetButtonStatusConnected(false);
             Global.menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.PaleRed, Global.GetLoc("Device_NotConnected"));
             ClearInfos();
