@@ -382,7 +382,8 @@ namespace GuideMaster
 
             // Clearing the selection resets and disables the edit controls.
             DataGridJobs.SelectedIndex = -1;
-            UpdateController.IsEnabled = false;
+            // Jobs whose send failed keep their state, so the button stays on for another attempt.
+            UpdateController.IsEnabled = Global.gmJobRepository.observableGmJobList.Any(j => j.ChangeState != GmChangeState.Unchanged);
             Global.ShowNormalPointer();
         }
 

@@ -313,10 +313,12 @@ namespace GuideMaster
             }
             else
             {
-                // The copy replaces the object built above, so its Id is taken again on the next
-                // line.
+                // The copy replaces the object built above and takes over its Id and, for a
+                // controller, its New state.
+                GmTool newTool = gmTool;
                 gmTool = ((GmTool)DataGridTools.Items[index]).FlatCopy();
-                gmTool.Id = Global.gmToolRepository.GetFreeId();
+                gmTool.Id = newTool.Id;
+                gmTool.ChangeState = newTool.ChangeState;
                 // The name gets a number in « » so it differs from names already in the list.
                 gmTool.Name = AlredorBasics.Basics.GetNumbered(gmTool.Name, toolList, t => t.Name, " «%1»");
             }

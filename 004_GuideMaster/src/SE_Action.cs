@@ -244,9 +244,9 @@ namespace GuideMaster
 
                 if (retVal && ActType == ActionType.Lock)
                 {
-                    if (!String.IsNullOrEmpty(Global.menuSequences.Action.LockText_TextBox.Text))
+                    if (!String.IsNullOrEmpty(LockText))
                     {
-                        string text = Global.menuSequences.Action.LockText_TextBox.Text;
+                        string text = LockText;
                         string[] splitText = text.Split(';');
 
                         // Uses the same one-part and three-part split as the serial path; other

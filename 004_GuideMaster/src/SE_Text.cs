@@ -350,7 +350,8 @@ namespace GuideMaster
             // lines.
             bool[] enabled = new bool[] { this.Line1.selected, this.Line2.selected, this.Line3.selected, this.Line4.selected, this.Line5.selected };
             string[] textToSend = new string[] { this.Line1.text, this.Line2.text, this.Line3.text, this.Line4.text, this.Line5.text };
-            string[] localeColor = new string[] { this.Line1.localeColor, this.Line2.localeColor, this.Line3.localeColor, this.Line4.localeColor, this.Line5.localeColor };
+            // The colour codes come from the enum names (white, yellow, red, green, blue), whatever the GUI language.
+            string[] localeColor = new TextColor.GmTextColors[] { this.Line1.keyColor, this.Line2.keyColor, this.Line3.keyColor, this.Line4.keyColor, this.Line5.keyColor }.Select(c => c.ToString().ToLower()).ToArray();
             var stringArray = new string[] { textToSend1, textToSend2, textToSend3, textToSend4, textToSend5 };
 
             // With the flag set, every entry keeps its initial "" value, so the message carries
@@ -387,9 +388,9 @@ namespace GuideMaster
 
                             stringArray[i] = Basics.UnicodeToAscii(textToSend[i]);
 
-                            // A non-white line gets "@c" plus the first letter of its locale
-                            // colour name, e.g. "yellow" and "Hi" give "@cyHi". White text is sent
-                            // with no prefix.
+                            // A non-white line gets "@c" plus the first letter of its colour
+                            // name, e.g. "yellow" and "Hi" give "@cyHi". White text is sent with
+                            // no prefix.
                             if (localeColor[i] != "white")
                                 stringArray[i] = "@c" + localeColor[i].Left(1) + stringArray[i];
 

@@ -19,6 +19,7 @@ namespace GuideMaster
         {
             InitializeComponent();
             OpenWizardOnStartupCheckBox.IsChecked = Global.settings.OpenWizardOnStartup;
+            MeasureUnit.FillTorqueCombo(UnitCombo);
             UpdateTypeCombos();
             Type1Combo.SelectedIndex = 0;
             Type2Combo.SelectedIndex = 0;
