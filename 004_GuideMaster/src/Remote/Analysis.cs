@@ -106,7 +106,7 @@ namespace GuideMaster.Remote
             public int VersionFileNumber { get; internal set; }
             public int SystemVersion { get; internal set; }
 
-            // im System /home/alredor/controller766/ steht die Version des letzten Programm-Starts
+            // im System /home/stw/controller766/ steht die Version des letzten Programm-Starts
 
             [UseColor(3)]
             public string ProgramVersion { get; internal set; }
@@ -157,32 +157,32 @@ namespace GuideMaster.Remote
                 // work.
                 analyseResults.HostName = ser.sshCommand.Result.Replace("\n","");
             }
-            analyseResults.CanUseSudo = ser.DistantFileExists("/etc/sudoers.d/010_alredor-nopasswd");
-            analyseResults.HidesIpV6 = ser.DistantFileExists("/etc/sysctl.d/40-ipv6.conf") && ser.DistantFileContains("/etc/dhcpcd_alredor_dhcp.conf", "noipv6");
-            analyseResults.CanSetIp = ser.DistantFileExists("/etc/dhcpcd_alredor_dhcp.conf");
-            analyseResults.CanToggleIp = ser.DistantFileExists("/etc/alredor-swap-net.sh");
-            analyseResults.CanAutoReboot = ser.DistantFileExists("/home/alredor/install/autoreboot.sh");
+            analyseResults.CanUseSudo = ser.DistantFileExists("/etc/sudoers.d/010_stw-nopasswd");
+            analyseResults.HidesIpV6 = ser.DistantFileExists("/etc/sysctl.d/40-ipv6.conf") && ser.DistantFileContains("/etc/dhcpcd_stw_dhcp.conf", "noipv6");
+            analyseResults.CanSetIp = ser.DistantFileExists("/etc/dhcpcd_stw_dhcp.conf");
+            analyseResults.CanToggleIp = ser.DistantFileExists("/etc/stw-swap-net.sh");
+            analyseResults.CanAutoReboot = ser.DistantFileExists("/home/stw/install/autoreboot.sh");
             analyseResults.CanBz2Update = ser.DistantFileExists(v6ScriptPathFile);
-            analyseResults.VersionFileExists = ser.DistantFileExists("/home/alredor/alredor_system_version.txt");
+            analyseResults.VersionFileExists = ser.DistantFileExists("/home/stw/stw_system_version.txt");
 
             // die Analysieren des Versions-File wird benötigt, es verwendet werden VersionFileContent und VersionFileNumber
 
             if (analyseResults.VersionFileExists)
             {
-                analyseResults.VersionFileContent = ser.ReadDistantTextFile("/home/alredor/alredor_system_version.txt");
+                analyseResults.VersionFileContent = ser.ReadDistantTextFile("/home/stw/stw_system_version.txt");
                 analyseResults.VersionFileNumber = Parser.ParseInt(analyseResults.VersionFileContent);
             }
 
             // Removes an earlier version.txt so that a stale file can't be read when the version
             // command fails to write a new one.
-            ser.DeleteDistantFile("/home/alredor/controller766/version.txt");
+            ser.DeleteDistantFile("/home/stw/controller766/version.txt");
 
-            if (ser.RunCommand("/home/alredor/controller766/Controller766 version", ref errorCode))
+            if (ser.RunCommand("/home/stw/controller766/Controller766 version", ref errorCode))
             {
                 // The file holds three three-digit groups. Padding to nine lets a shorter value
                 // still split, e.g. "1002003" becomes "001002003" and then "1.2.3". An empty file
                 // gives "0.0.0".
-                string temp = ser.ReadDistantTextFile("/home/alredor/controller766/version.txt").PadLeft(9, '0');
+                string temp = ser.ReadDistantTextFile("/home/stw/controller766/version.txt").PadLeft(9, '0');
                 int v1 = Parser.ParseInt(temp.Substring(0, 3));
                 int v2 = Parser.ParseInt(temp.Substring(3, 3));
                 int v3 = Parser.ParseInt(temp.Substring(6, 3));
@@ -256,7 +256,7 @@ namespace GuideMaster.Remote
             IEnumerable<Renci.SshNet.Sftp.SftpFile> files;
             try
             {
-                files = analysis.sftpClient.ListDirectory("/home/alredor/controller766");
+                files = analysis.sftpClient.ListDirectory("/home/stw/controller766");
             }
             catch (Exception)
             {

@@ -59,14 +59,14 @@ namespace GuideMaster.Remote
                     MsgBoxDialog.MsgBox.Show(Global.GetLoc("Device_Options_Req_Text_Connect"), Global.GetLoc("Device_Options_Req_Title_Connect"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     return false;
                 }
-                string sourceFile = @"/home/alredor/controller766/";
+                string sourceFile = @"/home/stw/controller766/";
                 string tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "temp_gm_download");
 
                 // Clears leftovers of an earlier download so they don't end up in the result.
                 AlredorBasics.Basics.DeleteDir(tempDir);
                 success = DownloadDir(sourceFile, tempDir);
                 AlredorBasics.Basics.CreateDir(System.IO.Path.Combine(tempDir, "misc"));
-                success = DownloadFile("/etc/dhcpcd.conf", System.IO.Path.Combine(tempDir, "misc", "dhcpcd.conf"));
+                success &= DownloadFile("/etc/dhcpcd.conf", System.IO.Path.Combine(tempDir, "misc", "dhcpcd.conf"));
 
                 // The session is no longer needed because packing and copying work on the local
                 // temp folder.

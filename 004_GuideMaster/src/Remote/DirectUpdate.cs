@@ -11,7 +11,7 @@ namespace GuideMaster.Remote
     /// </summary>
     public class DirectUpdate : RemoteBasics
     {
-        private const string programPath = "/home/alredor/controller766";
+        private const string programPath = "/home/stw/controller766";
         private const string versionPathFile = programPath + "/version.txt";
 
         private const string controllerOldPathFile = programPath + "/Controller766_Old";
@@ -60,12 +60,12 @@ namespace GuideMaster.Remote
                     success = SetExecutionAttribute(controllerNewPathFile, ref errorCode);
                     if (success)
                     {
-                        MyDebug.MyDbg.WriteLine("altes Versions-File löschen: /home/alredor/controller766/version.txt");
+                        MyDebug.MyDbg.WriteLine("altes Versions-File löschen: /home/stw/controller766/version.txt");
                         // Deleted so the size check below only sees a file written by the new
                         // program.
                         DeleteDistantFile(versionPathFile);
 
-                        MyDebug.MyDbg.WriteLine("neues Programm starten: /home/alredor/controller766/Controller766_New version");
+                        MyDebug.MyDbg.WriteLine("neues Programm starten: /home/stw/controller766/Controller766_New version");
                         bool newProgramStarted = true;
                         try
                         {
@@ -116,7 +116,7 @@ namespace GuideMaster.Remote
                                     }
                                     else
                                     {
-                                        MyDebug.MyDbg.WriteLine("Programm /home/alredor/controller766/Controller766 asynchron starten");
+                                        MyDebug.MyDbg.WriteLine("Programm /home/stw/controller766/Controller766 asynchron starten");
                                         try
                                         {
                                             // Started without waiting, so Update returns while the

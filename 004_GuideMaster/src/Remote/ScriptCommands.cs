@@ -182,7 +182,7 @@ namespace GuideMaster.Remote
 
 			if (
 				!Parser.ParseInt(parts[0], out int h) || h < 0 || h > 23 ||
-				!Parser.ParseInt(parts[1], out int m) || m < 0 || h > 59
+				!Parser.ParseInt(parts[1], out int m) || m < 0 || m > 59
 				)
 			{ 
 				return false;
