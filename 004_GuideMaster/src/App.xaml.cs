@@ -37,7 +37,7 @@ namespace GuideMaster
             // be resolved first.
             MyDbg.FolderName = Path.Combine(Global.dataFolderName, "debug");
 
-            MyDbg.DebugOutputs = Outputs.DEBUG_CONSOLE | Outputs.DEBUG_FILE;
+            MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
 
             // Take care of double starting
             Global.multiStart = new MultiStart("GuideMaster");
@@ -56,7 +56,7 @@ namespace GuideMaster
             MyDbg.WriteLine();
             MyDbg.WriteLine("User: '" + Environment.UserName + "'");
 
-            Global.programVariants = new ProgramVariants(e.Args);
+            Global.programVariants = new ProgramVariants(e.Args, Constants.defaultProgramVariant);
 
             // define global brushes
             Current.Resources["ObbetixGreenBrush"] = Global.programVariants.MajorBrush;

@@ -415,7 +415,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");
@@ -431,7 +431,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");
