@@ -122,7 +122,7 @@ namespace GuideMaster
                     // application is not left without an open window during the switch.
                     splashScreen.Close();
                 });
-            });
+            }).ContinueWith(t => MyDbg.WriteLine(ConsoleColor.Red, $"startup failed: {t.Exception}"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

@@ -143,9 +143,9 @@ namespace GuideMaster
             // thats why we have to use a temporary list
             foreach (Connection connection in connectionList)
             {
-                if (connection.portNumber == 4544)
+                if (connection.portNumber == portNumber)
                 {
-                    // never close the connection on port 4544 (controller control port)
+                    // never close the controller control connection (4544 or the custom port)
                     continue;
                 }
 

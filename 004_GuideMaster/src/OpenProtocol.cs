@@ -395,7 +395,7 @@ namespace GuideMaster
 
 			Mid4203 mid = new Mid4203();
 			mid.CompanyName        = "Obbetix";
-			mid.SoftwareName       = Global.settings.ProOption ? "GuideMaster Pro" : "GuideMaster";
+			mid.SoftwareName       = Global.ProLicenseIsActive(false) ? "GuideMaster Pro" : "GuideMaster";
 			mid.SoftwareVersion    = Constants.versionString;
 			mid.Information        = $"Connection:{Global.settings.ConnectionPortType}";
 

@@ -101,7 +101,8 @@ namespace GuideMaster
 
             // Must follow the licence loading and the Pro migration above, because it depends on
             // their result.
-            if (!Global.ProLicenseIsActive())
+            // No dialog here: this runs on the start-up worker thread.
+            if (!Global.ProLicenseIsActive(false))
             {
                 Global.settings.ImageAssistantEnabled = false;
             }
