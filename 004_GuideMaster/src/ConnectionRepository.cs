@@ -69,6 +69,15 @@ namespace GuideMaster
         }
 
         /// <summary>
+        /// Returns the controller connection, registered under the port the repository was created with.
+        /// </summary>
+        /// <returns>Connection.</returns>
+        public Connection GetControlConnection()
+        {
+            return GetConnection(portNumber);
+        }
+
+        /// <summary>
         /// Creates and opens all the tools with their ports.
         /// </summary>
         /// <param name="tools">Collection of tools created by the user.</param>
@@ -134,9 +143,9 @@ namespace GuideMaster
             // thats why we have to use a temporary list
             foreach (Connection connection in connectionList)
             {
-                if (connection.portNumber == 4544)
+                if (connection.portNumber == portNumber)
                 {
-                    // never close the connection on port 4544 (controller control port)
+                    // never close the controller control connection (4544 or the custom port)
                     continue;
                 }
 
