@@ -23,6 +23,8 @@ namespace GuideMaster
             base.OnStartup(e);
 
             Global.args = e.Args;
+            // {Loc key} in the XAML reads the program's texts; set before the first window is built.
+            SolteLor.Translations.LocExtension.ResourceManager = Properties.Resource.ResourceManager;
 
             Global.settingsForAll = new SettingsForAll("OBBETIX\\GuideMaster");
             Global.dataFolderName = Global.settingsForAll.CurrentDataPath;
@@ -35,7 +37,7 @@ namespace GuideMaster
             // be resolved first.
             MyDbg.FolderName = Path.Combine(Global.dataFolderName, "debug");
 
-            MyDbg.DebugOutputs = Outputs.DEBUG_CONSOLE | Outputs.DEBUG_FILE;
+            MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
 
             // Take care of double starting
             Global.multiStart = new MultiStart("GuideMaster");
@@ -54,7 +56,7 @@ namespace GuideMaster
             MyDbg.WriteLine();
             MyDbg.WriteLine("User: '" + Environment.UserName + "'");
 
-            Global.programVariants = new ProgramVariants(e.Args);
+            Global.programVariants = new ProgramVariants(e.Args, Constants.defaultProgramVariant);
 
             // define global brushes
             Current.Resources["ObbetixGreenBrush"] = Global.programVariants.MajorBrush;
@@ -120,7 +122,7 @@ namespace GuideMaster
                     // application is not left without an open window during the switch.
                     splashScreen.Close();
                 });
-            });
+            }).ContinueWith(t => MyDbg.WriteLine(ConsoleColor.Red, $"startup failed: {t.Exception}"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -147,6 +149,25 @@ namespace GuideMaster
         {
             MyDbg.WriteLine("# # # # # # # # # # # # # unhandled exception cought: # # # # # # # # # # # # #");
             MyDbg.WriteLine((e.ExceptionObject as Exception).Message);
+        }
+
+        /// <summary>
+        /// MyTitleGridStyle (App.xaml): a style cannot set row and column definitions, so the title
+        /// grid gets them here: one row per used row, the last one takes the rest; the title in
+        /// column 0, the buttons of Part2 in column 1.
+        /// </summary>
+        private void TitleGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            var grid = (System.Windows.Controls.Grid)sender;
+            if (grid.RowDefinitions.Count > 0)
+                return;
+            int rows = 1;
+            foreach (UIElement child in grid.Children)
+                rows = Math.Max(rows, System.Windows.Controls.Grid.GetRow(child) + 1);
+            for (int i = 0; i < rows; i++)
+                grid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition { Height = i < rows - 1 ? GridLength.Auto : new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
+            grid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto });
         }
     }
 }

@@ -4,7 +4,6 @@ namespace GuideMaster
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using TaskBody = GuideMaster.GlobalDefs;
     using MyDebug;
 
     /// <summary>
@@ -67,6 +66,15 @@ namespace GuideMaster
         public Connection GetConnection(int port)
         {
             return connectionList.FirstOrDefault(c => c.portNumber == port);
+        }
+
+        /// <summary>
+        /// Returns the controller connection, registered under the port the repository was created with.
+        /// </summary>
+        /// <returns>Connection.</returns>
+        public Connection GetControlConnection()
+        {
+            return GetConnection(portNumber);
         }
 
         /// <summary>
@@ -135,9 +143,9 @@ namespace GuideMaster
             // thats why we have to use a temporary list
             foreach (Connection connection in connectionList)
             {
-                if (connection.portNumber == 4544)
+                if (connection.portNumber == portNumber)
                 {
-                    // never close the connection on port 4544 (controller control port)
+                    // never close the controller control connection (4544 or the custom port)
                     continue;
                 }
 

@@ -43,7 +43,7 @@ namespace GuideMaster
 			execution.CreateProtocol();
 			string protocol = execution.GetProtocol();
 
-			string fileName = FileDialog.GetFileNameFromDialogSave("Save Execution-Protocol", FileDialog.StdSuffix.TextFiles, "Execution-Protocol");
+			string fileName = FileDialog.GetFileNameFromDialogSave("Save Execution-Protocol", FileDialog.StdSuffix.Text, "Execution-Protocol");
 			if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrEmpty(protocol))
 			{
 				try
@@ -128,7 +128,8 @@ namespace GuideMaster
 
 		internal void StopExecution_Click(object sender, RoutedEventArgs e)
 		{
-			if (!execution.Stop(true))
+			// A stop button of a window left open after a manual stop finds no execution.
+			if (execution == null || !execution.Stop(true))
 				return;
 			execution = null;
 			ExecutionRunning(false);

@@ -8,14 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MsgBoxDialog;
 using MyDebug;
-using PlowLib;
 using Security;
 using BelriRia;
 using AlredorBasics;
 using SolteLor;
 using SolteLor.Helper;
 using TalriZo;
-using Utils;
 using RalreTro;
 
 namespace GuideMaster
@@ -195,7 +193,7 @@ namespace GuideMaster
                 return;
 
             String filePattern = GetImportExportFileName();
-            String fileName = FileDialog.GetFileNameFromDialogSave("Save " + filePattern, FileDialog.StdSuffix.xml,
+            String fileName = FileDialog.GetFileNameFromDialogSave("Save " + filePattern, FileDialog.StdSuffix.Xml,
                                                                    filePattern, null);
             // A null file name means the dialog was cancelled.
             if (fileName == null)
@@ -218,7 +216,7 @@ namespace GuideMaster
                 return;
 
             String filePattern = GetImportExportFileName();
-            String fileName = FileDialog.GetFileNameFromDialogLoad("Load " + filePattern, FileDialog.StdSuffix.xml,
+            String fileName = FileDialog.GetFileNameFromDialogLoad("Load " + filePattern, FileDialog.StdSuffix.Xml,
                                                                    filePattern, null);
             if (fileName == null)
             {
@@ -406,7 +404,8 @@ namespace GuideMaster
             var qName = ParameterTextBox.Text;
             if (!string.IsNullOrEmpty(qName))
             {
-                int selectedProgramIndex = ParameterComboBox.SelectedIndex;
+                // The combo lists the parameters in list order; their strings are stored by id.
+                int selectedProgramIndex = Global.executionParamRepository.observableParamList.FirstOrDefault(p => p.DatabaseComboBoxItem == ParameterComboBox.SelectedItem)?.Id ?? -1;
 
                 // If the combo index has no matching parameter slot, or nothing is selected, the
                 // text filter does not restrict the row.

@@ -257,7 +257,7 @@ namespace GuideMaster
 
             Mid mid;
 
-            Connection cn = Global.connectionRepository.GetConnection(4544);
+            Connection cn = Global.connectionRepository.GetControlConnection();
 
             if (cn == null)
             {
@@ -382,7 +382,8 @@ namespace GuideMaster
 
             // Clearing the selection resets and disables the edit controls.
             DataGridJobs.SelectedIndex = -1;
-            UpdateController.IsEnabled = false;
+            // Jobs whose send failed keep their state, so the button stays on for another attempt.
+            UpdateController.IsEnabled = Global.gmJobRepository.observableGmJobList.Any(j => j.ChangeState != GmChangeState.Unchanged);
             Global.ShowNormalPointer();
         }
 
@@ -414,7 +415,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogSave("Save " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");
@@ -430,7 +431,7 @@ namespace GuideMaster
         {
             string fileName = GetImportExportFileName();
 
-            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.CSV, fileName);
+            string fileNameComplete = FileDialog.GetFileNameFromDialogLoad("Load " + fileName, FileDialog.StdSuffix.Xml, fileName);
             if (fileNameComplete == null)
             {
                 MyDbg.WriteLine("aborted");

@@ -6,10 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ControllerCore766;
-using ControllerCore766.Constants;
+using static ControllerCore766.Constants;
 using ControllerCore766.OpenProtocol;
-using ControllerCore766.Tool;
-using ControllerCore766.Wrench;
+using static ControllerCore766.Tool;
+using static ControllerCore766.Wrench;
 using MsgBoxDialog;
 using MyDebug;
 using OpenProtocolInterpreter;
@@ -38,8 +38,8 @@ namespace GuideMaster
 			Linux64		= 264,
 		}
 
-		private static readonly string controllerLicenseIdentifier   = LicenseControl.LicenseIdentifier.GetIdentifierName(LicenseControl.LicenseIdentifier.IdentifierNumber.ControllerApp);
-		private static readonly string controllerLicenseName         = LicenseControl.LicenseIdentifier.GetLicenseName(LicenseControl.LicenseIdentifier.IdentifierNumber.ControllerApp);
+		private static readonly string controllerLicenseIdentifier   = LicenseControl.LicenseIdentifier.GetIdentifierName(LicenseControl.LicenseIdentifier.IdentifierNumber.ToolControllerOpc);
+		private static readonly string controllerLicenseName         = LicenseControl.LicenseIdentifier.GetLicenseName(LicenseControl.LicenseIdentifier.IdentifierNumber.ToolControllerOpc);
 
 		public static NetworkStream				stream;
 
@@ -202,7 +202,7 @@ namespace GuideMaster
 				mid_4202.MacAddress = mid0002.RBUType;
 				mid_4202.LicenseOkay = true;
 
-				SystemIdentifier systemType = mid0002.SystemType;
+				SystemIdentifier systemType = (SystemIdentifier)mid0002.SystemType;
 				// With PcOrHw set, SystemSubType carries the controller system number, and the
 				// remaining SystemType flags give hardware, OS and bit width.
 				if (systemType.HasFlag(SystemIdentifier.PcOrHw))
@@ -395,7 +395,7 @@ namespace GuideMaster
 
 			Mid4203 mid = new Mid4203();
 			mid.CompanyName        = "Obbetix";
-			mid.SoftwareName       = Global.settings.ProOption ? "GuideMaster Pro" : "GuideMaster";
+			mid.SoftwareName       = Global.ProLicenseIsActive(false) ? "GuideMaster Pro" : "GuideMaster";
 			mid.SoftwareVersion    = Constants.versionString;
 			mid.Information        = $"Connection:{Global.settings.ConnectionPortType}";
 
@@ -711,8 +711,8 @@ namespace GuideMaster
 					toolReference  = (int) truncatedValue;
 
 					t.ToolRef = toolReference;
-					t.Mode    = measuringModeEnum;
-					t.Type    = tighteningTypeEnum;
+					t.Mode    = (MeasureMode.GmMeasureMode) measuringModeEnum;
+					t.Type    = (MeasureType.GmMeasureType) tighteningTypeEnum;
 					t.Unit    = (MeasureUnit.GmUnit) unit;
 
 					MyDbg.WriteLine($"  Pset {pset}  FirstTarget: {mid_0013.FirstTarget}: '{t.Name}' {t.Mode} {t.Type} {t.Unit} {t.ToolRef}");

@@ -1,4 +1,3 @@
-using ControllerCore766.XmlInformation;
 using GuideMaster.RalreTroGui;
 using SolteLor;
 using MyDebug;
@@ -15,7 +14,7 @@ using OpenProtocolInterpreter.Job;
 using static GuideMaster.Global;
 using ControllerCore766;
 using ControllerCore766.OpenProtocol;
-using ControllerCore766.OpenProtocol.Mid4208;
+using static ControllerCore766.OpenProtocol.Mid4208;
 
 namespace GuideMaster
 {
@@ -169,21 +168,24 @@ namespace GuideMaster
             // TCP-Port C for RalreTro
             if (settings.UsedVxPorts == Settings.UsedVxPort.C || settings.UsedVxPorts == Settings.UsedVxPort.ABC)
             {
-                vxConnection.ledConnectC.Mode = Led.Status.Connecting;
+                vxConnection.ledConnectC.Mode = Led.Status.Try;
                 // Fixed value. The read-only Port C box shows the same number and is not read.
                 const int port = 4544;
                 connectionRepository = new ConnectionRepository(hostname, port);
                 // Port C is opened through Open Protocol, not through the XML connection.
                 if (! OpenProtocol.OpenConnection(hostname, port))
                 {
-                    vxConnection.ledConnectC.Mode = Led.Status.Error;
+                    vxConnection.ledConnectC.Mode = Led.Status.Fail;
                     MyDebug.MyDbg.WriteLine(ConsoleColor.Red, "  OpenConnection() failed");
+                    // Ports A and B opened above are closed again, the device counts as not connected.
+                    vxConnection.Close();
+                    vxConnection = null;
                     ClearInfos();
                     menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, GetLoc("Device_ConnectionFailed"));
                     return false;
                 }
                 else
-                    vxConnection.ledConnectC.Mode = Led.Status.Connected;
+                    vxConnection.ledConnectC.Mode = Led.Status.Tcp;
                 MyDebug.MyDbg.WriteLine(ConsoleColor.Green, "  opened connection on PortC");
             }
 
@@ -198,7 +200,7 @@ namespace GuideMaster
             // Precondition: vxConnection is non-null, i.e. ConnectRalreTro has created it. The Open
             // Protocol link is closed before the XML connection is closed and dropped.
             OpenProtocol.CloseConnection();
-            vxConnection.ledConnectC.Mode = Led.Status.Off;
+            vxConnection.ledConnectC.Mode = Led.Status.None;
             vxConnection.Close();
             vxConnection = null;
             ClearInfos();
@@ -318,7 +320,7 @@ namespace GuideMaster
 
         private VxTelegram GetWorkPiece()
         {
-            PID pid = new PID(name1: "Bezeichnung", stamp1: "ID-1", name2: "Steuercode");
+            PID pid = new PID("Bezeichnung", "ID-1", "Steuercode");
             MyDebug.MyDbg.WriteLine(pid);
 
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
@@ -344,7 +346,7 @@ namespace GuideMaster
 
         private VxTelegram GetScrewCase()
         {
-            SID sid= new SID(name1: "Sitzbank", stamp1: "47a", stamp2: "123456");
+            SID sid= new SID("Sitzbank", "47a", "123456");
             MyDebug.MyDbg.WriteLine(sid);
 
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
@@ -371,7 +373,7 @@ namespace GuideMaster
         private void GetDataButton_Click(object sender, RoutedEventArgs e)
         {
             UDR udr = new UDR(
-                pba: true, plbb: true, plbn: true, ppp: false, ucc: true);
+                uwi: true, usi: true, upi: true, ugi: true, ucn: false, uid: true, urs: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             MyDebug.MyDbg.WriteLine(udr);
@@ -388,7 +390,7 @@ namespace GuideMaster
         {
             Button bu = sender as Button;
             UDR udr = new UDR(
-                pba: true, plbb: true, plbn: true, ppp: false, ucc: true);
+                uwi: true, usi: true, upi: true, ugi: true, ucn: false, uid: true, urs: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             bu.ToolTip = udr;
@@ -397,7 +399,7 @@ namespace GuideMaster
         private void GetDataButtonUCN_Click(object sender, RoutedEventArgs e)
         {
             UDR udr = new UDR(
-                ppp: true);
+                ucn: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             MyDebug.MyDbg.WriteLine(udr);
@@ -414,7 +416,7 @@ namespace GuideMaster
         {
             Button bu = sender as Button;
             UDR udr = new UDR(
-                ppp: true);
+                ucn: true);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(udr);
             bu.ToolTip = $"Zählerstände abfragen (CNT)\n{udr}";
@@ -517,7 +519,7 @@ namespace GuideMaster
 
         private void MidError_Button_Click(object sender, RoutedEventArgs e)
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             MyDebug.MyDbg.WriteLine(element);
@@ -539,7 +541,7 @@ namespace GuideMaster
 
         private VxTelegram GetRevError()
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             // Setting this REV value is what turns a normal start telegram into the REV error
@@ -566,7 +568,7 @@ namespace GuideMaster
 
         private VxTelegram GetPnrError()
         {
-            VxElement element = new STR(true, 1);
+            VxTag element = new STR(true, 1);
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(element);
             // Looked up after AddTag. If the telegram holds no element named PNR, nothing is
@@ -605,9 +607,9 @@ namespace GuideMaster
         {
             VxTelegram tel = new VxTelegram(VxHeader.MessageType.Command, VxTelegram.ContainerType.AT);
             tel.AddTag(new SYN(DateTime.Now));
-            PID pid = new PID(name1: "T5", stamp1: "123456789");
+            PID pid = new PID("T5", "123456789");
             tel.AddTag(pid);
-            SID sid = new SID(name1: "Gelenkwelle", stamp1: "SF036");
+            SID sid = new SID("Gelenkwelle", "SF036");
             tel.AddTag(sid);
             tel.AddTag(GetPRS());
             // GetTOL returns null when the channel box holds only unparsable entries, and the
@@ -874,7 +876,7 @@ namespace GuideMaster
             if (okCh)
                 ch = channelparsed;
 
-            return new PRS(pset, siostatus: sio, channel: ch, name1: name, stamp1: stamp);
+            return new PRS(pset, sio, knr: ch, tap: name, tnr: stamp);
         }
         #endregion        
         #endregion

@@ -79,7 +79,7 @@ namespace GuideMaster
 		/// <summary>
 		/// The result list is copied, so adding to one clone's list leaves the other's unchanged.
 		/// </summary>
-		public SE_Tightening Clone()
+		public override SE_Tightening Clone()
 		{
 			var se = (SE_Tightening)base.Clone();
 			se.TighteningResultList = new List<GmResultValues>(TighteningResultList);
@@ -189,6 +189,8 @@ namespace GuideMaster
 			if (batchSize == 0) batchSize = 1;
 			if (batchSize < 0) batchSize = Int32.MaxValue;
 			int loopCountCurrent = 1;
+			// Set when the retry dialog is cancelled: the failure is already stored.
+			bool retryCancelled = false;
 			ConnectEntry connectEntry = Global.connectManager.Connect(tool);
 			var serialCore = Global.connectManager.GetSerialCore(tool);
 
@@ -408,7 +410,7 @@ namespace GuideMaster
 								// Centres the headline in 10 characters by padding half the gap on
 								// the left. For example, a 4-character text gets 3 leading spaces.
 								headline = headline.PadLeft(headline.Length + (10 - headline.Length) / 2);
-								var cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.Red, $"{headline}");
+								var cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.RedOnBlack, $"{headline}");
 								var cmdFLS = new Command_FLS(serialCore, Command_FLS.Colors.Red, 2, true);
 								cmdMsg.ExecuteCommand(tool.SerNum);
 								cmdFLS.ExecuteCommand(tool.SerNum);
@@ -433,9 +435,9 @@ namespace GuideMaster
 									box.BorderThickness = 6;
 									mbr = box.Show();
 								}, System.Windows.Threading.DispatcherPriority.Background);
-								cmdMsg = new Command_MSG(serialCore, 1, Command_MSG.Colors.Yellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench1_ASCIImax20")));
+								cmdMsg = new Command_MSG(serialCore, 1, Command_MSG.Colors.YellowOnBlack, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench1_ASCIImax20")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
-								cmdMsg = new Command_MSG(serialCore, 2, Command_MSG.Colors.Yellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench2_ASCIImax20")));
+								cmdMsg = new Command_MSG(serialCore, 2, Command_MSG.Colors.YellowOnBlack, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench2_ASCIImax20")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
 								cmdMsg = new Command_MSG(serialCore, 3, Command_MSG.Colors.RedOnYellow, Basics.UnicodeToAscii(Global.GetLoc("Execution_Retry_Wrench3_ASCIImax10")));
 								cmdMsg.ExecuteCommand(tool.SerNum);
@@ -479,6 +481,7 @@ namespace GuideMaster
 									// the outer loop stops once this joint has been recorded as
 									// failed or fixed.
 									loopCountCurrent = batchSize;
+									retryCancelled = true;
 									break;
 								}
 							}
@@ -525,7 +528,7 @@ namespace GuideMaster
 					NewStatus = new ExtendedStatus(prefix, Synonym.FailValue, statusStr2, statusStr3, ExtendedStatus.Color.Red);
 					ResultConditionSubType = ConditionSubType.Fail;
 					TighteningResultList.Add(new GmResultValues(tighteningTimestamp, ResultStatus.Fail, torque, angle));
-					AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
+					if (!retryCancelled) AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
 					CallTighteningDoneCallback(loopCountCurrent, tightening, tool, ResultStatus.Fail, (decimal)torque, (decimal)angle);
 
 					tightening.ImageAssist?.SetVisualMode(loopCountCurrent, Marker.MarkerMode.NIO);
@@ -535,7 +538,7 @@ namespace GuideMaster
 					NewStatus = new ExtendedStatus(prefix, Global.GetLoc("Sequences_Condition_Fixed"), statusStr2, statusStr3, ExtendedStatus.Color.Red);
 					ResultConditionSubType = ConditionSubType.Fixed;
 					TighteningResultList.Add(new GmResultValues(tighteningTimestamp, ResultStatus.Fixed, torque, angle));
-					AddToDatabaseAsync(tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
+					if (!retryCancelled) AddToDatabaseAsync(tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
 					CallTighteningDoneCallback(loopCountCurrent, tightening, tool, ResultStatus.Fixed, (decimal)torque, (decimal)angle);
 
 					tightening.ImageAssist?.SetVisualMode(loopCountCurrent, Marker.MarkerMode.NIO);
@@ -704,7 +707,7 @@ namespace GuideMaster
 								TighteningResultList.Add(new GmResultValues(mid61.Timestamp, ResultStatus.Fail, TighteningTorque.Value, TighteningAngle.Value));
 							}
 							Global.detailWindow.Append(NewStatus.TotalText);
-							AddToDatabaseAsync(tightening, tool, ResultStatus.Fail, mid61.Torque, mid61.Angle);
+							AddToDatabaseAsync(tightening, tool, ResultConditionSubType == ConditionSubType.Fixed ? ResultStatus.Fixed : ResultStatus.Fail, mid61.Torque, mid61.Angle);
 							// The subscription is dropped before retrying, since the retry
 							// subscribes again.
 							if (Global.settings.RetryAfterFail)
@@ -808,7 +811,7 @@ namespace GuideMaster
 			// command is sent.
 			if (!sdjOK || (int)tightening.Mode != (int)cmdSDJ.Defaults.MeasureMode)
 			{
-				var cmdMOD = new Command_MOD(serialCore, tightening.Mode);
+				var cmdMOD = new Command_MOD(serialCore, (ControllerCore766.Constants.MeasuringMode)tightening.Mode);
 				Global.detailWindow.AppendSend(cmdMOD, tool);
 				isOK = cmdMOD.ExecuteCommand(tool.SerNum);
 				Global.detailWindow.AppendReceive(cmdMOD, tool, isOK);

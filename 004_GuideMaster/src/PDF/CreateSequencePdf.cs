@@ -446,6 +446,10 @@ namespace GuideMaster.PDF {
 					GmTightening values = tightening.Tightening;
 
 					grid1.RemoveRowsExceptTitle();
+					// The torque cells carry the unit of this tightening.
+					foreach(PDF.Columns.Columns.ColumnType torqueType in new[] { PDF.Columns.Columns.ColumnType.MinTorque, PDF.Columns.Columns.ColumnType.TargetTorque, PDF.Columns.Columns.ColumnType.MaxTorque, PDF.Columns.Columns.ColumnType.FinalTorque })
+						((PDF.Columns.TorqueColumn)grid1.ElementColumns[torqueType]).Unit = values.Unit;
+					((PDF.Columns.AngleColumn)grid1.ElementColumns[PDF.Columns.Columns.ColumnType.StartTorque]).Unit = values.Unit;
 					foreach(GmResultValues values1 in tightening.TighteningResultList) {
 
 						row = grid1.Grid.Rows.Add();
@@ -689,7 +693,7 @@ namespace GuideMaster.PDF {
 				if(!success) {
 					MsgBox.ParentWindow = Global.menuMain;
 					string text3 = Global.GetLoc("PDF_Doc_UnableToShowDocument");
-					if(MsgBox.ShowQuestion(Global.GetLoc("PDF_Doc_UnableToShowDocument")) != MessageBoxResult.OK) {
+					if(MsgBox.ShowQuestion(Global.GetLoc("PDF_Doc_UnableToShowDocument")) != MessageBoxResult.Yes) {
 						break;
 					}
 				}

@@ -35,11 +35,11 @@ namespace GuideMaster.Remote
 
             if (zip)
             {
-                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.ZipFile, zipName);
+                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Zip, zipName);
             }
             else
             {
-                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Directory, name);
+                destination = SolteLor.FileDialog.GetFileNameFromDialogSave(Global.GetLoc("Device_FileReq_Title_Download"), SolteLor.FileDialog.StdSuffix.Folder, name);
             }
             // Returns false before any connection is made, with no message shown.
             if (destination == null)
@@ -59,14 +59,14 @@ namespace GuideMaster.Remote
                     MsgBoxDialog.MsgBox.Show(Global.GetLoc("Device_Options_Req_Text_Connect"), Global.GetLoc("Device_Options_Req_Title_Connect"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     return false;
                 }
-                string sourceFile = @"/home/alredor/controller766/";
+                string sourceFile = @"/home/stw/controller766/";
                 string tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "temp_gm_download");
 
                 // Clears leftovers of an earlier download so they don't end up in the result.
                 AlredorBasics.Basics.DeleteDir(tempDir);
                 success = DownloadDir(sourceFile, tempDir);
                 AlredorBasics.Basics.CreateDir(System.IO.Path.Combine(tempDir, "misc"));
-                success = DownloadFile("/etc/dhcpcd.conf", System.IO.Path.Combine(tempDir, "misc", "dhcpcd.conf"));
+                success &= DownloadFile("/etc/dhcpcd.conf", System.IO.Path.Combine(tempDir, "misc", "dhcpcd.conf"));
 
                 // The session is no longer needed because packing and copying work on the local
                 // temp folder.
