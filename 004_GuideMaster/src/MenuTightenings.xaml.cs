@@ -196,10 +196,16 @@ namespace GuideMaster
             DeleteTightening_Button.IsEnabled = enable;
         }
 
+        /// <summary>
+        /// 0 shows "∞" while batch size 0 counts as endless; a negative size (endless for the
+        /// wrench) stays as number, as the tooltip "-1 = ∞" tells.
+        /// </summary>
         private static string GetBatchSizeText(GmTightening tightening)
         {
             if (tightening == null)
                 return "";
+            if (tightening.BatchSize == 0 && Global.batchSize0IsInfinite)
+                return "∞";
             return tightening.BatchSize.ToString();
         }
 
