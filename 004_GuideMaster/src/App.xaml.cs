@@ -24,7 +24,7 @@ namespace GuideMaster
 
             Global.args = e.Args;
             // {Loc key} in the XAML reads the program's texts; set before the first window is built.
-            SolteLor.Translations.LocExtension.ResourceManager = Properties.Resource.ResourceManager;
+            SolteLor.Translations.LocExtension.ResourceManager = GuideMaster.Properties.Resource.ResourceManager;
 
             Global.settingsForAll = new SettingsForAll("OBBETIX\\GuideMaster");
             Global.dataFolderName = Global.settingsForAll.CurrentDataPath;
