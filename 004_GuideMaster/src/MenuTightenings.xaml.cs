@@ -393,7 +393,7 @@ namespace GuideMaster
             if (list == null)
                 return;
 
-            Connection connection = Global.connectionRepository.GetConnection(4544);
+            Connection connection = Global.connectionRepository.GetControlConnection();
             if (connection == null)
             {
                 MyDebug.MyDbg.WriteLine("no connection");
