@@ -59,7 +59,7 @@ namespace GuideMaster
             Thread.CurrentThread.CurrentUICulture = Global.guiCultureInfo;
 
             // Init licences
-            var includeFlags = LicenseGui.IncludeFlags.ThisProgram;
+            var includeFlags = LicenseGui.IncludeFlags.ThisProgram | LicenseGui.IncludeFlags.SubLicences;
             String licenseFolderName = System.IO.Path.Combine(Global.dataFolderName, @"Licenses");
             Global.licenseGui = new LicenseGui(LicenseIdentifier.ProgramNumber.GuideMaster, licenseFolderName, LicenseGui.LicenseGuiType.Multi, includeFlags, languageId: Global.settings.GuiLanguage);
             Global.licenseGui.LoadLicenses();
