@@ -17,10 +17,9 @@ namespace AlredorBasics
 		[Flags]
 		public enum Format
 		{
-			/// <summary>", " between the items, all on one line</summary>
-			Line = 0x01,
 			/// <summary>a line break between the items</summary>
 			Newline = 0x02,
+			Line = Newline,
 			Lines = Newline,
 			MultiLine = Newline,
 			/// <summary>" " between the items</summary>
@@ -111,7 +110,6 @@ namespace AlredorBasics
 		{
 			if (format.HasFlag(Format.Newline)) return Environment.NewLine;
 			if (format.HasFlag(Format.nonEmptyStringsCrLfSep)) return "\r\n";
-			if (format.HasFlag(Format.Line)) return ", ";
 			if (format.HasFlag(Format.Space)) return " ";
 			if (format.HasFlag(Format.VerticalBar)) return "|";
 			if (format.HasFlag(Format.CommaOrSemicolon)) return ";";

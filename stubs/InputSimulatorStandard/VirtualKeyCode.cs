@@ -9,9 +9,7 @@ namespace GregsStack.InputSimulatorStandard.Native
     /// </summary>
     public enum VirtualKeyCode : ushort
     {
-        BACK = 0x08,
         TAB = 0x09,
         RETURN = 0x0D,
-        ESCAPE = 0x1B,
     }
 }

@@ -28,7 +28,7 @@ namespace OpenProtocolInterpreter
         public int Revision { get; set; }
 
         /// <summary>True when the receiver shall not acknowledge the message.</summary>
-        public bool NoAckFlag { get; set; }
+        internal bool NoAckFlag { get; set; }
 
         /// <summary>Station id, 2 digits; 0 is sent as spaces.</summary>
         public int StationID { get; set; }
@@ -37,13 +37,13 @@ namespace OpenProtocolInterpreter
         public int SpindleID { get; set; }
 
         /// <summary>Sequence number, 2 digits; 0 is sent as spaces.</summary>
-        public int SequenceNumber { get; set; }
+        internal int SequenceNumber { get; set; }
 
         /// <summary>Number of message parts, 1 digit; 0 is sent as a space.</summary>
-        public int NumberOfMessages { get; set; }
+        internal int NumberOfMessages { get; set; }
 
         /// <summary>Message part number, 1 digit; 0 is sent as a space.</summary>
-        public int MessageNumber { get; set; }
+        internal int MessageNumber { get; set; }
 
         //------------------------------------------------------------------------------------------
         /// <summary>

@@ -26,7 +26,7 @@ namespace OpenProtocolInterpreter
         /// Registers (or replaces) the class for a MID number. The class needs a public
         /// parameterless constructor.
         /// </summary>
-        public void Register(int mid, Type type)
+        internal void Register(int mid, Type type)
         {
             if (type == null || !typeof(Mid).IsAssignableFrom(type))
                 throw new ArgumentException($"Type for MID {mid} must derive from Mid", nameof(type));

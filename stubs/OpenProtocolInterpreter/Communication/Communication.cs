@@ -185,12 +185,6 @@ namespace OpenProtocolInterpreter.Communication
 
         public Mid0004() : base(MID, 1) { }
 
-        public int FailedMid
-        {
-            get => GetField(1, (int)DataFields.FAILED_MID).GetValue(_intConverter);
-            set => GetField(1, (int)DataFields.FAILED_MID).SetValue(_intConverter, value);
-        }
-
         public Error ErrorCode
         {
             get => (Error)GetField(1, (int)DataFields.ERROR_CODE).GetValue(_intConverter);
@@ -220,20 +214,12 @@ namespace OpenProtocolInterpreter.Communication
     {
         public const int MID = 5;
 
-        private readonly IValueConverter<int> _intConverter = new Int32Converter();
-
         public enum DataFields
         {
             MID_ACCEPTED,
         }
 
         public Mid0005() : base(MID, 1) { }
-
-        public int MidAccepted
-        {
-            get => GetField(1, (int)DataFields.MID_ACCEPTED).GetValue(_intConverter);
-            set => GetField(1, (int)DataFields.MID_ACCEPTED).SetValue(_intConverter, value);
-        }
 
         protected override Dictionary<int, List<DataField>> RegisterDatafields()
         {
@@ -258,9 +244,9 @@ namespace OpenProtocolInterpreter.Communication
     {
         public const int MID = 6;
 
-        public string RequestedMid { get; set; } = string.Empty;
-        public int WantedRevision { get; set; }
-        public string ExtraData { get; set; } = string.Empty;
+        private string RequestedMid { get; set; } = string.Empty;
+        private int WantedRevision { get; set; }
+        private string ExtraData { get; set; } = string.Empty;
 
         public Mid0006() : base(MID, 1) { }
 

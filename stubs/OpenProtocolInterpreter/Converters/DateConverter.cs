@@ -11,7 +11,7 @@ namespace OpenProtocolInterpreter.Converters
     /// </summary>
     public class DateConverter : IValueConverter<DateTime>
     {
-        public const string FORMAT = "yyyy-MM-dd:HH:mm:ss";
+        private const string FORMAT = "yyyy-MM-dd:HH:mm:ss";
 
         public DateTime Convert(string value)
         {

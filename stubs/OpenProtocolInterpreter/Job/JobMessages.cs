@@ -157,15 +157,15 @@ namespace OpenProtocolInterpreter.Job
         public int JobId { get; set; }
         public string JobName { get; set; } = string.Empty;
         public ForcedOrder ForcedOrder { get; set; }
-        public int MaxTimeForFirstTightening { get; set; }
-        public int MaxTimeToCompleteJob { get; set; }
+        private int MaxTimeForFirstTightening { get; set; }
+        private int MaxTimeToCompleteJob { get; set; }
         public JobBatchMode JobBatchMode { get; set; }
         public bool LockAtJobDone { get; set; }
-        public bool UseLineControl { get; set; }
-        public bool RepeatJob { get; set; }
+        private bool UseLineControl { get; set; }
+        private bool RepeatJob { get; set; }
         public ToolLoosening ToolLoosening { get; set; }
-        public int Reserved { get; set; }
-        public int NumberOfParameterSets { get; set; }
+        private int Reserved { get; set; }
+        private int NumberOfParameterSets { get; set; }
         public List<ParameterSet> ParameterSetList { get; set; } = new List<ParameterSet>();
 
         public Mid0033() : this(LAST_REVISION) { }
@@ -273,10 +273,10 @@ namespace OpenProtocolInterpreter.Job
 
         public int JobId { get; set; }
         public JobStatus JobStatus { get; set; }
-        public JobBatchMode JobBatchMode { get; set; }
+        private JobBatchMode JobBatchMode { get; set; }
         public int JobBatchSize { get; set; }
         public int JobBatchCounter { get; set; }
-        public DateTime TimeStamp { get; set; }
+        private DateTime TimeStamp { get; set; }
 
         public Mid0035() : this(2) { }
         public Mid0035(int revision) : base(MID, revision) { }
@@ -339,7 +339,7 @@ namespace OpenProtocolInterpreter.Job
     {
         public const int MID = 38;
 
-        public int JobId { get; set; }
+        private int JobId { get; set; }
 
         public Mid0038() : this(0, 2) { }
 

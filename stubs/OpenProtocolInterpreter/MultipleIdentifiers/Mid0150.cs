@@ -12,7 +12,7 @@ namespace OpenProtocolInterpreter.MultipleIdentifiers
         public const int MID = 150;
         private const int MAX_LENGTH = 100;
 
-        public string IdentifierData { get; set; } = string.Empty;
+        private string IdentifierData { get; set; } = string.Empty;
 
         public Mid0150() : base(MID, 1) { }
 

@@ -12,7 +12,7 @@ namespace OpenProtocolInterpreter.PLCUserData
         public const int MID = 240;
         private const int MAX_LENGTH = 200;
 
-        public string UserData { get; set; } = string.Empty;
+        private string UserData { get; set; } = string.Empty;
 
         public Mid0240() : base(MID, 1) { }
 

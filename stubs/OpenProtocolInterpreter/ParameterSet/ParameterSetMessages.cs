@@ -85,7 +85,7 @@ namespace OpenProtocolInterpreter.ParameterSet
             ParameterSetId = parameterSetId;
         }
 
-        public int ParameterSetId
+        private int ParameterSetId
         {
             get => GetField(1, (int)DataFields.PARAMETER_SET_ID).GetValue(_intConverter);
             set => GetField(1, (int)DataFields.PARAMETER_SET_ID).SetValue(_intConverter, value);
@@ -137,12 +137,6 @@ namespace OpenProtocolInterpreter.ParameterSet
 
         public Mid0013() : this(LAST_REVISION) { }
         public Mid0013(int revision) : base(MID, revision) { }
-
-        public int ParameterSetId
-        {
-            get => GetField(1, (int)DataFields.PARAMETER_SET_ID).GetValue(_intConverter);
-            set => GetField(1, (int)DataFields.PARAMETER_SET_ID).SetValue(_intConverter, value);
-        }
 
         public string ParameterSetName
         {

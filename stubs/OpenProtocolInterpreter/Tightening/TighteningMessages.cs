@@ -30,7 +30,7 @@ namespace OpenProtocolInterpreter.Tightening
         private const long REHIT_BIT = 1L << 17;
 
         /// <summary>The whole bit field.</summary>
-        public long Value { get; set; }
+        internal long Value { get; set; }
 
         public bool Rehit
         {

@@ -38,37 +38,37 @@ namespace OpenProtocolInterpreter.UserInterface
             Line4 = line4;
         }
 
-        public int TextDuration
+        private int TextDuration
         {
             get => GetField(1, (int)DataFields.TEXT_DURATION).GetValue(_intConverter);
             set => GetField(1, (int)DataFields.TEXT_DURATION).SetValue(_intConverter, value);
         }
 
-        public RemovalCondition RemovalCondition
+        private RemovalCondition RemovalCondition
         {
             get => (RemovalCondition)GetField(1, (int)DataFields.REMOVAL_CONDITION).GetValue(_intConverter);
             set => GetField(1, (int)DataFields.REMOVAL_CONDITION).SetValue(_intConverter, (int)value);
         }
 
-        public string Line1
+        private string Line1
         {
             get => GetField(1, (int)DataFields.LINE_1).Value;
             set => GetField(1, (int)DataFields.LINE_1).SetValue(value);
         }
 
-        public string Line2
+        private string Line2
         {
             get => GetField(1, (int)DataFields.LINE_2).Value;
             set => GetField(1, (int)DataFields.LINE_2).SetValue(value);
         }
 
-        public string Line3
+        private string Line3
         {
             get => GetField(1, (int)DataFields.LINE_3).Value;
             set => GetField(1, (int)DataFields.LINE_3).SetValue(value);
         }
 
-        public string Line4
+        private string Line4
         {
             get => GetField(1, (int)DataFields.LINE_4).Value;
             set => GetField(1, (int)DataFields.LINE_4).SetValue(value);
