@@ -166,10 +166,10 @@ namespace Spire.Pdf.Grid
     /// </summary>
     public class PdfPaddings
     {
-        public float Left { get; set; }
-        public float Top { get; set; }
-        public float Right { get; set; }
-        public float Bottom { get; set; }
+        internal float Left { get; private set; }
+        internal float Top { get; private set; }
+        internal float Right { get; private set; }
+        internal float Bottom { get; private set; }
 
         /// <summary>Sets all four sides</summary>
         public float All
@@ -339,8 +339,8 @@ namespace Spire.Pdf.Grid
 
         public PdfPen Left { get; set; } = defaultPen;
         public PdfPen Right { get; set; } = defaultPen;
-        public PdfPen Top { get; set; } = defaultPen;
-        public PdfPen Bottom { get; set; } = defaultPen;
+        internal PdfPen Top { get; private set; } = defaultPen;
+        internal PdfPen Bottom { get; private set; } = defaultPen;
 
         /// <summary>Sets all four edges</summary>
         public PdfPen All
