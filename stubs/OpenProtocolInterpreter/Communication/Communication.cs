@@ -64,7 +64,7 @@ namespace OpenProtocolInterpreter.Communication
         }
 
         public Mid0002() : this(LAST_REVISION) { }
-        public Mid0002(int revision) : base(MID, revision) { }
+        private Mid0002(int revision) : base(MID, revision) { }
 
         public string ControllerName
         {

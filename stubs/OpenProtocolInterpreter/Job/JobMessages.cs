@@ -73,7 +73,7 @@ namespace OpenProtocolInterpreter.Job
         public const int MID = 30;
 
         public Mid0030() : this(2) { }
-        public Mid0030(int revision) : base(MID, revision) { }
+        private Mid0030(int revision) : base(MID, revision) { }
     }
 
     //----------------------------------------------------------------------------------------------
@@ -89,7 +89,7 @@ namespace OpenProtocolInterpreter.Job
         public List<int> JobIds { get; set; } = new List<int>();
 
         public Mid0031() : this(2) { }
-        public Mid0031(int revision) : base(MID, revision) { }
+        private Mid0031(int revision) : base(MID, revision) { }
 
         public override string Pack()
         {
@@ -169,7 +169,7 @@ namespace OpenProtocolInterpreter.Job
         public List<ParameterSet> ParameterSetList { get; set; } = new List<ParameterSet>();
 
         public Mid0033() : this(LAST_REVISION) { }
-        public Mid0033(int revision) : base(MID, revision) { }
+        private Mid0033(int revision) : base(MID, revision) { }
 
         public Mid0033(int jobId, string jobName, ForcedOrder forcedOrder, int maxTimeForFirstTightening,
             int maxTimeToCompleteJob, JobBatchMode jobBatchMode, bool lockAtJobDone, bool useLineControl,
@@ -279,7 +279,7 @@ namespace OpenProtocolInterpreter.Job
         private DateTime TimeStamp { get; set; }
 
         public Mid0035() : this(2) { }
-        public Mid0035(int revision) : base(MID, revision) { }
+        private Mid0035(int revision) : base(MID, revision) { }
 
         public override string Pack()
         {

@@ -136,7 +136,7 @@ namespace OpenProtocolInterpreter.ParameterSet
         }
 
         public Mid0013() : this(LAST_REVISION) { }
-        public Mid0013(int revision) : base(MID, revision) { }
+        private Mid0013(int revision) : base(MID, revision) { }
 
         public string ParameterSetName
         {

@@ -124,7 +124,7 @@ namespace OpenProtocolInterpreter.Tightening
         public TighteningErrorStatus TighteningErrorStatus { get; set; } = new TighteningErrorStatus();
 
         public Mid0061() : this(LAST_REVISION) { }
-        public Mid0061(int revision) : base(MID, revision) { }
+        private Mid0061(int revision) : base(MID, revision) { }
 
         private IEnumerable<(string name, int size)> Layout()
         {
