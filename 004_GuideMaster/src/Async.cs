@@ -243,7 +243,8 @@ namespace GuideMaster
             // Each message starts with a four-digit length and a four-digit MID number in a
             // 20-character header. The length leaves out the terminating character, so a message
             // takes length + 1 characters. For example, two messages of length 20 plus one stray
-            // character are cut after 21 and 42 characters, and the last character stops the loop.
+            // character are cut after 21 and 42 characters, and the last character waits for the
+            // next receive event.
             s = receiveRest + s;
             receiveRest = "";
             while (s.Length >= 20 + 1)
@@ -299,6 +300,9 @@ namespace GuideMaster
                     midReceiveListMutex.ReleaseMutex();
                 }
             }
+            // A start shorter than a header also waits for the rest of its message.
+            if (s.Length <= 20)
+                receiveRest = s;
         }
 
         /// <summary>
