@@ -82,14 +82,14 @@ namespace GuideMaster.Remote
                 return false;
             }
 
-            // Existing .stw files are deleted only after the licence check has passed, so a
+            // Existing .alredor files are deleted only after the licence check has passed, so a
             // rejected file leaves them untouched.
             var distantFiles = GetRegularFiles(distantPath);
             if (distantFiles != null)
             {
                 foreach (var f in distantFiles)
                 {
-                    if (f.Right(4) == ".stw")
+                    if (f.Right(8) == ".alredor")
                     {
                         DeleteDistantFile(f);
                     }
