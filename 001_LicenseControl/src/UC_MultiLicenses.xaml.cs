@@ -246,7 +246,7 @@ namespace LicenseControl
     private void AddLicense_Button_Click(object sender, RoutedEventArgs e)
     {
       MyDbg.WriteLine("AddLicense_Button_Click");
-      string licenseFilePathName = FileDialog.GetFileNameFromDialogLoad(LicenseGui.GetLoc("Control_SelectLicenseFile"), FileDialog.StdSuffix.Licenses);
+      string licenseFilePathName = FileDialog.GetFileNameFromDialogLoad(LicenseGui.GetLoc("Control_SelectLicenseFile"), FileDialog.StdSuffix.Lic);
       if (string.IsNullOrEmpty(licenseFilePathName))
       {
         return;
