@@ -50,8 +50,8 @@ namespace GuideMaster
             var sequence = Global.menuExecution?.currentExecutionSequence;
             if (sequence != null)
                 fnc.Values["E"] = sequence.UniqueExecutionId.ToString();
-            if (Global.currentSerNum != 0)
-                fnc.Values["S"] = Global.currentSerNum.ToString();
+            if (!string.IsNullOrEmpty(Global.currentDeviceHardwareId))
+                fnc.Values["S"] = Global.currentDeviceHardwareId;
 
             string error = fnc.Error;
             if (error != null)
