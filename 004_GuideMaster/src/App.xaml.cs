@@ -115,8 +115,9 @@ namespace GuideMaster
                     if (Global.currentEvbeVelSkin == null)
                     {
                         mainWindow.Show();
+                        // With a skin the EVBEVEL window stays the owner set in MainWindow().
+                        MsgBox.ParentWindow = mainWindow;
                     }
-                    MsgBox.ParentWindow = mainWindow;
 
                     // The splash closes only after the main window has been shown, so the
                     // application is not left without an open window during the switch.
