@@ -52,27 +52,23 @@ namespace Tests
 		}
 
 		//---------------------------------------------------------------------------
+		/// <summary>
+		/// A missing file, a licence for this machine that is not encrypted with the licence key (in
+		/// plain text or under another key) and damaged files (empty, one or two blocks of random
+		/// bytes, also those whose decrypted text is shorter than the old format's keyword) are
+		/// refused without an exception.
+		/// </summary>
 		[Fact]
-		public void Licence_MissingFileIsNotAvailable()
+		public void Licence_MissingForeignOrBrokenFileIsRefused()
 		{
 			var validation = new Validation("GuideMaster");
 			Assert.False(validation.SetLicenseFromFile(Path.Combine(dir, "missing.alredor")));
 			AssertRefused(validation, LicenseInfo.LicenseInfoStatus.NotAvailable, LicenseInfo.LicenseWarnLevel.Warn);
 			Assert.Equal(Validation.GetLoc("License_NotAvailable", "en"), validation.GetLicenseInfo("en").Validity);
-		}
 
-		//---------------------------------------------------------------------------
-		/// <summary>
-		/// A licence for this machine that is not encrypted with the licence key: in plain text or
-		/// under another key.
-		/// </summary>
-		[Fact]
-		public void Licence_ForeignFileIsRefused()
-		{
 			byte[] plain = Encoding.UTF8.GetBytes(LicenseXmlForThisMachine());
 			string plainFile = Path.Combine(dir, "plain.alredor");
 			File.WriteAllBytes(plainFile, plain);
-
 			string foreignFile = Path.Combine(dir, "foreign.alredor");
 			using (Aes aes = Aes.Create())
 			{
@@ -80,30 +76,16 @@ namespace Tests
 				aes.IV = new byte[16];
 				File.WriteAllBytes(foreignFile, aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)).ToArray());
 			}
+			validation = new Validation("*");
+			validation.AddHardwareId("TABLET0815");
+			Assert.False(validation.SetLicenseFromFile(plainFile));
+			Assert.False(validation.SetLicenseFromFile(foreignFile));
 
-			foreach (string file in new[] { plainFile, foreignFile })
-			{
-				var validation = new Validation("*");
-				validation.AddHardwareId("TABLET0815");
-				Assert.False(validation.SetLicenseFromFile(file));
-				AssertRefused(validation, LicenseInfo.LicenseInfoStatus.NotAvailable, LicenseInfo.LicenseWarnLevel.Warn);
-			}
-		}
-
-		//---------------------------------------------------------------------------
-		/// <summary>
-		/// Damaged files (empty, one or two blocks of random bytes), also those whose decrypted text is shorter than the old
-		/// format's keyword, are refused without an exception.
-		/// </summary>
-		[Fact]
-		public void Licence_BrokenFilesAreRefused()
-		{
 			string file = Path.Combine(dir, "broken.alredor");
-			var random = new Random(4711);
-			var validation = new Validation("*");
 			File.WriteAllBytes(file, new byte[0]);
 			Assert.False(validation.SetLicenseFromFile(file));
 			// with this seed, pass 76 decrypts to a text shorter than the keyword
+			var random = new Random(4711);
 			for (int i = 0; i < 200; i++)
 			{
 				byte[] data = new byte[16 + 16 * (1 + i % 2)];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using MyDebug;
@@ -52,23 +53,7 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		[Fact]
-		public void DebugLog_WritesNumberedFileUnderFolderName()
-		{
-			string dir = Dir("log");
-			MyDbg.DebugOutputs = Outputs.File;
-			MyDbg.FolderName = dir;
-			MyDbg.WriteLine("hello file");
-
-			string file = Directory.GetFiles(dir, "*.txt").Single();
-			List<string> lines = Lines(dir);
-			int n = Number(lines, "hello file");
-			Assert.Equal(String.Format("{0:D8}.txt", n / 1000 * 1000), Path.GetFileName(file));
-			Assert.Contains(lines, l => l.Contains("hello file") && l.Contains(nameof(DebugLog_WritesNumberedFileUnderFolderName) + "()"));
-		}
-
-		//---------------------------------------------------------------------------
-		[Fact]
-		public void DebugLog_RotatesByLinesPerFileAndKeepsMaxFiles()
+		public void DebugLog_NumberedFilesRotateByLinesPerFileAndKeepMaxFiles()
 		{
 			string dir = Dir("rotate");
 			MyDbg.DebugOutputs = Outputs.File;
@@ -94,7 +79,8 @@ namespace Tests
 					Assert.InRange(n, int.Parse(name), int.Parse(name) + 2);
 				}
 			}
-			Assert.Contains(File.ReadAllLines(Path.Combine(dir, names[1] + ".txt")), l => l.Contains("line 19"));
+			// the line names its caller
+			Assert.Contains(File.ReadAllLines(Path.Combine(dir, names[1] + ".txt")), l => l.Contains("line 19") && l.Contains(nameof(DebugLog_NumberedFilesRotateByLinesPerFileAndKeepMaxFiles) + "()"));
 		}
 
 		//---------------------------------------------------------------------------
@@ -115,10 +101,12 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		[Fact]
-		public void DebugLog_OutputsChooseFileOrCustom()
+		public void DebugLog_OutputsChooseFileCustomOrDebug()
 		{
 			string dir = Dir("outputs");
 			var custom = new List<string>();
+			var debug = new StringWriter();
+			var listener = new TextWriterTraceListener(debug);
 			MyDbg.DebugOutputs = Outputs.File;
 			MyDbg.FolderName = dir;
 			MyDbg.CustomOutput = (color, text) => custom.Add(text);
@@ -127,6 +115,16 @@ namespace Tests
 			MyDbg.DebugOutputs = Outputs.Custom;
 			MyDbg.WriteLine("only in custom");
 			MyDbg.WriteLine("split\n");
+			Trace.Listeners.Add(listener);
+			try
+			{
+				MyDbg.DebugOutputs = Outputs.Debug;
+				MyDbg.WriteLine("only in debug");
+			}
+			finally
+			{
+				Trace.Listeners.Remove(listener);
+			}
 
 			List<string> lines = Lines(dir);
 			Assert.Contains(lines, l => l.Contains("only in file"));
@@ -135,6 +133,13 @@ namespace Tests
 			Assert.Matches(@"^\d{8} \d\d:\d\d:\d\d\.\d{3}: only in custom$", custom.Single(l => l.Contains("only in custom")));
 			// a trailing "\n" gives the text line plus an empty line
 			Assert.Equal(new[] { "split", "" }, custom.Skip(custom.Count - 2).Select(l => l.Length > 0 ? l.Substring(l.IndexOf(": ") + 2) : l));
+			Assert.DoesNotContain(custom, l => l.Contains("only in debug"));
+			Assert.DoesNotContain(lines, l => l.Contains("only in debug"));
+#if DEBUG
+			// the debugger output exists in Debug builds only
+			Assert.Contains("only in debug", debug.ToString());
+			Assert.DoesNotContain("only in custom", debug.ToString());
+#endif
 		}
 
 		//---------------------------------------------------------------------------
@@ -146,6 +151,9 @@ namespace Tests
 			MyDbg.DebugOutputs = Outputs.File;
 			MyDbg.FolderName = dbg;
 			MyDbg.WriteLine("before protocol");
+			// MyProt makes its own logger on first use, once per process: another one must not
+			// restart the shared numbering
+			new MyDbgBase();
 			MyProt.DebugOutputs = Outputs.File;
 			MyProt.FolderName = prot;
 
