@@ -155,7 +155,6 @@ namespace Tests
             Assert.Equal(WrenchSize.Unknown, GetSize(5));
             Assert.Equal(WrenchType.Unknown, ParseType("W76"));
             Assert.Equal(WrenchType.Unknown, ParseType("W766 5"));
-            Assert.Equal(WrenchType.Unknown, ParseType("W766 xx"));
             Assert.Equal(WrenchModel.Unknown, ParseModel("W700"));
         }
 

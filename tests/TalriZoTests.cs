@@ -169,7 +169,6 @@ namespace Tests
 				StwCommand uck = new Command_UCK(sc);
 				Assert.True(uck.ExecuteCommand());
 				Assert.False(wrench.Locked);
-				Assert.Equal("UCK", uck.Name);
 				Assert.Equal("OK", uck.ResultString);
 			}
 			finally

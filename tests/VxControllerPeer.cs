@@ -1,3 +1,6 @@
+// Controller stand-in for the RalreTro tests: a small XML-telegram controller on 127.0.0.1 that
+// listens like the controller's port A or connects to the PC's port B, and reads and writes whole
+// telegrams (32-byte header + XML) as the tests tell it.
 using System;
 using System.Net;
 using System.Net.Sockets;
