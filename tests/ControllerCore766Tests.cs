@@ -19,9 +19,17 @@ namespace Tests
     public class ControllerCore766Tests : IDisposable
     {
         private readonly List<string> folders = new List<string>();
+        private readonly List<ControllerCore> cores = new List<ControllerCore>();
 
         public void Dispose()
         {
+            // watchers off first, so deleting the files starts no reload
+            foreach (ControllerCore core in cores)
+            {
+                core.toolRepository.notifyToolList.Stop();
+                core.jointRepository.notifyJointList.Stop();
+                core.optionsRepository.notifyOptions.Stop();
+            }
             foreach (string folder in folders)
             {
                 try { Directory.Delete(folder, true); } catch (Exception) { }
@@ -37,6 +45,13 @@ namespace Tests
             return folder;
         }
 
+        private ControllerCore NewCore(string folder)
+        {
+            var core = new ControllerCore(folder);
+            cores.Add(core);
+            return core;
+        }
+
         private static Tool NewTool(ControllerCore core, int id, int port)
         {
             return new Tool(core, id, "Tool " + id, 100000000 + id, Constants.Units.Nm)
@@ -50,7 +65,7 @@ namespace Tests
         public void DataStore_SavesAndReloadsIntoNewInstance()
         {
             string folder = NewFolder(), saveFolder = NewFolder();
-            var core = new ControllerCore(folder);
+            var core = NewCore(folder);
             Assert.True(core.toolRepository.AddTool(NewTool(core, 1, 4546)));
             var joint = new Joint(5, "M8", 10000, 12500, 15000) { toolRef = 1 };
             Assert.True(core.jointRepository.AddJoint(joint));
@@ -68,7 +83,7 @@ namespace Tests
 
             core.SaveAll(saveFolder);
 
-            var reloaded = new ControllerCore(saveFolder);
+            var reloaded = NewCore(saveFolder);
             Assert.True(reloaded.toolRepository.LoadList());
             Assert.True(reloaded.jointRepository.LoadList());
             Assert.True(reloaded.jobRepository.LoadList());
@@ -86,7 +101,7 @@ namespace Tests
         [Fact]
         public void DataStore_RefusesDuplicatesAndKeepsListsOnBadFiles()
         {
-            var core = new ControllerCore(NewFolder());
+            var core = NewCore(NewFolder());
             core.toolRepository.AddTool(NewTool(core, 1, 4546));
             Assert.False(core.toolRepository.AddTool(NewTool(core, 1, 4547)));
             Assert.True(core.toolRepository.AddTool(NewTool(core, 1, 4547), true));
@@ -110,7 +125,7 @@ namespace Tests
         public void DataStore_ReloadsToolListChangedOnDisk()
         {
             string folder = NewFolder();
-            var core = new ControllerCore(folder);
+            var core = NewCore(folder);
             core.toolRepository.AddTool(NewTool(core, 1, 4546));
 
             // reading the file is no change: one load adds the tool once
