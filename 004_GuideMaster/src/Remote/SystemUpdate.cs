@@ -345,7 +345,7 @@ namespace GuideMaster.Remote
             success = SetExecutionAttribute(tmpDistantFilePath, ref errorCode);
             if (!success) return false;
             DeleteDistantFile(distantFilePath);
-            RenameDistantFile(tmpDistantFilePath, distantFilePath, ref errorCode);
+            success = RenameDistantFile(tmpDistantFilePath, distantFilePath, ref errorCode);
             if (!success) return false;
             MyDbg.WriteLine($"Skript-Update fertig");
             return true;
