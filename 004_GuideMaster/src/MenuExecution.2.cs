@@ -1057,6 +1057,8 @@ namespace GuideMaster
 			if (initActive) return;
 
 			abortCurveTask = false;
+			// An abort signal left from the last stop would end the new loop at its first empty answer.
+			curveTaskAbort.Reset();
 			GmTool tool;
 			if (Global.currentConnectionType == ConnectionType.Simulation)
 				tool = new GmTool(WrenchType.Undefined, MeasureUnit.GmUnit.Nm, 0);

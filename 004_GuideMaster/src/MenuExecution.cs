@@ -61,7 +61,7 @@ namespace GuideMaster
 			var dataGrid = (DataGrid)element;
 			Global.menuExecution.ExecutionTabs.SelectedIndex = 0;
 			Global.menuExecution.FixTabVisibility();
-			var gmTighteningOff = Global.gmTighteningRepository.observableGmTighteningList.FirstOrDefault(t => t.Id.ToString() == id);
+			var gmTighteningOff = Global.menuTightenings.GetCurrentTighteningList()?.FirstOrDefault(t => t.Id.ToString() == id);
 			if (gmTighteningOff == null)
 			{
 				MyDbg.WriteLine("  kein Tightening für Id '" + id + "' gefunden");
@@ -186,7 +186,7 @@ namespace GuideMaster
 		{
 			MyDbg.WriteLine("SelectToolFromBarcode");
 			var comboBox = (ComboBox)element;
-			var gmTool = Global.gmToolRepository.observableGmToolList.FirstOrDefault(t => t.SerNum.ToString() == serNum);
+			var gmTool = Global.menuTools.GetCurrentToolRepository()?.observableGmToolList.FirstOrDefault(t => t.SerNum.ToString() == serNum);
 			if (gmTool == null)
 			{
 				MyDbg.WriteLine("  kein Eintrag für Seriennummer '" + serNum + "' gefunden");
