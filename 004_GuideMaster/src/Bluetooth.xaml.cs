@@ -83,12 +83,12 @@ namespace GuideMaster
 
         private void RadioHelper_SelectionChanged(object sender, RadioChangedEventArgs e)
         {
+            // Switching mode drops the current connection, so the next connect uses the newly
+            // chosen mode. It is closed while the setting still names the mode it was opened in.
+            Global.menuDevices.DisconnectDevice();
             // e.To is cast straight to the enum, so this relies on the button order given to
             // SetElements.
             Global.settings.BluetoothTransferMode = (BluetoothTransferMode)e.To;
-            // Switching mode drops the current connection, so the next connect uses the newly
-            // chosen mode.
-            Global.menuDevices.DisconnectDevice();
         }
 
         #region public methods
