@@ -257,8 +257,9 @@ namespace GuideMaster
         {
             GmTool tool = new GmTool();
             tool.ConnectType = ConnectionType.Bluetooth;
-            // Only ConnectType is set on the tool passed to GetSerialCore.
-            Global.SendCommandDialog(Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands);
+            // Only ConnectType is set on the tool passed to GetSerialCore. In COM mode the port is
+            // Global.serialCore; a pipe entry left from an earlier pipe session would be found first.
+            Global.SendCommandDialog(Global.settings.BluetoothTransferMode == BluetoothTransferMode.ComPort ? Global.serialCore : Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands);
         }
 
         #endregion connect/disconnect/send
