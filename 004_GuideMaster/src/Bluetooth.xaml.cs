@@ -83,12 +83,12 @@ namespace GuideMaster
 
         private void RadioHelper_SelectionChanged(object sender, RadioChangedEventArgs e)
         {
+            // Switching mode drops the current connection, so the next connect uses the newly
+            // chosen mode. It is closed while the setting still names the mode it was opened in.
+            Global.menuDevices.DisconnectDevice();
             // e.To is cast straight to the enum, so this relies on the button order given to
             // SetElements.
             Global.settings.BluetoothTransferMode = (BluetoothTransferMode)e.To;
-            // Switching mode drops the current connection, so the next connect uses the newly
-            // chosen mode.
-            Global.menuDevices.DisconnectDevice();
         }
 
         #region public methods
@@ -257,8 +257,9 @@ namespace GuideMaster
         {
             GmTool tool = new GmTool();
             tool.ConnectType = ConnectionType.Bluetooth;
-            // Only ConnectType is set on the tool passed to GetSerialCore.
-            Global.SendCommandDialog(Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands);
+            // Only ConnectType is set on the tool passed to GetSerialCore. In COM mode the port is
+            // Global.serialCore; a pipe entry left from an earlier pipe session would be found first.
+            Global.SendCommandDialog(Global.settings.BluetoothTransferMode == BluetoothTransferMode.ComPort ? Global.serialCore : Global.connectManager.GetSerialCore(tool), Constants.wrenchCommands);
         }
 
         #endregion connect/disconnect/send
