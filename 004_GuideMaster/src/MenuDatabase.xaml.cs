@@ -54,14 +54,16 @@ namespace GuideMaster
             Global.menuDatabase = this;
             InitializeComponent();
 
+            // The filter reads the range pickers as soon as the grid gets its source, so they must
+            // hold dates before.
+            FillTimeRangeCombo();
+
             SetDatabaseGridSource(Global.gmResultRepository.GetList());
             DataGridHelper.AddOrderInfo(DataGridResults, "ResultsColumnOrder");
             DataGridHelper.AddVisibilityInfo(DataGridResults, "ResultsColumnVisibility");
             DataGridHelper.AddSortInfo(DataGridResults, "SortInfoDatabase");
             
             Global.executionParamRepository.CreateGuiDatabase();
-
-            FillTimeRangeCombo();
 
             Synonym.SynonymChanged += SynonymChanged;
             // Applies the current synonyms once at construction, without waiting for a change
