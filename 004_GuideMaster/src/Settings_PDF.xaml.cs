@@ -18,6 +18,9 @@ namespace GuideMaster
         // Constructor
         public MenuSettings_PDF()
         {
+            // Read before the combo is bound and filled, which can overwrite it.
+            string pdfLanguage = Global.settings.Pdf.Language;
+
             InitializeComponent();
 
             DataContext = Global.settings;
@@ -41,9 +44,10 @@ namespace GuideMaster
                 ci = cultureInfoList.First(ci => ci.TwoLetterISOLanguageName == @"en");
             }
 
-            // A stored GUI language takes precedence. The culture found above is used only when
-            // that setting is null or empty.
-            PdfLanguage_ComboBox.SelectedValue = string.IsNullOrEmpty(Global.settings.GuiLanguage)
+            // A stored PDF language takes precedence, then a stored GUI language. The culture found
+            // above is used only when both settings are null or empty.
+            PdfLanguage_ComboBox.SelectedValue = !string.IsNullOrEmpty(pdfLanguage) ? pdfLanguage
+                                                 : string.IsNullOrEmpty(Global.settings.GuiLanguage)
                                                      ? ci.TwoLetterISOLanguageName
                                                      : Global.settings.GuiLanguage;
             // A negative index means the value matched no item in the combo box, so English is
