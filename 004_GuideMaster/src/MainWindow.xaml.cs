@@ -117,6 +117,8 @@ namespace GuideMaster
             {
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("en");
             }
+            // Execution and connection threads read their texts in the same language.
+            CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture;
 
             Synonym.PassDefault                          = (string)Global.GetLoc("Misc_DefaultPass");
             Synonym.FailDefault                          = (string)Global.GetLoc("Misc_DefaultFail");
