@@ -757,9 +757,6 @@ namespace GuideMaster
 
         private void OldTighteningsTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // The old tightening results exist only as MID 4208 entry; entryNames has no text
-            // command for controllers without custom MIDs.
-            if (!Global.customMidsAllowed) return;
             TextBox tb = (TextBox)sender;
             int.TryParse(tb.Text, out int i);
             SendControllerOption(SettingsEntry.OldTighteningsCount, i);
