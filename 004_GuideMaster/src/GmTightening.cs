@@ -76,6 +76,7 @@ namespace GuideMaster
                 {
                     type = value;
                     NotifyPropertyChanged("Type");
+                    NotifyPropertyChanged("TypeStringLong");
                 }
             }
         }
@@ -95,6 +96,7 @@ namespace GuideMaster
                 {
                     mode = value;
                     NotifyPropertyChanged("Mode");
+                    NotifyPropertyChanged("ModeStringLong");
                 }
             }
         }

@@ -775,8 +775,8 @@ namespace GuideMaster
             DataGridRowMover<SequenceElement> rowMover = new DataGridRowMover<SequenceElement>(DataGridSequenceElements, Global.currentSequence.ElementList, RowMoverAction,
                                                                                                 SetClipboardData, GetClipboardData);
             // Moving rows changes the selection; detaching the handler keeps the editor from
-            // reloading the element and switching tabs during the move. The button's Tag (Top, Up,
-            // Down, Bottom, Copy, Cut, Paste) picks the action.
+            // reloading the element and switching tabs during the move. The button's Look (ToTop, Up,
+            // Down, ToBottom, Copy, Cut, Paste) picks the action.
             DataGridSequenceElements.SelectedCellsChanged -= DataGridSequenceElements_SelectedCellsChanged;
             e.Handled = rowMover.MoveRow(sender as Button);
             DataGridSequenceElements.SelectedCellsChanged += DataGridSequenceElements_SelectedCellsChanged;
