@@ -221,6 +221,8 @@ namespace GuideMaster
             UpdatePsetList();
             Global.currentAssistControl = assistControl;
             EnableAssistEditing();
+            // MenuLeave cleared the current element; without one the editor tabs drop every edit.
+            CurrentVisibleElement = CreateNewSequenceElementFromTab(true, true);
         }
 
         private void MenuLeave(object sender, ButtonMenu.MenuChangeInfo<MenuNumbers> mci)
