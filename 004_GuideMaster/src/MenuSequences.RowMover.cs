@@ -29,6 +29,8 @@ namespace GuideMaster
 
             Global.currentSequence.Entries = 0;
             RenumberElements();
+            // Number meldet keine Änderung, erst mit neu gesetzter Quelle zeigen die Zeilen die neuen Nummern
+            UpdateElementsGrid(Global.currentSequence);
             UpdateIndent();
             UpdateSequenceDataGrid(true);
             UpdateRemoveAllElementsButton();
