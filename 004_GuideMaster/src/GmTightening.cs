@@ -191,7 +191,7 @@ namespace GuideMaster
         public int BatchSize
         {
             get { return batchSize; }
-            set { if (value != batchSize) { batchSize = value; NotifyPropertyChanged("BatchSizeString"); } }
+            set { if (value != batchSize) { batchSize = value; NotifyPropertyChanged("BatchSize"); NotifyPropertyChanged("BatchSizeString"); } }
         }
         [XmlIgnore]
         public int BatchSize1 { get { return (BatchSize == 0) ? 1 : BatchSize; } }
