@@ -526,6 +526,8 @@ namespace GuideMaster
                     Global.menuTools.ControllerUpdateRequired = false;
                 }
             } while (restart);
+            // Tools whose send failed keep their state, so the button stays for another attempt.
+            UpdateControllerUpdateButton();
 
             // Open all unused tool connections again
             if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Multi)
