@@ -127,7 +127,7 @@ namespace SolteLor
             if (key == Key.Down && modifier.HasFlag(ModifierKeys.Shift))
                 return MoveRow(ToDo.MoveToBottom);
 
-            return true;
+            return false;
         }
         
 
