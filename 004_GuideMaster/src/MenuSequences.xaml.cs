@@ -662,9 +662,12 @@ namespace GuideMaster
             Misc.ShowBusyPointer();
 
             // A failed load leaves the grid as it was.
+            var previousList = Global.sequenceRepository.observableSequenceList;
             bool success = Global.sequenceRepository.LoadList(filename);
             if (!success)
             {
+                // LoadList leaves an empty list after a failure; the shown sequences stay the stored ones.
+                Global.sequenceRepository.observableSequenceList = previousList;
                 Misc.ShowNormalPointer();
                 return;
             }
