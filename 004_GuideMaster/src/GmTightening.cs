@@ -76,6 +76,7 @@ namespace GuideMaster
                 {
                     type = value;
                     NotifyPropertyChanged("Type");
+                    NotifyPropertyChanged("TypeStringLong");
                 }
             }
         }
@@ -95,6 +96,7 @@ namespace GuideMaster
                 {
                     mode = value;
                     NotifyPropertyChanged("Mode");
+                    NotifyPropertyChanged("ModeStringLong");
                 }
             }
         }
@@ -189,7 +191,7 @@ namespace GuideMaster
         public int BatchSize
         {
             get { return batchSize; }
-            set { if (value != batchSize) { batchSize = value; NotifyPropertyChanged("BatchSizeString"); } }
+            set { if (value != batchSize) { batchSize = value; NotifyPropertyChanged("BatchSize"); NotifyPropertyChanged("BatchSizeString"); } }
         }
         [XmlIgnore]
         public int BatchSize1 { get { return (BatchSize == 0) ? 1 : BatchSize; } }

@@ -221,6 +221,8 @@ namespace GuideMaster
             UpdatePsetList();
             Global.currentAssistControl = assistControl;
             EnableAssistEditing();
+            // MenuLeave cleared the current element; without one the editor tabs drop every edit.
+            CurrentVisibleElement = CreateNewSequenceElementFromTab(true, true);
         }
 
         private void MenuLeave(object sender, ButtonMenu.MenuChangeInfo<MenuNumbers> mci)
@@ -660,9 +662,12 @@ namespace GuideMaster
             Misc.ShowBusyPointer();
 
             // A failed load leaves the grid as it was.
+            var previousList = Global.sequenceRepository.observableSequenceList;
             bool success = Global.sequenceRepository.LoadList(filename);
             if (!success)
             {
+                // LoadList leaves an empty list after a failure; the shown sequences stay the stored ones.
+                Global.sequenceRepository.observableSequenceList = previousList;
                 Misc.ShowNormalPointer();
                 return;
             }
@@ -775,8 +780,8 @@ namespace GuideMaster
             DataGridRowMover<SequenceElement> rowMover = new DataGridRowMover<SequenceElement>(DataGridSequenceElements, Global.currentSequence.ElementList, RowMoverAction,
                                                                                                 SetClipboardData, GetClipboardData);
             // Moving rows changes the selection; detaching the handler keeps the editor from
-            // reloading the element and switching tabs during the move. The button's Tag (Top, Up,
-            // Down, Bottom, Copy, Cut, Paste) picks the action.
+            // reloading the element and switching tabs during the move. The button's Look (ToTop, Up,
+            // Down, ToBottom, Copy, Cut, Paste) picks the action.
             DataGridSequenceElements.SelectedCellsChanged -= DataGridSequenceElements_SelectedCellsChanged;
             e.Handled = rowMover.MoveRow(sender as Button);
             DataGridSequenceElements.SelectedCellsChanged += DataGridSequenceElements_SelectedCellsChanged;
