@@ -67,7 +67,7 @@ namespace Tests
             string folder = NewFolder(), saveFolder = NewFolder();
             var core = NewCore(folder);
             Assert.True(core.toolRepository.AddTool(NewTool(core, 1, 4546)));
-            var joint = new Joint(5, "M8", 10000, 12500, 15000) { toolRef = 1 };
+            var joint = new Joint(5, "M8", 10000, 12345, 15000) { toolRef = 1 };
             Assert.True(core.jointRepository.AddJoint(joint));
             Assert.Equal(4546, joint.toolPort);
             Assert.False(core.jointRepository.AddJoint(new Joint(6, "no tool", 5000) { toolRef = 9 }));
@@ -92,7 +92,7 @@ namespace Tests
             Tool tool = reloaded.toolRepository.GetTool(100000001);
             Assert.Equal((1, 4546, WrenchType.Wrench766_20, 20000, 200000), (tool.identifier, tool.Port, tool.Wrench, tool.minTorque_mNm, tool.maxTorque_mNm));
             Joint j = reloaded.jointRepository.GetJoint(5, 4546);
-            Assert.Equal((12500, 10000, 15000, 4546), (j.torqueSetPoint_mNm, j.torqueMin_mNm, j.torqueMax_mNm, j.toolPort));
+            Assert.Equal((12345, 10000, 15000, 4546), (j.torqueSetPoint_mNm, j.torqueMin_mNm, j.torqueMax_mNm, j.toolPort));
             Assert.Equal("left", reloaded.jobRepository.GetJob(3).StepList.Single().JobStepName);
             Assert.Equal(3, reloaded.optionsRepository.options.Retries);
             Assert.Equal("Line 4", reloaded.infosRepository.infos.Name);

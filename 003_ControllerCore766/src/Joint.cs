@@ -104,6 +104,7 @@ namespace ControllerCore766
         }
         //=== DataAnnotations and DisplayAttributes ===
         //
+        [XmlIgnore]
         [Required]
         [Display(Name = "Target Torque")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckTorque", "Home", "Test")]
@@ -112,6 +113,7 @@ namespace ControllerCore766
             get { return TorqueToString(torqueSetPoint_mNm); }
             set { torqueSetPoint_mNm = StringToTorque(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Min. Torque")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckTorque", "Home")]
@@ -120,6 +122,7 @@ namespace ControllerCore766
             get { return TorqueToString(torqueMin_mNm); }
             set { torqueMin_mNm = StringToTorque(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Max. Torque")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckTorque", "Home")]
@@ -128,6 +131,7 @@ namespace ControllerCore766
             get { return TorqueToString(torqueMax_mNm); }
             set { torqueMax_mNm = StringToTorque(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Min. Angle")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckAngle", "Home")]
@@ -136,6 +140,7 @@ namespace ControllerCore766
             get { return AngleToString(minAngle_10); }
             set { minAngle_10 = StringToAngle(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Target Angle")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckAngle", "Home")]
@@ -144,6 +149,7 @@ namespace ControllerCore766
             get { return AngleToString(finalAngle_10); }
             set { finalAngle_10 = StringToAngle(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Max. Angle")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckAngle", "Home")]
@@ -152,6 +158,7 @@ namespace ControllerCore766
             get { return AngleToString(maxAngle_10); }
             set { maxAngle_10 = StringToAngle(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Target fix")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckTorque", "Home")]
@@ -160,6 +167,7 @@ namespace ControllerCore766
             get { return TorqueToString(torqueFix_mNm); }
             set { torqueFix_mNm = StringToTorque(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Angle fix")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckAngle", "Home")]
@@ -168,6 +176,7 @@ namespace ControllerCore766
             get { return AngleToString(angleFix_10); }
             set { angleFix_10 = StringToAngle(value); }
         }
+        [XmlIgnore]
         [Required]
         [Display(Name = "Snug point")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckTorque", "Home")]
@@ -180,6 +189,7 @@ namespace ControllerCore766
         /// Length in tenths of a millimetre reuses the angle conversion, since both use one decimal
         /// place.
         /// </summary>
+        [XmlIgnore]
         [Required]
         [Display(Name = "Ext Len")]
         [Microsoft.AspNetCore.Mvc.Remote("CheckAngle", "Home")]
