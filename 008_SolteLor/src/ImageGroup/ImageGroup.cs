@@ -235,7 +235,9 @@ namespace SolteLor.ImageGroup
       }
       foreach (string line in File.ReadAllLines(path))
       {
-        string[] parts = line.Split(';');
+        // the count follows the last ';' (a file name may hold one)
+        int sep = line.LastIndexOf(';');
+        string[] parts = sep < 0 ? new string[0] : new[] { line.Substring(0, sep), line.Substring(sep + 1) };
         if (parts.Length == 2 && int.TryParse(parts[1], out int count) && count > 0)
         {
           references[parts[0]] = count;
