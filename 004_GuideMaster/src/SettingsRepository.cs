@@ -217,7 +217,8 @@ namespace GuideMaster
         public bool? MenuControllerSetup { get; set; }
         public bool? MenuWorkerGuidance { get; set; }
         public bool? MenuExecution { get; set; }
-        public bool? MenuExecutionOffline { get; set; }
+        private bool? _menuExecutionOffline;
+        public bool? MenuExecutionOffline { get => _menuExecutionOffline; set { if (value != _menuExecutionOffline) { _menuExecutionOffline = value; this.NotifyPropertyChanged(); } } }
         /// <summary>
         /// The field initializer makes the default true. A file without this element leaves it
         /// true.
@@ -229,10 +230,11 @@ namespace GuideMaster
         /// The initializer runs before XmlSerializer fills the object, so a file without this
         /// element keeps true. SetMissingValues is not needed for it.
         /// </summary>
-        public bool? MenuExecutionTightenings { get; set; } = true;
-        public bool? MenuExecutionSequences { get; set; } = true;
-        public bool? MenuExecutionJobs { get; set; } = true;
-        public bool? MenuExecutionCurve { get; set; }
+        private bool? _menuExecutionTightenings = true, _menuExecutionSequences = true, _menuExecutionJobs = true, _menuExecutionCurve;
+        public bool? MenuExecutionTightenings { get => _menuExecutionTightenings; set { if (value != _menuExecutionTightenings) { _menuExecutionTightenings = value; this.NotifyPropertyChanged(); } } }
+        public bool? MenuExecutionSequences { get => _menuExecutionSequences; set { if (value != _menuExecutionSequences) { _menuExecutionSequences = value; this.NotifyPropertyChanged(); } } }
+        public bool? MenuExecutionJobs { get => _menuExecutionJobs; set { if (value != _menuExecutionJobs) { _menuExecutionJobs = value; this.NotifyPropertyChanged(); } } }
+        public bool? MenuExecutionCurve { get => _menuExecutionCurve; set { if (value != _menuExecutionCurve) { _menuExecutionCurve = value; this.NotifyPropertyChanged(); } } }
 
         public bool KeyboardSend { get; set; }
         public string KeyboardFormat { get; set; }
