@@ -76,12 +76,14 @@ namespace GuideMaster
         public SequenceElementType ElementType { get; set; }  // Sets the Typ of the SequenceElement 
         [XmlIgnore] public string ElementTypeString => GetElementTypeString(null);
 
+        private DateTime executionTimeStart, executionTimeEnd;
+        private bool? executionSuccess;
         /// <summary>
         /// Send sets these around the actual send, and only when a send is attempted.
         /// </summary>
-        public DateTime ExecutionTimeStart { get; set; }                // Execution Start Time
-        public DateTime ExecutionTimeEnd { get; set; }                  // Execution End Time
-        public bool? ExecutionSuccess { get; set; }                     // Execution result
+        public DateTime ExecutionTimeStart { get => executionTimeStart; set { executionTimeStart = value; NotifyPropertyChanged(); } }  // Execution Start Time
+        public DateTime ExecutionTimeEnd { get => executionTimeEnd; set { executionTimeEnd = value; NotifyPropertyChanged(); } }        // Execution End Time
+        public bool? ExecutionSuccess { get => executionSuccess; set { executionSuccess = value; NotifyPropertyChanged(); } }           // Execution result
 
         /// <summary>
         /// The null check always passes here, so every new element starts visible. Deserialization
