@@ -513,6 +513,9 @@ namespace GuideMaster
         assist = tightening.ImageAssist;
         assist.IsUsed = true;
       }
+      // IsUsed of an existing entry changes outside the ImageAssist setter, so the grids' Ref
+      // column is told here.
+      tightening.RefreshAssistStatus();
 
       // A file from outside the group folder always replaces the previous reference; one from
       // inside replaces it only when the name differs, so reselecting the current image keeps it.
