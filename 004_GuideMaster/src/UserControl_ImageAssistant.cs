@@ -211,6 +211,7 @@ namespace GuideMaster
     {
       marker?.UnDraw();
       GetSelectedAssistEntry()?.MarkerList.Remove(marker);
+      NotifyPropertyChanged("AddMarkerEnabled");
     }
 
     private void RemoveAllMarkersAction()
@@ -221,6 +222,7 @@ namespace GuideMaster
         assist.MarkerList.ForEach(m => { m.UnDraw(); });
         assist.MarkerList.Clear();
       }
+      NotifyPropertyChanged("AddMarkerEnabled");
     }
 
     /// <summary>
@@ -264,6 +266,8 @@ namespace GuideMaster
       // shown.
       MarkerRepository.SetImage(null);
       MarkerRepository.RemoveAllElements();
+      // The Add marker button follows the new tightening's marker count.
+      NotifyPropertyChanged("AddMarkerEnabled");
 
       AssistEntry assist = newTightening?.ImageAssist;
       if (assist != null)
@@ -449,6 +453,7 @@ namespace GuideMaster
       assist.UndrawAll();
       assist.DeleteImage();
       tightening.ImageAssist = null;
+      NotifyPropertyChanged("AddMarkerEnabled");
 
       UseMarker_CheckBox.IsChecked = false;
       ImageName_TextBlock.Text = null;
