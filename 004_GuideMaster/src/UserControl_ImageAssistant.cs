@@ -211,6 +211,7 @@ namespace GuideMaster
     {
       marker?.UnDraw();
       GetSelectedAssistEntry()?.MarkerList.Remove(marker);
+      NotifyPropertyChanged("AddMarkerEnabled");
     }
 
     private void RemoveAllMarkersAction()
@@ -221,6 +222,7 @@ namespace GuideMaster
         assist.MarkerList.ForEach(m => { m.UnDraw(); });
         assist.MarkerList.Clear();
       }
+      NotifyPropertyChanged("AddMarkerEnabled");
     }
 
     /// <summary>
@@ -264,6 +266,8 @@ namespace GuideMaster
       // shown.
       MarkerRepository.SetImage(null);
       MarkerRepository.RemoveAllElements();
+      // The Add marker button follows the new tightening's marker count.
+      NotifyPropertyChanged("AddMarkerEnabled");
 
       AssistEntry assist = newTightening?.ImageAssist;
       if (assist != null)
@@ -449,6 +453,7 @@ namespace GuideMaster
       assist.UndrawAll();
       assist.DeleteImage();
       tightening.ImageAssist = null;
+      NotifyPropertyChanged("AddMarkerEnabled");
 
       UseMarker_CheckBox.IsChecked = false;
       ImageName_TextBlock.Text = null;
@@ -513,6 +518,9 @@ namespace GuideMaster
         assist = tightening.ImageAssist;
         assist.IsUsed = true;
       }
+      // IsUsed of an existing entry changes outside the ImageAssist setter, so the grids' Ref
+      // column is told here.
+      tightening.RefreshAssistStatus();
 
       // A file from outside the group folder always replaces the previous reference; one from
       // inside replaces it only when the name differs, so reselecting the current image keeps it.
