@@ -255,8 +255,9 @@ namespace GuideMaster.ImageAssistant
             AssistantUserControl = new UserControl_ImageAssistant(this, getSelectedTightening);
             assistantGrid.Children.Clear();
             assistantGrid.Children.Add(AssistantUserControl);
-            // With auto-expand, the assistant starts shrunk and expands on demand.
-            if (AssistantUserControl.AssistAutoExpand) AssistVisibility = ImageAssistantVisibilities.Shrunk;
+            // With auto-expand, the assistant starts shrunk and expands on demand; a globally
+            // disabled (hidden) assistant stays hidden.
+            if (AssistantUserControl.AssistAutoExpand && AssistVisibility != ImageAssistantVisibilities.Hidden) AssistVisibility = ImageAssistantVisibilities.Shrunk;
             // Shrunk is applied first because only that case sets AssistIsExpanded to false. If
             // the actual state is Hidden, the flag is still reset. Shrunk leaves AssistRefColumns
             // untouched, so the second call decides their visibility.
