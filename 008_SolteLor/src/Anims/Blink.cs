@@ -16,6 +16,7 @@ namespace SolteLor.Anims
     private Color colorA;
     private Color colorB;
     private int periodMs;
+    private Color restColor;
 
     #endregion fields
 
@@ -30,7 +31,7 @@ namespace SolteLor.Anims
 
     #region methods
 
-    /// <param name="a">first colour, also shown while stopped</param>
+    /// <param name="a">first colour, also shown while stopped (also after a Start with other colours)</param>
     /// <param name="b">second colour</param>
     /// <param name="period">time in ms for one full blink (a → b → a)</param>
     public Blink(SolidColorBrush a, SolidColorBrush b, int period)
@@ -38,6 +39,7 @@ namespace SolteLor.Anims
       colorA = a.Color;
       colorB = b.Color;
       periodMs = period;
+      restColor = colorA;
       AnimBrush = new SolidColorBrush(colorA);
     }
 
@@ -65,12 +67,12 @@ namespace SolteLor.Anims
     }
 
     /// <summary>
-    /// Stops blinking; the brush shows the first colour again.
+    /// Stops blinking; the brush shows the constructor's first colour again.
     /// </summary>
     public void Stop()
     {
       AnimBrush.BeginAnimation(SolidColorBrush.ColorProperty, null);
-      AnimBrush.Color = colorA;
+      AnimBrush.Color = restColor;
     }
 
     #endregion methods
