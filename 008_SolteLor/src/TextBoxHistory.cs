@@ -299,7 +299,9 @@ namespace SolteLor
             ContextMenu cm = item.Parent as ContextMenu;
             ExtTag extTag = cm.Tag as ExtTag;
 
-            if (cm.Items.Count >= 2)
+            // The empty placeholder only clears the box; moving it would leave it before the
+            // newest entry, and later entries would be inserted in the wrong place.
+            if (cm.Items.Count >= 2 && item.Header as string != "")
             {
                 cm.Items.Remove(item);
                 // Moves the clicked entry to the newest position, just before the placeholder.
