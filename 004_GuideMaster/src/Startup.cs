@@ -62,17 +62,6 @@ namespace GuideMaster
             var includeFlags = LicenseGui.IncludeFlags.ThisProgram | LicenseGui.IncludeFlags.SubLicences;
             String licenseFolderName = System.IO.Path.Combine(Global.dataFolderName, @"Licenses");
             Global.licenseGui = new LicenseGui(LicenseIdentifier.ProgramNumber.GuideMaster, licenseFolderName, LicenseGui.LicenseGuiType.Multi, includeFlags, languageId: Global.settings.GuiLanguage);
-            Global.licenseGui.LoadLicenses();
-
-            // Moves the old ProOption flag into the licence store. The flag is cleared so the
-            // licence is activated only once.
-            if (Global.settings.ProOption)
-            {
-                // Add Pro Option to new ConfigFile
-                Global.licenseGui.Activate(LicenseIdentifier.IdentifierNumber.GuideMasterPro, true);
-                Global.settings.ProOption = false;
-            }
-
             MyDebug.MyDbg.WriteLine("ggf. alte Lizenz in neuen Ordner kopieren");
             // Copy a Serial File, which was chosen in Settings in previous version into the LicenseFolder
             if (!String.IsNullOrEmpty(Global.settings.LicenseFile))
@@ -98,6 +87,19 @@ namespace GuideMaster
                 Global.settings.LicenseFile = "";       // Do not do this again
             }
             MyDebug.MyDbg.WriteLine("alte Lizenz bearbeitet");
+
+            // Loaded after the copy above, so the old licence file is listed and the ProOption
+            // flag below finds it to activate.
+            Global.licenseGui.LoadLicenses();
+
+            // Moves the old ProOption flag into the licence store. The flag is cleared so the
+            // licence is activated only once.
+            if (Global.settings.ProOption)
+            {
+                // Add Pro Option to new ConfigFile
+                Global.licenseGui.Activate(LicenseIdentifier.IdentifierNumber.GuideMasterPro, true);
+                Global.settings.ProOption = false;
+            }
 
             // Must follow the licence loading and the Pro migration above, because it depends on
             // their result.
