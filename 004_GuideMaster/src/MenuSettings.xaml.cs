@@ -119,8 +119,9 @@ namespace GuideMaster
             // Mirrors AskForDelete into the licence GUI's confirmation.
             Global.licenseGui.AreYouSureDialog = Global.settings.AskForDelete;
 
-            // Without a Pro licence, barcode use is forced off whatever was stored.
-            if (!Global.ProLicenseIsActive())
+            // Without a Pro licence, barcode use is forced off whatever was stored. No dialog:
+            // this runs while the main window is built, at every start.
+            if (!Global.ProLicenseIsActive(false))
                 {
                 Global.settings.BarcodeActive = false;
                 }
