@@ -13,7 +13,8 @@ namespace SolteLor.Helper
     public class RadioHelper
     {
         public event EventHandler<RadioChangedEventArgs> SelectionChanged;
-        int _selectedIndex;
+        // -1 until a button is checked, so setting index 0 at start checks the first button
+        int _selectedIndex = -1;
 
         public int SelectedIndex
         {
