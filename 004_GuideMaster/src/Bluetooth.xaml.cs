@@ -352,7 +352,7 @@ namespace GuideMaster
 
             /// <summary>
             /// This reads the live pairing state from DeviceInfo. Paired is a separate stored flag
-            /// that starts false and is changed only by Unpair_Click, so the two can differ.
+            /// taken from it when the entry is made and changed only by Unpair_Click, so the two can differ.
             /// </summary>
             public bool IsPaired
             {
@@ -393,13 +393,14 @@ namespace GuideMaster
             }
 
             /// <summary>
-            /// Paired is not taken from DeviceInfo, so a new entry always starts with Paired false.
+            /// Paired starts with the pairing state the watcher reported for the device.
             /// </summary>
             public BluetoothDeviceEntry(DeviceInformation deviceInformation)
             {
                 DeviceInfo = deviceInformation;
                 Id = deviceInformation.Id;
                 Name = deviceInformation.Name;
+                Paired = deviceInformation.Pairing.IsPaired;
             }
         }
 
