@@ -451,7 +451,7 @@ namespace GuideMaster.Diagram
             {
                 if (mode == AutoScaleMode.All)
                     seconds = measureList.Max(m => m.MaxTime);
-                else if (mode == AutoScaleMode.Visible)
+                else if (mode == AutoScaleMode.Visible && measureList.Any(m => m.IsVisible))
                     seconds = measureList.Where(m => m.IsVisible == true).Max(m => m.MaxTime);
             }
             // Rounds up to the next tenth, so 2.71 s becomes 2.8 s.
@@ -472,7 +472,7 @@ namespace GuideMaster.Diagram
             }
             else
             if ((mode == AutoScaleMode.Visible) && 
-                (measureList.Count > 0))
+                measureList.Any(m => m.IsVisible))
             {
                 // Alle sichtbaren Kurven sind auto-skaliert
                 maxTorque = measureList.Where(m => m.IsVisible == true).Max(m => m.MaxTorque);
@@ -503,7 +503,7 @@ namespace GuideMaster.Diagram
             }
             else
                 if ((mode == AutoScaleMode.Visible) &&
-                    (measureList.Count > 0))
+                    measureList.Any(m => m.IsVisible))
             {
                 // Alle sichtbaren Kurven sind auto-skaliert
                 angle = measureList.Where(m => m.IsVisible == true).Max(m => m.MaxAngle);
