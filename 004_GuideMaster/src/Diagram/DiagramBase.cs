@@ -666,6 +666,9 @@ namespace GuideMaster.Diagram
                     axes.YAxis.Name = Global.GetLoc("Execution_Diagram_Axis_Angle");
                     axes.YAxis.Unit = MeasureUnit.GmUnit.Degree;
                     axes.YAxis.ValueEnd = maxAngle;
+                    // The torque limits stay hidden, but their values still give the start and
+                    // end of a tightening (StartLimit, EndLimit) for the current tool.
+                    LimitGroupTorque.Update();
                     LimitGroupTorque.ClearLimitValues();
                     LimitGroupAngle.Update();
                     break;
