@@ -1026,6 +1026,7 @@ namespace GuideMaster
 			if (initActive) return;
 
 			Global.menuExecution.AutoScale_CheckBox.IsChecked = false;
+			Global.settings.CurveAutoScale = DiagramBase.AutoScaleMode.Off;
 			Global.graphicsBase.AutoScaleOnOff(DiagramBase.AutoScaleMode.Off);
 
 			double seconds = GetSelectedTime();
