@@ -68,13 +68,13 @@ namespace GuideMaster.PDF {
 
 			doc.PageSettings.Size = ComboPageFormat.GetSize(settings.PageFormat);
 			// Page margins are zero. The frame comes from the template elements below, whose size
-			// is in millimetres converted to points. For example, 10 mm becomes about 28.35 pt.
+			// is the frame size in centimetres converted to points. For example, 1.5 cm becomes about 42.5 pt.
 			doc.PageSettings.Margins = new PdfMargins(0);
 
 			PdfUnitConvertor unitCvtr = new PdfUnitConvertor();
 			float size = ComboFrameSize.GetSize(settings.FrameSize);
 			PdfMargins margin = new PdfMargins(
-				unitCvtr.ConvertUnits(size, PdfGraphicsUnit.Millimeter, PdfGraphicsUnit.Point)
+				unitCvtr.ConvertUnits(size, PdfGraphicsUnit.Centimeter, PdfGraphicsUnit.Point)
 			);
 
 			string footerText = settings.EnableFooter
