@@ -490,7 +490,12 @@ namespace GuideMaster.PDF {
 					// table.
 					if(!AddPageIfRequired(doc, prevSubWidgetHeight, ref page, ref y)) break;
 					result = grid1.Grid.Draw(page, new PointF(0, y));
-					y += result.Bounds.Height;
+					// A long result table flows onto a new page; y then continues there.
+					if(page.Equals(result.Page)) y += result.Bounds.Height;
+					else {
+						page = result.Page;
+						y = result.Bounds.Height;
+					}
 				}
 
 				if(element.ElementType == SequenceElementType.Dialog) {
