@@ -71,8 +71,11 @@ namespace GuideMaster
         {
             if (windowDetails != null)
             {
-                windowDetails.Close();
+                // The reference is dropped first, so the window's Closed handler sees that this
+                // close was asked for here (program end, settings box) and not by the user.
+                WindowDetails window = windowDetails;
                 windowDetails = null;
+                window.Close();
             }
         }
         /// <summary>

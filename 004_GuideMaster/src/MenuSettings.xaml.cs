@@ -97,10 +97,13 @@ namespace GuideMaster
             {
             // setup units and unit combo
             // this is important, before any other unit is changed
+            // FillTorqueCombo selects index 0, which the SelectedValue binding writes to GuiUnit,
+            // so the stored unit is read first.
+            MeasureUnit.GmUnit guiUnit = Global.settings.GuiUnit;
             MeasureUnit.FillTorqueCombo(UnitCombo);
             // FillTorqueCombo must run first. Otherwise the combo has no items and the stored
             // GuiUnit cannot be selected.
-            UnitCombo.SelectedValue = Global.settings.GuiUnit;
+            UnitCombo.SelectedValue = guiUnit;
 
             // distribute tab header sizes
             // important before setting properties below

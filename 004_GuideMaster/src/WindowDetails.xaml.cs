@@ -38,11 +38,13 @@ namespace GuideMaster
         #region events
 
         /// <summary>
-        /// Closing unticks the menu checkbox and clears the setting, so both show the window as
-        /// closed.
+        /// Closing by the user unticks the menu checkbox and clears the setting, so both show the
+        /// window as closed. A close through Details.Close (program end) keeps the setting.
         /// </summary>
         private void Window2_Closed(object sender, EventArgs e)
         {
+            if (Global.detailWindow.windowDetails != this)
+                return;
             Global.menuSettings.ShowDetailsCheckBox.IsChecked = false;
             Global.settings.ShowDetailWindow = false;
         }
