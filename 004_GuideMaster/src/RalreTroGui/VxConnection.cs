@@ -199,7 +199,7 @@ namespace GuideMaster.RalreTroGui
                     RalreTro.Telegrams.Tel_Reply replyTelegram = new RalreTro.Telegrams.Tel_Reply(vh.MID, RalreTro.VxHeader.ErrorCode.c00_ok);
                     success = HandleReceivedData(data, replyTelegram);
                     // A code the parser has set (XML syntax, XML version) stays in the reply.
-                    if (!success) replyTelegram.Header.COD = RalreTro.VxHeader.ErrorCode.c04_internalXmlError;
+                    if (!success && replyTelegram.Header.COD == RalreTro.VxHeader.ErrorCode.c00_ok) replyTelegram.Header.COD = RalreTro.VxHeader.ErrorCode.c04_internalXmlError;
                     success = SendReply(replyTelegram);
                     MyProt.WriteLine(ConsoleColor.Magenta, $"replied to received telegram (success: {success})\n");
 
@@ -290,8 +290,8 @@ namespace GuideMaster.RalreTroGui
         }
 
         /// <summary>
-        /// Returns true for an empty payload and false for a bad header or a SIZ that does not fit.
-        /// The parsed telegram is only logged.
+        /// Returns true for an empty payload and false for a bad header, a SIZ that does not fit or
+        /// XML that does not parse. The parsed telegram is only logged.
         /// </summary>
         private bool HandleReceivedData(byte[] data, RalreTro.Telegrams.Tel_Reply replyTelegram)
         {
@@ -330,6 +330,8 @@ namespace GuideMaster.RalreTroGui
             }
 
             RalreTro.Tags.VxTag parsedTag = RalreTro.VxParse.ParseTags(xml, replyTelegram, CalledForEveryChild);
+            if (parsedTag == null)
+                return false;
 
             RalreTro.Telegrams.VxTelegram tel = new RalreTro.Telegrams.VxTelegram(vh.TYP);
             tel.AddTag(parsedTag);
