@@ -281,7 +281,7 @@ namespace GuideMaster
             MyDebug.MyDbg.WriteLine($"XmlHeader: {tel.Header}");
             // The telegram is logged before the connection check, so it appears in the log even
             // when nothing is sent.
-            if (vxConnection == null)
+            if (vxConnection == null || vxConnection.distantConnection == null)
             {
                 MyDebug.MyDbg.WriteLine("no xmlConnection");
                 return;
