@@ -650,10 +650,10 @@ namespace GuideMaster
             if (!guiCreated)
                 return;
 
-            // The literal is in day.month.year order, so it is parsed with the German culture. It
-            // is then shown in the GUI culture.
+            // The build date is in day.month.year order, so it is parsed with the German culture.
+            // It is then shown in the GUI culture.
             CultureInfo           ci    = CultureInfo.CreateSpecificCulture("de");
-            DateTime              date  = DateTime.Parse("21.03.2024 08:54:09", ci);
+            DateTime              date  = DateTime.Parse(Global.lastBuildTime, ci);
             string bits = "";
             bits += "  (" + (Environment.Is64BitProcess? "x64, 64" : "x86, 32") + "-Bit)";
 
