@@ -6,7 +6,7 @@ namespace GuideMaster
     /// </summary>
     public class KeyboardWindows
     {
-        public WindowWindows windowWindows;
+        private WindowWindows windowWindows;
 
         /// <summary>
         /// Öffnet das Fenster; ist es schon offen, kommt es nach vorn.
