@@ -47,17 +47,7 @@ namespace SolteLor
             Pdf         = 1 << 11,
             All         = 1 << 30,
 
-            // other names the callers use for the same filters
-            XmlFiles    = Xml,
-            XML         = Xml,
-            xml         = Xml,
-            CsvFiles    = Csv,
-            PdfFiles    = Pdf,
-            PngFiles    = Png,
-            TextFiles   = Text,
-            Txt         = Text,
-            ZipFile     = Zip,
-            Directory   = Folder,
+            // other name a caller uses for the same filter
             Lic         = Licenses
         }
 

@@ -32,7 +32,6 @@ namespace RalreTro
         /// </summary>
         public DelegateBytes delegateReceived;
 
-        public readonly string ipAddress;
         public readonly int portNumber;
         public readonly string portName;
 
@@ -43,12 +42,11 @@ namespace RalreTro
         private readonly object sendLock = new object();
 
         /// <summary>
-        /// The port listens on every local address; ip is the controller's address and only
-        /// kept for the log.
+        /// The port listens on every local address; ip, the controller's address, is not
+        /// needed for that.
         /// </summary>
         public TcpPort( string ip, string port, string name )
             {
-            ipAddress = ip;
             portNumber = int.Parse( port );
             portName = name;
             }
