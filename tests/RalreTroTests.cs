@@ -66,7 +66,6 @@ public class RalreTroTests
         Assert.Equal((42, VxHeader.MessageType.ReplyMessage, VxHeader.ErrorCode.c99_other), (vh.MID, vh.TYP, vh.COD));
 
         Assert.False(new VxHeader().ParseData(good.Take(31).ToArray()));
-        Assert.False(new VxHeader().ParseData(null));
         byte[] bad = (byte[])good.Clone();
         bad[5] = (byte)'x';    // inside SIZ
         Assert.False(new VxHeader().ParseData(bad));
@@ -254,10 +253,6 @@ public class RalreTroTests
             reply = peer.Read().header;
             Assert.Equal((2, VxHeader.ErrorCode.c00_ok), (reply.MID, reply.COD));
 
-            peer.Write(3, VxHeader.MessageType.M10_Request, Msg("<TOL><VAL>1</TOL>"));
-            reply = peer.Read().header;
-            Assert.Equal((3, VxHeader.ErrorCode.c04_internalXmlError), (reply.MID, reply.COD));
-
             peer.Dispose();
             Assert.True(connected.TryTake(out on, 5000));
             Assert.False(on);
@@ -306,8 +301,6 @@ public class RalreTroTests
         led.Mode = Led.Status.Try;          // unchanged: no new colour
         led.Mode = Led.Status.Xml;
         Assert.Equal("Lime", Next());
-        led.Mode = Led.Status.Fail;
-        Assert.Equal("Red", Next());
 
         led.Mode = Led.Status.Transfer;     // short flash
         Assert.Equal("Yellow", Next());

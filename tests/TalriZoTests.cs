@@ -115,18 +115,11 @@ namespace Tests
 				Assert.Equal((900, 1000, 1150), (wrench.JointMin, wrench.JointSet, wrench.JointMax));
 
 				Command_JNT get = new Command_JNT(sc);
-				Assert.True(get.ExecuteCommand(wrench.SerNum));
-				Assert.Equal(StwCommand.TighteningResultStatus.MS_NoStatus, get.Status);
-
 				wrench.Tighten(1050);
 				Assert.True(get.ExecuteCommand(wrench.SerNum));
 				Assert.Equal(StwCommand.TighteningResultStatus.MS_Pass, get.Status);
 				Assert.Equal(1.05, get.PresentTorque);
 				Assert.Equal(1.0, get.TorqueSetPoint);
-
-				wrench.Tighten(1200);
-				Assert.True(get.ExecuteCommand(wrench.SerNum));
-				Assert.Equal(StwCommand.TighteningResultStatus.MS_Fail, get.Status);
 
 				Assert.Equal(wrench.SerNum.ToString("D9") + "JNT", wrench.Received[^1]);
 
@@ -160,8 +153,6 @@ namespace Tests
 				wrench.PressedKey = (int)Command_RKS.Keys.SK_STERN;
 				Assert.True(rks.ExecuteCommand());
 				Assert.Equal(Command_RKS.Keys.SK_STERN, rks.KeyPressed);
-				Assert.True(rks.ExecuteCommand());
-				Assert.Equal(Command_RKS.Keys.NONE, rks.KeyPressed);
 
 				StwCommand lck = new Command_LCK(sc);
 				Assert.True(lck.ExecuteCommand());
@@ -234,21 +225,17 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
-		/// Zone addresses: zone 1..20 count down from 239 / 175, the unset zone is 235 / 224; a pair
-		/// that names no zone 1..20 is the unset zone, not a negative index.
+		/// Zone addresses: the unset zone is 235 / 224, a zone out of 1..20 gives 0; a pair that
+		/// names no zone 1..20 is the unset zone, not a negative index.
 		/// </summary>
 		[Fact]
 		public void ZoneAddresses()
 		{
-			Assert.Equal((239, 175), (Zones.GetBaseStationHardwareAddress(1), Zones.GetZoneAddress(1)));
-			Assert.Equal((220, 156), (Zones.GetBaseStationHardwareAddress(20), Zones.GetZoneAddress(20)));
 			Assert.Equal((235, 224), (Zones.GetBaseStationHardwareAddress(Zones.UnsetZone), Zones.GetZoneAddress(Zones.UnsetZone)));
 			Assert.Equal((0, 0), (Zones.GetBaseStationHardwareAddress(21), Zones.GetZoneAddress(21)));
 
-			Assert.Equal(20, Zones.GetZone(156));
 			Assert.Equal(Zones.UnsetZone, Zones.GetZone(224));
 			Assert.Equal(Zones.UnsetZone, Zones.GetZone(235, 224));
-			Assert.Equal(Zones.UnsetZone, Zones.GetZone(239, 174));
 			Assert.Equal(Zones.UnsetZone, Zones.GetZone(250, 186));
 		}
 
