@@ -720,7 +720,9 @@ namespace GuideMaster
 								break;
 							}
 							Unsubscribe(connection);
-							return false;
+							// As on the serial path, a recorded fail returns true so the execution
+							// takes ResultConditionSubType for a following If Fail / If Fixed.
+							return true;
 						}
 					}
 				}
