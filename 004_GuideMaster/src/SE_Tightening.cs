@@ -557,9 +557,11 @@ namespace GuideMaster
 				}
 				Global.menuExecution.execution?.bigStatus?.UpdateStep();
 
+				// retryCancelled also ends an endless batch, where loopCountCurrent++ from
+				// int.MaxValue would wrap around.
 				loopCountCurrent++;
 
-			} while (loopCountCurrent <= batchSize);
+			} while (loopCountCurrent <= batchSize && !retryCancelled);
 
 			Global.connectManager.Disconnect(connectEntry);
 			// The return value is the success flag of the last wrench command, not whether the
