@@ -642,7 +642,9 @@ namespace GuideMaster
             }
             Misc.ShowBusyPointer();
 
-            // Only sequences with UserCanSelect are exported.
+            // Only sequences with UserCanSelect are exported. Tool serial, type and name go into the
+            // file so that ImportSequences_Click can find or create the tool on another PC.
+            Global.sequenceRepository.observableSequenceList.ForEach(s => Global.sequenceElementRepository.UpdateExtendedData(s.ElementList));
             Global.sequenceRepository.SaveList(new ObservableCollection<Sequence>(from s in Global.sequenceRepository.observableSequenceList where s.UserCanSelect select s), filename);
             Misc.ShowNormalPointer();
         }

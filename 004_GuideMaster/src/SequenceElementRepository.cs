@@ -61,7 +61,7 @@ namespace GuideMaster
         /// Elements whose ToolId is not in the repository get nulls. The Specified properties then
         /// leave serial and type out of the XML.
         /// </summary>
-        void UpdateExtendedData(ObservableCollection<SequenceElement> seList)
+        internal void UpdateExtendedData(ObservableCollection<SequenceElement> seList)
         {
             // update tool infos for each element in file
             // doing it here in the individual elements not worth it, because we would have to do it for each changevalue
