@@ -149,7 +149,7 @@ namespace GuideMaster
 				// Dialog und Condition haben nicht unbedingt einen ToolId
 				if (!(el is SE_Dialog) && !(el is SE_Condition))
 				{
-					GmTool tool = Global.gmToolRepository.GetTool(el.ToolId);
+					GmTool tool = Global.GetTool(el.ToolId);
 					if (tool != null && tool.ConnectType == ConnectionType.Global)
 						return false;
 				}
