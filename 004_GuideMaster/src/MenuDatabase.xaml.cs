@@ -229,6 +229,7 @@ namespace GuideMaster
             Global.ShowBusyPointer();
 
             Global.gmResultRepository.ImportFromXml(fileName);
+            UpdateFilter();
 
             Global.ShowNormalPointer();
 
@@ -597,6 +598,7 @@ namespace GuideMaster
             // The selection is copied to a list before removal, because removing entries changes
             // SelectedItems while it would be enumerated.
             Global.gmResultRepository.Remove(DataGridResults.SelectedItems.Cast<GmResult>().ToList());
+            UpdateFilter();
         }
 
         private void ParameterComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
