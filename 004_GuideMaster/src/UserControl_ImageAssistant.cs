@@ -680,6 +680,7 @@ namespace GuideMaster
           }
         }
       }
+      NotifyPropertyChanged("AddMarkerEnabled");
     }
 
     private void RemoveAllMarkers_Click(object sender, RoutedEventArgs e)
