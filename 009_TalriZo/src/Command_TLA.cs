@@ -1,37 +1,15 @@
-using AlredorBasics;
-
 namespace TalriZo
 {
     /// <summary>
     /// Angle tolerances in percent: SET TLA,&lt;low&gt;,&lt;high&gt;; the reply to the bare command
-    /// is "&lt;low&gt;,&lt;high&gt;".
+    /// is "&lt;low&gt;,&lt;high&gt;". Same form as TLT; the command name comes from the class name.
     /// </summary>
     public class Command_TLA
-        : AlredorCommand, IAlredorCommand
+        : Command_TLT
     {
-        public int ToleranceLow { get; private set; }
-        public int ToleranceHigh { get; private set; }
-
         public Command_TLA(SerialCore serialCore) : base(serialCore) { }
 
 
-        public Command_TLA(SerialCore serialCore, int low, int high) : this(serialCore)
-        {
-            CommandString = $"{Name},{low},{high}";
-        }
-
-
-        /// <summary>
-        /// Two integer fields, or false.
-        /// </summary>
-        protected override bool ParseResultFromGet(string result)
-        {
-            string[] args = result.Split(',');
-            if (args.Length != 2 || !Parser.ParseInt(args[0], out int low) || !Parser.ParseInt(args[1], out int high)) return false;
-
-            ToleranceLow = low;
-            ToleranceHigh = high;
-            return true;
-        }
+        public Command_TLA(SerialCore serialCore, int low, int high) : base(serialCore, low, high) { }
     }
 }
