@@ -58,6 +58,16 @@ public class RalreTroTests
     }
 
     [Fact]
+    public void Telegram_ValueWithXmlCharacters_ReadsBackAsText()
+    {
+        var tel = new VxTelegram(VxHeader.MessageType.RequestWithReply);
+        tel.AddTag(new PID("Achse A&B <links>", "1"));
+        VxTag root = VxParse.ParseTags(tel.GetContent(), null, null);
+        Assert.NotNull(root);
+        Assert.Equal("Achse A&B <links>", ((PID)root.GetChild("PID")).workPiece.prt);
+    }
+
+    [Fact]
     public void Header_ParseData_RefusesShortOrNonDigitHeaders()
     {
         byte[] good = new Tel_Reply(42, VxHeader.ErrorCode.c99_other).GetDataToSend();

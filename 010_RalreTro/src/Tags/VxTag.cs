@@ -120,7 +120,7 @@ namespace RalreTro.Tags
                 if(StringValue == null)
                     return null;
 
-                return $"<{Name}>{StringValue}</{Name}>";
+                return $"<{Name}>{System.Security.SecurityElement.Escape(StringValue)}</{Name}>";
             }
             protected set => tag = value;
         }
