@@ -67,6 +67,32 @@ public class RalreTroTests
         Assert.Equal("Achse A&B <links>", ((PID)root.GetChild("PID")).workPiece.prt);
     }
 
+    /// <summary>
+    /// renders as an empty element, but first lets another thread build and render a telegram
+    /// </summary>
+    private class OtherThreadTag : VxTag
+    {
+        public string other;
+        public override string GetContent()
+        {
+            var t = new Thread(() => other = new Tel_TOL(true, 2).GetContent());
+            t.Start();
+            t.Join();
+            return base.GetContent();
+        }
+    }
+
+    [Fact]
+    public void Telegrams_BuiltOnTwoThreadsAtOnce_KeepTheirIndent()
+    {
+        // the port B thread builds a telegram while this one is inside MSL_MSG
+        var tel = new VxTelegram(VxHeader.MessageType.RequestWithReply);
+        var tag = new OtherThreadTag();
+        tel.AddTag(tag);
+        Assert.NotNull(VxParse.ParseTags(tel.GetContent(), null, null));
+        Assert.Equal(new Tel_TOL(true, 2).GetContent(), tag.other);
+    }
+
     [Fact]
     public void Header_ParseData_RefusesShortOrNonDigitHeaders()
     {

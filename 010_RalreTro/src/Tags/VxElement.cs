@@ -10,8 +10,9 @@ namespace RalreTro.Tags
         /// </summary>
         public int Size => GetContent().Length;
         /// <summary>
-        /// Static, so one indent level is shared by all elements while rendering.
+        /// Static per thread, so one indent level is shared by all elements rendered on that thread.
         /// </summary>
+        [field: System.ThreadStatic]
         protected static int Indent { get; set; }
 
         protected string IndentString => "".PadLeft(Indent, ' ');

@@ -155,8 +155,9 @@ namespace RalreTro.Tags
         }
         /// <summary>
         /// Renders this element and its children, each line ending with a newline. Indent is static
-        /// and shared by all elements. It is raised by 2 per nesting level and lowered again, so an
-        /// exception while rendering leaves it shifted for every later call.
+        /// per thread and shared by all elements rendered there. It is raised by 2 per nesting level
+        /// and lowered again, so an exception while rendering leaves it shifted for every later call
+        /// on that thread.
         /// </summary>
         public override string GetContent()
         {

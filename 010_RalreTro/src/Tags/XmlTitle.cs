@@ -1,7 +1,7 @@
 namespace RalreTro.Tags
 {
     /// <summary>
-    /// XML declaration line. It sets the shared static indent to 0 when created.
+    /// XML declaration line. It sets the static indent of the creating thread to 0 when created.
     /// </summary>
     public class XmlTitle : VxTag
     {
