@@ -204,8 +204,8 @@ namespace GuideMaster.RalreTroGui
                     MyProt.WriteLine(ConsoleColor.Magenta, $"replied to received telegram (success: {success})\n");
 
                     // The first successfully answered request marks the link as live and starts
-                    // the watchdog once. Open and Close clear the flag, so a new link goes through
-                    // this again.
+                    // the watchdog once. Open, Close and a new port B connection clear the flag, so
+                    // a new link goes through this again.
                     if (success && !Global.firstTelegramReceived)
                     {
                         ledConnectB.Mode = Led.Status.Xml;
@@ -247,6 +247,10 @@ namespace GuideMaster.RalreTroGui
             MyProt.WriteLine(ConsoleColor.Magenta, $"PortB connected: {ledOn}");
             if (ledOn)
             {
+                // A controller that connects again starts its MIDs at 1, and its first answered
+                // request marks the link as live again.
+                lastReceivedMid = 0;
+                Global.firstTelegramReceived = false;
                 ledConnectB.Mode = Led.Status.Tcp;
                 // Port B going live is the trigger to announce ourselves on port A. This call
                 // blocks until a response arrives or none comes.
