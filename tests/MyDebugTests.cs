@@ -100,6 +100,40 @@ namespace Tests
 		}
 
 		//---------------------------------------------------------------------------
+		/// <summary>
+		/// Two program starts as App sets the log up: the old folder is archived under its own
+		/// time before the new session writes, which starts at 00000000 in the fresh folder.
+		/// </summary>
+		[Fact]
+		public void DebugLog_NewSessionWritesOnlyIntoFreshFolder()
+		{
+			string dir = Dir("restart");
+			var console = new StringWriter();
+			TextWriter stdout = Console.Out;
+			MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
+			Console.SetOut(console);
+			try
+			{
+				MyDbgBase.lineCount = 0;
+				MyDbg.FolderName = dir;
+				MyDbg.WriteLine("first session");
+				Directory.SetLastWriteTime(dir, new DateTime(2020, 1, 2, 3, 4, 5));
+				MyDbgBase.lineCount = 0;
+				MyDbg.FolderName = dir;
+			}
+			finally
+			{
+				Console.SetOut(stdout);
+			}
+
+			string archive = Directory.GetDirectories(dir + "_old", "debug_*").Single();
+			Assert.Equal("debug_2020-01-02_03-04-05", Path.GetFileName(archive));
+			Assert.Contains("first session", Lines(archive).Last());
+			Assert.Equal(0, Number(Lines(dir), "FolderNameSet(" + dir + ")"));
+			Assert.DoesNotContain("Exception", console.ToString());
+		}
+
+		//---------------------------------------------------------------------------
 		[Fact]
 		public void DebugLog_OutputsChooseFileCustomOrDebug()
 		{

@@ -173,13 +173,15 @@ namespace MyDebug
 		//---------------------------------------------------------------------------
 		public void FolderNameSet(string folderName)
 		{
-			MyDbg.WriteLine("FolderNameSet(" + folderName + ")");
-			MyDbg.WriteLine($"maxSessions: {maxSessions}");
+			// Erst wird das alte Verzeichnis archiviert und neu angelegt, dann schreibt die neue
+			// Sitzung ihre ersten Zeilen (sonst landen sie im alten Verzeichnis).
+			string dirOld = null, dest = null;
+			bool created = false, moved = false;
 			// With maxSessions 0 or less the old folder is only deleted, never archived.
 			if (maxSessions > 0)
 			{
 				string name = "debug";
-				string dirOld = folderName;
+				dirOld = folderName;
 				string x = dirOld.Right(1);
 				if (x == "/" || x == "\\")
 				{
@@ -189,13 +191,10 @@ namespace MyDebug
 				// The archive name comes from the folder's last write time, which WriteToFile
 				// refreshes, so it reflects the last line of that session.
 				DateTime dt = Directory.GetLastWriteTime(folderName);
-				string dest = Path.Combine(dirOld, name + "_" + ToFileName(dt));
-				bool result;
+				dest = Path.Combine(dirOld, name + "_" + ToFileName(dt));
 
-				result = Basics.CreateDir(dirOld);
-				MyDbg.WriteLine($"directory '{dirOld}' created: {result}");
-				result = Basics.MoveDir(folderName, dest);
-				MyDbg.WriteLine($"directory '{folderName}' moved to '{dest}': {result}");
+				created = Basics.CreateDir(dirOld);
+				moved = Basics.MoveDir(folderName, dest);
 
 				string[] oldDirs = Directory.GetDirectories(dirOld, name + "_*", SearchOption.TopDirectoryOnly);
 				// The timestamp format sorts chronologically as text, so the first entries are the
@@ -212,6 +211,13 @@ namespace MyDebug
 
 			Basics.DeleteDir(folderName);
 			Basics.CreateDir(folderName);
+			MyDbg.WriteLine("FolderNameSet(" + folderName + ")");
+			MyDbg.WriteLine($"maxSessions: {maxSessions}");
+			if (maxSessions > 0)
+			{
+				MyDbg.WriteLine($"directory '{dirOld}' created: {created}");
+				MyDbg.WriteLine($"directory '{folderName}' moved to '{dest}': {moved}");
+			}
 			MyDbg.WriteLine("starting debugging output at " + DateTime.Now.ToString(dateTimeFormat, cultureInfo));
 			WriteLine("FolderName set to '" + folderName + "'");
 		}
