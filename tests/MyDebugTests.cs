@@ -232,5 +232,35 @@ namespace Tests
 			Assert.Equal(n + 3, Number(d, "debug two"));
 			Assert.Equal(n + 1, Number(custom, "protocol one"));
 		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// The protocol log, set up as in MainWindow, takes a file boundary line of the shared
+		/// counter: the debug log still keeps only MaxFiles files.
+		/// </summary>
+		[Fact]
+		public void DebugLog_PrunesAlsoWhenProtocolLogTookBoundaryLine()
+		{
+			string dbg = Dir("prune");
+			MyDbg.DebugOutputs = Outputs.File;
+			MyDbg.LinesPerFile = 5;
+			MyDbg.MaxFiles = 3;
+			MyDbg.FolderName = dbg;
+			MyProt.FolderName = Dir("prot3");
+			MyProt.DebugOutputs = Outputs.File;
+			for (int i = 0; (i < 15) || (MyDbgBase.lineCount % 5 != 0); i++)
+			{
+				MyDbg.WriteLine("debug " + i);
+			}
+			// this line goes into the protocol file only
+			MyProt.CustomOutput = (color, text) => { };
+			MyProt.DebugOutputs = Outputs.Custom;
+			for (int i = 0; i < 5; i++)
+			{
+				MyProt.WriteLine("protocol " + i);
+			}
+
+			Assert.Equal(3, Directory.GetFiles(dbg, "*.txt").Length);
+		}
 	}
 }

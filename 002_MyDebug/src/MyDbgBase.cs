@@ -257,13 +257,16 @@ namespace MyDebug
 			{
 				return null;
 			}
+			int div = lineCount / linesPerFile;
+			int mod = div * linesPerFile;
 			// Only when a new file starts is the oldest one removed, keeping at most maxFiles
-			// files.
-			if ((lineCount % linesPerFile) == 0)
+			// files. Der Zähler ist gemeinsam: die Grenzzeile kann eine andere Instanz (MyProt)
+			// geschrieben haben, daher zählt, ob das File dieser Zeile schon besteht.
+			if (!File.Exists(Path.Combine(folderName, String.Format("{0:D8}.txt", mod))))
 			{
 				// Example with linesPerFile 1000 and maxFiles 100: at line 150000 this gives
 				// 50000, so 00050000.txt is deleted.
-				int lc = ((lineCount - (maxFiles * linesPerFile)) / linesPerFile) * linesPerFile;
+				int lc = mod - (maxFiles * linesPerFile);
 				if (lc >= 0)
 				{
 					txt = String.Format("{0:D8}.txt", lc);
@@ -277,8 +280,6 @@ namespace MyDebug
 					}
 				}
 			}
-			int div = lineCount / linesPerFile;
-			int mod = div * linesPerFile;
 			// File name is the first line number it holds, e.g. line 2345 with 1000 per file goes
 			// to 00002000.txt.
 			txt = String.Format("{0:D8}.txt", mod);
