@@ -100,6 +100,40 @@ namespace Tests
 		}
 
 		//---------------------------------------------------------------------------
+		/// <summary>
+		/// Two program starts as App sets the log up: the old folder is archived under its own
+		/// time before the new session writes, which starts at 00000000 in the fresh folder.
+		/// </summary>
+		[Fact]
+		public void DebugLog_NewSessionWritesOnlyIntoFreshFolder()
+		{
+			string dir = Dir("restart");
+			var console = new StringWriter();
+			TextWriter stdout = Console.Out;
+			MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
+			Console.SetOut(console);
+			try
+			{
+				MyDbgBase.lineCount = 0;
+				MyDbg.FolderName = dir;
+				MyDbg.WriteLine("first session");
+				Directory.SetLastWriteTime(dir, new DateTime(2020, 1, 2, 3, 4, 5));
+				MyDbgBase.lineCount = 0;
+				MyDbg.FolderName = dir;
+			}
+			finally
+			{
+				Console.SetOut(stdout);
+			}
+
+			string archive = Directory.GetDirectories(dir + "_old", "debug_*").Single();
+			Assert.Equal("debug_2020-01-02_03-04-05", Path.GetFileName(archive));
+			Assert.Contains("first session", Lines(archive).Last());
+			Assert.Equal(0, Number(Lines(dir), "FolderNameSet(" + dir + ")"));
+			Assert.DoesNotContain("Exception", console.ToString());
+		}
+
+		//---------------------------------------------------------------------------
 		[Fact]
 		public void DebugLog_OutputsChooseFileCustomOrDebug()
 		{
@@ -197,6 +231,36 @@ namespace Tests
 			Assert.Equal(n + 2, Number(d, "protocol two"));
 			Assert.Equal(n + 3, Number(d, "debug two"));
 			Assert.Equal(n + 1, Number(custom, "protocol one"));
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// The protocol log, set up as in MainWindow, takes a file boundary line of the shared
+		/// counter: the debug log still keeps only MaxFiles files.
+		/// </summary>
+		[Fact]
+		public void DebugLog_PrunesAlsoWhenProtocolLogTookBoundaryLine()
+		{
+			string dbg = Dir("prune");
+			MyDbg.DebugOutputs = Outputs.File;
+			MyDbg.LinesPerFile = 5;
+			MyDbg.MaxFiles = 3;
+			MyDbg.FolderName = dbg;
+			MyProt.FolderName = Dir("prot3");
+			MyProt.DebugOutputs = Outputs.File;
+			for (int i = 0; (i < 15) || (MyDbgBase.lineCount % 5 != 0); i++)
+			{
+				MyDbg.WriteLine("debug " + i);
+			}
+			// this line goes into the protocol file only
+			MyProt.CustomOutput = (color, text) => { };
+			MyProt.DebugOutputs = Outputs.Custom;
+			for (int i = 0; i < 5; i++)
+			{
+				MyProt.WriteLine("protocol " + i);
+			}
+
+			Assert.Equal(3, Directory.GetFiles(dbg, "*.txt").Length);
 		}
 	}
 }

@@ -173,13 +173,15 @@ namespace MyDebug
 		//---------------------------------------------------------------------------
 		public void FolderNameSet(string folderName)
 		{
-			MyDbg.WriteLine("FolderNameSet(" + folderName + ")");
-			MyDbg.WriteLine($"maxSessions: {maxSessions}");
+			// Erst wird das alte Verzeichnis archiviert und neu angelegt, dann schreibt die neue
+			// Sitzung ihre ersten Zeilen (sonst landen sie im alten Verzeichnis).
+			string dirOld = null, dest = null;
+			bool created = false, moved = false;
 			// With maxSessions 0 or less the old folder is only deleted, never archived.
 			if (maxSessions > 0)
 			{
 				string name = "debug";
-				string dirOld = folderName;
+				dirOld = folderName;
 				string x = dirOld.Right(1);
 				if (x == "/" || x == "\\")
 				{
@@ -189,13 +191,10 @@ namespace MyDebug
 				// The archive name comes from the folder's last write time, which WriteToFile
 				// refreshes, so it reflects the last line of that session.
 				DateTime dt = Directory.GetLastWriteTime(folderName);
-				string dest = Path.Combine(dirOld, name + "_" + ToFileName(dt));
-				bool result;
+				dest = Path.Combine(dirOld, name + "_" + ToFileName(dt));
 
-				result = Basics.CreateDir(dirOld);
-				MyDbg.WriteLine($"directory '{dirOld}' created: {result}");
-				result = Basics.MoveDir(folderName, dest);
-				MyDbg.WriteLine($"directory '{folderName}' moved to '{dest}': {result}");
+				created = Basics.CreateDir(dirOld);
+				moved = Basics.MoveDir(folderName, dest);
 
 				string[] oldDirs = Directory.GetDirectories(dirOld, name + "_*", SearchOption.TopDirectoryOnly);
 				// The timestamp format sorts chronologically as text, so the first entries are the
@@ -212,6 +211,13 @@ namespace MyDebug
 
 			Basics.DeleteDir(folderName);
 			Basics.CreateDir(folderName);
+			MyDbg.WriteLine("FolderNameSet(" + folderName + ")");
+			MyDbg.WriteLine($"maxSessions: {maxSessions}");
+			if (maxSessions > 0)
+			{
+				MyDbg.WriteLine($"directory '{dirOld}' created: {created}");
+				MyDbg.WriteLine($"directory '{folderName}' moved to '{dest}': {moved}");
+			}
 			MyDbg.WriteLine("starting debugging output at " + DateTime.Now.ToString(dateTimeFormat, cultureInfo));
 			WriteLine("FolderName set to '" + folderName + "'");
 		}
@@ -251,13 +257,16 @@ namespace MyDebug
 			{
 				return null;
 			}
+			int div = lineCount / linesPerFile;
+			int mod = div * linesPerFile;
 			// Only when a new file starts is the oldest one removed, keeping at most maxFiles
-			// files.
-			if ((lineCount % linesPerFile) == 0)
+			// files. Der Zähler ist gemeinsam: die Grenzzeile kann eine andere Instanz (MyProt)
+			// geschrieben haben, daher zählt, ob das File dieser Zeile schon besteht.
+			if (!File.Exists(Path.Combine(folderName, String.Format("{0:D8}.txt", mod))))
 			{
 				// Example with linesPerFile 1000 and maxFiles 100: at line 150000 this gives
 				// 50000, so 00050000.txt is deleted.
-				int lc = ((lineCount - (maxFiles * linesPerFile)) / linesPerFile) * linesPerFile;
+				int lc = mod - (maxFiles * linesPerFile);
 				if (lc >= 0)
 				{
 					txt = String.Format("{0:D8}.txt", lc);
@@ -271,8 +280,6 @@ namespace MyDebug
 					}
 				}
 			}
-			int div = lineCount / linesPerFile;
-			int mod = div * linesPerFile;
 			// File name is the first line number it holds, e.g. line 2345 with 1000 per file goes
 			// to 00002000.txt.
 			txt = String.Format("{0:D8}.txt", mod);
