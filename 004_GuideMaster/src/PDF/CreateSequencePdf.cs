@@ -437,7 +437,12 @@ namespace GuideMaster.PDF {
 				if(success == false) fail_count++;
 
 				result = grid2.Grid.Draw(page, new PointF(0, y));
-				y += result.Bounds.Height;
+				// The step row may flow onto a new page; y then continues there.
+				if(page.Equals(result.Page)) y += result.Bounds.Height;
+				else {
+					page = result.Page;
+					y = result.Bounds.Height;
+				}
 				prevSubWidgetHeight = result.Bounds.Height;
 
 				if(element.ElementType == SequenceElementType.Tightening) {
