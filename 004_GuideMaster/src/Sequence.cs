@@ -95,13 +95,13 @@ namespace GuideMaster
         {
             get
             {
-                // An empty list gives MinValue. After ClearResults every element holds MinValue,
-                // so Min also yields MinValue until all have started.
+                // An empty list gives MinValue. Elements never sent (skipped branches, conditions)
+                // keep MinValue from ClearResults and are left out.
                 if (ElementList.Count <= 0)
                 {
                     return DateTime.MinValue;
                 }
-                return ElementList.Min(e => e.ExecutionTimeStart);
+                return ElementList.Select(e => e.ExecutionTimeStart).Where(t => t != DateTime.MinValue).DefaultIfEmpty(DateTime.MinValue).Min();
             }
         }
 
