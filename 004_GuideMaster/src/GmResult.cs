@@ -487,6 +487,9 @@ namespace GuideMaster
                 suffix, Global.settings.AutoExportPattern, TighteningName);
             if (fnc == null)
                 return false;
+            // Result (F) and tool id (I) of this result; no barcode is kept, so B1 and B2 stay empty.
+            fnc.Values["F"] = StatusString;
+            fnc.Values["I"] = ToolId.ToString();
 
             string fileName = fnc.FileName;
             // The name has no extension yet. Each SaveXxx method appends its own.
