@@ -490,6 +490,8 @@ namespace GuideMaster
             // Result (F) and tool id (I) of this result; no barcode is kept, so B1 and B2 stay empty.
             fnc.Values["F"] = StatusString;
             fnc.Values["I"] = ToolId.ToString();
+            // D and T give this result's time, so results moved in one go keep their own files.
+            fnc.Time = CreationTime;
 
             string fileName = fnc.FileName;
             // The name has no extension yet. Each SaveXxx method appends its own.

@@ -133,7 +133,7 @@ namespace GuideMaster
         private string _autoExportFolder;
         private string _autoExportFolderSeq;
         private string _autoExportFolderPdf;
-        internal string _autoExportPatternPdf;
+        internal string _autoExportPatternPdf = "%N_%D_%T";
         public bool AutoExportCentral
         {
             get => _autoExportCentral;
@@ -198,8 +198,9 @@ namespace GuideMaster
             get => _autoExportFolderPdf;
             set { if (value != _autoExportFolderPdf) { _autoExportFolderPdf = value; this.NotifyPropertyChanged(); } }
         }
-        public string AutoExportPattern { get; set; }
-        public string AutoExportPatternSeq { get; set; }
+        // Name, date and time to the second: successive exports do not overwrite each other.
+        public string AutoExportPattern { get; set; } = "%N_%D_%T";
+        public string AutoExportPatternSeq { get; set; } = "%N_%D_%T";
         public string AutoExportPatternPdf { 
             get => _autoExportPatternPdf;
             set
