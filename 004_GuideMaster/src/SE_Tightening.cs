@@ -194,7 +194,7 @@ namespace GuideMaster
 			ConnectEntry connectEntry = Global.connectManager.Connect(tool);
 			var serialCore = Global.connectManager.GetSerialCore(tool);
 
-			Global.currentAssistControl.CurrentAssistEntry = tightening.ImageAssist;
+			Global.currentAssistControl?.CurrentAssistEntry = tightening.ImageAssist;
 			tightening.ImageAssist?.SetVisualModeForAll(Marker.MarkerMode.Neutral);
 			// One pass per joint of the batch. The image marker of the current joint is addressed
 			// by loopCountCurrent.

@@ -117,7 +117,7 @@ namespace GuideMaster.ImageAssistant
       // Runs synchronously on the UI thread's dispatcher, because the assist control belongs to
       // that thread. An unknown number does nothing, and with duplicate numbers the first marker
       // wins. Info stores line breaks as a literal backslash-n, shown as real breaks.
-      Global.menuMain.Dispatcher.Invoke(new Action(() => Global.currentAssistControl.InfoText = marker.Info?.Replace("\\n", Environment.NewLine)), DispatcherPriority.Background);
+      Global.menuMain.Dispatcher.Invoke(new Action(() => Global.currentAssistControl?.InfoText = marker.Info?.Replace("\\n", Environment.NewLine)), DispatcherPriority.Background);
     }
 
     public void HideInfo()
