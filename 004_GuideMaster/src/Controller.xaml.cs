@@ -57,8 +57,8 @@ namespace GuideMaster
         }
 
         /// <summary>
-        /// Command words for the text option message used when custom MIDs are not allowed. Looking
-        /// up an entry that has no name here throws KeyNotFoundException.
+        /// Command words for the text option message used when custom MIDs are not allowed. An entry
+        /// that has no name here (OldTighteningsCount) is not sent as a text option.
         /// </summary>
         private readonly Dictionary<SettingsEntry, string> entryNames = new Dictionary<SettingsEntry, string>()
         {
@@ -812,7 +812,7 @@ namespace GuideMaster
             // if no reply arrives.
             if (!Global.customMidsAllowed)
             {
-                SendControllerOptionOld(entryNames[entry], arg.ToString()); ;
+                if (entryNames.TryGetValue(entry, out string cmd)) SendControllerOptionOld(cmd, arg.ToString());
                 return true;
             }
             
@@ -828,7 +828,7 @@ namespace GuideMaster
         {
             if (!Global.customMidsAllowed)
             {
-                SendControllerOptionOld(entryNames[entry], arg.ToString()); ;
+                if (entryNames.TryGetValue(entry, out string cmd)) SendControllerOptionOld(cmd, arg.ToString());
                 return;
             }
 
@@ -843,7 +843,7 @@ namespace GuideMaster
         {
             if (!Global.customMidsAllowed)
             {
-                SendControllerOptionOld(entryNames[entry], arg);
+                if (entryNames.TryGetValue(entry, out string cmd)) SendControllerOptionOld(cmd, arg);
                 return;
             }
 
