@@ -422,6 +422,8 @@ namespace GuideMaster
                 return;
             }
 
+            if (Global.gmJobRepository == null) { return; }
+
             Global.ShowBusyPointer();
             Global.gmJobRepository.Save(fileNameComplete);
             Global.ShowNormalPointer();
