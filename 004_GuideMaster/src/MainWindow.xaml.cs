@@ -1135,7 +1135,7 @@ namespace GuideMaster
                     break;
 
                 case ConnectionType.RalreTro:
-                    Global.menuDevicesWrench        .DeviceInfoTitle.Text                               = Global.GetLoc("Device_Title_InfoAbout") + " XML";
+                    Global.menuDevicesRalreTro      .DeviceInfoTitle_TextBlock.Text                     = Global.GetLoc("Device_Title_InfoAbout") + " XML";
                     Global.menuDevices.SelectDeviceMenu(MenuDevices.DeviceMenus.RalreTro);
                     Global.SetAllTools              (Global.controllerToolRepository);
                     Global.SetAllTightenings        (Global.controllerTighteningRepository);
@@ -1161,7 +1161,7 @@ namespace GuideMaster
                     break;
 
                 case ConnectionType.TcpIp:
-                    Global.menuDevicesBluetooth.DeviceInfoTitle.Text                                    = "TCP/IP";
+                    Global.menuDevicesTcpIp    .DeviceInfoTitle.Text                                    = "TCP/IP";
                     Global.menuDevices.SelectDeviceMenu(MenuDevices.DeviceMenus.TcpIp);
                     Global.SetAllTools              (Global.gmToolRepository);
                     Global.SetAllTightenings        (Global.gmTighteningRepository);
