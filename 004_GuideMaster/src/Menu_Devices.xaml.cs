@@ -487,9 +487,12 @@ namespace GuideMaster
         {
             MyDbg.WriteLine("ConnectToController()...");
 
-            // An invalid address returns without changing the status text.
+            // An invalid address is treated as a failed connection.
             if (!IpAddressManager.CheckIpAddress(ipAddress, true))
+            {
+                Global.menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, Global.GetLoc("Device_ConnectionFailed"));
                 return false;
+            }
 
             Global.menuDevices.SetDeviceStatusLive(MenuDevices.DeviceStatusColor.Black, Global.GetLoc("Device_Connect_Connecting"));
 

@@ -142,7 +142,10 @@ namespace GuideMaster
             {
                 // neue Verbindung zum RalreTro herstellen
                 if (!IpAddressManager.CheckIpAddress(hostname, true))
+                {
+                    menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, GetLoc("Device_ConnectionFailed"));
                     return false;
+                }
 
                 menuDevices.SetDeviceStatusLive(MenuDevices.DeviceStatusColor.Black, GetLoc("Device_Connect_Connecting"));
                 // Because port B was defaulted above, this mainly rejects a port A of 0.
