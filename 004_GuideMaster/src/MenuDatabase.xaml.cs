@@ -302,6 +302,7 @@ namespace GuideMaster
             Global.gmResultRepository.Add(result);
 
             Global.menuDatabase.DataGridResults.ItemsSource = Global.gmResultRepository.GetList();
+            UpdateFilter();
             MyDbg.WriteLine($@"nach Add(): {Global.gmResultRepository.GetList().Count}");
 
             // The central export runs after the result is in the repository, independent of the
