@@ -355,6 +355,34 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// A stale line and the reply in one read: the waiting command takes the youngest, its
+		/// own reply, and the stale line is not left for the next command.
+		/// </summary>
+		[Fact]
+		public void TwoLinesInOneReadGoToTheWaitingCommand()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			try
+			{
+				Command_JNT jnt = new Command_JNT(sc);
+				Command_VER ver = new Command_VER(sc);
+				for (int i = 0; i < 60; i++)
+				{
+					wrench.SetNextReply("4.5.6,r9\r2,20512,32300,1700000000");
+					Assert.True(jnt.ExecuteCommand());
+					Assert.True(ver.ExecuteCommand());
+					Assert.Equal(2, ver.Version);
+				}
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// A set reply "OK" without the echoed value counts as success (it used to throw).
 		/// </summary>
 		[Fact]

@@ -65,16 +65,16 @@ namespace TalriZo
         }
 
         /// <summary>
-        /// Adds a string to the list of received commands.
+        /// Adds strings to the list of received commands; a waiting GetReceiveCmd wakes once, when
+        /// all of them are in.
         /// </summary>
-        public void Add(string cmd)
+        public void Add(params string[] cmds)
         {
             LockList();
             // The counter is incremented under the lock, so numbers are unique and follow arrival
             // order, starting at 0.
-            var c = new ReceiveCmd(cmd, Counter++);
-            receivedCommands.Add(c);
-            // Set is called while the lock is held, so a woken reader always finds the new entry
+            foreach (string cmd in cmds) receivedCommands.Add(new ReceiveCmd(cmd, Counter++));
+            // Set is called while the lock is held, so a woken reader always finds the new entries
             // already in the list.
             eventWaitHandle.Set();
             UnlockList();

@@ -274,8 +274,8 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Collects received bytes into lines (CR ends a line, LF is dropped) and adds each line
-        /// that no receive ignore matches.
+        /// Collects received bytes into lines (CR ends a line, LF is dropped) and adds the lines of
+        /// one read that no receive ignore matches together, so the waiting command takes the youngest.
         /// </summary>
         private void ReceiveLoop(object portObject)
         {
@@ -296,6 +296,7 @@ namespace TalriZo
                 }
                 if (count <= 0) break;
 
+                List<string> lines = new List<string>();
                 for (int n = 0; n < count; n++)
                 {
                     char c = (char)buffer[n];
@@ -314,8 +315,9 @@ namespace TalriZo
                     {
                         ignore = receiveIgnores.Any(i => body.StartsWith(i));
                     }
-                    if (!ignore) receivedCommands.Add(s);
+                    if (!ignore) lines.Add(s);
                 }
+                if (lines.Count > 0) receivedCommands.Add(lines.ToArray());
             }
         }
     }
