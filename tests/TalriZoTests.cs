@@ -383,6 +383,29 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// A piece of a line without its CR is not glued to the next command's reply.
+		/// </summary>
+		[Fact]
+		public void SplitLineIsNotGluedToTheNextReply()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			try
+			{
+				wrench.SetNextReply("OK\r3.1", "");
+				Assert.True(new Command_LCK(sc).ExecuteCommand());
+				Command_VER ver = new Command_VER(sc);
+				Assert.True(ver.ExecuteCommand());
+				Assert.Equal("2.1.7,r1234", ver.ResultString);
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// A set reply "OK" without the echoed value counts as success (it used to throw).
 		/// </summary>
 		[Fact]

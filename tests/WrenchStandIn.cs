@@ -43,6 +43,7 @@ namespace Tests
 		private volatile bool stop;
 		private readonly object stateLock = new object();
 		private string nextReply;
+		private string nextReplyEnd;
 		private bool replaceNextReply;
 
 		/// <summary>
@@ -113,13 +114,15 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
-		/// The next command gets this reply instead of its own (null: no reply at all).
+		/// The next command gets this reply instead of its own (null: no reply at all), in one
+		/// write; a CR inside makes two lines, end "" leaves the last one without its CR.
 		/// </summary>
-		public void SetNextReply(string reply)
+		public void SetNextReply(string reply, string end = "\r")
 		{
 			lock (stateLock)
 			{
 				nextReply = reply;
+				nextReplyEnd = end;
 				replaceNextReply = true;
 			}
 		}
@@ -189,9 +192,11 @@ namespace Tests
 			}
 
 			string reply;
+			string end;
 			lock (stateLock)
 			{
 				reply = replaceNextReply ? nextReply : Reply(line);
+				end = replaceNextReply ? nextReplyEnd : "\r";
 				replaceNextReply = false;
 			}
 			if (BroadcastSnr)
@@ -200,7 +205,7 @@ namespace Tests
 			}
 			if (reply != null)
 			{
-				Write(prefix + reply + "\r");
+				Write(prefix + reply + end);
 			}
 		}
 

@@ -47,6 +47,7 @@ namespace TalriZo
         private readonly List<string> receiveIgnores = new List<string>();
         private readonly object sendLock = new object();
         private Thread receiveThread;
+        private volatile bool clearLine;
 
         public SerialPort Port { get; private set; }
         public string PortName { get; private set; }
@@ -191,6 +192,7 @@ namespace TalriZo
                 {
                     if (Port == null || !Port.IsOpen) return null;
                     receivedCommands.Clear();
+                    clearLine = true;
                     try
                     {
                         Port.Write(line + EndOfCommandString);
@@ -295,6 +297,8 @@ namespace TalriZo
                     break;
                 }
                 if (count <= 0) break;
+                // A piece of a line left from before the last command was sent belongs to no reply.
+                if (clearLine) { clearLine = false; line.Clear(); }
 
                 List<string> lines = new List<string>();
                 for (int n = 0; n < count; n++)
