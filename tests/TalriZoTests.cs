@@ -406,6 +406,20 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// The joint target torque goes out in thousandths rounded, not cut: 32.3 is 0032300.
+		/// </summary>
+		[Fact]
+		public void JointTorqueInThousandthsIsRounded()
+		{
+			string sent = null;
+			SerialCore sc = new SerialCore { OverrideSendGet = line => { sent = line; return "ParseOK"; } };
+
+			Assert.True(new Command_JNT(sc, 32.3).ExecuteCommand());
+			Assert.Equal("JNT,0032300", sent);
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// A set reply "OK" without the echoed value counts as success (it used to throw).
 		/// </summary>
 		[Fact]

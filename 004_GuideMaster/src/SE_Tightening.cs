@@ -794,12 +794,13 @@ namespace GuideMaster
 			int minT, nomT, maxT, minA, nomA, maxA;
 			bool hasFix;
 			// Torque is sent in thousandths and angle in tenths, e.g. 12.5 becomes 12500 and 45.3°
-			// becomes 453. The cast drops any further digits.
-			minT = (int)(tightening.TorqueMin * 1000);
-			nomT = (int)(tightening.TorqueTarget * 1000);
-			maxT = (int)(tightening.TorqueMax * 1000);
-			int fixT = (int)(tightening.TorqueFix * 1000);
-			int snugT = (int)(tightening.TorqueSnug * 1000);
+			// becomes 453. Torque is rounded (32.3 * 1000 is 32299.99...); the angle cast drops
+			// any further digits.
+			minT = (int)Math.Round(tightening.TorqueMin * 1000);
+			nomT = (int)Math.Round(tightening.TorqueTarget * 1000);
+			maxT = (int)Math.Round(tightening.TorqueMax * 1000);
+			int fixT = (int)Math.Round(tightening.TorqueFix * 1000);
+			int snugT = (int)Math.Round(tightening.TorqueSnug * 1000);
 			minA = (int)(tightening.AngleMin * 10);
 			nomA = (int)(tightening.AngleTarget * 10);
 			maxA = (int)(tightening.AngleMax * 10);

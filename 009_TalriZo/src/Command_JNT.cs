@@ -25,9 +25,9 @@ namespace TalriZo
 
         public Command_JNT(SerialCore serialCore, double torque) : this(serialCore)
         {
-            // The device takes torque in thousandths, seven digits. For example, 12.5 becomes
-            // "0012500". Any remainder is cut off.
-            int setPoint = (int)(torque * 1000.0);
+            // The device takes torque in thousandths, seven digits, rounded. For example, 12.5
+            // becomes "0012500" and 32.3 "0032300".
+            int setPoint = (int)Math.Round(torque * 1000.0);
             CommandString = $"{this.Name},{setPoint:D7}";
         }
 
