@@ -355,6 +355,71 @@ namespace Tests
 
 		//---------------------------------------------------------------------------
 		/// <summary>
+		/// A stale line and the reply in one read: the waiting command takes the youngest, its
+		/// own reply, and the stale line is not left for the next command.
+		/// </summary>
+		[Fact]
+		public void TwoLinesInOneReadGoToTheWaitingCommand()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			try
+			{
+				Command_JNT jnt = new Command_JNT(sc);
+				Command_VER ver = new Command_VER(sc);
+				for (int i = 0; i < 60; i++)
+				{
+					wrench.SetNextReply("4.5.6,r9\r2,20512,32300,1700000000");
+					Assert.True(jnt.ExecuteCommand());
+					Assert.True(ver.ExecuteCommand());
+					Assert.Equal(2, ver.Version);
+				}
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// A piece of a line without its CR is not glued to the next command's reply.
+		/// </summary>
+		[Fact]
+		public void SplitLineIsNotGluedToTheNextReply()
+		{
+			using WrenchStandIn wrench = new WrenchStandIn();
+			SerialCore sc = Connect(wrench, SerialCore.Device_Group_Member.DEVICE_GROUP_WRENCH);
+			try
+			{
+				wrench.SetNextReply("OK\r3.1", "");
+				Assert.True(new Command_LCK(sc).ExecuteCommand());
+				Command_VER ver = new Command_VER(sc);
+				Assert.True(ver.ExecuteCommand());
+				Assert.Equal("2.1.7,r1234", ver.ResultString);
+			}
+			finally
+			{
+				sc.Disconnect();
+			}
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
+		/// The joint target torque goes out in thousandths rounded, not cut: 32.3 is 0032300.
+		/// </summary>
+		[Fact]
+		public void JointTorqueInThousandthsIsRounded()
+		{
+			string sent = null;
+			SerialCore sc = new SerialCore { OverrideSendGet = line => { sent = line; return "ParseOK"; } };
+
+			Assert.True(new Command_JNT(sc, 32.3).ExecuteCommand());
+			Assert.Equal("JNT,0032300", sent);
+		}
+
+		//---------------------------------------------------------------------------
+		/// <summary>
 		/// A set reply "OK" without the echoed value counts as success (it used to throw).
 		/// </summary>
 		[Fact]

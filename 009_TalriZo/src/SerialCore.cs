@@ -47,6 +47,7 @@ namespace TalriZo
         private readonly List<string> receiveIgnores = new List<string>();
         private readonly object sendLock = new object();
         private Thread receiveThread;
+        private volatile bool clearLine;
 
         public SerialPort Port { get; private set; }
         public string PortName { get; private set; }
@@ -191,6 +192,7 @@ namespace TalriZo
                 {
                     if (Port == null || !Port.IsOpen) return null;
                     receivedCommands.Clear();
+                    clearLine = true;
                     try
                     {
                         Port.Write(line + EndOfCommandString);
@@ -274,8 +276,8 @@ namespace TalriZo
 
 
         /// <summary>
-        /// Collects received bytes into lines (CR ends a line, LF is dropped) and adds each line
-        /// that no receive ignore matches.
+        /// Collects received bytes into lines (CR ends a line, LF is dropped) and adds the lines of
+        /// one read that no receive ignore matches together, so the waiting command takes the youngest.
         /// </summary>
         private void ReceiveLoop(object portObject)
         {
@@ -295,7 +297,10 @@ namespace TalriZo
                     break;
                 }
                 if (count <= 0) break;
+                // A piece of a line left from before the last command was sent belongs to no reply.
+                if (clearLine) { clearLine = false; line.Clear(); }
 
+                List<string> lines = new List<string>();
                 for (int n = 0; n < count; n++)
                 {
                     char c = (char)buffer[n];
@@ -314,8 +319,9 @@ namespace TalriZo
                     {
                         ignore = receiveIgnores.Any(i => body.StartsWith(i));
                     }
-                    if (!ignore) receivedCommands.Add(s);
+                    if (!ignore) lines.Add(s);
                 }
+                if (lines.Count > 0) receivedCommands.Add(lines.ToArray());
             }
         }
     }
