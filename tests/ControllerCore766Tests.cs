@@ -143,6 +143,24 @@ namespace Tests
             Assert.Equal("Renamed", core.toolRepository.GetTool(1).Name);
         }
 
+        [Fact]
+        public void DataStore_ReaderNeverSeesJointListHalfReloaded()
+        {
+            var core = NewCore(NewFolder());
+            core.toolRepository.AddTool(NewTool(core, 1, 4546));
+            for (int id = 1; id <= 20; id++)
+                core.jointRepository.AddJoint(new Joint(id, "J" + id, 1000) { toolRef = 1 });
+
+            // the watcher reloads the file while the controller reads the joints
+            var reload = new Thread(() => { for (int i = 0; i < 100; i++) core.jointRepository.LoadList(); });
+            reload.Start();
+            var counts = new HashSet<int>();
+            while (reload.IsAlive)
+                counts.Add(core.jointRepository.GetEntries(4546).Count);
+            reload.Join();
+            Assert.Equal(new[] { 20 }, counts);
+        }
+
         //------------------------------------------------------------------------------------------
         [Fact]
         public void WrenchCatalogue_SizesNamesRangesAndParsing()

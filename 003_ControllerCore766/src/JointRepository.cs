@@ -21,6 +21,7 @@ namespace ControllerCore766
         private List<Joint> jointList;
         public Notify notifyJointList;
         private static readonly Mutex loadSaveMutex = new Mutex();
+        private static readonly object listLock = new object();
 
         public JointRepository(ControllerCore controllerCore, bool activateNotify = false)
         {
@@ -52,7 +53,7 @@ namespace ControllerCore766
         public void ClearList()
         {
 
-            jointList.Clear();
+            lock (listLock) jointList.Clear();
 
         }
 
@@ -62,7 +63,7 @@ namespace ControllerCore766
         {
 
             // Returns a copy so callers can iterate while the list is reloaded or changed.
-            return jointList.ToList();
+            lock (listLock) return jointList.ToList();
 
         }
 
@@ -70,7 +71,7 @@ namespace ControllerCore766
 
         public List<Joint> GetEntries(int port)
         {
-            return jointList.Where(j => j.toolPort == port).ToList();
+            lock (listLock) return jointList.Where(j => j.toolPort == port).ToList();
         }
 
 
@@ -94,6 +95,7 @@ namespace ControllerCore766
 
             WriteLine("JointRepository.SaveList()");
             // The mutex is static, so it is shared by every JointRepository in the process.
+            Monitor.Enter(listLock);
             loadSaveMutex.WaitOne();
             if (!notify) notifyJointList?.Stop();
 
@@ -116,6 +118,7 @@ namespace ControllerCore766
             {
                 if (!notify) notifyJointList?.Start();
                 loadSaveMutex.ReleaseMutex();
+                Monitor.Exit(listLock);
             }
         }
 
@@ -128,15 +131,19 @@ namespace ControllerCore766
         public bool LoadList()
         {
             WriteLine("JointRepository.LoadList()");
+            Monitor.Enter(listLock);
             loadSaveMutex.WaitOne();
 
             string filename = controllerCore.loadSave.GetFullName("jointlist.xml");
             XmlSerializer serializer = new XmlSerializer(typeof(List<Joint>));
             try
             {
-                TextReader Filestream = new StreamReader(filename);
-                List<Joint> jointListTemp = (List<Joint>)serializer.Deserialize(Filestream);
-                Filestream.Close();
+                List<Joint> jointListTemp;
+                using (TextReader Filestream = new StreamReader(filename))
+                {
+                    jointListTemp = (List<Joint>)serializer.Deserialize(Filestream);
+                    Filestream.Close();
+                }
                 WriteLine(string.Format("temp loaded {0} joints", jointListTemp.Count));
                 // AddJoint saves after each joint; saving is switched off so the file being read
                 // is not rewritten once per entry.
@@ -160,6 +167,7 @@ namespace ControllerCore766
             finally
             {
                 loadSaveMutex.ReleaseMutex();
+                Monitor.Exit(listLock);
             }
             
         }
@@ -168,7 +176,7 @@ namespace ControllerCore766
 
         public int Count()
         {
-            return jointList.Count;
+            lock (listLock) return jointList.Count;
         }
 
 
@@ -189,23 +197,26 @@ namespace ControllerCore766
             joint.toolPort = tool.Port;
 
             WriteLine(string.Format("adding joint {0} '{1}'   overwrite = {2}", joint.identifier, joint.name, overwrite));
-            if (jointList.Exists(j => j.identifier == joint.identifier))
+            lock (listLock)
             {
-                WriteLine(string.Format("Joint {0} already exists in list", joint.identifier));
-                if (!overwrite)
+                if (jointList.Exists(j => j.identifier == joint.identifier))
                 {
-                    WriteLine("not adding new Joint");
-                    return false;
+                    WriteLine(string.Format("Joint {0} already exists in list", joint.identifier));
+                    if (!overwrite)
+                    {
+                        WriteLine("not adding new Joint");
+                        return false;
+                    }
+                    WriteLine("removing old Joint");
+                    Joint oldJoint = jointList.Find(j => j.identifier == joint.identifier);
+                    jointList.Remove(oldJoint);
                 }
-                WriteLine("removing old Joint");
-                Joint oldJoint = jointList.Find(j => j.identifier == joint.identifier);
-                jointList.Remove(oldJoint);
-            }
 
-            jointList.Add(joint);
-            // The save result is ignored; true means the joint is in memory only.
-            SaveList();
-            return true;
+                jointList.Add(joint);
+                // The save result is ignored; true means the joint is in memory only.
+                SaveList();
+                return true;
+            }
         }
 
 
@@ -229,7 +240,8 @@ namespace ControllerCore766
                 WriteLine(string.Format("GetJoint({0}) - invalid number", num));
                 return null;
             }
-            Joint joint = jointList.Find(j => (j.identifier == num) && ((port == 0) || (port == 4544) || (j.toolPort == port)));
+            Joint joint;
+            lock (listLock) joint = jointList.Find(j => (j.identifier == num) && ((port == 0) || (port == 4544) || (j.toolPort == port)));
             if (joint == null)
             {
                 WriteLine(string.Format("GetJoint(): Joint {0} not found in list", num));
@@ -245,15 +257,18 @@ namespace ControllerCore766
         /// </summary>
         public bool DeleteJoint(int num, int port)
         {
-            Joint joint = jointList.Find(j => (j.identifier == num && j.toolPort == port) );
-            if (joint == null)
+            lock (listLock)
             {
-                WriteLine(string.Format("DeleteJoint(): Joint {0} not found in list", num));
-                return false;
+                Joint joint = jointList.Find(j => (j.identifier == num && j.toolPort == port) );
+                if (joint == null)
+                {
+                    WriteLine(string.Format("DeleteJoint(): Joint {0} not found in list", num));
+                    return false;
+                }
+                bool ret = jointList.Remove(joint);
+                if (ret) SaveList();
+                return ret;
             }
-            bool ret = jointList.Remove(joint);
-            if (ret) SaveList();
-            return ret;
         }
 
 
