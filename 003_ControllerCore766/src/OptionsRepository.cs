@@ -96,9 +96,11 @@ namespace ControllerCore766
             XmlSerializer serializer = new XmlSerializer(typeof(Options));
             try
             {
-                TextReader Filestream = new StreamReader(filename);
-                options = (Options)serializer.Deserialize(Filestream);
-                Filestream.Close();
+                using (TextReader Filestream = new StreamReader(filename))
+                {
+                    options = (Options)serializer.Deserialize(Filestream);
+                    Filestream.Close();
+                }
                 WriteLine("loaded options");
                 // Called only after a successful load, so a failed read leaves the retry count
                 // where it was.
