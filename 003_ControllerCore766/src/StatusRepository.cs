@@ -99,9 +99,11 @@ namespace ControllerCore766
             XmlSerializer serializer = new XmlSerializer(typeof(Status));
             try
             {
-                TextReader Filestream = new StreamReader(filename);
-                status = (Status)serializer.Deserialize(Filestream);
-                Filestream.Close();
+                using (TextReader Filestream = new StreamReader(filename))
+                {
+                    status = (Status)serializer.Deserialize(Filestream);
+                    Filestream.Close();
+                }
                 WriteLine("loaded status");
                 return true;
             }
