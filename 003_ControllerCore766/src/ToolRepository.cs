@@ -161,8 +161,8 @@ namespace ControllerCore766
 
 
         /// <summary>
-        /// Rejects a repeated identifier. The tightening count is taken for this port, whereas
-        /// GetTool calls GetNumOKandNOK without a port.
+        /// Rejects a repeated identifier. The tightening count is taken for this port, as
+        /// GetTool also does.
         /// </summary>
         public bool AddTool(int identifier, string name, int serNum, Wrench.WrenchType wrench, int minTorque, int maxTorque, int port, Constants.Units unit)
         {
@@ -206,7 +206,7 @@ namespace ControllerCore766
             }
             // The tightening count is refreshed on every lookup and stored in the shared Tool
             // object.
-            tool.NumberOfTightenings = controllerCore.statRep.GetNumOKandNOK();
+            tool.NumberOfTightenings = controllerCore.statRep.GetNumOKandNOK(tool.Port);
             return tool;
 
         }
