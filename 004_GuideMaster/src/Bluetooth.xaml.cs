@@ -524,7 +524,11 @@ namespace GuideMaster
 
         private void BluetoothStop_Click(object sender, RoutedEventArgs e)
         {
-            deviceWatcher.Stop();
+            if (deviceWatcher != null)
+            {
+                deviceWatcher.Stop();
+                deviceWatcher = null;
+            }
         }
 
         private void DeviceWatcher_Stopped(DeviceWatcher sender, object args)
@@ -625,10 +629,8 @@ namespace GuideMaster
                 var customPairing = entry.DeviceInfo.Pairing.Custom;
                 customPairing.PairingRequested += pairingRequestedHandler;
 
-                Global.menuMain.Dispatcher.Invoke(new Action(() => {
-                    var result = entry.DeviceInfo.Pairing.PairAsync(DevicePairingProtectionLevel.None);
-                    MyDbg.WriteLine($"DevicePairingResult: '{result.Status}'");
-                }), DispatcherPriority.Background);
+                var result = await entry.DeviceInfo.Pairing.PairAsync(DevicePairingProtectionLevel.None);
+                MyDbg.WriteLine($"DevicePairingResult: '{result.Status}'");
             }
             pairingIsBusy = false;
         }
@@ -823,6 +825,7 @@ namespace GuideMaster
         {
             // The same button toggles: it subscribes when not subscribed, otherwise it
             // unsubscribes.
+            if (selectedCharacteristic == null) { return; }
             if  (!subscribedForNotifications)
             {
                 // Initialize status
@@ -874,8 +877,8 @@ namespace GuideMaster
                                 GattClientCharacteristicConfigurationDescriptorValue.None);
                     if (result == GattCommunicationStatus.Success)
                     {
-                        subscribedForNotifications = false;
                         RemoveValueChangedHandler();
+                        subscribedForNotifications = false;
                         MyDbg.WriteLine("Successfully un-registered for notifications");
 
                     }
