@@ -678,15 +678,19 @@ namespace GuideMaster
             Global.ShowBusyPointer();
             // Changing the combos and text boxes in code raises their change handlers, which send
             // each value to the controller. Setting IsChecked in code raises no Click, so the
-            // checkbox values below change only on screen.
+            // checkbox values below are sent explicitly.
             RetriesCombo.SelectedIndex = 1;
             UnitCombo.SelectedIndex = 0;
             AutoRetightenCheckBox.IsChecked = false;
+            SendControllerOption(SettingsEntry.AutoRetighten, false);
             Global.SetCountInfinite(false);
             // Read back from Global, so the box shows what SetCountInfinite actually applied.
             CountInfiniteCheckBox.IsChecked = Global.batchSize0IsInfinite;
+            SendControllerOption(SettingsEntry.BatchSize0Endless, Global.batchSize0IsInfinite == true);
             AddOkCheckBox.IsChecked = false;
+            SendControllerOption(SettingsEntry.AddOk, false);
             WatchdogCheckBox.IsChecked = false;
+            SendControllerOption(SettingsEntry.WatchDog, 0);
             TimeoutTextBox.Text = 1500.ToString();
             OldTightenings_TextBox.Text = 0.ToString();
             AutoReboot_TextBox.Time = "";
