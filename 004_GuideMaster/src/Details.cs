@@ -138,11 +138,12 @@ namespace GuideMaster
                 // Empties the text block on the UI thread. UpdateLive then queues its own clear
                 // and a button update, which disables both buttons because the lists are now
                 // empty.
-                windowDetails.MyTextBlock.Dispatcher.BeginInvoke(
+                var window = windowDetails;
+                window.MyTextBlock.Dispatcher.BeginInvoke(
                 new DetailDelegate(() =>
                 {
-                    windowDetails.MyTextBlock.Text = "";
-                    var inlineCollection = windowDetails.MyTextBlock.Inlines;
+                    window.MyTextBlock.Text = "";
+                    var inlineCollection = window.MyTextBlock.Inlines;
                     inlineCollection.Clear();
                 }));
                 UpdateLive();
@@ -255,28 +256,29 @@ namespace GuideMaster
             if (windowDetails == null)
                 return;
             var myList = outputMode == OutputMode.Std ? stdLines : rawLines;
-            windowDetails.MyTextBlock.Dispatcher.BeginInvoke(
+            var window = windowDetails;
+            window.MyTextBlock.Dispatcher.BeginInvoke(
                 new DetailDelegate(() =>
                 {
-                    var inlineCollection = windowDetails.MyTextBlock.Inlines;
+                    var inlineCollection = window.MyTextBlock.Inlines;
                     inlineCollection.Clear();
                 }));            
             // Each iteration captures its own line, so every queued call adds a different entry.
             foreach (var line in myList)
             {
-                windowDetails.MyTextBlock.Dispatcher.BeginInvoke(
+                window.MyTextBlock.Dispatcher.BeginInvoke(
                     new DetailDelegate(() =>
                     {
-                        var inlineCollection = windowDetails.MyTextBlock.Inlines;
+                        var inlineCollection = window.MyTextBlock.Inlines;
                         var run = new Run(line.text);
                         run.Foreground= line.color;
                         inlineCollection.Add(run);
                     }));
             }
-            windowDetails.MyTextBlock.Dispatcher.BeginInvoke(
+            window.MyTextBlock.Dispatcher.BeginInvoke(
                 new DetailDelegate(() => 
                 {
-                    windowDetails.MyScrollViewer.ScrollToEnd();
+                    window.MyScrollViewer.ScrollToEnd();
                     EnableDisableButtons();
                 }));            
         }
