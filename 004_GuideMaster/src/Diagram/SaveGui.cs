@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -27,7 +28,9 @@ namespace GuideMaster.Diagram
 
             jpegImage.Frames.Add(BitmapFrame.Create(bmp));
 
-            using (var fs = File.Create($"c:\\Users\\jane.doe\\Documents\\_GuideMaster\\testimage.jpg"))
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
+            Directory.CreateDirectory(folder);
+            using (var fs = File.Create(Path.Combine(folder, "testimage.jpg")))
             {
                 jpegImage.Save(fs);
             }
@@ -65,7 +68,9 @@ namespace GuideMaster.Diagram
             targetBitmap.Render(visual);
             image.Source = targetBitmap;
 
-            using (FileStream stream = File.Create($"c:\\Users\\jane.doe\\Documents\\_GuideMaster\\testimage.jpg"))
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
+            Directory.CreateDirectory(folder);
+            using (FileStream stream = File.Create(Path.Combine(folder, "testimage.jpg")))
             {
                 var encoder = new JpegBitmapEncoder { QualityLevel = 90 };
                 encoder.Frames.Add(BitmapFrame.Create(targetBitmap));
