@@ -95,7 +95,7 @@ namespace GuideMaster.Diagram
 			double value = ValueStart;
 			// A marker is placed every MarkerDistance units from 0 while j stays below
 			// MarkedLength, which gives about ten markers.
-			for (int j = 0; j < MarkedLength; j += MarkerDistance)
+			for (int j = 0; MarkerDistance > 0 && j < MarkedLength; j += MarkerDistance)
 			{
 				Positions.Add(j - 2 - 1);
 
