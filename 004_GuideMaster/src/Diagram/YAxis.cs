@@ -84,7 +84,7 @@ namespace GuideMaster.Diagram
 			MaxMarkerTextWidth = 0;
 			// Steps exactly like the drawing loop below, so the widest label is known before the
 			// canvas width is fixed.
-			for (int i = (int)length; i > 0; i -= MarkerDistance)
+			for (int i = (int)length; MarkerDistance > 0 && i > 0; i -= MarkerDistance)
 			{
 				var textWork = new TextBlock { Text = Math.Round(Basics.RoundActiveDigits(valueOfMark, 3), 2).ToString(), FontSize = 12 };
 				var rectWork = textWork.MeasureStringExt();
@@ -116,7 +116,7 @@ namespace GuideMaster.Diagram
 			valueOfMark = ValueStart;
 
 			// label every MarkerDistance-th gridline
-			for (int i = (Int32)ca.Height; i > 0; i -= MarkerDistance)
+			for (int i = (Int32)ca.Height; MarkerDistance > 0 && i > 0; i -= MarkerDistance)
 			{
 				// Tick positions are recorded for every mark, even when the ticks themselves are
 				// not drawn.
