@@ -110,12 +110,15 @@ namespace GuideMaster {
         private void CarButton_Click(object sender, System.Windows.RoutedEventArgs e) {
             CarButton btn = (CarButton)sender;
             // A click that hits no wheel toggles all wheels, based on wheel 0's style. This branch
-            // changes the display only and leaves selectedWheels unchanged.
+            // changes the display and copies the shown styles into selectedWheels.
             if (btn.ClickWheel == null) {
                 if (btn.Car.GetWheel(0).Style == CarWheel.CarWheelStyle.Active) {
                     btn.Car.SetAllWheels(CarWheel.CarWheelStyle.Neutral);
                 } else {
                     btn.Car.SetAllWheels(CarWheel.CarWheelStyle.Active);
+                }
+                for (int i = 0; i < 4; i++) {
+                    Global.evbevelOrder.selectedWheels[i] = btn.Car.GetWheel(i).Style == CarWheel.CarWheelStyle.Active;
                 }
             } else {
                 // Clears the selection highlight, so the toggled style is what shows.
