@@ -159,9 +159,13 @@ namespace GuideMaster
                 return false;
             }
             
-            // Deleting and adding are saved in two separate SaveChanges calls.
-            RemoveAll();
-            Add(newList.GetList());
+            // Deleting and adding are saved in two separate SaveChanges calls within one transaction.
+            using (var transaction = database.Database.BeginTransaction())
+            {
+                RemoveAll();
+                Add(newList.GetList());
+                transaction.Commit();
+            }
             return true;
         }
 
