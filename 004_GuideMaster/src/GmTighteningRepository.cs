@@ -81,11 +81,13 @@ namespace GuideMaster
             var ser = new XmlSerializer(typeof(ObservableCollection<GmTightening>));
             try
             {
-                TextReader reader = new StreamReader(fileName);
-                // Replaces the collection instance. Anything holding the old collection keeps
-                // seeing the old entries.
-                observableGmTighteningList = (ObservableCollection<GmTightening>)ser.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(fileName))
+                {
+                    // Replaces the collection instance. Anything holding the old collection keeps
+                    // seeing the old entries.
+                    observableGmTighteningList = (ObservableCollection<GmTightening>)ser.Deserialize(reader);
+                    reader.Close();
+                }
                 MyDbg.WriteLine(string.Format("loaded {0} GmTightening", observableGmTighteningList.Count));
                 IsLoading = false;
                 return true;
