@@ -105,9 +105,10 @@ namespace GuideMaster
 			{
 				// On failure the list becomes empty rather than null, so callers can always
 				// enumerate it.
-				TextReader tr = new StreamReader(fileName);
-				observableGmToolList = (ObservableCollection<GmTool>)x.Deserialize(tr);
-				tr.Close();
+				using (TextReader tr = new StreamReader(fileName))
+				{
+					observableGmToolList = (ObservableCollection<GmTool>)x.Deserialize(tr);
+				}
                 MyDbg.WriteLine(string.Format("loaded {0} gmTools", observableGmToolList.Count()));
                 PostLoad();
                 return true;
