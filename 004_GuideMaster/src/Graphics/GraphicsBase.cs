@@ -62,7 +62,13 @@ namespace GuideMaster.Graphics
             innerCanvas.UpdateLayout();
             RenderTargetBitmap rtb = new RenderTargetBitmap(w, h, 96, 96, PixelFormats.Pbgra32);
 
-            rtb.Render(c);
+            DrawingVisual dv = new DrawingVisual();
+            using (DrawingContext dc = dv.RenderOpen())
+            {
+                VisualBrush vb = new VisualBrush(c) { ViewboxUnits = BrushMappingMode.Absolute, Viewbox = new Rect(0, 0, w, h) };
+                dc.DrawRectangle(vb, null, new Rect(0, 0, w, h));
+            }
+            rtb.Render(dv);
             rtb.Freeze();
 
             return rtb;
