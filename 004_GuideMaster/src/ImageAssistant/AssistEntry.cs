@@ -472,7 +472,7 @@ namespace GuideMaster.ImageAssistant
     private void Marker_MouseDownOnMarker(object sender, MouseButtonEventArgs e)
     {
       Marker currentMarker = (sender as Marker);
-      if (currentMarker.IsEditable)
+      if (currentMarker != null && currentMarker.Equals(this) && currentMarker.IsEditable)
       {
         HitPart hitPart = currentMarker.GetHitPart(e);
         dragMode = hitPart;
