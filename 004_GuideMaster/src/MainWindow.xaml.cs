@@ -379,7 +379,8 @@ namespace GuideMaster
             if (!Global.quitWithoutSave)
             {
                 SaveAll();
-                Global.imageAssistantImageGroup.DeleteAllUnreferencedImageFiles();
+                if (!Global.multiStart.AlreadyRunning)
+                    Global.imageAssistantImageGroup.DeleteAllUnreferencedImageFiles();
             }
 
             Global.debugOutput.Close();
