@@ -499,7 +499,9 @@ namespace GuideMaster
       // SDT
       Command_SDT sdt = new Command_SDT(Global.serialCore);
       sdt.ExecuteCommand();
+      ShutDownIndex.SelectionChanged -= ShutDownIndex_SelectionChanged;
       ShutDownIndex.SelectedIndex = GetShutDownComboIndex(sdt.Seconds);
+      ShutDownIndex.SelectionChanged += ShutDownIndex_SelectionChanged;
 
       // PWD
       Command_PWD pwd = new Command_PWD(Global.serialCore);
