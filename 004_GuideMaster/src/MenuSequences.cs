@@ -94,7 +94,7 @@ namespace GuideMaster
             Sequence newSeq = new Sequence(sequence, Global.GetLoc("Misc_Unnamed"), Global.sequenceRepository.GetFreeId());
             newSeq.Name = newSeq.Name.GetNumbered(x, t => t.Name, " «%1»");
             x.Add(newSeq);
-            DataGridSequences.SelectedIndex = x.Count - 1;
+            DataGridSequences.SelectedItem = newSeq;
             DataGridSequences.ScrollIntoView(DataGridSequences.SelectedItem);
             // added 20200907
             UpdateEnableStatus();
