@@ -263,7 +263,9 @@ namespace GuideMaster
             UnitCombo.SelectedIndex = 0;
             Global.settings.AutoConnect = false;
 
-            EnableFixingDetection.IsChecked = false;
+            EnableFixingDetection.IsChecked = Global.settings.EnableFixingDetection = false;
+            Global.menuTightenings.UpdateVisibilityTigheningTextBoxes();
+            Global.menuExecution.RefreshTighteningGrid();
 
             // Settings and licence dialog flag are assigned together so the delete confirmation
             // stays in step with the checkbox.
