@@ -275,7 +275,7 @@ namespace GuideMaster
                 case DeviceStatusColor.PaleRed: style = "TextBlockWarnValueStyle"; brush = Brushes.DarkOliveGreen; break;
                 case DeviceStatusColor.Red: style = "TextBlockStyleRed"; brush = Brushes.Red; break;
                 // Covers Yellow.
-                default: style = "TextBlockStyleBlack"; brush = Brushes.DarkOliveGreen; break;
+                default: style = "TextBlockStyleBlack"; brush = Brushes.Yellow; break;
             }
 
             SetDeviceStatusOld(style, text, shortText);
