@@ -524,7 +524,7 @@ namespace GuideMaster.Remote
 			DateTime lwt = DateTime.Now;
 			try
 			{ 
-				fileStream = File.OpenWrite(localFile);
+				fileStream = File.Create(localFile);
 
 			} 
 			catch (Exception) { return false; }
