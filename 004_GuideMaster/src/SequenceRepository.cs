@@ -105,9 +105,11 @@ namespace GuideMaster
 
 			try
 			{
-				TextReader tr = new StreamReader(path);
-				observableSequenceList = (ObservableCollection<Sequence>)x.Deserialize(tr);
-				tr.Close();
+				using (TextReader tr = new StreamReader(path))
+				{
+					observableSequenceList = (ObservableCollection<Sequence>)x.Deserialize(tr);
+					tr.Close();
+				}
 				MyDbg.WriteLine(string.Format("loaded {0} Sequences", observableSequenceList.Count));
 			}
 			catch (Exception e)
