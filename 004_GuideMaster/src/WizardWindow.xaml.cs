@@ -9,8 +9,8 @@ namespace GuideMaster
     public partial class WizardWindow : Window
     {
         /// <summary>
-        /// Stays true until the constructor ends, so setup selections neither tick the wrench
-        /// checkboxes nor write the startup setting.
+        /// True until the constructor ends and while the type lists are swapped, so those
+        /// selections neither tick the wrench checkboxes nor write the startup setting.
         /// </summary>
         private bool initActive = true;
 
@@ -35,6 +35,8 @@ namespace GuideMaster
                 return;
 
             int lastindex;
+            bool wasInitActive = initActive;
+            initActive = true;
 
             // Both type combos share one model list for the unit given by the unit combo's index.
             var models = Wrench.GetWrenches((ControllerCore766.Constants.Units)UnitCombo.SelectedIndex);
@@ -52,6 +54,7 @@ namespace GuideMaster
             Type2Combo.DisplayMemberPath = nameof(Wrench.FullLongName);
             Type2Combo.SelectedValuePath = nameof(Wrench.Name);
             Type2Combo.SelectedIndex = lastindex;
+            initActive = wasInitActive;
         }
 
         /// <summary>
