@@ -53,10 +53,13 @@ namespace MsgBoxDialog
             {
                 // A double-clicked row wins over the current selection. An OK without one uses
                 // SelectedItem, which is null when no row is selected.
-                element = (T)doubleClickItem;
-                if ( element == null )
+                if ( doubleClickItem is T clicked )
                 {
-                    element = (T)dataGrid.SelectedItem;
+                    element = clicked;
+                }
+                else if ( dataGrid.SelectedItem is T selected )
+                {
+                    element = selected;
                 }
             }
 
