@@ -330,15 +330,15 @@ namespace BelriRia
               return;
             }
             // Item containers may not exist yet when the dropdown has never been opened.
-            // Generating a batch here creates them so the disabled state of the target item can be
-            // checked.
+            // When no container exists, an item that is itself a ComboBoxItem is checked directly
+            // for its disabled state.
             if (cb.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
               using (cb.ItemContainerGenerator.GenerateBatches())
               { }
             }
 
-            ComboBoxItem cbi = (ComboBoxItem)cb.ItemContainerGenerator.ContainerFromIndex(sel);
+            ComboBoxItem cbi = (ComboBoxItem)cb.ItemContainerGenerator.ContainerFromIndex(sel) ?? cb.Items[sel] as ComboBoxItem;
             if (cbi != null && !cbi.IsEnabled)
             {
               MyDbg.WriteLine(ConsoleColor.Red, "item disabled");
