@@ -156,8 +156,8 @@ namespace SolteLor
         }
 
         /// <summary>
-        /// Same filtering as GetCom0ComList, but read from the MSSerial_PortName class in the
-        /// root\WMI namespace.
+        /// Same filtering as GetCom0ComList, but read from the Win32_PnPEntity entries whose
+        /// caption names a COM port.
         /// </summary>
         public List<ComPortInfo> GetComList(Com0ComFlags flags)
         {
@@ -165,9 +165,9 @@ namespace SolteLor
             var comList = new List<ComPortInfo>();
             try
             {
-                string classname = "MSSerial_PortName";
-                string query = @"SELECT * FROM " + classname + @" WHERE Caption like '%COM%'";
-                var scope = "root\\WMI";
+                string classname = "Win32_PnPEntity";
+                string query = @"SELECT * FROM " + classname + @" WHERE Caption like '%(COM%'";
+                var scope = "root\\CIMV2";
                 var searcher = new ManagementObjectSearcher(scope, query);
                 if (searcher != null)
                 {
