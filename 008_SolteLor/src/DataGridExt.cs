@@ -24,6 +24,22 @@ namespace SolteLor
         {
             base.OnInitialized(e);
             MouseLeftButtonDown += DataGridExt_MouseLeftButtonDown;
+            // Cells handle the bubbling mouse-down, so a click on the selected row is caught here.
+            PreviewMouseLeftButtonDown += DataGridExt_PreviewMouseLeftButtonDown;
+        }
+
+        private void DataGridExt_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // With Ctrl or Shift the grid's own multi-selection handles the click.
+            if (DeselectRow == false || Keyboard.Modifiers != ModifierKeys.None)
+                return;
+
+            DataGridRow row = ItemsControl.ContainerFromElement(this, e.OriginalSource as DependencyObject) as DataGridRow;
+            if (row != null && ItemContainerGenerator.IndexFromContainer(row) == SelectedIndex)
+            {
+                SelectedIndex = -1;
+                e.Handled = true;
+            }
         }
 
         private void DataGridExt_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
