@@ -13,8 +13,8 @@ namespace SolteLor
         private static void IsVisibleChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is not FrameworkElement element) return;
-            // Throws if the property is reset to null, because Value is read without a check.
-            if (GetShowOnDebugOnly(element).Value)
+            // A null value is treated as false, so the element is made visible.
+            if (GetShowOnDebugOnly(element) == true)
             {
                 element.Visibility = Visibility.Collapsed;
             }
