@@ -233,7 +233,7 @@ namespace SolteLor.Helper
                     DataGridColumn column = dataGrid.Columns[j];
                     // Only string headers get a menu entry, and headers starting with "_" are left
                     // out of the show/hide list.
-                    if (column.Header.GetType() == typeof(string) && ((string)column.Header).Left(1) != "_")
+                    if (column.Header != null && column.Header.GetType() == typeof(string) && ((string)column.Header).Left(1) != "_")
                     {
                         item = new MenuItem();
                         item.IsCheckable = true;
