@@ -31,6 +31,7 @@ namespace SolteLor.Helper
                     if (value >= 0 && value < radioButtonList.Count)
                     {
                         ((System.Windows.Controls.Primitives.ToggleButton)radioButtonList[value]).IsChecked = true;
+                        if (_selectedIndex == value) return;
                     }
                     // Handlers receive the old index and the new one; _selectedIndex is only
                     // updated after they return, so reading SelectedIndex inside a handler still
