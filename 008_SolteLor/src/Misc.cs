@@ -379,6 +379,7 @@ namespace SolteLor
       // not ones built in memory.
       encoder.Frames.Add(BitmapFrame.Create(new Uri(image.Source.ToString(), UriKind.RelativeOrAbsolute)));
       encoder.Save(memstream);
+      memstream.Position = 0;
       return System.Drawing.Image.FromStream(memstream);
     }
 
