@@ -75,6 +75,7 @@ namespace SolteLor
     {
       FillList();
       // Items must be empty before ItemsSource is set, or WPF throws.
+      ItemsSource = null;
       Items.Clear();
       ItemsSource = entryList;
       DisplayMemberPath = "Name";
