@@ -117,10 +117,8 @@ namespace SolteLor
               {
                 MsgBoxDialog.MsgBox mb = new MsgBoxDialog.MsgBox(message, WarnMultiStart ? MessageBoxImage.Warning : MessageBoxImage.Error, true);
                 mb.Show();
-                // Sleeps on the UI thread while the box is shown, so the first program's window
-                // freezes for 3 s.
-                System.Threading.Thread.Sleep(3000);
-                mb.Close(MessageBoxResult.None);
+                // Closes the box after 3 s without blocking the UI thread.
+                Task.Delay(3000).ContinueWith(t => ProgramWindow.Dispatcher.Invoke(() => mb.Close(MessageBoxResult.None)));
               }
             });
           }
