@@ -67,7 +67,17 @@ namespace SolteLor.Pipes
       // indication: number of BYTES, not chars!
       inBuffer = new byte[bytesForString];
 
-      ioStream.Read(inBuffer, 0, bytesForString);
+      int offset = 0;
+      while (offset < bytesForString)
+      {
+        int n = ioStream.Read(inBuffer, offset, bytesForString - offset);
+
+        // 0: connection closed
+        if (n <= 0)
+          return null;
+
+        offset += n;
+      }
 
       // decode and return
       return streamEncoding.GetString(inBuffer);
