@@ -168,9 +168,8 @@ namespace SolteLor
             var cm = new ContextMenu();
             cm.Tag = new ExtTag(tb, item);
             cm.Items.Add(item);
-            // The text box already has its previous context menu here, so this save writes that
-            // menu's items, not the new one's.
-            Save();
+            // The text box still has its previous context menu here, so nothing is saved before
+            // the new menu is attached and the history is loaded.
 
             cm.PreviewKeyDown += Cm_PreviewKeyDown;
             tb.ContextMenu = cm;
@@ -363,7 +362,7 @@ namespace SolteLor
                 cm.VerticalOffset = 10;
                 cm.IsOpen = true;
                 // Ctrl with Up or Down opens the menu instead of stepping through entries.
-                cm.Items.MoveCurrentToPosition(2);
+                cm.Items.MoveCurrentToPosition(Math.Min(2, cm.Items.Count));
                 e.Handled = true;
                 return;
             }
