@@ -77,7 +77,8 @@ namespace SolteLor
                 if (t.Length != 3 || t[2] == "m")
                 {
                     int hour = Parser.ParseInt(t[0]);
-                    // "pm" adds 12, so "12:00pm" becomes 24 and is rejected by the range check.
+                    // With an am/pm suffix 12 counts as 0, then "pm" adds 12, so "12:00pm" is noon.
+                    if (t.Length == 3 && hour == 12) hour = 0;
                     hour += pm ? 12 : 0;
                     int min = Parser.ParseInt(t[1]);
                     // Empty hour or minute parts are rejected, e.g. ":30".
