@@ -33,6 +33,7 @@ namespace SolteLor
 
         private static void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
+            e.Handled = true;
             HandleException("Dispatcher_UnhandledException", e.Exception.Source + ": " + e.Exception.Message, e.Exception.ToString());
         }
 
