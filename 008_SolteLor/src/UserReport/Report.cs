@@ -180,7 +180,11 @@ namespace SolteLor.UserReport
         private void Window_TextChanged(object sender, TextChangedEventArgs e)
         {
             string menu = GetMenu(sender, e);
-            TextBox tb = (TextBox)e.OriginalSource;
+            TextBox? tb = e.OriginalSource as TextBox;
+            if (tb == null)
+            {
+                return;
+            }
             WriteReportOld("TextBox '" + tb.Name + "' changed to '" + tb.Text + "'", menu);
         }
 
@@ -262,7 +266,11 @@ namespace SolteLor.UserReport
         private void Window_TextChangedNew(object sender, TextChangedEventArgs e)
         {
             string menu = GetMenu(sender, e);
-            TextBox tb = (TextBox)e.OriginalSource;
+            TextBox? tb = e.OriginalSource as TextBox;
+            if (tb == null)
+            {
+                return;
+            }
             TextBoxHit.Changed(menu, tb);
         }
 
