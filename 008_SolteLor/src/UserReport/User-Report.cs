@@ -88,7 +88,7 @@ namespace SolteLor.UserReport
                 System.Reflection.PropertyInfo info = t.GetProperty(n);
                 if (info != null)
                 {
-                    txt = info.GetValue(o).ToString();
+                    txt = info.GetValue(o)?.ToString();
                 }
             }
             WriteReportNew(menu, $"selected '{txt}' in ComboBox '{cbName}'");
