@@ -234,10 +234,10 @@ namespace RalreTro.Tags {
     public VAL() { }
     public VAL(bool b) : base(b ? "1" : "0") => BoolValue = b;
     /// <summary>
-    /// This uses the current culture, so the decimal separator may be a comma. The decimals
-    /// overload uses the invariant culture instead.
+    /// This uses the invariant culture, so the decimal separator is always a point, as in the
+    /// decimals overload.
     /// </summary>
-    public VAL(double value) : base(value.ToString()) => DoubleValue = value;
+    public VAL(double value) : base(value.ToString(System.Globalization.CultureInfo.InvariantCulture)) => DoubleValue = value;
     /// <summary>
     /// The value is written with a fixed number of decimals, e.g. 12.5 with 2 decimals gives
     /// "12.50".
