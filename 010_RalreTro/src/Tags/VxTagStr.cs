@@ -92,7 +92,7 @@ namespace RalreTro.Tags {
     /// <summary>
     /// internal ctor for auto gen classes
     /// </summary>
-    public SID(string s) : base(s, MaxLen) { }
+    public SID(string s) : base(s, MaxLen) => screwCase = new();
 
     public class ScrewCase {
       public string fap;
