@@ -68,7 +68,7 @@ namespace ControllerCore766
             XmlSerializer ser = new XmlSerializer(typeof(Infos));
             try
             {
-                TextReader reader = new StreamReader(fullPath);
+                using TextReader reader = new StreamReader(fullPath);
                 // A failed load leaves the previous infos object untouched and returns false.
                 infos = (Infos)ser.Deserialize(reader);
                 reader.Close();

@@ -118,7 +118,7 @@ namespace ControllerCore766
 
             try
             {
-                TextReader myReader = new StreamReader(fullPath);
+                using TextReader myReader = new StreamReader(fullPath);
                 List<Job> loadList = (List<Job>)mySerializer.Deserialize(myReader);
                 myReader.Close();
                 // Saving is disabled while the list is rebuilt so that anything adding jobs does

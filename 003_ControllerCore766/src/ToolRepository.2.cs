@@ -134,7 +134,7 @@ namespace ControllerCore766
 			{
 				// A missing or malformed file lands in the catch: the current list stays unchanged
 				// and false is returned.
-				TextReader file = new StreamReader( fileName );
+				using TextReader file = new StreamReader( fileName );
 				List<Tool> list = (List<Tool>)reader.Deserialize( file );
 				file.Close();
 
