@@ -348,7 +348,7 @@ namespace GuideMaster
             var parametersSerializer = new XmlSerializer(typeof(ObservableCollection<ExecutionParam>));
             try
             {
-                TextReader parametersReader = new StreamReader(FullName);
+                using TextReader parametersReader = new StreamReader(FullName);
                 observableParamList = (ObservableCollection<ExecutionParam>)parametersSerializer.Deserialize(parametersReader)!;
                 parametersReader.Close();
                 MyDebug.MyDbg.WriteLine(String.Format("loaded {0} ExecutionParams", observableParamList.Count));

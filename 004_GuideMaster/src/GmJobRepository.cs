@@ -92,7 +92,7 @@ namespace GuideMaster
             XmlSerializer xs = new XmlSerializer(typeof(ObservableCollection<GmJob>));
             try
             {
-                TextReader reader = new StreamReader(fileName);
+                using TextReader reader = new StreamReader(fileName);
                 observableGmJobList = (ObservableCollection<GmJob>)xs.Deserialize(reader);
                 reader.Close();
                 foreach (GmJob job in observableGmJobList) job.StepList?.ForEach(s => s.gmJob = job);

@@ -120,7 +120,7 @@ namespace GuideMaster
 
             try
             {
-                TextReader file = new StreamReader(fileName);
+                using TextReader file = new StreamReader(fileName);
                 // The loaded collection replaces the one bound to the context. Its records are not
                 // tracked, which is why importing copies them into another repository.
                 observableGmResultList = (ObservableCollection<GmResult>)reader.Deserialize(file);
