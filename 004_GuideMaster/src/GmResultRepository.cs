@@ -120,7 +120,7 @@ namespace GuideMaster
 
             try
             {
-                TextReader file = new StreamReader(fileName);
+                using TextReader file = new StreamReader(fileName);
                 // The loaded collection replaces the one bound to the context. Its records are not
                 // tracked, which is why importing copies them into another repository.
                 observableGmResultList = (ObservableCollection<GmResult>)reader.Deserialize(file);
@@ -159,9 +159,13 @@ namespace GuideMaster
                 return false;
             }
             
-            // Deleting and adding are saved in two separate SaveChanges calls.
-            RemoveAll();
-            Add(newList.GetList());
+            // Deleting and adding are saved in two separate SaveChanges calls within one transaction.
+            using (var transaction = database.Database.BeginTransaction())
+            {
+                RemoveAll();
+                Add(newList.GetList());
+                transaction.Commit();
+            }
             return true;
         }
 
