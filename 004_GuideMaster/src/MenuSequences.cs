@@ -205,11 +205,11 @@ namespace GuideMaster
 
         public SequenceElementListType GetSequenceElementListType(Sequence sequence)
         {
-            SequenceElement stdElement = sequence.ElementList.FirstOrDefault(e => e.ToolId < 1000);
-            SequenceElement ctrElement = sequence.ElementList.FirstOrDefault(e => e.ToolId >= 1000);
-            if (stdElement != null)
-                return SequenceElementListType.Controller;
+            SequenceElement ctrElement = sequence.ElementList.FirstOrDefault(e => e.ToolId < 1000);
+            SequenceElement stdElement = sequence.ElementList.FirstOrDefault(e => e.ToolId >= 1000);
             if (ctrElement != null)
+                return SequenceElementListType.Controller;
+            if (stdElement != null)
                 return SequenceElementListType.Standard;
             return SequenceElementListType.Unspecific;
         }
