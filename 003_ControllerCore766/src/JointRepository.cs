@@ -35,7 +35,7 @@ namespace ControllerCore766
             // With activateNotify, any change, create or delete of jointlist.xml on disk triggers
             // a full reload.
             if (activateNotify) notifyJointList = new Notify(ControllerCore.controllerCore.loadSave.GetDataPath(),
-                "jointlist.xml", OnChanged);
+                Constants.jointListFileName, OnChanged);
 
         }
 
@@ -99,7 +99,7 @@ namespace ControllerCore766
             loadSaveMutex.WaitOne();
             if (!notify) notifyJointList?.Stop();
 
-            string filename = controllerCore.loadSave.GetFullName("jointlist.xml");
+            string filename = controllerCore.loadSave.GetFullName(Constants.jointListFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(List<Joint>));
             try
             {
@@ -134,7 +134,7 @@ namespace ControllerCore766
             Monitor.Enter(listLock);
             loadSaveMutex.WaitOne();
 
-            string filename = controllerCore.loadSave.GetFullName("jointlist.xml");
+            string filename = controllerCore.loadSave.GetFullName(Constants.jointListFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(List<Joint>));
             try
             {
@@ -241,7 +241,7 @@ namespace ControllerCore766
                 return null;
             }
             Joint joint;
-            lock (listLock) joint = jointList.Find(j => (j.identifier == num) && ((port == 0) || (port == 4544) || (j.toolPort == port)));
+            lock (listLock) joint = jointList.Find(j => (j.identifier == num) && ((port == 0) || (port == Constants.commandPortNumber) || (j.toolPort == port)));
             if (joint == null)
             {
                 WriteLine(string.Format("GetJoint(): Joint {0} not found in list", num));

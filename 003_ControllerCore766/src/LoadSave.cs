@@ -74,8 +74,8 @@ namespace ControllerCore766
                 {
                     path = System.Reflection.Assembly.GetExecutingAssembly().Location;
                     path = System.IO.Path.GetPathRoot(path);
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, "ProgramData\\OBBETIX"));
-                    path = System.IO.Path.Combine(path, "ProgramData\\OBBETIX\\Controller766");
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(path, Constants.xmlPathWindowsObbetix));
+                    path = System.IO.Path.Combine(path, Constants.xmlPathWindowsController);
                 }
                 System.IO.Directory.CreateDirectory(path);
             }

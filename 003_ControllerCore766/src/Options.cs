@@ -43,13 +43,13 @@ namespace ControllerCore766
         /// </summary>
         public Options()
         {
-            AddOk = false;
-            Retries = 1;
-            Timeout = 1500;
-            AutoRetighten = false;
-            WatchDog =  Constants.WatchDogLevel.Off;
-            Unit =  Constants.Units.Nm;
-            BatchSize0Endless = false;
+            AddOk = Constants.defaultAdditionalOKinMID0062;
+            Retries = Constants.defaultSendGetRetries;
+            Timeout = Constants.defaultTimeout;
+            AutoRetighten = Constants.defaultAutoReTighten;
+            WatchDog =  Constants.defaultWatchDog;
+            Unit =  Constants.defaultUnit;
+            BatchSize0Endless = Constants.defaultBatchSize0IsInfinite;
         }
 
         public void DumpToLog()

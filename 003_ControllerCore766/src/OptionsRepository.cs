@@ -33,7 +33,7 @@ namespace ControllerCore766
             options = new Options();
             if (activateNotify)
                 notifyOptions = new Notify(ControllerCore.controllerCore.loadSave.GetDataPath(),
-                    "options.xml", OnChanged);
+                    Constants.optionsFileName, OnChanged);
         }
 
         // Define the event handlers.
@@ -61,7 +61,7 @@ namespace ControllerCore766
             loadSaveMutex.WaitOne();
             if (!notify)  notifyOptions?.Stop();
 
-            string filename = ControllerCore.controllerCore.loadSave.GetFullName("options.xml");
+            string filename = ControllerCore.controllerCore.loadSave.GetFullName(Constants.optionsFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(Options));
             try
             {
@@ -92,7 +92,7 @@ namespace ControllerCore766
             WriteLine("OptionsRepository.Load()");
             loadSaveMutex.WaitOne();
 
-            string filename = ControllerCore.controllerCore.loadSave.GetFullName("options.xml");
+            string filename = ControllerCore.controllerCore.loadSave.GetFullName(Constants.optionsFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(Options));
             try
             {

@@ -32,7 +32,7 @@ namespace ControllerCore766
 
             if (activateNotify)
                 notifyStatus = new Notify(ControllerCore.controllerCore.loadSave.GetDataPath(),
-                    "status.xml", OnChanged);
+                    Constants.statusFileName, OnChanged);
 
         }
 
@@ -68,7 +68,7 @@ namespace ControllerCore766
         {
 
             loadSaveMutex.WaitOne();
-            string filename = Path.Combine(dataPath, "status.xml");
+            string filename = Path.Combine(dataPath, Constants.statusFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(Status));
             try
             {
@@ -95,7 +95,7 @@ namespace ControllerCore766
         {
 
             loadSaveMutex.WaitOne();
-            string filename = Path.Combine(dataPath, "status.xml");
+            string filename = Path.Combine(dataPath, Constants.statusFileName);
             XmlSerializer serializer = new XmlSerializer(typeof(Status));
             try
             {

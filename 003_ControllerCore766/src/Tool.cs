@@ -101,7 +101,7 @@ namespace ControllerCore766
         public Tool()
         {
             // Default port when none is given; LoadList passes the stored Port value to AddTool.
-            Port = 4545;
+            Port = Constants.defaultPortNumber;
         }
 
         public Tool(ControllerCore controller, int id, string name, int serNum)

@@ -41,7 +41,7 @@ namespace ControllerCore766
 			{
 				// Watching the file makes an outside edit of toollist.xml reload the list through
 				// OnChanged.
-				notifyToolList = new Notify( ControllerCore.controllerCore.loadSave.GetDataPath(), "toollist.xml", OnChanged );
+				notifyToolList = new Notify( ControllerCore.controllerCore.loadSave.GetDataPath(), Constants.toolListFileName, OnChanged );
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace ControllerCore766
 				notifyToolList?.Stop();
 
 			bool stat = false;
-			String fileName = controllerCore.loadSave.GetFullName( "toollist.xml" );
+			String fileName = controllerCore.loadSave.GetFullName( Constants.toolListFileName );
 			System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
 			try
 			{
@@ -128,7 +128,7 @@ namespace ControllerCore766
 			MyDbg.WriteLine( "ToolRepository.LoadList()" );
 			loadSaveMutex.WaitOne();
 			bool stat = false;
-			String fileName = controllerCore.loadSave.GetFullName( "toollist.xml" );
+			String fileName = controllerCore.loadSave.GetFullName( Constants.toolListFileName );
 			XmlSerializer reader = new XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
 			try
 			{
