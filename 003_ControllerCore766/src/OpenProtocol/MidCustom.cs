@@ -117,27 +117,27 @@ namespace ControllerCore766.OpenProtocol
 		/// </summary>
 		public string MacAddress // id: 4, pos: 33
 		{
-			get => GetField( 1, 4 ).Value; set => GetField( 1, 4 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.MAC_ADDRESS ).Value; set => GetField( 1, (int)DataFields.MAC_ADDRESS ).SetValue( value );
 		}
 
 		public OsType OperatingSystem // id: 0, pos: 20
 		{
-			get => (OsType)GetField( 1, 0 ).GetValue( _intConverter ); set => GetField( 1, 0 ).SetValue( _intConverter, (int)value );
+			get => (OsType)GetField( 1, (int)DataFields.OPERATING_SYSTEM ).GetValue( _intConverter ); set => GetField( 1, (int)DataFields.OPERATING_SYSTEM ).SetValue( _intConverter, (int)value );
 		}
 
 		public HwType HardwareType // id: 1, pos: 23
 		{
-			get => (HwType)GetField( 1, 1 ).GetValue( _intConverter ); set => GetField( 1, 1 ).SetValue( _intConverter, (int)value );
+			get => (HwType)GetField( 1, (int)DataFields.HARDWARE_TYPE ).GetValue( _intConverter ); set => GetField( 1, (int)DataFields.HARDWARE_TYPE ).SetValue( _intConverter, (int)value );
 		}
 
 		public bool SystemSize64 // id: 2, pos: 26
 		{
-			get => GetField( 1, 2 ).GetValue( _boolConverter ); set => GetField( 1, 2 ).SetValue( _boolConverter, value );
+			get => GetField( 1, (int)DataFields.SYSTEM_SIZE ).GetValue( _boolConverter ); set => GetField( 1, (int)DataFields.SYSTEM_SIZE ).SetValue( _boolConverter, value );
 		}
 
 		public int ControllerSystem // id: 3, pos: 29
 		{
-			get => GetField( 1, 3 ).GetValue( _intConverter ); set => GetField( 1, 3 ).SetValue( _intConverter, value );
+			get => GetField( 1, (int)DataFields.CONTROLLER_SYSTEM ).GetValue( _intConverter ); set => GetField( 1, (int)DataFields.CONTROLLER_SYSTEM ).SetValue( _intConverter, value );
 		}
 
 		public bool LicenseOkay // id: 5, pos: 52
@@ -147,7 +147,7 @@ namespace ControllerCore766.OpenProtocol
 
 		public bool DhcpActive // id: 6, pos: 55
 		{
-			get => GetField( 1, 6 ).GetValue( _boolConverter ); set => GetField( 1, 6 ).SetValue( _boolConverter, value );
+			get => GetField( 1, (int)DataFields.DHCP_ACTIVE ).GetValue( _boolConverter ); set => GetField( 1, (int)DataFields.DHCP_ACTIVE ).SetValue( _boolConverter, value );
 		}
 
 		/// <summary>
@@ -209,22 +209,22 @@ namespace ControllerCore766.OpenProtocol
 
 		public string CompanyName // id: 0, pos: 20
 		{
-			get => GetField( 1, 0 ).Value; set => GetField( 1, 0 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.COMPANY_NAME ).Value; set => GetField( 1, (int)DataFields.COMPANY_NAME ).SetValue( value );
 		}
 
 		public string SoftwareName
 		{
-			get => GetField( 1, 1 ).Value; set => GetField( 1, 1 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.SOFTWARE_NAME ).Value; set => GetField( 1, (int)DataFields.SOFTWARE_NAME ).SetValue( value );
 		}
 		
 		public string SoftwareVersion
 		{
-			get => GetField( 1, 2 ).Value; set => GetField( 1, 2 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.SOFTWARE_VERSION ).Value; set => GetField( 1, (int)DataFields.SOFTWARE_VERSION ).SetValue( value );
 		}
 
 		public string Information
 		{
-			get => GetField( 1, 3 ).Value; set => GetField( 1, 3 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.INFORMATION ).Value; set => GetField( 1, (int)DataFields.INFORMATION ).SetValue( value );
 		}
 
 		protected override Dictionary<int, List<DataField>> RegisterDatafields()
@@ -273,7 +273,7 @@ namespace ControllerCore766.OpenProtocol
 
 		public int PsetId // id: 0, pos: 20
 		{
-			get => GetField( 1, 0 ).GetValue( _intConverter ); set => GetField( 1, 0 ).SetValue( _intConverter, value );
+			get => GetField( 1, (int)DataFields.PSET_ID ).GetValue( _intConverter ); set => GetField( 1, (int)DataFields.PSET_ID ).SetValue( _intConverter, value );
 		}
 
 		protected override Dictionary<int, List<DataField>> RegisterDatafields()
@@ -377,7 +377,7 @@ namespace ControllerCore766.OpenProtocol
 
 		public string ParameterSetName // id: 1, pos: 25
 		{
-			get => GetField( 1, 1 ).Value; set => GetField( 1, 1 ).SetValue( value );
+			get => GetField( 1, (int)DataFields.PARAMETER_SET_NAME ).Value; set => GetField( 1, (int)DataFields.PARAMETER_SET_NAME ).SetValue( value );
 		}
 
 		/// <summary>
