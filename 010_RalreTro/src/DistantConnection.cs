@@ -29,7 +29,7 @@ namespace RalreTro
             get { return midCount; }
             // Wraps to 1 instead of 0, so MIDs always stay within 1..9999. For example, setting
             // 10000 stores 1.
-            set { midCount = value > 9999 ? 1 : value; }
+            set { midCount = value > Constants.maxMidCount ? 1 : value; }
             }
 
         public DistantConnection(string ip, int port, Action act, string name)
@@ -48,7 +48,7 @@ namespace RalreTro
         /// returns 6.
         /// </summary>
         public int NextMid(int mid) 
-            => (++mid > 9999) ? 1 : mid;
+            => (++mid > Constants.maxMidCount) ? 1 : mid;
 
         /// <summary>
         /// opens the socket connection and generates a new class instance

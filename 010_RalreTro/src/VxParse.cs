@@ -178,10 +178,10 @@ namespace RalreTro
         {
             // Accepts exactly "21" or "0201"; a leading or trailing space fails the length test.
             if (s.Length == 2)
-                return s == $"{2}{1}";
+                return s == $"{Constants.xmlVersion}{Constants.xmlRevision}";
 
             if (s.Length == 4)
-                return s == $"0{2}0{1}";
+                return s == $"0{Constants.xmlVersion}0{Constants.xmlRevision}";
 
             return false;
         }

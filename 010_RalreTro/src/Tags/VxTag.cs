@@ -174,12 +174,12 @@ namespace RalreTro.Tags
             else
             {
                 content += IndentString + $"<{StartName}>" + Constants.newLine;
-                Indent += 2;
+                Indent += Constants.indentSize;
                 foreach(VxElement element in elementList)
                 {
                     content += element.GetContent();
                 }
-                Indent -= 2;
+                Indent -= Constants.indentSize;
                 content += IndentString + $"</{EndName}>" + Constants.newLine;
 
             }
@@ -244,7 +244,7 @@ namespace RalreTro.Tags
             {
                 if(GetChildValue("DAT") is string dateStr)
                 {
-                    string format = DAT.Format + " HH:mm:ss";
+                    string format = DAT.Format + " " + TIM.Format;
                     dateTime = DateTime.TryParseExact(dateStr + " " + timeStr, format, CultureInfo.InvariantCulture,
                                                      DateTimeStyles.None, out DateTime parsed) ? parsed : DateTime.Now ;
                 }

@@ -101,9 +101,9 @@ namespace RalreTro.Telegrams
 
                 // The 32-byte header is followed by the UTF-8 body; the header bytes are read
                 // again after SIZ is set.
-                dataToSend = new byte[32 + Header.SIZ];
-                Array.Copy(Header.Data, dataToSend, 32);
-                Array.Copy(xmlStr, 0, dataToSend, 32, xmlStr.Length);
+                dataToSend = new byte[VxHeader.Size + Header.SIZ];
+                Array.Copy(Header.Data, dataToSend, VxHeader.Size);
+                Array.Copy(xmlStr, 0, dataToSend, VxHeader.Size, xmlStr.Length);
             }
             return dataToSend;
         }
