@@ -257,19 +257,19 @@ namespace MyDebug
 			{
 				return null;
 			}
-			int div = lineCount / linesPerFile;
-			int mod = div * linesPerFile;
+			int fileIndex = lineCount / linesPerFile;
+			int fileStartLine = fileIndex * linesPerFile;
 			// Only when a new file starts is the oldest one removed, keeping at most maxFiles
 			// files. Der Zähler ist gemeinsam: die Grenzzeile kann eine andere Instanz (MyProt)
 			// geschrieben haben, daher zählt, ob das File dieser Zeile schon besteht.
-			if (!File.Exists(Path.Combine(folderName, String.Format("{0:D8}.txt", mod))))
+			if (!File.Exists(Path.Combine(folderName, String.Format("{0:D8}.txt", fileStartLine))))
 			{
 				// Example with linesPerFile 1000 and maxFiles 100: at line 150000 this gives
 				// 50000, so 00050000.txt is deleted.
-				int lc = mod - (maxFiles * linesPerFile);
-				if (lc >= 0)
+				int oldestFileStartLine = fileStartLine - (maxFiles * linesPerFile);
+				if (oldestFileStartLine >= 0)
 				{
-					txt = String.Format("{0:D8}.txt", lc);
+					txt = String.Format("{0:D8}.txt", oldestFileStartLine);
 					try
 					{
 						File.Delete(Path.Combine(folderName, txt));
@@ -282,7 +282,7 @@ namespace MyDebug
 			}
 			// File name is the first line number it holds, e.g. line 2345 with 1000 per file goes
 			// to 00002000.txt.
-			txt = String.Format("{0:D8}.txt", mod);
+			txt = String.Format("{0:D8}.txt", fileStartLine);
 			return Path.Combine(folderName, txt);
 		}
 		//---------------------------------------------------------------------------

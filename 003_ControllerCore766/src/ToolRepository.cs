@@ -100,13 +100,13 @@ namespace ControllerCore766
 
 			bool stat = false;
 			String fileName = controllerCore.loadSave.GetFullName( Constants.toolListFileName );
-			System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
 			try
 			{
 				// If the writer cannot be created or serialization throws, the watcher is
 				// restarted and the mutex released below, and false is returned.
 				TextWriter tw = new StreamWriter( fileName );
-				writer.Serialize( tw, saveList );
+				serializer.Serialize( tw, saveList );
 				tw.Close();
 				MyDbg.WriteLine( String.Format("saved {0} tools", saveList.Count));
 				stat = true;
@@ -129,13 +129,13 @@ namespace ControllerCore766
 			loadSaveMutex.WaitOne();
 			bool stat = false;
 			String fileName = controllerCore.loadSave.GetFullName( Constants.toolListFileName );
-			XmlSerializer reader = new XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
+			XmlSerializer serializer = new XmlSerializer( typeof( System.Collections.Generic.List<Tool> ) );
 			try
 			{
 				// A missing or malformed file lands in the catch: the current list stays unchanged
 				// and false is returned.
 				using TextReader file = new StreamReader( fileName );
-				List<Tool> list = (List<Tool>)reader.Deserialize( file );
+				List<Tool> list = (List<Tool>)serializer.Deserialize( file );
 				file.Close();
 
 				// AddTool saves after every tool; saving is disabled while the list is rebuilt so

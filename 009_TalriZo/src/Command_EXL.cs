@@ -107,8 +107,8 @@ namespace TalriZo
 
         private static double GetDefaultExtensionLength(ControllerCore766.Wrench.WrenchType wrenchType)
         {
-            double type;
-            if (extTypes.TryGetValue(wrenchType, out type)) return type;
+            double length;
+            if (extTypes.TryGetValue(wrenchType, out length)) return length;
             else return extLengths[4];
         }
     }

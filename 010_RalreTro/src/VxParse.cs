@@ -87,16 +87,16 @@ namespace RalreTro
             }
 
             // =============== BugFix PNR
-            var tPNR = xDoc.Element(rootTagName);
+            var rootElement = xDoc.Element(rootTagName);
             // Only direct children of the root are searched, so a PNR nested deeper is not
             // version-checked.
-            var tmp  = tPNR.Element("PNR");
-            if (tmp != null)
+            var pnrElement = rootElement.Element("PNR");
+            if (pnrElement != null)
             {
-                VxTag tagPNR = new PNR() { xElement = tmp };
-                tagPNR.Parse(tmp);      // e.g. '02'
+                VxTag tagPNR = new PNR() { xElement = pnrElement };
+                tagPNR.Parse(pnrElement);      // e.g. '02'
                 // A telegram without a PNR element passes with no version check.
-                if (!XmlVersionOkay(tmp.Value))
+                if (!XmlVersionOkay(pnrElement.Value))
                 {
                     MyProt.WriteLine(ConsoleColor.Red, "falsche XML Version");
                     if (replyTelegram != null)
@@ -106,22 +106,22 @@ namespace RalreTro
             }
             // =============== BugFix PNR Ende
 
-            var tags1 = tPNR.Elements();
-            List<VxTag> tags2 = new List<VxTag>();
-            foreach (var item in tags1)
+            var childElements = rootElement.Elements();
+            List<VxTag> childTags = new List<VxTag>();
+            foreach (var item in childElements)
             {
                 VxTag tag = VxTag.CreateTag(item.Name.LocalName);
                 if (tag != null)
                 {
                     tag.xElement = item;
-                    tags2.Add(tag);
+                    childTags.Add(tag);
                 }
             }
 
             // OrderBy is a stable sort, so tags with equal priority keep their document order.
-            tags2 = tags2.OrderBy(c => c.ExecutionPriority).ToList();
+            childTags = childTags.OrderBy(c => c.ExecutionPriority).ToList();
 
-            foreach (VxTag tag in tags2)
+            foreach (VxTag tag in childTags)
             {
                 var c = tag.xElement;
                 // Each tag in this list had xElement set just above, so this branch is not reached

@@ -7,10 +7,10 @@ namespace RalreTro.Tags
         public BLC()
         { }
 
-        public override bool Parse(XElement evtElement)
+        public override bool Parse(XElement xe)
         {
             // Children with an unknown tag name are dropped.
-            VxParse.GetAllChilds(evtElement, AddElement);      // created elements are added
+            VxParse.GetAllChilds(xe, AddElement);      // created elements are added
             return true;
         }
     }

@@ -44,7 +44,7 @@ namespace RalreTro.Tags {
     public static string GetReworkingInstructionText(ReworkingInstruction code) {
       // Codes without a dictionary entry fall back to the enum name in brackets, e.g.
       // "[TighteningOkay]" for an unmapped value, so the result is never null.
-      var ret = stepNames.GetValueOrDefault(code, $"[{code}]");
+      var ret = instructionTexts.GetValueOrDefault(code, $"[{code}]");
       // Every mapped text carries a trailing "~" that must be stripped before use; the fallback
       // text has none, so the Replace is a no-op there.
       ret = ret.Replace("~", ""); // removes the ~
@@ -56,7 +56,7 @@ namespace RalreTro.Tags {
     /// element. New enum members need an entry here or they are sent in the bracketed fallback
     /// form.
     /// </summary>
-    private static readonly Dictionary<ReworkingInstruction, string> stepNames = new() {{ ReworkingInstruction.Undefined, ""},
+    private static readonly Dictionary<ReworkingInstruction, string> instructionTexts = new() {{ ReworkingInstruction.Undefined, ""},
       { ReworkingInstruction.TighteningOkay, "Schraubverbindung i.O. (keine Nacharbeit)~"},
       { ReworkingInstruction.TighteningNotOkay, "Schraubverbindung n.i.O., externe Nacharbeit~"}};
   }

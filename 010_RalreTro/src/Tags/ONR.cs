@@ -8,10 +8,10 @@ namespace RalreTro.Tags
         { }
 
         // only a wrapper-tag
-        public override bool Parse(XElement evtElement)
+        public override bool Parse(XElement xe)
         {
             // Children with an unknown tag name are dropped.
-            VxParse.GetAllChilds(evtElement, AddElement);      // created elements are added
+            VxParse.GetAllChilds(xe, AddElement);      // created elements are added
             return true;
         }
     }

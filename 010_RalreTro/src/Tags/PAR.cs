@@ -10,9 +10,9 @@ namespace RalreTro.Tags {
     /// </summary>
     public PAR() { }
 
-    public override bool Parse(XElement evtElement) {
+    public override bool Parse(XElement xe) {
       // Every child element is parsed and added as it is; no field is extracted.
-      VxParse.GetAllChilds(evtElement, AddElement);
+      VxParse.GetAllChilds(xe, AddElement);
       return true;
     }
   }

@@ -14,8 +14,8 @@ namespace RalreTro.Tags {
       AddElement(new VAL(unlocked));
       if(channel != 0) AddElement(new KNR(channel));
     }
-    public override bool Parse(XElement tolElement) {
-      VxParse.GetAllChilds(tolElement, AddElement);
+    public override bool Parse(XElement xe) {
+      VxParse.GetAllChilds(xe, AddElement);
       return true;
     }
   }
@@ -25,8 +25,8 @@ namespace RalreTro.Tags {
   public class STS : VxTag {
     public STS() { }
 
-    public override bool Parse(XElement evtElement) {
-      VxParse.GetAllChilds(evtElement, AddElement);
+    public override bool Parse(XElement xe) {
+      VxParse.GetAllChilds(xe, AddElement);
       return true;
     }
   }

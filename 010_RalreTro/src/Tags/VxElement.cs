@@ -44,9 +44,9 @@ namespace RalreTro.Tags
         public VxElement() : this(null)
         { }
 
-        public VxElement(string nae)
+        public VxElement(string name)
         {
-            Name = nae;
+            Name = name;
             elementList = new List<VxElement>();
         }
 

@@ -24,8 +24,8 @@ namespace RalreTro.Tags {
     /// element's own value.
     /// </summary>
     public RUN(bool running) => AddElement(new VAL(running));
-    public override bool Parse(System.Xml.Linq.XElement tolElement) {
-      VxParse.GetAllChilds(tolElement, AddElement);
+    public override bool Parse(System.Xml.Linq.XElement xe) {
+      VxParse.GetAllChilds(xe, AddElement);
       return true;
     }
   }

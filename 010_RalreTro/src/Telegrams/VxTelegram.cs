@@ -96,14 +96,14 @@ namespace RalreTro.Telegrams
             byte[] dataToSend = Header.Data;
             if (Header.TYP != VxHeader.MessageType.KeepAliveMessage)
             {
-                byte[] xmlStr = Encoding.UTF8.GetBytes(GetContent());
-                Header.SIZ = xmlStr.Length;
+                byte[] xmlBytes = Encoding.UTF8.GetBytes(GetContent());
+                Header.SIZ = xmlBytes.Length;
 
                 // The 32-byte header is followed by the UTF-8 body; the header bytes are read
                 // again after SIZ is set.
                 dataToSend = new byte[VxHeader.Size + Header.SIZ];
                 Array.Copy(Header.Data, dataToSend, VxHeader.Size);
-                Array.Copy(xmlStr, 0, dataToSend, VxHeader.Size, xmlStr.Length);
+                Array.Copy(xmlBytes, 0, dataToSend, VxHeader.Size, xmlBytes.Length);
             }
             return dataToSend;
         }
