@@ -31,8 +31,7 @@ namespace ControllerCore766
         {
             // Ids are not checked for uniqueness; with duplicates only the first match is returned
             // or deleted.
-            Job job = jobList.FirstOrDefault(j => j.Id == jobId);
-            return job;
+            return jobList.FirstOrDefault(j => j.Id == jobId);
         }
 
         public void DeleteJob(int jobId)

@@ -136,10 +136,9 @@ namespace ControllerCore766
 		{
 			if ( s.Length < 5 )
 				return WrenchType.Unknown;
-			string t = s;
 			// Reads the number after the first four characters, e.g. "W766" style prefixes;
 			// strings shorter than five characters give Unknown.
-			return GetType( AlredorBasics.Parser.ParseInt( t.Substring( 4, t.Length - 4 ) ) );
+			return GetType( AlredorBasics.Parser.ParseInt( s.Substring( 4, s.Length - 4 ) ) );
 		}
 
 		public static WrenchModel ParseModel( string s )

@@ -19,8 +19,7 @@ namespace TalriZo
         {
             // The DateTime's Kind decides how it converts. An unspecified Kind is treated as local
             // time.
-            var epochTime = new DateTimeOffset(dateTime);
-            CommandString = Name + "," + epochTime.ToUnixTimeSeconds().ToString(); // seconds since 1/1/1970
+            CommandString = Name + "," + new DateTimeOffset(dateTime).ToUnixTimeSeconds().ToString(); // seconds since 1/1/1970
         }
 
 

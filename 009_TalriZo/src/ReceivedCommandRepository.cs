@@ -84,8 +84,7 @@ namespace TalriZo
         public void Add(byte[] buffer)
         {
             LockList();
-            var c = new ReceiveCmd(buffer, Counter++);
-            receivedCommands.Add(c);
+            receivedCommands.Add(new ReceiveCmd(buffer, Counter++));
             eventWaitHandle.Set();
             UnlockList();
 

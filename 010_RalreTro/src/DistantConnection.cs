@@ -162,8 +162,7 @@ namespace RalreTro
                     MyDbg.WriteLine( $"MIDs dont't match: MID sent: {telegram.Header.MID}, received: {repliedHeader.MID}" );
                 sendGetMutex.ReleaseMutex();
                 // in this case we must reset the xTool's ID counter
-                VxTelegram rspMsgToTool = new Tel_RST();
-                Send( rspMsgToTool );
+                Send( new Tel_RST() );
                 return null;
                 }
 

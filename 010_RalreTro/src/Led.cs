@@ -49,7 +49,6 @@ namespace RalreTro
                 if (mode == Status.Transfer || mode == Status.TighteningIo || mode == Status.TighteningNio || mode != value)
                     {
                     var oldValue = mode;
-                    var newValue = value;
                     mode = value;
                     // Every Status must have an entry in ledColors, or the lookup throws.
                     Color = ledColors[mode];
@@ -67,7 +66,7 @@ namespace RalreTro
                         tighteningWatchDog.Restart();
                         }
 
-                    var args = new LedChangedEventArgs() { From = oldValue, To = newValue };
+                    var args = new LedChangedEventArgs() { From = oldValue, To = value };
                     LedChanged?.Invoke(this, args);
                     }
                 }

@@ -9,20 +9,17 @@ namespace RalreTro.Telegrams
     {
         public Tel_TOL(bool released) : base(VxHeader.MessageType.RequestWithReply)
         {
-            TOL tol = new TOL(released);
-            AddTag(tol);
+            AddTag(new TOL(released));
         }
 
         public Tel_TOL(bool released, int channel) : base(VxHeader.MessageType.RequestWithReply)
         {
-            TOL tol = new TOL(released, channel);
-            AddTag(tol);
+            AddTag(new TOL(released, channel));
         }
 
         public Tel_TOL(bool released, int channel, bool force) : base(VxHeader.MessageType.RequestWithReply)
         {
-            TOL tol = new TOL(released, channel, force);
-            AddTag(tol);
+            AddTag(new TOL(released, channel, force));
         }
     }
 }
