@@ -350,8 +350,7 @@ namespace BelriRia
           }
           else
           {
-            bool rts = bc.SelectFunction(cb, arg);
-            UpdateIndicator(rts);
+            UpdateIndicator(bc.SelectFunction(cb, arg));
           }
         }
         if(IsDataGrid(bc.FwElement))
@@ -411,8 +410,7 @@ namespace BelriRia
           }
           else
           {
-            bool rts = bc.SelectFunction(dg, arg);
-            UpdateIndicator(rts);
+            UpdateIndicator(bc.SelectFunction(dg, arg));
           }
         }
       }
