@@ -113,7 +113,7 @@ namespace GuideMaster
             Global.imageAssistantImageGroup = new ImageGroup("ImageAssistant")
             {
                 DecodePixelHeight = 0,
-                AutDeleteImageFile = false
+                AutoDeleteImageFile = false
             };
 
             Global.sequenceElementRepository = new SequenceElementRepository();

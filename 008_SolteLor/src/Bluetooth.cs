@@ -277,7 +277,7 @@ namespace SolteLor
             // Identifiers are tried in array order, and the first one matching any caption wins.
             foreach (var id in preferredIdentifiers[PreferredModuleType])
             {
-                preferredMo = mos.Find(m => m.GetPropertyValue("Caption").ToString().Contains(id));  // hier kann Absturz sein, während des Bluetooth einschaltvorgangs!!!! build 325
+                preferredMo = mos.Find(m => m.GetPropertyValue("Caption").ToString().Contains(id));  // hier kann Absturz sein, während des Bluetooth einschaltvorgangs!!!!
                 if (preferredMo != null) { identifier = id; break; }
             }
             if (preferredMo != null)

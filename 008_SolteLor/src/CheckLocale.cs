@@ -33,7 +33,7 @@ namespace SolteLor
         private int missingTranslationCount;
         private int colonMismatchCount;
         private int quoteMismatchCount;
-        private int backslackNErrorCount;
+        private int backslashNErrorCount;
         private int percentWithSpaceCount;
         private int invalidSpaceCount;
         private int percentMismatchCount;
@@ -101,7 +101,7 @@ namespace SolteLor
                 missingTranslationCount,
                 colonMismatchCount,
                 quoteMismatchCount,
-                backslackNErrorCount,
+                backslashNErrorCount,
                 percentWithSpaceCount,
                 invalidSpaceCount,
                 percentMismatchCount,
@@ -208,7 +208,7 @@ namespace SolteLor
                 if (keyValueCheck.Contains("\\N") || keyValueRef.Contains("\\n\\n") && !(keyValueCheck.Contains("\\n\\n")))
                 {
                     // "\N" -> "\n", Tooltips!
-                    backslackNErrorCount++;
+                    backslashNErrorCount++;
                     // Flags a literal backslash-N, and also a doubled backslash-n in the reference
                     // that the translation lacks.
                     if (verbose)
@@ -261,14 +261,14 @@ namespace SolteLor
                 }
 
                 // ********** richtige Anzahl Anfuehrungsstriche ******
-                int countA1 = keyValueCheck.Count(c => c == '"');
+                int plainQuoteCount = keyValueCheck.Count(c => c == '"');
                 // Low-9 style opening quotes must pair with the curly closing ones, and plain
                 // double quotes must come in an even number.
-                int countA2 = keyValueCheck.Count(c => c == '\u201E' || c == '\u201F');
-                int countA3 = keyValueCheck.Count(c => c == '\u201C' || c == '\u201D');
+                int lowQuoteCount = keyValueCheck.Count(c => c == '\u201E' || c == '\u201F');
+                int highQuoteCount = keyValueCheck.Count(c => c == '\u201C' || c == '\u201D');
 
-                // (countA1 & 1) != 0 tests for an odd count; e.g. 3 plain quotes is a mismatch.
-                if ((countA1 & 1) != 0 || countA2 != countA3)
+                // (plainQuoteCount & 1) != 0 tests for an odd count; e.g. 3 plain quotes is a mismatch.
+                if ((plainQuoteCount & 1) != 0 || lowQuoteCount != highQuoteCount)
                 {
                     quoteMismatchCount++;
                     // The text is logged even in the silent pass so its exact code points can be
@@ -276,7 +276,7 @@ namespace SolteLor
                     WriteLine("Check text: " + keyValueCheck, "CheckAll", "C:\\Users\\dev.user\\source\\repos\\SolteLor\\SolteLor\\CheckLocale.cs", 248);
                     WriteLine("Check text: " + keyValueCheck.Hex() + "'", "CheckAll", "C:\\Users\\dev.user\\source\\repos\\SolteLor\\SolteLor\\CheckLocale.cs", 249);
                     WriteLine("Check text: " + keyValueCheck.ToHexString(20), "CheckAll", "C:\\Users\\dev.user\\source\\repos\\SolteLor\\SolteLor\\CheckLocale.cs", 250);
-                    WriteLine(string.Format("Quotes normal: {0}    lower: {1}    upper: {2}", countA1, countA2, countA3), "CheckAll", "C:\\Users\\dev.user\\source\\repos\\SolteLor\\SolteLor\\CheckLocale.cs", 251);
+                    WriteLine(string.Format("Quotes normal: {0}    lower: {1}    upper: {2}", plainQuoteCount, lowQuoteCount, highQuoteCount), "CheckAll", "C:\\Users\\dev.user\\source\\repos\\SolteLor\\SolteLor\\CheckLocale.cs", 251);
                     if (verbose)
                     {
                         abort = ShowLocaleBug("quote mismatch", keyName, keyValueRef, keyValueCheck);
@@ -336,16 +336,16 @@ namespace SolteLor
 
 
                 // ********** gleiche Anzahl \n  ******
-                int countN1 = keyValueRef.Count(c => c == '\n');
-                int countN2 = keyValueCheck.Count(c => c == '\n');
+                int referenceLineBreakCount = keyValueRef.Count(c => c == '\n');
+                int checkLineBreakCount = keyValueCheck.Count(c => c == '\n');
                 // Compares real newline characters, unlike the check for the escaped backslash-n
                 // text above.
-                if (countN2 != countN1)
+                if (checkLineBreakCount != referenceLineBreakCount)
                 {
                     lineCountMismatchCount++;
                     if (verbose)
                     {
-                        abort = ShowLocaleBug($"line count {countN2} != {countN1}", keyName, keyValueRef, keyValueCheck);
+                        abort = ShowLocaleBug($"line count {checkLineBreakCount} != {referenceLineBreakCount}", keyName, keyValueRef, keyValueCheck);
                         if (abort)
                             return false;
                     }

@@ -48,7 +48,7 @@ namespace SolteLor
                 return;
 
             DataGrid dataGrid = (DataGrid)sender;
-            DataGridRow row = ItemsControl.ContainerFromElement((DataGrid)sender, e.OriginalSource as DependencyObject) as DataGridRow;
+            DataGridRow row = ItemsControl.ContainerFromElement(dataGrid, e.OriginalSource as DependencyObject) as DataGridRow;
             if (row == null)
             {
                 // A click outside any row, e.g. on blank area or header, deselects.

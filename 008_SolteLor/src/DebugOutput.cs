@@ -176,8 +176,8 @@ namespace SolteLor
                 lineList.RemoveAt(0);
                 SetLineListTruncated();
             }
-            var appandDebugLine = new DebugLine(color, text + System.Environment.NewLine);
-            lineList.Add(appandDebugLine);
+            var appendedLine = new DebugLine(color, text + System.Environment.NewLine);
+            lineList.Add(appendedLine);
 
             if (DbgWindow == null) return;
 
@@ -204,7 +204,7 @@ namespace SolteLor
                             DbgWindow.MyTextBlock.Inlines.Remove(inline);
                         }
 
-                        DbgWindow.MyTextBlock.Inlines.Add(new System.Windows.Documents.Run(appandDebugLine.text) { Foreground = appandDebugLine.color });
+                        DbgWindow.MyTextBlock.Inlines.Add(new System.Windows.Documents.Run(appendedLine.text) { Foreground = appendedLine.color });
                         DbgWindow.MyScrollViewer.ScrollToEnd();
                     }));
                 }

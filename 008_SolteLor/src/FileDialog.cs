@@ -96,7 +96,7 @@ namespace SolteLor
 
         static string GetSuffix(StdSuffix stdSuffix)
         {
-            var sufix = new TextEnumeration(TextEnumeration.Format.VerticalBar);
+            var suffixes = new TextEnumeration(TextEnumeration.Format.VerticalBar);
             // Filters follow enum order, not the order in which flags were combined; a value with
             // several names counts once.
             foreach (StdSuffix item in Enum.GetValues(typeof(StdSuffix)).Cast<StdSuffix>().Distinct())
@@ -104,11 +104,11 @@ namespace SolteLor
                 if ((stdSuffix & item) != 0)
                 {
                     // Every defined flag has an entry, so the lookup cannot miss for a set bit.
-                    sufix.Add(suffixTexts[item]);
+                    suffixes.Add(suffixTexts[item]);
                 }
             }
 
-            return sufix.GetEnumeration();
+            return suffixes.GetEnumeration();
         }
 
 

@@ -66,9 +66,9 @@ namespace SolteLor {
                 comboLanguage.Id = culture.Name;
                 // Shows the native name in title case and appends the display name in brackets
                 // only when the two differ.
-                var location = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(culture.NativeName);
-                var nameSeparator = (culture.DisplayName == location ? "" : "  (" + culture.DisplayName + ")");
-                comboLanguage.Name = location + nameSeparator;
+                var nativeName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(culture.NativeName);
+                var displayNameSuffix = (culture.DisplayName == nativeName ? "" : "  (" + culture.DisplayName + ")");
+                comboLanguage.Name = nativeName + displayNameSuffix;
                 languageList.Add(comboLanguage);
             }
             // The sort uses the culture-sensitive String.Compare on the shown names.

@@ -259,7 +259,7 @@ namespace SolteLor
             if (font == null)
                 font = "Segoe UI";
 
-            var lookButton = new Button();
+            var button = new Button();
             var textBlock = new TextBlock()
             {
                 Text = text,
@@ -274,8 +274,8 @@ namespace SolteLor
             if (padding != new Thickness())
                 textBlock.Margin = padding;
 
-            lookButton.Content = textBlock;
-            return lookButton;
+            button.Content = textBlock;
+            return button;
         }
 
 
@@ -310,7 +310,7 @@ namespace SolteLor
             if (handlers == null)
                 return null;
             foreach (var item in handlers)
-                ((Button)b).Click -= item.Handler as RoutedEventHandler;
+                b.Click -= item.Handler as RoutedEventHandler;
             // An existing but empty handler store yields an empty array, giving null the same as
             // no store.
             if (handlers.Length == 0)

@@ -100,9 +100,7 @@ namespace SolteLor
         // -----------------------------
         private string CreatePathAndName(string path, string languageCode)
         {
-            var manSource = Path.Combine(path, manualDirName, manualBaseName + "_" + languageCode + manualSuffix);
-
-            return manSource;
+            return Path.Combine(path, manualDirName, manualBaseName + "_" + languageCode + manualSuffix);
         }
     }
 }

@@ -304,11 +304,9 @@ namespace SolteLor
         text = "";
       }
       Typeface typeFace = new Typeface(fontFamily, fontStyle, fontWeight, fontStretch);
-      System.Windows.Media.FormattedText ft = new System.Windows.Media.FormattedText(text,
+      return new System.Windows.Media.FormattedText(text,
         CultureInfo.CurrentCulture, flowDirection, typeFace, fontSize, foreground, new NumberSubstitution(),
         1.0);
-
-      return ft;
     }
 
     public static SolidColorBrush SaturationBrush(SolidColorBrush mainBrush, double saturation)
@@ -318,10 +316,10 @@ namespace SolteLor
       return MixBrushes(mainBrush, Brushes.White, (int)((1.0 - saturation) * 100.0));
     }
 
-    public static SolidColorBrush TransparentBrush(SolidColorBrush brush, double opaciticy)
+    public static SolidColorBrush TransparentBrush(SolidColorBrush brush, double opacity)
     {
       SolidColorBrush newBrush = new SolidColorBrush(brush.Color);
-      newBrush.Opacity = opaciticy;
+      newBrush.Opacity = opacity;
       return newBrush;
     }
 

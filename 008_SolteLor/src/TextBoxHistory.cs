@@ -173,7 +173,7 @@ namespace SolteLor
 
             cm.PreviewKeyDown += Cm_PreviewKeyDown;
             tb.ContextMenu = cm;
-            tb.PreviewKeyDown += SendCmd_PreviewKeyDown;
+            tb.PreviewKeyDown += Tb_PreviewKeyDown;
         }
 
         private void Cm_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -314,7 +314,7 @@ namespace SolteLor
             tb.Focus();
         }
 
-        private void SendCmd_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Tb_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             TextBox tb = (TextBox)sender;
             ContextMenu cm = tb.ContextMenu;
@@ -388,10 +388,10 @@ namespace SolteLor
             }
 
             // An existing equal entry is removed first so the text appears once, as the newest.
-            MenuItem menuName = cm.Items.Cast<MenuItem>().FirstOrDefault(i => (string)i.Header == text);
-            if (menuName != null)
+            MenuItem existingItem = cm.Items.Cast<MenuItem>().FirstOrDefault(i => (string)i.Header == text);
+            if (existingItem != null)
             {
-                cm.Items.Remove(menuName);
+                cm.Items.Remove(existingItem);
                 Save();
             }
 

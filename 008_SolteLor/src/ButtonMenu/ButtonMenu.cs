@@ -147,10 +147,10 @@ namespace SolteLor.ButtonMenu
             grid.Children.Clear();
             grid.ColumnDefinitions.Clear();
 
-            List<ButtonMenuEntry<T>> buttons = order.Where(e => !e.IsSettingsMenu).Concat(order.Where(e => e.IsSettingsMenu)).ToList();
-            for (int i = 0; i < buttons.Count; i++)
+            List<ButtonMenuEntry<T>> orderedEntries = order.Where(e => !e.IsSettingsMenu).Concat(order.Where(e => e.IsSettingsMenu)).ToList();
+            for (int i = 0; i < orderedEntries.Count; i++)
             {
-                ButtonMenuEntry<T> entry = buttons[i];
+                ButtonMenuEntry<T> entry = orderedEntries[i];
                 ColumnDefinition column = new ColumnDefinition();
                 grid.ColumnDefinitions.Add(column);
 

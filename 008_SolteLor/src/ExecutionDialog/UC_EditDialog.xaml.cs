@@ -158,14 +158,12 @@ namespace SolteLor.ExecutionDialog {
         public static string GetName(MessageBoxImage type, string? language = null) {
             // None and any other type not listed map to "-"; a null language is passed on to
             // GetLocLang as is.
-            string name = type switch {
+            return type switch {
                 MessageBoxImage.Question => Misc.GetLocLang("Execute_Dialog_Image_Question", language),
                 MessageBoxImage.Warning => Misc.GetLocLang("Execute_Dialog_Image_Warning", language),
                 MessageBoxImage.Information => Misc.GetLocLang("Execute_Dialog_Image_Info", language),
                 _ => "-"
             };
-
-            return name;
         }
 
         /// <summary>
@@ -254,10 +252,10 @@ namespace SolteLor.ExecutionDialog {
 
             // show the dialog
             ArchivesDialog dialog = new();
-            bool showDialog = dialog.ShowDialog(all, out ExecutionDialogEntry? selectedEntry);
+            bool okPressed = dialog.ShowDialog(all, out ExecutionDialogEntry? selectedEntry);
 
             // take the selected entry
-            if (showDialog) {
+            if (okPressed) {
                 // save this, to not loose the <LastUsed>
                 repository.Save(archivesFolder, all);
 

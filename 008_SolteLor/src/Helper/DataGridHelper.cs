@@ -184,11 +184,11 @@ namespace SolteLor.Helper
             dataGrid.ContextMenuOpening += Cm_ContextMenuOpening;
 
             // Reset entries are offered only when the grid lets the user change that state at all.
-            bool opt1 = options.HasFlag(DataGridContextMenuOptions.ResetOrder) && dataGrid.CanUserReorderColumns;
-            bool opt2 = options.HasFlag(DataGridContextMenuOptions.ResetSort) && dataGrid.CanUserSortColumns;
-            bool opt3 = options.HasFlag(DataGridContextMenuOptions.Visibility);
+            bool showResetOrder = options.HasFlag(DataGridContextMenuOptions.ResetOrder) && dataGrid.CanUserReorderColumns;
+            bool showResetSort = options.HasFlag(DataGridContextMenuOptions.ResetSort) && dataGrid.CanUserSortColumns;
+            bool showVisibility = options.HasFlag(DataGridContextMenuOptions.Visibility);
 
-            if (opt1 || opt2 || opt3)
+            if (showResetOrder || showResetSort || showVisibility)
             {
                 item = new MenuItem();
                 item.Tag = new MenuItemExt(dataGrid, options);
@@ -199,7 +199,7 @@ namespace SolteLor.Helper
                 cm.Items.Add(item);
             }
 
-            if (opt1)       // ResetOrder
+            if (showResetOrder)       // ResetOrder
             {
                 item = new MenuItem();
                 item.Header = Misc.GetLoc("GridOptions_ResetOrder");
@@ -207,7 +207,7 @@ namespace SolteLor.Helper
                 item.Click += ResetColumnOrder_Handler;
                 cm.Items.Add(item);
             }
-            if (opt2)       // ResetSort
+            if (showResetSort)       // ResetSort
             {
                 item = new MenuItem();
                 item.Header = Misc.GetLoc("GridOptions_ResetSort");
@@ -215,7 +215,7 @@ namespace SolteLor.Helper
                 item.Click += ResetColumnSort_Handler;
                 cm.Items.Add(item);
             }
-            if (opt3)       // Visibility
+            if (showVisibility)       // Visibility
             {
                 MenuItem itemVisibility = new MenuItem();
                 itemVisibility.Header = Misc.GetLoc("GridOptions_Visibility");
@@ -274,7 +274,7 @@ namespace SolteLor.Helper
         {
             // Only top-level items are checked; the column entries in the visibility submenu are
             // never touched here.
-            foreach (var item0 in ((ContextMenu)dataGrid.ContextMenu).Items)
+            foreach (var item0 in dataGrid.ContextMenu.Items)
             {
                 var item = item0 as MenuItem;
                 if (item != null)
@@ -311,7 +311,7 @@ namespace SolteLor.Helper
         {
             var item = (MenuItem)sender;
             MyDbg.WriteLine($"ShowHideColumn_Handler");
-            ((DataGridColumn)((MenuItemExt)item.Tag).column).Visibility = item.IsChecked ? Visibility.Visible : Visibility.Collapsed;
+            ((MenuItemExt)item.Tag).column.Visibility = item.IsChecked ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private static void ResetColumnOrder_Handler(object sender, RoutedEventArgs e)
@@ -454,7 +454,7 @@ namespace SolteLor.Helper
             if (grid == null) return "";
             TextEnumeration colWidths = new TextEnumeration(TextEnumeration.Format.CommaOrSemicolon);
             if (grid.ColumnDefinitions != null)
-                foreach (ColumnDefinition colummDefinition in grid.ColumnDefinitions) colWidths.Add(colummDefinition.Width.ToString());
+                foreach (ColumnDefinition columnDefinition in grid.ColumnDefinitions) colWidths.Add(columnDefinition.Width.ToString());
             TextEnumeration rowHeights = new TextEnumeration(TextEnumeration.Format.CommaOrSemicolon);
             if (grid.RowDefinitions != null)
                 foreach (RowDefinition rowDefinition in grid.RowDefinitions) rowHeights.Add(rowDefinition.Height.ToString());
@@ -595,7 +595,7 @@ namespace SolteLor.Helper
             {
                 var textColumn = column as DataGridTextColumn;
                 if (textColumn != null)
-                    property = ((Binding)((DataGridBoundColumn)textColumn).Binding).Path.Path;
+                    property = ((Binding)textColumn.Binding).Path.Path;
             }
             return property;
         }

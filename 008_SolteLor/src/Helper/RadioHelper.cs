@@ -30,7 +30,7 @@ namespace SolteLor.Helper
                     // gets checked.
                     if (value >= 0 && value < radioButtonList.Count)
                     {
-                        ((System.Windows.Controls.Primitives.ToggleButton)radioButtonList[value]).IsChecked = true;
+                        radioButtonList[value].IsChecked = true;
                         if (_selectedIndex == value) return;
                     }
                     // Handlers receive the old index and the new one; _selectedIndex is only

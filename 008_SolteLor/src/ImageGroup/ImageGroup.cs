@@ -50,7 +50,7 @@ namespace SolteLor.ImageGroup
     /// <summary>
     /// True: RemoveImage deletes the file as soon as nothing refers to it any more.
     /// </summary>
-    public bool AutDeleteImageFile { get; set; }
+    public bool AutoDeleteImageFile { get; set; }
 
     /// <summary>
     /// Size limits of the images LoadImage returns (aspect ratio kept); NaN or 0 means no limit.
@@ -108,7 +108,7 @@ namespace SolteLor.ImageGroup
     }
 
     /// <summary>
-    /// Gives a reference back; with AutDeleteImageFile the file goes with the last reference.
+    /// Gives a reference back; with AutoDeleteImageFile the file goes with the last reference.
     /// </summary>
     public void RemoveImage(string reference)
     {
@@ -123,7 +123,7 @@ namespace SolteLor.ImageGroup
       else
       {
         references.Remove(reference);
-        if (AutDeleteImageFile)
+        if (AutoDeleteImageFile)
         {
           DeleteFile(reference);
         }

@@ -20,8 +20,8 @@ namespace SolteLor.Pipes
     /// The gateway service listens under one of these names, and the constructor picks one by
     /// PipeType.
     /// </summary>
-    public const string BluetoohMasterPipeNameWrench766 = "BluetoothMaster_Pipe766";
-    public const string BluetoohMasterPipeNameSmartCheck = "BluetoothMaster_PipeSCH";
+    public const string BluetoothMasterPipeNameWrench766 = "BluetoothMaster_Pipe766";
+    public const string BluetoothMasterPipeNameSmartCheck = "BluetoothMaster_PipeSCH";
   
     #endregion
 
@@ -40,7 +40,7 @@ namespace SolteLor.Pipes
 
     #region Private fields...
 
-    private string bluetoohMasterPipeName;
+    private string bluetoothMasterPipeName;
     private Task testTask;
     private readonly ClientPipe clientPipe;
     private readonly BlockingCollection<string> receiveBuffer;
@@ -58,22 +58,22 @@ namespace SolteLor.Pipes
       switch (pipeType)
       {
         case PipeType.Wrench766:
-          bluetoohMasterPipeName = BluetoohMasterPipeNameWrench766;
+          bluetoothMasterPipeName = BluetoothMasterPipeNameWrench766;
           break;
 
         case PipeType.SmartCheck:
-          bluetoohMasterPipeName = BluetoohMasterPipeNameSmartCheck;
+          bluetoothMasterPipeName = BluetoothMasterPipeNameSmartCheck;
           break;
 
         default:
           // Any other PipeType value leaves the pipe name empty.
-          bluetoohMasterPipeName = "";
+          bluetoothMasterPipeName = "";
           break;
       }
 
       // "." names the local machine. The callback starts the string reader whose results arrive
       // through DataReceived.
-      clientPipe = new ClientPipe(".", bluetoohMasterPipeName, p => { p.StartStringReaderAsync(); });
+      clientPipe = new ClientPipe(".", bluetoothMasterPipeName, p => { p.StartStringReaderAsync(); });
 
       // Hands strings in arrival order from the reader thread to the thread waiting in IntSendGet.
       receiveBuffer = new BlockingCollection<string>();
@@ -330,7 +330,7 @@ namespace SolteLor.Pipes
       {
 #pragma warning disable CA1416
         // Acts as the server under the Wrench766 name and speaks the StreamString framing.
-        pipeServer = new NamedPipeServerStream(BluetoohMasterPipeNameWrench766, PipeDirection.InOut);
+        pipeServer = new NamedPipeServerStream(BluetoothMasterPipeNameWrench766, PipeDirection.InOut);
 #pragma warning restore CA1416
       }
       catch (Exception exc)
