@@ -118,10 +118,10 @@ namespace Security
         /// <summary>
         /// Sets/saves if the user has already been ask for the password
         /// </summary>
-        /// <param name="always"></param>
-        private void SetAsked(bool always)
+        /// <param name="asked"></param>
+        private void SetAsked(bool asked)
         {
-            rk.SetValue("asked", always, Microsoft.Win32.RegistryValueKind.String);
+            rk.SetValue("asked", asked, Microsoft.Win32.RegistryValueKind.String);
         }
 
         /// <summary>
