@@ -82,7 +82,7 @@ namespace GuideMaster.Diagram
 
                     l.StrokeThickness = 1;
                     l.Stroke = Brushes.Black;
-                    Panel.SetZIndex(l, 40);
+                    Panel.SetZIndex(l, DiagramBase.zIndexCurve);
 
                     liveList.Add(l);
                     canvas.Children.Add(l);
@@ -97,7 +97,7 @@ namespace GuideMaster.Diagram
 
                         l.StrokeThickness = 1;
                         l.Stroke = Brushes.Gray;
-                        Panel.SetZIndex(l, 40);
+                        Panel.SetZIndex(l, DiagramBase.zIndexCurve);
 
                         liveList.Add(l);
                         canvas.Children.Add(l);
@@ -142,7 +142,7 @@ namespace GuideMaster.Diagram
             Dot dot = new Dot(brush);
             foreach (Point p in pList)
             {
-                Ellipse dotShape = dot.GetDot(5);
+                Ellipse dotShape = dot.GetDot(Dot.DefaultDotSize);
                 Canvas.SetLeft(dotShape, p.X - dotShape.Width / 2);
                 Canvas.SetTop(dotShape, p.Y - dotShape.Height / 2);
                 canvas.Children.Add(dotShape);
@@ -161,7 +161,7 @@ namespace GuideMaster.Diagram
             {
                 p2.StrokeDashArray = graphicsBase.GetStrokeDashCollection(p2.StrokeThickness);
             }
-            Panel.SetZIndex(p2, 40);
+            Panel.SetZIndex(p2, DiagramBase.zIndexCurve);
             canvas.Children.Add(p2);
             shapeList.Add(p2);
         }
@@ -293,11 +293,11 @@ namespace GuideMaster.Diagram
             polyPointCollection.Add(new Point(400, 0));
             polyPointCollection.Add(new Point(600, 100));
 
-            PolyBezierSegment pqbs = new PolyBezierSegment();
-            pqbs.Points = polyPointCollection;
+            PolyBezierSegment pbs = new PolyBezierSegment();
+            pbs.Points = polyPointCollection;
 
             PathSegmentCollection psc = new PathSegmentCollection();
-            psc.Add(pqbs);
+            psc.Add(pbs);
             pf.Segments = psc;
 
             PathFigureCollection pfc = new PathFigureCollection();

@@ -12,7 +12,7 @@ namespace GuideMaster.Diagram
     /// </summary>
     public class DiagramBase
     {
-        // Z-Buchtab pour assurer que les couches supérieures restent au top
+        // Z-Index pour assurer que les couches supérieures restent au top
         public const int zIndexBaseCanvas = 10; 
         /// <summary>
         /// Z-index values only order siblings within one panel. Grid, limits, curves, dots and the

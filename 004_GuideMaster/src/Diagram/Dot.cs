@@ -31,9 +31,7 @@ namespace GuideMaster.Diagram
                 Fill = this.brush,
                 SnapsToDevicePixels = false
             };
-            // Same value as DiagramBase.zIndexDot, which keeps dots above curves (40); change both
-            // together.
-            Panel.SetZIndex(dot, 50);
+            Panel.SetZIndex(dot, DiagramBase.zIndexDot);
             return dot;
         }
     }

@@ -101,7 +101,7 @@ namespace GuideMaster.Diagram
                         Canvas.SetTop(limitRectangle, 0);
                     }
 
-                    Panel.SetZIndex(limitRectangle, 27);
+                    Panel.SetZIndex(limitRectangle, DiagramBase.zIndexLimit);
                     innerCanvas.Children.Add(limitRectangle);
 
                     limitRectangle.MouseEnter += E_MouseEnter;
@@ -138,7 +138,7 @@ namespace GuideMaster.Diagram
                         Canvas.SetTop(limitLine, 0);
                     }
 
-                    Panel.SetZIndex(limitLine, 27);
+                    Panel.SetZIndex(limitLine, DiagramBase.zIndexLimit);
                     innerCanvas.Children.Add(limitLine);
 
                     // The hover handlers are attached to the shape itself, so they go with it when

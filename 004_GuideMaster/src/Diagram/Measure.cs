@@ -113,7 +113,7 @@ namespace GuideMaster.Diagram
 
             // Every point is stored. Live drawing needs two points for a segment and is skipped
             // once graphicsBase.Measures reaches 20.
-            if (measurePointList.Count < 2 || graphicsBase.Measures >= 20) return;
+            if (measurePointList.Count < 2 || graphicsBase.Measures >= DiagramBase.MaxMeasures) return;
             DrawLive(graphicsBase.innerCanvas, measurePointList[measurePointList.Count - 2], measurePointList[measurePointList.Count - 1]);
         }
 

@@ -44,7 +44,7 @@ namespace GuideMaster.Diagram
 		{
 			this.measure = measure;
 			var n = measure.Id;
-			if ((n < 0) || (n >= 20))
+			if ((n < 0) || (n >= DiagramBase.MaxMeasures))
 				return false;
 
 			stackPanel = new StackPanel();
@@ -179,7 +179,7 @@ namespace GuideMaster.Diagram
 			infoBox.Show();
 
 
-			((Control)infoButton).Background = System.Windows.Media.Brushes.LightSkyBlue;
+			infoButton.Background = System.Windows.Media.Brushes.LightSkyBlue;
 		}
 
 		/// <summary>
@@ -248,7 +248,7 @@ namespace GuideMaster.Diagram
 			{
 				infoBox.Close(MessageBoxResult.None);
 				infoBox = null;
-				((Control)infoButton).Background = infoButtonDefaultBackground;
+				infoButton.Background = infoButtonDefaultBackground;
 			}
 		}
 

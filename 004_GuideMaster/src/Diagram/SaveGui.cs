@@ -24,15 +24,15 @@ namespace GuideMaster.Diagram
             // Frozen so the bitmap is immutable before it is encoded.
             bmp.Freeze();
 
-            var jpegImage = new JpegBitmapEncoder();
+            var jpegEncoder = new JpegBitmapEncoder();
 
-            jpegImage.Frames.Add(BitmapFrame.Create(bmp));
+            jpegEncoder.Frames.Add(BitmapFrame.Create(bmp));
 
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
             Directory.CreateDirectory(folder);
             using (var fs = File.Create(Path.Combine(folder, "testimage.jpg")))
             {
-                jpegImage.Save(fs);
+                jpegEncoder.Save(fs);
             }
         }
 
@@ -52,12 +52,12 @@ namespace GuideMaster.Diagram
 
             bmp.Freeze();
 
-            var pngImage = new PngBitmapEncoder();
-            pngImage.Frames.Add(BitmapFrame.Create(bmp));
+            var pngEncoder = new PngBitmapEncoder();
+            pngEncoder.Frames.Add(BitmapFrame.Create(bmp));
 
             using (var fs = File.Create(fileName))
             {
-                pngImage.Save(fs);
+                pngEncoder.Save(fs);
             }
         }
 

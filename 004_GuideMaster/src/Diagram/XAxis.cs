@@ -57,7 +57,7 @@ namespace GuideMaster.Diagram
 			parentPanel.Height = 2 + MarkerLength;
 			Canvas.SetLeft(parentPanel, margin.Left);
 			Canvas.SetTop(parentPanel, baseCanvas.ActualHeight - margin.Bottom);
-			Panel.SetZIndex(parentPanel, 30);
+			Panel.SetZIndex(parentPanel, DiagramBase.zIndexAxes);
 
 			// Der Boden der Achse
 			Rectangle bottom = new Rectangle();
@@ -66,7 +66,7 @@ namespace GuideMaster.Diagram
 			bottom.Fill = axesBrush;
 			Canvas.SetLeft(bottom, 0);
 			Canvas.SetTop(bottom, 0);
-			Panel.SetZIndex(bottom, 110);
+			Panel.SetZIndex(bottom, zIndexAxis);
 			parentPanel.Children.Add(bottom);
 
 			// X-Achsen-Beschriftung
@@ -81,15 +81,15 @@ namespace GuideMaster.Diagram
 			// width.
 			Canvas.SetLeft(message, MarkerDistance * 10 - MarkerDistance / 2 - formattedText.Width / 2);
 			Canvas.SetTop(message, 15 - formattedText.Baseline);
-			Panel.SetZIndex(message, 140);
+			Panel.SetZIndex(message, zIndexName);
 			parentPanel.Children.Add(message);
 
 			// Der Pfeil an der Achse
 			Arrow arrow = new Arrow(Arrow.ArrowDirection.Right, axesBrush);
-			Polygon p = arrow.GetArrow(8);
+			Polygon p = arrow.GetArrow(axesArrowSize);
 			Canvas.SetLeft(p, Canvas.GetLeft(bottom) + bottom.Width);
 			Canvas.SetTop(p, Canvas.GetTop(bottom) + 1);
-			Panel.SetZIndex(p, 110);
+			Panel.SetZIndex(p, zIndexAxis);
 			parentPanel.Children.Add(p);
 
 			double value = ValueStart;
@@ -106,7 +106,7 @@ namespace GuideMaster.Diagram
 				marker.Fill = axesBrush;
 				Canvas.SetLeft(marker, j);
 				Canvas.SetTop(marker, 2);
-				Panel.SetZIndex(marker, 120);
+				Panel.SetZIndex(marker, zIndexMarker);
 
 				// Darunter die Zahl
 				TextBlock zahl = new TextBlock();
@@ -115,7 +115,7 @@ namespace GuideMaster.Diagram
 				double width = zahl.MeasureString(null);
 				Canvas.SetLeft(zahl, Canvas.GetLeft(marker) - width / 2 + 1);
 				Canvas.SetTop(zahl, Canvas.GetTop(marker) + 4);
-				Panel.SetZIndex(zahl, 130);
+				Panel.SetZIndex(zahl, zIndexMarkerText);
 
 				value += ValueIncrement;
 

@@ -101,7 +101,7 @@ namespace GuideMaster.Diagram
 			ca.Height = length;
 			ca.Width = widthCanvas;
 			// The second axis sits one level below the primary axis.
-			Panel.SetZIndex(ca, IsSecondAxis ? 29 : 30);
+			Panel.SetZIndex(ca, IsSecondAxis ? DiagramBase.zIndexAxes2 : DiagramBase.zIndexAxes);
 
 			// line for the actual axis
 			var axisLine = new Rectangle();
@@ -111,7 +111,7 @@ namespace GuideMaster.Diagram
 			Canvas.SetLeft(axisLine, widthCanvas - 2);
 			Canvas.SetTop(axisLine, 0);
 			ca.Children.Add(axisLine);
-			Panel.SetZIndex(axisLine, 110);
+			Panel.SetZIndex(axisLine, zIndexAxis);
 
 			valueOfMark = ValueStart;
 
@@ -134,7 +134,7 @@ namespace GuideMaster.Diagram
 				};
 				Canvas.SetLeft(indicatorLine, widthCanvas - 2 - MarkerLength);
 				Canvas.SetTop(indicatorLine, i+2);
-				Panel.SetZIndex(indicatorLine, 120);
+				Panel.SetZIndex(indicatorLine, zIndexMarker);
 
 				if (!IsSecondAxis) { ca.Children.Add(indicatorLine); }
 
@@ -155,7 +155,7 @@ namespace GuideMaster.Diagram
 					// Centres a digit's height on the tick: tick top, minus the text baseline,
 					// plus half the height of a "0".
 					Canvas.SetTop(textwork, Canvas.GetTop(indicatorLine) - rectWork.Baseline + measureDot.Extent / 2);
-					Panel.SetZIndex(textwork, 130);
+					Panel.SetZIndex(textwork, zIndexMarkerText);
 
 					ca.Children.Add(textwork);
 
@@ -170,7 +170,7 @@ namespace GuideMaster.Diagram
 			{
 				Canvas.SetLeft(textShow, -2);
 				Canvas.SetTop(textShow, -6);
-				Panel.SetZIndex(textShow, 140);
+				Panel.SetZIndex(textShow, zIndexName);
 
 				ca.Children.Add(textShow);
 
@@ -195,24 +195,24 @@ namespace GuideMaster.Diagram
 				// Centres the name and unit block half a step above the tenth mark, at Height - 10
 				// * MarkerDistance.
 				Canvas.SetTop(textShow, (int)ca.Height - MarkerDistance * 10 + MarkerDistance / 2 - heightOfBoth / 2 - 2);
-				Panel.SetZIndex(textShow, 140);
+				Panel.SetZIndex(textShow, zIndexName);
 
 				ca.Children.Add(textShow);
 
 				// show optional unit
 				Canvas.SetLeft(textShow2, xText + (maxShowTextLength - rectShow2.Width) / 2);
 				Canvas.SetTop(textShow2, Canvas.GetTop(textShow) + rectShow.Extent + spaceBetween);
-				Panel.SetZIndex(textShow2, 140);
+				Panel.SetZIndex(textShow2, zIndexUnit);
 
 				ca.Children.Add(textShow2);
 			}
 
 			// Arrow on the end of axis
 			var axArrow = new Arrow(Arrow.ArrowDirection.Up, axesBrush);
-			var arr = axArrow.GetArrow(8);
+			var arr = axArrow.GetArrow(axesArrowSize);
 			Canvas.SetLeft(arr, Canvas.GetLeft(axisLine) + 1);
 			Canvas.SetTop(arr, Canvas.GetTop(axisLine));
-			Panel.SetZIndex(arr, 110);
+			Panel.SetZIndex(arr, zIndexAxis);
 
 			ca.Children.Add(arr);
 

@@ -583,7 +583,7 @@ namespace GuideMaster.ImageAssistant
       MarkerPath.Tag = this;
       MarkerPath.ToolTip = Info?.Replace("\\n", Environment.NewLine);
 
-      Panel.SetZIndex(MarkerPath, 40);
+      Panel.SetZIndex(MarkerPath, MarkerRepository.zIndexMarker);
 
       GfxBase.AddElement(MarkerPath);
 
@@ -617,7 +617,7 @@ namespace GuideMaster.ImageAssistant
       Canvas.SetTop(outlineTE, point.Y - text.Height / 2 - 1);
 
       // The label's Z index of 50 keeps it above the arrow path at 40.
-      Panel.SetZIndex(outlineTE, 50);
+      Panel.SetZIndex(outlineTE, MarkerRepository.zIndexMarkerText);
 
       GfxBase.AddElement(outlineTE);
 
