@@ -26,7 +26,7 @@ namespace GuideMaster
             // {Loc key} in the XAML reads the program's texts; set before the first window is built.
             SolteLor.Translations.LocExtension.ResourceManager = GuideMaster.Properties.Resource.ResourceManager;
 
-            Global.settingsForAll = new SettingsForAll("OBBETIX\\GuideMaster");
+            Global.settingsForAll = new SettingsForAll(Constants.pathPartProgramData);
             Global.dataFolderName = Global.settingsForAll.CurrentDataPath;
             TextBoxHistory.DataFolderPath = Global.dataFolderName;
             Basics.CreateDir(Global.dataFolderName);
@@ -35,12 +35,12 @@ namespace GuideMaster
             string dataFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // Debug files go into a "debug" subfolder of the data folder, so the data path has to
             // be resolved first.
-            MyDbg.FolderName = Path.Combine(Global.dataFolderName, "debug");
+            MyDbg.FolderName = Path.Combine(Global.dataFolderName, Constants.pathPartDebug);
 
             MyDbg.DebugOutputs = Outputs.Console | Outputs.File;
 
             // Take care of double starting
-            Global.multiStart = new MultiStart("GuideMaster");
+            Global.multiStart = new MultiStart(Constants.programName);
             Global.multiStart.WarnMultiStart = true;
             Global.multiStart.HandleDoubleRunning();
 

@@ -360,8 +360,7 @@ namespace GuideMaster
         {
             try
             {
-                var mid = Global.midInterpreter.Parse(str);
-                return mid;
+                return Global.midInterpreter.Parse(str);
             }
             catch (Exception e)
             {

@@ -184,12 +184,12 @@ namespace GuideMaster
         }
         private bool ConnectBluetooth_Pipe()
         {
-            TalriZo.SerialCore sConbn;
+            TalriZo.SerialCore serCore;
             // Connect and check if it was ok
-            sConbn = Global.connectManager.Connect(ConnectionType.Bluetooth, Global.menuDevices.ConnectionLost)?.SerCore;
+            serCore = Global.connectManager.Connect(ConnectionType.Bluetooth, Global.menuDevices.ConnectionLost)?.SerCore;
             // null means the pipe connection could not be made. The status turns red and the GUI
             // stays disabled.
-            if (sConbn == null)
+            if (serCore == null)
             {
                 MsgBox.Show(Global.GetLoc("Device_Bluetooth_BluetoothMasterNotFound"));
                 Global.menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, Global.GetLoc("Device_Bluetooth_BluetoothMasterNotFound"));

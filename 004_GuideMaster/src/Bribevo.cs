@@ -105,16 +105,16 @@ namespace GuideMaster
         private void Subscribe()
         {
             MyDebug.MyDbg.WriteLine($"Subscribe");
-            Mid0060 subcriptionToAlarms = new Mid0060(3, 0);
-            SendGet(subcriptionToAlarms);
+            Mid0060 subscribeTightening = new Mid0060(3, 0);
+            SendGet(subscribeTightening);
             MyDebug.MyDbg.WriteLine("Subscribe done");
         }
 
         private void Unsubscribe()
         {
             MyDebug.MyDbg.WriteLine($"Unsubscribe");
-            Mid0063 unsubscriptionToAlarms = new Mid0063();
-            SendGet(unsubscriptionToAlarms);
+            Mid0063 unsubscribeTightening = new Mid0063();
+            SendGet(unsubscribeTightening);
             MyDebug.MyDbg.WriteLine("Unsubscribe done");
         }
 

@@ -48,11 +48,11 @@ namespace GuideMaster
 		/// <summary>
 		/// Assign Size and Name data to a combo item.
 		/// </summary>
-		/// <param name="format">Frame size</param>
+		/// <param name="size">Frame size</param>
 		/// <param name="name">Name of size</param>
-		private ComboFrameSize(FrameSize format, string name)
+		private ComboFrameSize(FrameSize size, string name)
 		{
-			Size = format;
+			Size = size;
 			Name = name;
 		}
 
@@ -68,11 +68,11 @@ namespace GuideMaster
 			// Items follow the enum's declaration order, so the list shows Narrow, Medium, Wide.
 			// The names were fetched once, on first use of the type, so a later language change
 			// does not show here.
-			foreach (FrameSize page in Enum.GetValues(typeof(FrameSize)))
+			foreach (FrameSize size in Enum.GetValues(typeof(FrameSize)))
 			{
 				// A FrameSize member added without an entry in frameSizeNames throws
 				// KeyNotFoundException here.
-				ItemList.Add(new ComboFrameSize(page, frameSizeNames[page]));
+				ItemList.Add(new ComboFrameSize(size, frameSizeNames[size]));
 			}
 			// Load the combo control with the list, and the size/tag values.
 			combo.Items.Clear();

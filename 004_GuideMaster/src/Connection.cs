@@ -151,15 +151,15 @@ namespace GuideMaster
         {
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(command);
             this.SendRaw(bytes);
-            var mid = this.GetReplyString(timeout);
-            if (mid == null)
+            var reply = this.GetReplyString(timeout);
+            if (reply == null)
             {
                 MyDbg.WriteLine("connection.GetReplyString() failed");
                 return null;
             }
             else
             {
-                return mid;
+                return reply;
             }
         }
 

@@ -109,12 +109,12 @@ namespace GuideMaster
 			}
 
 			// zeit vom 01.01.2020 00:00:00.000 in Sekunden als unique Bezeichner
-			DateTime someTime = new DateTime(2020, 1, 1);
+			DateTime idEpoch = new DateTime(2020, 1, 1);
 			// Seconds since 1 Jan 2020, truncated to int. One day after that date gives 86400. An
 			// int holds about 68 years of seconds.
-			var dist = DateTime.Now - someTime;
-			var now = dist.TotalSeconds;
-			currentExecutionSequence.UniqueExecutionId = (int)now;
+			var dist = DateTime.Now - idEpoch;
+			var secondsSince2020 = dist.TotalSeconds;
+			currentExecutionSequence.UniqueExecutionId = (int)secondsSince2020;
 
 			execution = new Execution(currentExecutionSequence);
 			if (!execution.Start())

@@ -153,14 +153,14 @@ namespace GuideMaster
                 // the fixed port used for Setup mode, so Control can never share it. A stored "00"
                 // passes HostPort_TextChanged but fails here because it parses to 0.
                 if (!int.TryParse(Global.settings.HostPort, out port)
-                || port == 0 || port == 4544)
+                || port == 0 || port == ControllerCore766.Constants.commandPortNumber)
                 {
                     Global.menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, Global.GetLoc("Device_ConnectionFailed"));
                     return false;
                 }
             }
             else
-                port = 4544;
+                port = ControllerCore766.Constants.commandPortNumber;
 
             // A new repository replaces the previous one on every attempt, before the connection
             // is opened.
@@ -679,7 +679,7 @@ namespace GuideMaster
             // Changing the combos and text boxes in code raises their change handlers, which send
             // each value to the controller. Setting IsChecked in code raises no Click, so the
             // checkbox values below are sent explicitly.
-            RetriesCombo.SelectedIndex = 1;
+            RetriesCombo.SelectedIndex = ControllerCore766.Constants.defaultSendGetRetries;
             UnitCombo.SelectedIndex = 0;
             AutoRetightenCheckBox.IsChecked = false;
             SendControllerOption(SettingsEntry.AutoRetighten, false);
@@ -691,8 +691,8 @@ namespace GuideMaster
             SendControllerOption(SettingsEntry.AddOk, false);
             WatchdogCheckBox.IsChecked = false;
             SendControllerOption(SettingsEntry.WatchDog, 0);
-            TimeoutTextBox.Text = 1500.ToString();
-            OldTightenings_TextBox.Text = 0.ToString();
+            TimeoutTextBox.Text = ControllerCore766.Constants.defaultTimeout.ToString();
+            OldTightenings_TextBox.Text = ControllerCore766.Constants.defaultOldTightenings.ToString();
             AutoReboot_TextBox.Time = "";
             ControllerRebootTime_TextBlock.Text = "";
             Global.ShowNormalPointer();
@@ -790,7 +790,7 @@ namespace GuideMaster
             }
 
             Mid0240 userData = new Mid0240(str);
-            userData.HeaderData.StationID = 77;
+            userData.HeaderData.StationID = ControllerCore766.Constants.mid0240_SpecialStationId;
             userData.HeaderData.SpindleID = 51;
             conn.SendMid(userData);
 

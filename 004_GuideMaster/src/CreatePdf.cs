@@ -232,7 +232,7 @@ namespace GuideMaster
             y = 770;
             page.Canvas.DrawString(Global.currentEvbeVelSkin.PdfFooterText, fontSmall, brushGray, x, y, alignLeft);
 
-            string path = Path.Combine(Global.dataFolderName, "certificate.pdf");
+            string path = Path.Combine(Global.dataFolderName, Constants.pdfCertificateName);
             bool isSaved;
             // Repeats the save while it throws, asking the user each time.
             do

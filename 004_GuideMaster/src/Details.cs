@@ -163,7 +163,7 @@ namespace GuideMaster
         }
         public void AppendSend(OpenProtocolInterpreter.Mid mid, SolidColorBrush color = null)
         {
-            string dummy = "";
+            string extraInfo = "";
             if (mid == null)
                 return;
             // Error and acknowledge messages override any colour the caller passed.
@@ -174,10 +174,10 @@ namespace GuideMaster
             // For this message the parameter set id is added to the readable line.
             if (mid.HeaderData.Mid == OpenProtocolInterpreter.ParameterSet.Mid0018.MID)
             {
-                OpenProtocolInterpreter.ParameterSet.Mid0018 myTest = (OpenProtocolInterpreter.ParameterSet.Mid0018)mid;
-                dummy = " " + myTest.ParameterSetId;
+                OpenProtocolInterpreter.ParameterSet.Mid0018 mid0018 = (OpenProtocolInterpreter.ParameterSet.Mid0018)mid;
+                extraInfo = " " + mid0018.ParameterSetId;
             }
-            AppendSend(Global.GetLoc("Details_SendingMid") + " " + mid.HeaderData.Mid.ToString("D4") + " " + ControllerCore766.MidNames.GetName(mid.HeaderData.Mid) + dummy, color != null ? color : colorSend);
+            AppendSend(Global.GetLoc("Details_SendingMid") + " " + mid.HeaderData.Mid.ToString("D4") + " " + ControllerCore766.MidNames.GetName(mid.HeaderData.Mid) + extraInfo, color != null ? color : colorSend);
             // The raw line shows the packed message between quotes.
             AppendSendRaw("'" + mid.Pack() + "'");
         }
@@ -196,7 +196,7 @@ namespace GuideMaster
         }
         public void AppendReceive(OpenProtocolInterpreter.Mid mid, SolidColorBrush color = null)
         {
-            string dummy = "";
+            string extraInfo = "";
             if (mid == null)
                 return;
             if (mid.HeaderData.Mid == OpenProtocolInterpreter.Communication.Mid0004.MID)
@@ -207,10 +207,10 @@ namespace GuideMaster
             // line.
             if (mid.HeaderData.Mid == OpenProtocolInterpreter.Tightening.Mid0061.MID)
             {
-                OpenProtocolInterpreter.Tightening.Mid0061 myTest = (OpenProtocolInterpreter.Tightening.Mid0061)mid;
-                dummy = ": ParameterSetId " + myTest.ParameterSetId + ", BatchCounter " + myTest.BatchCounter;
+                OpenProtocolInterpreter.Tightening.Mid0061 mid0061 = (OpenProtocolInterpreter.Tightening.Mid0061)mid;
+                extraInfo = ": ParameterSetId " + mid0061.ParameterSetId + ", BatchCounter " + mid0061.BatchCounter;
             }            
-            AppendReceive(Global.GetLoc("Details_ReceivedMid") + " " + mid.HeaderData.Mid.ToString("D4") + " " + ControllerCore766.MidNames.GetName(mid.HeaderData.Mid) + dummy, color!=null? color : colorReceive);
+            AppendReceive(Global.GetLoc("Details_ReceivedMid") + " " + mid.HeaderData.Mid.ToString("D4") + " " + ControllerCore766.MidNames.GetName(mid.HeaderData.Mid) + extraInfo, color!=null? color : colorReceive);
             AppendReceiveRaw("'" + mid.Pack() + "'");
         }
         public void AppendReceive(string text, SolidColorBrush color = null)

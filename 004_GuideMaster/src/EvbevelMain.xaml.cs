@@ -30,10 +30,7 @@ namespace GuideMaster
             Global.evbevelMainWindow.Icon = Global.currentEvbeVelSkin.ProgramIcon;
 
             //Wheel Size
-            double wheelSize;
-            wheelSize = 100;
-
-            WheelButton.DefaultSize = wheelSize;
+            WheelButton.DefaultSize = 100;
 
 
             UpdateGui();

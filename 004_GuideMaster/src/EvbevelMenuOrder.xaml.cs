@@ -49,7 +49,7 @@ namespace GuideMaster {
             carButton.Car.Clear();
             // Fixed at four wheels, so order.selectedWheels needs at least four entries.
             for (int i = 0; i < 4; i++) {
-                carButton.Car.SetWheel(i, (CarWheel.CarWheelStyle)(order.selectedWheels[i] ? 1 : 0));
+                carButton.Car.SetWheel(i, order.selectedWheels[i] ? CarWheel.CarWheelStyle.Active : CarWheel.CarWheelStyle.Neutral);
             }
             MyDebug.MyDbg.WriteLine($"order.wheelType: {order.wheelType}");
             // Exactly one of the three nut-pattern buttons is shown active and the other two are

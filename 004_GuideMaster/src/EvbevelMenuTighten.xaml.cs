@@ -75,7 +75,7 @@ namespace GuideMaster {
             // car
             carButton.Car.Clear();
             for (int i = 0; i < Global.evbevelOrder.selectedWheels.Length; i ++) {
-                carButton.Car.SetWheel(i, (CarWheel.CarWheelStyle)(Global.evbevelOrder.selectedWheels[i] ? 1 : 0));
+                carButton.Car.SetWheel(i, Global.evbevelOrder.selectedWheels[i] ? CarWheel.CarWheelStyle.Active : CarWheel.CarWheelStyle.Neutral);
             }
 
             // first active wheel
@@ -306,8 +306,8 @@ namespace GuideMaster {
                 WheelPanel.Children.Add(new WheelButton(wheel));
             }
 
-            wheel.wheelNuts[currentNutNumber].Torque = (double)torque;
-            wheel.wheelNuts[currentNutNumber].Status = (ResultStatus)status;
+            wheel.wheelNuts[currentNutNumber].Torque = torque;
+            wheel.wheelNuts[currentNutNumber].Status = status;
             wheel.SetNut(currentNutNumber, status == ResultStatus.Pass ? WheelNut.NutStyle.Green : WheelNut.NutStyle.Red);
 
             // Not the last nut: highlight the next nut in sequence and wait for the next result.

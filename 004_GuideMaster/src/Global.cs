@@ -273,10 +273,10 @@ namespace GuideMaster
         public static void SetAllJobs(GmJobRepository jobRepository)
         {
             // Null clears both job grids; the jobs and execution menus must already exist.
-            System.Collections.ObjectModel.ObservableCollection<GmJob> toolCollection = null;
-            if (jobRepository != null) toolCollection = jobRepository.observableGmJobList;
-            menuJobs.SetJobGridSource(toolCollection);
-            menuExecution.SetJobGridSource(toolCollection);
+            System.Collections.ObjectModel.ObservableCollection<GmJob> jobCollection = null;
+            if (jobRepository != null) jobCollection = jobRepository.observableGmJobList;
+            menuJobs.SetJobGridSource(jobCollection);
+            menuExecution.SetJobGridSource(jobCollection);
         }
 
         #endregion
@@ -622,8 +622,8 @@ namespace GuideMaster
         {
             // A port setting of 0 for the selected controller means no command port. Connection
             // types that are not controllers always pass.
-            if ((IsToolControllerSelected() && settings.ConnectionPortType == 0) || 
-                (IsXmlControllerSelected() && settings.UsedVxPorts == 0))
+            if ((IsToolControllerSelected() && settings.ConnectionPortType == Settings.ConnectionPorts.Single) || 
+                (IsXmlControllerSelected() && settings.UsedVxPorts == Settings.UsedVxPort.AB))
             {
                 // The hint appears only while a device is connected; the result is false either
                 // way.

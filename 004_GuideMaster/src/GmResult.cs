@@ -340,7 +340,7 @@ namespace GuideMaster
             // XmlSerializer build records through this parameterless constructor and then set
             // Param0 to Param5, so the six slots have to be ready by then.
             ResultId = 0;
-            ParamStrings = new string[6];
+            ParamStrings = new string[Constants.maxExecutionParameters];
         }
 
         public void SetParam(int id, string text)

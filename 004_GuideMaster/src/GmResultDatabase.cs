@@ -25,7 +25,7 @@ namespace GuideMaster
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionbuilder)
         {
-            string fileName = Path.Combine(Global.dataFolderName, "gmresults.db");
+            string fileName = Path.Combine(Global.dataFolderName, Constants.gmResultListDatabaseFileName);
             // The file lives in the data folder as gmresults.db.
             optionbuilder.UseSqlite($"Data Source={fileName}");
         }

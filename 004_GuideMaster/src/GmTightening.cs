@@ -286,10 +286,10 @@ namespace GuideMaster
         {
             get
             {
-                var knl = Global.menuTools.GetCurrentToolRepository();
-                if (knl == null)
+                var toolRepository = Global.menuTools.GetCurrentToolRepository();
+                if (toolRepository == null)
                     return null;
-                var tool = knl.GetTool(ToolRef);
+                var tool = toolRepository.GetTool(ToolRef);
                 if (tool == null)
                     return null;
                 return tool.FullName;

@@ -44,7 +44,7 @@ namespace GuideMaster
 
         public bool Save()
         {
-            var fileName = Path.Combine(Global.dataFolderName, @"tighteninglist.xml");
+            var fileName = Path.Combine(Global.dataFolderName, Constants.gmTighteningListFileName);
             return Save(fileName);
         }
 
@@ -71,7 +71,7 @@ namespace GuideMaster
 
         public bool Load()
         {
-            var fileName = Path.Combine(Global.dataFolderName, @"tighteninglist.xml");
+            var fileName = Path.Combine(Global.dataFolderName, Constants.gmTighteningListFileName);
             return Load(fileName);
         }
 

@@ -570,8 +570,8 @@ namespace GuideMaster
 
 		public GmTool()
 		{
-			// -1 stands for "no type". unchecked lets the negative value be cast to the enum type.
-			this.Type = unchecked((ControllerCore766.Wrench.WrenchType)(-1));
+			// -1 stands for "no type".
+			this.Type = ControllerCore766.Wrench.WrenchType.Unknown;
             this.Unit = MeasureUnit.GmUnit.Nm;
 			this.Name = "";
 			this.Port = 0;
@@ -585,7 +585,7 @@ namespace GuideMaster
 
 		public GmTool(ControllerCore766.Wrench.WrenchType? type, MeasureUnit.GmUnit unit, int? serNum)
 		{
-			this.Type = type ?? unchecked((ControllerCore766.Wrench.WrenchType)(-1));
+			this.Type = type ?? ControllerCore766.Wrench.WrenchType.Unknown;
             this.Unit = unit;
 
             this.SerNum = serNum ?? 0;

@@ -65,7 +65,7 @@ namespace GuideMaster
 
         public bool Save()
         {
-            string fileName = Path.Combine(dataFolderName, "gmtoollist.xml");
+            string fileName = Path.Combine(dataFolderName, Constants.gmToolListFileName);
 
             return Save(fileName);
         }
@@ -92,7 +92,7 @@ namespace GuideMaster
 
         public bool Load()
         {
-            string fileName = Path.Combine(dataFolderName, "gmtoollist.xml");
+            string fileName = Path.Combine(dataFolderName, Constants.gmToolListFileName);
 
             return Load(fileName);
         }

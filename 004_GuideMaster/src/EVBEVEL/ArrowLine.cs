@@ -71,10 +71,8 @@ namespace GuideMaster.EVBEVEL
 				StrokeThickness = 2
 			};
 			// Stroke and fill are both white, so the head is solid.
-			Brush border = Brushes.White;
-			Brush fill = Brushes.White;
-			final.Stroke = border;
-			final.Fill = fill;
+			final.Stroke = Brushes.White;
+			final.Fill = Brushes.White;
 
 			return final;
 
