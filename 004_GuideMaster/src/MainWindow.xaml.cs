@@ -120,8 +120,8 @@ namespace GuideMaster
             // Execution and connection threads read their texts in the same language.
             CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture;
 
-            Synonym.PassDefault                          = (string)Global.GetLoc("Misc_DefaultPass");
-            Synonym.FailDefault                          = (string)Global.GetLoc("Misc_DefaultFail");
+            Synonym.PassDefault                          = Global.GetLoc("Misc_DefaultPass");
+            Synonym.FailDefault                          = Global.GetLoc("Misc_DefaultFail");
             Synonym.SettingsLoaded(Global.settings.SynonymPass, Global.settings.SynonymFail);
             // Created before InitializeComponent, but filled only in CreateNewButtonMenu after the
             // content is rendered.
@@ -231,10 +231,10 @@ namespace GuideMaster
             // Without a skin, the EVBEVEL button in settings is hidden.
             if (Global.currentEvbeVelSkin != null)
                 {
-                EvbevelMain ats         = new EvbevelMain();
-                MsgBox.ParentWindow = ats;
-                ats.Title           = Global.currentEvbeVelSkin.WindowTitle;
-                ats.Show();
+                EvbevelMain evbevelWindow = new EvbevelMain();
+                MsgBox.ParentWindow = evbevelWindow;
+                evbevelWindow.Title = Global.currentEvbeVelSkin.WindowTitle;
+                evbevelWindow.Show();
                 }
             else
                 {
@@ -403,7 +403,7 @@ namespace GuideMaster
             Global.gmToolRepository          .Save();
             Global.gmTighteningRepository    .Save();
             Global.gmResultRepository        .Save();
-            Global.sequenceRepository        .SaveList("sequencelist.xml");
+            Global.sequenceRepository        .SaveList(Constants.sequenceListFileName);
             Global.executionParamRepository  .Save();
             Global.gmToolControllerRepository.Save();
             Global.gmVxControllerRepository  .Save();
@@ -533,7 +533,7 @@ namespace GuideMaster
         {
             // A null MID counts as failure. So does a MID whose header number is 0x0004. Anything
             // else counts as success.
-            bool success = mid != null  &&  (mid.HeaderData.Mid != 0x0004);
+            bool success = mid != null  &&  (mid.HeaderData.Mid != OpenProtocolInterpreter.Communication.Mid0004.MID);
             UpdateSuccessIndicator(success, propertyName);
             return success;
         }

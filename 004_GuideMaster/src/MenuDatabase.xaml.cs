@@ -409,13 +409,13 @@ namespace GuideMaster
             if (!string.IsNullOrEmpty(qName))
             {
                 // The combo lists the parameters in list order; their strings are stored by id.
-                int selectedProgramIndex = Global.executionParamRepository.observableParamList.FirstOrDefault(p => p.DatabaseComboBoxItem == ParameterComboBox.SelectedItem)?.Id ?? -1;
+                int selectedParamId = Global.executionParamRepository.observableParamList.FirstOrDefault(p => p.DatabaseComboBoxItem == ParameterComboBox.SelectedItem)?.Id ?? -1;
 
                 // If the combo index has no matching parameter slot, or nothing is selected, the
                 // text filter does not restrict the row.
-                if (selectedProgramIndex >= 0 && selectedProgramIndex < res.ParamStrings.Length)
+                if (selectedParamId >= 0 && selectedParamId < res.ParamStrings.Length)
                 {
-                    var name = res.ParamStrings[selectedProgramIndex];
+                    var name = res.ParamStrings[selectedParamId];
 
                     selectedSortName = qName.QuoteCompare(name);
                 }

@@ -356,7 +356,7 @@ namespace GuideMaster
             Zone_ComboBox.Items.Add(item);
 
 
-            for (int i = 1; i <= 20; i++)
+            for (int i = TalriZo.Zones.MinZone; i <= TalriZo.Zones.MaxZone; i++)
             {
                 item = new ComboBoxItem();
                 item.Content = i.ToString();
@@ -523,7 +523,7 @@ namespace GuideMaster
 
             // The key must be exactly 16 characters. An empty or longer or shorter text only shows
             // a warning.
-            if (key == null || key.Length != 16)
+            if (key == null || key.Length != Constants.aesKeyLength)
             {
                 MsgBox.Show(Global.GetLoc("Device_Base_AesKey_16Chars"), button: MessageBoxButton.OK, icon: MessageBoxImage.Warning);
                 return;

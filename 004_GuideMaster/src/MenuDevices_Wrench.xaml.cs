@@ -510,9 +510,9 @@ namespace GuideMaster
       Password_TextBox.SetTextSave(pwd.Password, new TextChangedEventHandler(Password_TextChanged));
 
       // IDN
-      Command_IDN ccid = new Command_IDN(Global.serialCore);
-      ccid.ExecuteCommand();
-      WrenchIdentification.Text = ccid.Ident.Trim();
+      Command_IDN idn = new Command_IDN(Global.serialCore);
+      idn.ExecuteCommand();
+      WrenchIdentification.Text = idn.Ident.Trim();
 
       // TLT
       Command_TLT cttTorqueTolerances = new Command_TLT(Global.serialCore);
@@ -547,14 +547,14 @@ namespace GuideMaster
 
       // "LOC"
       Command_LOC loc = new Command_LOC(Global.serialCore);
-      bool get1Result = loc.ExecuteCommand();
+      bool locResult = loc.ExecuteCommand();
 
       // "CLC"
       Command_CLC clc = new Command_CLC(Global.serialCore);
       clc.ExecuteCommand();
 
       // If LOC fails, the loads field shows the click count and the clicks field shows "?".
-      if (get1Result)
+      if (locResult)
       {
         TotalLoads_TextBlock.Text = loc.Loads.ToString();
         TotalClicks_TextBlock.Text = clc.Clicks.ToString();
@@ -566,22 +566,22 @@ namespace GuideMaster
       }
 
       // get measurement IDs and fill tables
-      Command_TLV clv = new Command_TLV(Global.serialCore);
-      clv.ExecuteCommand();
+      Command_TLV tlv = new Command_TLV(Global.serialCore);
+      tlv.ExecuteCommand();
       // UnitArray values index unitCmdListGui. The arrays must hold at least four entries for
       // these fixed rows.
-      Load0.Text = string.Format("{0} {1}", clv.LoadArray[0], ControllerCore766.Constants.unitCmdListGui[clv.UnitArray[0]]);
-      Load1.Text = string.Format("{0} {1}", clv.LoadArray[1], ControllerCore766.Constants.unitCmdListGui[clv.UnitArray[1]]);
-      Load2.Text = string.Format("{0} {1}", clv.LoadArray[2], ControllerCore766.Constants.unitCmdListGui[clv.UnitArray[2]]);
-      Load3.Text = string.Format("{0} {1}", clv.LoadArray[3], ControllerCore766.Constants.unitCmdListGui[clv.UnitArray[3]]);
-      Date0.Text = clv.DateArray[0].ToShortDateString(Global.guiCultureInfo);
-      Date1.Text = clv.DateArray[1].ToShortDateString(Global.guiCultureInfo);
-      Date2.Text = clv.DateArray[2].ToShortDateString(Global.guiCultureInfo);
-      Date3.Text = clv.DateArray[3].ToShortDateString(Global.guiCultureInfo);
-      Date0.ToolTip = clv.DateArray[0].ToLongDateString(Global.guiCultureInfo) + " " + clv.DateArray[0].ToLongTimeString();
-      Date1.ToolTip = clv.DateArray[1].ToLongDateString(Global.guiCultureInfo) + " " + clv.DateArray[1].ToLongTimeString();
-      Date2.ToolTip = clv.DateArray[2].ToLongDateString(Global.guiCultureInfo) + " " + clv.DateArray[2].ToLongTimeString();
-      Date3.ToolTip = clv.DateArray[3].ToLongDateString(Global.guiCultureInfo) + " " + clv.DateArray[3].ToLongTimeString();
+      Load0.Text = string.Format("{0} {1}", tlv.LoadArray[0], ControllerCore766.Constants.unitCmdListGui[tlv.UnitArray[0]]);
+      Load1.Text = string.Format("{0} {1}", tlv.LoadArray[1], ControllerCore766.Constants.unitCmdListGui[tlv.UnitArray[1]]);
+      Load2.Text = string.Format("{0} {1}", tlv.LoadArray[2], ControllerCore766.Constants.unitCmdListGui[tlv.UnitArray[2]]);
+      Load3.Text = string.Format("{0} {1}", tlv.LoadArray[3], ControllerCore766.Constants.unitCmdListGui[tlv.UnitArray[3]]);
+      Date0.Text = tlv.DateArray[0].ToShortDateString(Global.guiCultureInfo);
+      Date1.Text = tlv.DateArray[1].ToShortDateString(Global.guiCultureInfo);
+      Date2.Text = tlv.DateArray[2].ToShortDateString(Global.guiCultureInfo);
+      Date3.Text = tlv.DateArray[3].ToShortDateString(Global.guiCultureInfo);
+      Date0.ToolTip = tlv.DateArray[0].ToLongDateString(Global.guiCultureInfo) + " " + tlv.DateArray[0].ToLongTimeString();
+      Date1.ToolTip = tlv.DateArray[1].ToLongDateString(Global.guiCultureInfo) + " " + tlv.DateArray[1].ToLongTimeString();
+      Date2.ToolTip = tlv.DateArray[2].ToLongDateString(Global.guiCultureInfo) + " " + tlv.DateArray[2].ToLongTimeString();
+      Date3.ToolTip = tlv.DateArray[3].ToLongDateString(Global.guiCultureInfo) + " " + tlv.DateArray[3].ToLongTimeString();
 
       // ERR
       Command_ERR err = new Command_ERR(Global.serialCore);
@@ -662,7 +662,7 @@ namespace GuideMaster
       if (task == null)
       {
         MyDbg.WriteLine("  calling Task.Run()");
-        task = Task.Run(() => MeasuringTask(null));
+        task = Task.Run(() => ClockPollingTask(null));
       }
       else
       {
@@ -694,7 +694,7 @@ namespace GuideMaster
     /// only while the DEVICES menu is shown. The LED is yellow during the read. Both waits check
     /// for abort.
     /// </summary>
-    public void MeasuringTask(object obj)
+    public void ClockPollingTask(object obj)
     {
       while (true)
       {

@@ -41,13 +41,13 @@ namespace GuideMaster
 		private string GetTighteningBarcodeArgument(FrameworkElement element)
 		{
 			MyDbg.WriteLine("GetTighteningBarcodeArgument");
-			var gmTighteningOff = (GmTightening)((DataGrid)element).SelectedItem;
-			if (gmTighteningOff == null)
+			var tightening = (GmTightening)((DataGrid)element).SelectedItem;
+			if (tightening == null)
 			{
 				MyDbg.WriteLine("  kein tightening gefunden");
 				return "?";
 			}
-			return gmTighteningOff.Id.ToString();
+			return tightening.Id.ToString();
 		}
 
 		/// <summary>
@@ -61,13 +61,13 @@ namespace GuideMaster
 			var dataGrid = (DataGrid)element;
 			Global.menuExecution.ExecutionTabs.SelectedIndex = 0;
 			Global.menuExecution.FixTabVisibility();
-			var gmTighteningOff = Global.menuTightenings.GetCurrentTighteningList()?.FirstOrDefault(t => t.Id.ToString() == id);
-			if (gmTighteningOff == null)
+			var tightening = Global.menuTightenings.GetCurrentTighteningList()?.FirstOrDefault(t => t.Id.ToString() == id);
+			if (tightening == null)
 			{
 				MyDbg.WriteLine("  kein Tightening für Id '" + id + "' gefunden");
 				return false;
 			}
-			dataGrid.SelectedItem = gmTighteningOff;
+			dataGrid.SelectedItem = tightening;
 			return true;
 		}
 

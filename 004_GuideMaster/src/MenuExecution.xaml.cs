@@ -383,15 +383,15 @@ namespace GuideMaster
 			var dataGrid = (DataGrid)sender;
 			currentExecutionSequence = null;
 
-			var gmTighteningOff = dataGrid.SelectedItem as GmTightening;
-			if (gmTighteningOff != null)
+			var tightening = dataGrid.SelectedItem as GmTightening;
+			if (tightening != null)
 			{
 				int toolId;
-				if (gmTighteningOff.tighteningType == GmTightening.GmTighteningType.Tightening)
+				if (tightening.tighteningType == GmTightening.GmTighteningType.Tightening)
 				{
 					MyDbg.WriteLine("  Tightening");
-					if (gmTighteningOff.ToolRef != 0)
-						controlBox.ExecutionToolsCombo.SelectedValue = gmTighteningOff.ToolRef;
+					if (tightening.ToolRef != 0)
+						controlBox.ExecutionToolsCombo.SelectedValue = tightening.ToolRef;
 					var tool = GetSelectedTool();
 					if (tool == null)
 						return;
@@ -400,12 +400,12 @@ namespace GuideMaster
 				else
 				{
 					MyDbg.WriteLine("  not Tightening");
-					toolId = gmTighteningOff.ToolRef;
+					toolId = tightening.ToolRef;
 					controlBox.ExecutionToolsCombo.SelectedValue = toolId;
 				}
 				MyDbg.WriteLine($"element.ToolId: {toolId}");
 				// Ad-hoc sequences use the fixed Id 9999, as jobs do.
-				currentExecutionSequence = new Sequence(gmTighteningOff, gmTighteningOff.Name, 9999);
+				currentExecutionSequence = new Sequence(tightening, tightening.Name, 9999);
 				currentExecutionSequence.ElementList[0].NewStatus = new ExtendedStatus();
 				currentExecutionSequence.ElementList[0].ToolId = toolId;
 
@@ -415,7 +415,7 @@ namespace GuideMaster
 			{
 				SetDataGridExecutionElementsItemsSource(null);
 				if (Global.IsAnyControllerSelected())
-					((ComboBox)controlBox.ExecutionToolsCombo).SelectedIndex = -1;
+					controlBox.ExecutionToolsCombo.SelectedIndex = -1;
 			}
 			DataGridExecutionElements.SelectedIndex = -1;
 			Execution.UpdateExecutionStatus("");
@@ -434,7 +434,7 @@ namespace GuideMaster
 
 		private GmTool GetSelectedTool()
 		{
-			return (GmTool)((ComboBox)controlBox.ExecutionToolsCombo).SelectedItem;
+			return (GmTool)controlBox.ExecutionToolsCombo.SelectedItem;
 		}
 
 		// !! Callback aus Initializer()
@@ -443,7 +443,7 @@ namespace GuideMaster
 			if (initActive) return;
 
 			MyDbg.WriteLine("!!!!!!!!!! DataGridExecutionSequence_SelectedCellsChanged");
-			((ComboBox)controlBox.ExecutionToolsCombo).SelectedIndex = -1;
+			controlBox.ExecutionToolsCombo.SelectedIndex = -1;
 
 			var seq = ((DataGrid)sender).SelectedItem as Sequence;
 
@@ -617,19 +617,19 @@ namespace GuideMaster
 				foreach (var jobStep in gmJob.StepList)
 				{
 					MyDbg.WriteLine($"Step {jobStep.Number}  PsetId {jobStep.PsetId}");
-					GmTightening element = Global.controllerTighteningRepository.GetTightening(jobStep.PsetId);
-					if (element == null)
+					GmTightening pset = Global.controllerTighteningRepository.GetTightening(jobStep.PsetId);
+					if (pset == null)
 					{
 						MyDbg.WriteLine("tightening == null");
 						continue;
 					}
 
-					var newTn = new SE_Tightening();
-					newTn.Number = jobStep.Number;
-					newTn.ToolId = element.ToolRef;
-					newTn.Tightening = element;
-					newTn.NewStatus = new ExtendedStatus();
-					currentExecutionSequence.ElementList.Add(newTn);
+					var element = new SE_Tightening();
+					element.Number = jobStep.Number;
+					element.ToolId = pset.ToolRef;
+					element.Tightening = pset;
+					element.NewStatus = new ExtendedStatus();
+					currentExecutionSequence.ElementList.Add(element);
 				}
 				SetDataGridExecutionElementsItemsSource(currentExecutionSequence.ElementList);
 			}

@@ -21,9 +21,9 @@ namespace GuideMaster
 
             DataGrid grid = (DataGrid)sender;
 
-            int selectedJobCount = grid.SelectedItems.Count;
+            int selectedPsetCount = grid.SelectedItems.Count;
 
-            if (selectedJobCount == 1)
+            if (selectedPsetCount == 1)
             {
                 GmTightening gmTightening = (GmTightening)grid.SelectedItem;
                 EnablePsetElements(true);
@@ -32,7 +32,7 @@ namespace GuideMaster
                 SelectStep(-1);
             }
 
-            if (selectedJobCount == 0)
+            if (selectedPsetCount == 0)
             {
                 EnablePsetElements(false);
             }

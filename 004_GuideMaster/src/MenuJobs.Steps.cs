@@ -72,9 +72,9 @@ namespace GuideMaster
             StepBatchSize_TextBox.IsEnabled = enable;
         }
 
-        public void SetJobStepGridSource(List<GmJobStep> jobs)
+        public void SetJobStepGridSource(List<GmJobStep> steps)
         {
-            DataGridHelper.SetItemsSource(DataGridJobSteps, jobs);
+            DataGridHelper.SetItemsSource(DataGridJobSteps, steps);
         }
 
         private void AddStep_Click(object sender, RoutedEventArgs e)
@@ -91,10 +91,10 @@ namespace GuideMaster
         {
             MyDbg.WriteLine("AddStep()");
 
-            int t = DataGridPsets.SelectedIndex;
+            int index = DataGridPsets.SelectedIndex;
             GmTightening gmTightening = (GmTightening)DataGridPsets.SelectedItem;
 
-            if (t < 0 || gmTightening == null) { return; }
+            if (index < 0 || gmTightening == null) { return; }
 
 
             GmJob gmJob = (GmJob)DataGridJobs.SelectedItem;
@@ -104,9 +104,9 @@ namespace GuideMaster
 
             int newBatchSize = (gmTightening.BatchSize == 0) ? 1 : gmTightening.BatchSize;
 
-            GmJobStep p = new GmJobStep(gmJob, gmTightening.Id, newBatchSize, gmTightening.Name);
+            GmJobStep step = new GmJobStep(gmJob, gmTightening.Id, newBatchSize, gmTightening.Name);
 
-            stepList.Add(p);
+            stepList.Add(step);
             gmJob.ChangeState = GmChangeState.Changed;
             gmJob.NumberOfSteps = stepList.Count;
             DataGridPsets.SelectedIndex = -1;
@@ -117,14 +117,14 @@ namespace GuideMaster
             // again to show the change.
             UpdateStepsGrid(stepList);
             DataGridJobSteps.SelectedIndex = -1;
-            DataGridJobSteps.ScrollIntoView(p);
+            DataGridJobSteps.ScrollIntoView(step);
         }
 
         private void DeleteStep_Click(object sender, RoutedEventArgs e)
         {
-            int t = DataGridJobSteps.SelectedIndex;
+            int index = DataGridJobSteps.SelectedIndex;
 
-            if (t < 0) { return; }
+            if (index < 0) { return; }
 
             GmJob gmJob = (GmJob)DataGridJobs.SelectedItem;
             if (gmJob == null) { return; }
@@ -132,7 +132,7 @@ namespace GuideMaster
             if (stepList == null || stepList.Count == 0) { return; }
 
 
-            stepList.RemoveAt(t);
+            stepList.RemoveAt(index);
 
             gmJob.ChangeState = GmChangeState.Changed;
             gmJob.NumberOfSteps = stepList.Count;
@@ -157,30 +157,30 @@ namespace GuideMaster
         /// </summary>
         private void StepUpDown(int offset)
         {
-            int t = DataGridJobSteps.SelectedIndex;
+            int index = DataGridJobSteps.SelectedIndex;
 
-            if (t < 0) { return; }
+            if (index < 0) { return; }
 
             GmJob gmJob = (GmJob)DataGridJobs.SelectedItem;
             if (gmJob == null) { return; }
             List<GmJobStep> stepList = gmJob.StepList;
             if (stepList == null || stepList.Count < 2) { return; }
 
-            GmJobStep p = stepList[t];
+            GmJobStep step = stepList[index];
 
-            t += offset;
-            if (t < 0 || t > stepList.Count - 1) { return; }
+            index += offset;
+            if (index < 0 || index > stepList.Count - 1) { return; }
 
-            // Example: A, B, C with B at index 1 moved down gives t = 2. Remove leaves A, C, and
-            // Insert at 2 gives A, C, B.
-            stepList.Remove(p);
-            stepList.Insert(t, p);
+            // Example: A, B, C with B at index 1 moved down gives index = 2. Remove leaves A, C,
+            // and Insert at 2 gives A, C, B.
+            stepList.Remove(step);
+            stepList.Insert(index, step);
 
             gmJob.ChangeState = GmChangeState.Changed;
             RenumberSteps(stepList);
             UpdateStepsGrid(stepList);
-            DataGridJobSteps.SelectedIndex = t;
-            DataGridJobSteps.ScrollIntoView(p);
+            DataGridJobSteps.SelectedIndex = index;
+            DataGridJobSteps.ScrollIntoView(step);
             DataGridJobSteps.Focus();
         }
 
@@ -189,9 +189,9 @@ namespace GuideMaster
         {
             // Step numbers are 1-based and follow list order, so they are rebuilt after every add,
             // delete or move.
-            for (int t = 0; t < stepList.Count; t++)
+            for (int index = 0; index < stepList.Count; index++)
             {
-                stepList[t].Number = t + 1;
+                stepList[index].Number = index + 1;
             }
         }
 
@@ -228,9 +228,7 @@ namespace GuideMaster
 
         private GmJobStep GetSelectedStep()
         {
-            GmJobStep jobStep = (GmJobStep)DataGridJobSteps.SelectedItem;
-
-            return jobStep;
+            return (GmJobStep)DataGridJobSteps.SelectedItem;
         }
 
         private void BatchStepName_TextChanged(object sender, TextChangedEventArgs e)

@@ -278,7 +278,7 @@ namespace GuideMaster
                     mid = cn.GetReply(1000);
                     Global.menuMain.UpdateSuccessIndicator(mid, "UpdateController_Click");
                     // On failure the job stays Deleted and remains in the list.
-                    if (mid == null || mid.HeaderData.Mid != 5)
+                    if (mid == null || mid.HeaderData.Mid != (int)MidType.MID_0005)
                     {
                         MyDbg.WriteLine(ConsoleColor.Red, "sending Mid4209 to controller - reply failed");
                         continue;
@@ -360,7 +360,7 @@ namespace GuideMaster
                 cn.SendRaw(b);
                 mid = cn.GetReply(1000);
                 Global.menuMain.UpdateSuccessIndicator(mid, "UpdateController_Click");
-                if (mid == null || mid.HeaderData.Mid != 5)
+                if (mid == null || mid.HeaderData.Mid != (int)MidType.MID_0005)
                 {
                     MyDbg.WriteLine(ConsoleColor.Red, "sending Mid0033 to controller - reply failed");
                     continue;

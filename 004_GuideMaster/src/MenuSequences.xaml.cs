@@ -205,7 +205,7 @@ namespace GuideMaster
             SE_Dialog.ExecEntry.MainWindow = Global.menuMain;
             SE_Dialog.ExecEntry.HasTextInputCheckBox = true;
             SE_Dialog.ExecEntry.HasArchivesButtons = true;
-            SE_Dialog.ExecEntry.ArchivesFolder = Path.Combine(Global.dataFolderName, "dialogs.xml");
+            SE_Dialog.ExecEntry.ArchivesFolder = Path.Combine(Global.dataFolderName, Constants.dialogListFileName);
         }
 
         public void MenuChanged(object sender, ButtonMenu.MenuChangeInfo<MenuNumbers> mci)
@@ -463,8 +463,7 @@ namespace GuideMaster
 
             // Tags are set in XAML via x:Static to SequenceElementType values; a Tag of any other
             // type would make this cast throw.
-            SequenceElementType type = (SequenceElementType)tabItem.Tag;
-            return type;
+            return (SequenceElementType)tabItem.Tag;
         }
 
 

@@ -681,9 +681,9 @@ namespace GuideMaster
             // other location.
             Global.dataFolderName = Global.settingsForAll.CurrentDataPath;
             Global.menuMain.SaveAll();
-            Global.settingsForAll.CopyOtherDirToCurrent("Histories");
+            Global.settingsForAll.CopyOtherDirToCurrent(SolteLor.TextBoxHistory.HistoryFolderName);
             Global.settingsForAll.CopyOtherDirToCurrent(Global.imageAssistantImageGroup.ImageFolderName);
-            Global.settingsForAll.CopyOtherFileToCurrent("gmresults.db");
+            Global.settingsForAll.CopyOtherFileToCurrent(Constants.gmResultListDatabaseFileName);
             }
 
         private void CopyLicenses()
@@ -747,7 +747,7 @@ namespace GuideMaster
         private void TabSelectsTexts_Click(object sender, RoutedEventArgs e)
             {
             MenuItem? menuItem = sender as MenuItem;
-            Global.settings.TabSelectsTexts = (bool)menuItem.IsChecked;
+            Global.settings.TabSelectsTexts = menuItem.IsChecked;
             }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -772,7 +772,7 @@ namespace GuideMaster
         private void AddParam_Click(object sender, RoutedEventArgs e)
             {
             // At most six custom fields. The seventh is refused with a message.
-            if (Global.executionParamRepository.observableParamList.Count == 6)
+            if (Global.executionParamRepository.observableParamList.Count == Constants.maxExecutionParameters)
                 {
                 MsgBox.Show(Global.GetLoc("Settings_Req_MaxParam_Text"), Global.GetLoc("Settings_Req_MaxParam_Title"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;

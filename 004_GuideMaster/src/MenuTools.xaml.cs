@@ -43,15 +43,15 @@ namespace GuideMaster
             }
         }
 
-        private bool _ontrollerUpdateRequired;
+        private bool _controllerUpdateRequired;
         public bool ControllerUpdateRequired
         {
-            get => _ontrollerUpdateRequired;
+            get => _controllerUpdateRequired;
             set
             {
-                if (value != _ontrollerUpdateRequired)
+                if (value != _controllerUpdateRequired)
                 {
-                    _ontrollerUpdateRequired = value;
+                    _controllerUpdateRequired = value;
                     NotifyPropertyChanged();
                 }
             }
@@ -91,8 +91,8 @@ namespace GuideMaster
             if (System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
                 return;
 
-            TextBoxHistory.Add(IpAddress_TextBox, "ToolNetworkIps.txt");
-            TextBoxHistory.Add(IpPort_TextBox, "ToolNetworkPorts.txt");
+            TextBoxHistory.Add(IpAddress_TextBox, Constants.historyFolderToolNetworkIps);
+            TextBoxHistory.Add(IpPort_TextBox, Constants.historyFolderToolNetworkPorts);
 
             UpdatePresetValues();
             // Leaving the menu clears the grid selection.
@@ -135,8 +135,7 @@ namespace GuideMaster
             SolteLor.Helper.DataGridHelper.AddOrderInfo(DataGridTools, "ToolsColumnOrder");
             SolteLor.Helper.DataGridHelper.AddVisibilityInfo(DataGridTools, "ToolsColumnVisibility");
             SolteLor.Helper.DataGridHelper.AddSortInfo(DataGridTools, "SortInfoTools");
-            var x = Global.GetLoc("Tools_Title_Tools");
-            TitleTools.Text = x;
+            TitleTools.Text = Global.GetLoc("Tools_Title_Tools");
             SerNumPost.Text = "";
             return true;
         }
@@ -206,8 +205,8 @@ namespace GuideMaster
                 return;
             }
 
-            var newItemIndex = e.AddedCells.ElementAt(0).Item;
-            GmTool wrench = newItemIndex as GmTool;
+            var newItem = e.AddedCells.ElementAt(0).Item;
+            GmTool wrench = newItem as GmTool;
             MyDebug.MyDbg.WriteLine(
                 $"tool.Unit: {wrench!.Unit}   tool.TypeString: {wrench.TypeString}   tool.SerNum: {wrench.SerNum}");
             UpdateToolTypeCombo(wrench.Unit);
@@ -307,7 +306,7 @@ namespace GuideMaster
                 gmTool.Unit = MeasureUnit.GetSelectedUnit(Global.menuSettings.UnitCombo);
                 gmTool.Name = "";
                 if (Global.IsToolControllerSelected())
-                    gmTool.Port = 4545;
+                    gmTool.Port = ControllerCore766.Constants.defaultPortNumber;
                 else if (Global.IsXmlControllerSelected())
                     gmTool.Port = 0;
             }
@@ -428,11 +427,11 @@ namespace GuideMaster
             // Port 4544 is the controller's own port and is the one the update is sent over. If
             // any tool still holds it, the update is refused and the first such tool's Id is
             // reported.
-            GmTool t = tools.FirstOrDefault(t => t.Port == 4544);
+            GmTool t = tools.FirstOrDefault(t => t.Port == ControllerCore766.Constants.commandPortNumber);
             if (t != null)
             {
                 // If Controller connected by Toolcontroller, the Controller port cannot be removed from tool!!
-                MsgBox.Show(Global.GetLoc("Tools_Req_ControlPort_Text").Replace("%1", t.Id.ToString()).Replace("%2", 4544.ToString()), Global.GetLoc("Tools_Req_ControlPort_Title"), MessageBoxButton.OK, MessageBoxImage.Stop);
+                MsgBox.Show(Global.GetLoc("Tools_Req_ControlPort_Text").Replace("%1", t.Id.ToString()).Replace("%2", ControllerCore766.Constants.commandPortNumber.ToString()), Global.GetLoc("Tools_Req_ControlPort_Title"), MessageBoxButton.OK, MessageBoxImage.Stop);
                 return;
             }
             Global.ShowBusyPointer();
@@ -452,8 +451,8 @@ namespace GuideMaster
             {
                 HeaderData =
                 {
-                    StationID = 77,
-                    SpindleID = 51
+                    StationID = ControllerCore766.Constants.mid0240_SpecialStationId,
+                    SpindleID = (int)ControllerCore766.Constants.Mid0240_Types.CsvLine
                 }
             };
             // Send first
@@ -499,8 +498,8 @@ namespace GuideMaster
                     {
                         HeaderData =
                         {
-                            StationID = 77,
-                            SpindleID = 51
+                            StationID = ControllerCore766.Constants.mid0240_SpecialStationId,
+                            SpindleID = (int)ControllerCore766.Constants.Mid0240_Types.CsvLine
                         }
                     };
 
@@ -569,7 +568,7 @@ namespace GuideMaster
                     return;
 
             string fileName = GetImportExportFileName();
-            string name = FileDialog.GetFileNameFromDialogSave($"Save {fileName}", (FileDialog.StdSuffix)128,
+            string name = FileDialog.GetFileNameFromDialogSave($"Save {fileName}", FileDialog.StdSuffix.Xml,
                 fileName);
             if (name == null)
             {
@@ -591,7 +590,7 @@ namespace GuideMaster
                     return;
 
             string fileName = GetImportExportFileName();
-            string name = FileDialog.GetFileNameFromDialogLoad($"Load {fileName}", (FileDialog.StdSuffix)128, fileName);
+            string name = FileDialog.GetFileNameFromDialogLoad($"Load {fileName}", FileDialog.StdSuffix.Xml, fileName);
             if (name == null)
             {
                 MyDebug.MyDbg.WriteLine("aborted");

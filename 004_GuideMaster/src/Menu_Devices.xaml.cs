@@ -327,9 +327,9 @@ namespace GuideMaster
             string portText = "";
             // The open port 4544 is shown as "Control" and removed before sorting. For example,
             // open ports {4700, 4544, 4545} become "Control, 4545, 4700".
-            if (portList.Contains(4544))
+            if (portList.Contains(ControllerCore766.Constants.commandPortNumber))
             {
-                portList.Remove(4544);
+                portList.Remove(ControllerCore766.Constants.commandPortNumber);
                 portText = "Control";
             }
             if (portList.Count > 0)
@@ -478,8 +478,8 @@ namespace GuideMaster
             DataContext = Global.settings;
             // The send button stays disabled until a connection succeeds.
             EnableGui(false);
-            SolteLor.TextBoxHistory.Add(TcpIpAddress_TextBox, "GlobalNetworkIps.txt");
-            SolteLor.TextBoxHistory.Add(TcpIpPort_TextBox, "GlobalNetworkPorts.txt");
+            SolteLor.TextBoxHistory.Add(TcpIpAddress_TextBox, Constants.historyFolderGlobalNetworkIps);
+            SolteLor.TextBoxHistory.Add(TcpIpPort_TextBox, Constants.historyFolderGlobalNetworkPorts);
             initActive = false;
         }
 

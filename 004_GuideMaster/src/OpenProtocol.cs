@@ -207,7 +207,7 @@ namespace GuideMaster
 				// remaining SystemType flags give hardware, OS and bit width.
 				if (systemType.HasFlag(SystemIdentifier.PcOrHw))
 				{
-					mid_4202.ControllerSystem = ((int)mid0002.SystemSubType);
+					mid_4202.ControllerSystem = mid0002.SystemSubType;
 					systemType &= (~SystemIdentifier.PcOrHw);
 
 					if (systemType.HasFlag(SystemIdentifier.Generic))
@@ -726,11 +726,11 @@ namespace GuideMaster
 
 		private static void ParseMid0701(string s, List<GmTool> tools)
 		{
-			int id   = 0;
-			int serr = 0;
-			int port = 0;
-			int pora = 0;
-			int porb = 0;
+			int id     = 0;
+			int serNum = 0;
+			int port   = 0;
+			int portA  = 0;
+			int portB  = 0;
 			MyDbg.WriteLine("ParseMid0701()...");
 			// All NUL characters are removed before the fixed offsets are applied, so the offsets
 			// count only the remaining characters.
@@ -763,12 +763,12 @@ namespace GuideMaster
 
 				MyDbg.WriteLine("Sernum: "+tokens[0] + "   Ports: "+tokens[1] + "   Unit: "+(tokens.Length>2 ? tokens[2] : "-"));
 
-				if (!int.TryParse(tokens[0], out serr))
+				if (!int.TryParse(tokens[0], out serNum))
 					continue;	// SerNum not found or valid
 
 				port = 0;
-				pora = 0;
-				porb = 0;
+				portA = 0;
+				portB = 0;
 				// An "A/B" port pair is accepted only for RalreTro connections, and a single port
 				// number only for Controller766. With any other connection type, every entry is
 				// skipped.
@@ -780,9 +780,9 @@ namespace GuideMaster
 						continue;	// no A/B connection with serial connection
 
 					var toolPorts = tokens[1].Split('/');
-					if (!int.TryParse(toolPorts[0], out pora))
+					if (!int.TryParse(toolPorts[0], out portA))
 						continue;
-					if (!int.TryParse(toolPorts[1], out porb))
+					if (!int.TryParse(toolPorts[1], out portB))
 						continue;
 				}
 				else
@@ -806,10 +806,10 @@ namespace GuideMaster
 
 				var tool = new GmTool();
 				tool.Id        = id;
-				tool.SerNum    = serr;
+				tool.SerNum    = serNum;
 				tool.Port      = port;
-				tool.PortA     = pora;
-				tool.PortB     = porb;
+				tool.PortA     = portA;
+				tool.PortB     = portB;
 				tool.Unit      = (MeasureUnit.GmUnit) unit;
 				tool.Name      = name;
 				// If the type name does not parse, Type keeps its default value and the tool is
@@ -848,18 +848,18 @@ namespace GuideMaster
 			Global.obsoleteControllerSoftware = false;
 			// Versions from 1.3.1 on may use the custom 42xx MIDs and the extended job query.
 			// Every later loading step checks this flag.
-			Global.customMidsAllowed = number >= 1003001;
+			Global.customMidsAllowed = number >= Constants.minCustomMidsAllowedVersion;
 
 			// Versions below 1.1.7 are refused. Versions below 1.3.2 are accepted but marked
 			// obsolete, which turns the version text red.
-			if (number < 1001007)
+			if (number < Constants.minRequiredControllerTotalVersion)
 			{
 				// Controller-App is too old and not released for public yet, so do not allow to use it
 				MsgBox.Show(Global.GetLoc("Device_Req_ControllerTooOld_Text"), Global.GetLoc("Device_Req_ControllerOld_Title") + numberShow, MessageBoxButton.OK, MessageBoxImage.Warning);
 				return false;
 			}
 			
-			if (number < 1003002)
+			if (number < Constants.minRecommandedControllerTotalVersion)
 			{
 				// Controller-App is old, so show warning
 				Global.obsoleteControllerSoftware = true;
@@ -950,8 +950,8 @@ namespace GuideMaster
 			Global.menuDevicesController.WatchdogCheckBox.IsChecked			= watchdogEntry.ToLower() != "off";		// off
 			Global.menuDevicesController.TimeoutTextBox.Text			    = GetSettingsEntry(connection, Mid12Command.Timeout);
 			Global.menuDevicesController.RetriesCombo.SelectedIndex			= GetSettingsEntryInt(connection, Mid12Command.Retries);
-			var unital = GetSettingsEntry(connection, Mid12Command.Unit);				//Nm, ...
-			Global.menuDevicesController.UnitCombo.SelectedIndex			= (int) MeasureUnit.GetUnit(unital);
+			var unitText = GetSettingsEntry(connection, Mid12Command.Unit);				//Nm, ...
+			Global.menuDevicesController.UnitCombo.SelectedIndex			= (int) MeasureUnit.GetUnit(unitText);
 
 			MyDbg.WriteLine("LoadControllerSettingsOld() done");
 		}

@@ -124,17 +124,17 @@ namespace GuideMaster
         public bool ConnectRalreTro()
         {
             string hostname = HostIp_TextBox.Text;
-            int portNow = Parser.ParseInt(PortA_TextBox.Text);
-            int portBefore = Parser.ParseInt(PortB_TextBox.Text);
+            int portA = Parser.ParseInt(PortA_TextBox.Text);
+            int portB = Parser.ParseInt(PortB_TextBox.Text);
             // A port B of 0 falls back to port A + 10, e.g. A 4545 gives B 4555. The hint in
             // PortA_TextBox_TextChanged shows the same value.
-            if(portBefore == 0)
-                portBefore = portNow + 10;
+            if(portB == 0)
+                portB = portA + 10;
             MyDebug.MyDbg.WriteLine("ConnectToRalreTro_Click()...");
             // Built before the port choice is checked because the port C branch sets
             // vxConnection.ledConnectC even when ports A and B are not used. In C-only mode this
             // object is created but never opened.
-            vxConnection = new VxConnection(hostname, portBefore, hostname, portNow);
+            vxConnection = new VxConnection(hostname, portB, hostname, portA);
 
             // Ports A and B are opened only for the A + B and A + B + C choices. The IP check and
             // the "connecting" status happen only on this path.
@@ -149,7 +149,7 @@ namespace GuideMaster
 
                 menuDevices.SetDeviceStatusLive(MenuDevices.DeviceStatusColor.Black, GetLoc("Device_Connect_Connecting"));
                 // Because port B was defaulted above, this mainly rejects a port A of 0.
-                if (portNow == 0 || portBefore == 0)
+                if (portA == 0 || portB == 0)
                 {
                     menuDevices.SetDeviceStatus(MenuDevices.DeviceStatusColor.Red, GetLoc("Device_ConnectionFailed"));
                     return false;
@@ -173,7 +173,7 @@ namespace GuideMaster
             {
                 vxConnection.ledConnectC.Mode = Led.Status.Try;
                 // Fixed value. The read-only Port C box shows the same number and is not read.
-                const int port = 4544;
+                const int port = ControllerCore766.Constants.commandPortNumber;
                 connectionRepository = new ConnectionRepository(hostname, port);
                 // Port C is opened through Open Protocol, not through the XML connection.
                 if (! OpenProtocol.OpenConnection(hostname, port))

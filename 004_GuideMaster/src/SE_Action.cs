@@ -278,7 +278,7 @@ namespace GuideMaster
             connection.SendMid(mid);
             mid = connection.GetReply();
             Global.menuMain.UpdateSuccessIndicator(mid, "SendGetOP");
-            if (mid != null && mid.HeaderData.Mid == 5)
+            if (mid != null && mid.HeaderData.Mid == (int)MidType.MID_0005)
             {
                 NewStatus = new ExtendedStatus(Synonym.PassValue, ExtendedStatus.Color.Green);
                 return true;

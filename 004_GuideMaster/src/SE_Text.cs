@@ -253,7 +253,6 @@ namespace GuideMaster
         /// Success must be defined as one where the Guide tool returned an 'OK' reply to each LED command,
         /// thus there is no need to return an extended status.
         /// </para>
-        /// <para>for Bug#6498</para>
         /// </summary>
         /// <returns>true if successfull</returns>
         public override bool SendViaCmd(GmTool tool, bool waitForResult = true)
@@ -288,7 +287,7 @@ namespace GuideMaster
             }
             else
             {
-                #region #6363 fix "Message: (first line blank)"
+                #region fix "Message: (first line blank)"
 
                 // Lines are sent in order, and sending stops at the first failed line, so later
                 // lines are not attempted. success holds the result of the last command executed.
@@ -351,7 +350,7 @@ namespace GuideMaster
             bool[] enabled = new bool[] { this.Line1.selected, this.Line2.selected, this.Line3.selected, this.Line4.selected, this.Line5.selected };
             string[] textToSend = new string[] { this.Line1.text, this.Line2.text, this.Line3.text, this.Line4.text, this.Line5.text };
             // The colour codes come from the enum names (white, yellow, red, green, blue), whatever the GUI language.
-            string[] localeColor = new TextColor.GmTextColors[] { this.Line1.keyColor, this.Line2.keyColor, this.Line3.keyColor, this.Line4.keyColor, this.Line5.keyColor }.Select(c => c.ToString().ToLower()).ToArray();
+            string[] colorCodes = new TextColor.GmTextColors[] { this.Line1.keyColor, this.Line2.keyColor, this.Line3.keyColor, this.Line4.keyColor, this.Line5.keyColor }.Select(c => c.ToString().ToLower()).ToArray();
             var stringArray = new string[] { textToSend1, textToSend2, textToSend3, textToSend4, textToSend5 };
 
             // With the flag set, every entry keeps its initial "" value, so the message carries
@@ -365,7 +364,7 @@ namespace GuideMaster
             }
             else
             {
-                #region #6363 fix "Message: (first line blank)"
+                #region fix "Message: (first line blank)"
 
                 for (int i = 0; i < enabled.Length; i++)
                 {
@@ -391,8 +390,8 @@ namespace GuideMaster
                             // A non-white line gets "@c" plus the first letter of its colour
                             // name, e.g. "yellow" and "Hi" give "@cyHi". White text is sent with
                             // no prefix.
-                            if (localeColor[i] != "white")
-                                stringArray[i] = "@c" + localeColor[i].Left(1) + stringArray[i];
+                            if (colorCodes[i] != "white")
+                                stringArray[i] = "@c" + colorCodes[i].Left(1) + stringArray[i];
 
                             MyDbg.WriteLine($"setting sendText[{i}] to '{stringArray[i]}'");
                         }
@@ -400,8 +399,8 @@ namespace GuideMaster
                         {
                             stringArray[i] = Basics.UnicodeToAscii(textToSend[2]);
 
-                            if (localeColor[2] != "white")
-                                stringArray[i] = "@c" + localeColor[2].Left(1) + stringArray[i];
+                            if (colorCodes[2] != "white")
+                                stringArray[i] = "@c" + colorCodes[2].Left(1) + stringArray[i];
 
                             // The '#' is added after the colour prefix, so it comes first:
                             // "#@cgText".
@@ -427,7 +426,7 @@ namespace GuideMaster
             // checked.
             Global.menuMain.UpdateSuccessIndicator(rep);
             // Only a MID 0005 reply counts as success. A null reply or any other MID gives false.
-            if (rep != null && rep.HeaderData.Mid == 5)  // 0005
+            if (rep != null && rep.HeaderData.Mid == (int)MidType.MID_0005)  // 0005
             {
                 this.NewStatus = new ExtendedStatus(true);
                 return true;

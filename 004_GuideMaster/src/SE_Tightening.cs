@@ -175,7 +175,7 @@ namespace GuideMaster
 		public override bool SendViaCmd(GmTool tool, bool waitForResult = true)
 		{
 			int totalWaitTime = 0;
-			bool fail;
+			bool success;
 			// Results from an earlier run are dropped at each start.
 			TighteningResultList = new List<GmResultValues>();
 
@@ -227,10 +227,10 @@ namespace GuideMaster
 					tightening.ImageAssist?.SetVisualMode(loopCountCurrent, Marker.MarkerMode.Active);
 					tightening.ImageAssist?.ShowInfo(loopCountCurrent);
 
-					// Here fail carries the success flag: true means the wrench accepted the
-					// setup, and false ends the step with false after disconnecting.
-					fail = SendCmdToWrench(tightening, tool, prefix);
-					if (!fail)
+					// True means the wrench accepted the setup, and false ends the step with
+					// false after disconnecting.
+					success = SendCmdToWrench(tightening, tool, prefix);
+					if (!success)
 					{
 						Global.connectManager.Disconnect(connectEntry);
 						return false;
@@ -278,10 +278,10 @@ namespace GuideMaster
 							case MeasureType.GmMeasureType.JNT:
 								{
 									Global.detailWindow.AppendSend(cmdJNT, tool);
-									fail = cmdJNT.ExecuteCommand(tool.SerNum);
-									Global.detailWindow.AppendReceive(cmdJNT, tool, fail);
-									Global.menuMain.UpdateSuccessIndicator(fail);
-									if (fail)
+									success = cmdJNT.ExecuteCommand(tool.SerNum);
+									Global.detailWindow.AppendReceive(cmdJNT, tool, success);
+									Global.menuMain.UpdateSuccessIndicator(success);
+									if (success)
 									{
 										torque = cmdJNT.PresentTorque;
 										pass = ((torque >= torqueMin) && (torque <= torqueMax));
@@ -296,10 +296,10 @@ namespace GuideMaster
 							case MeasureType.GmMeasureType.JNA:
 								{
 									Global.detailWindow.AppendSend(cmdJNA, tool);
-									fail = cmdJNA.ExecuteCommand(tool.SerNum);
-									Global.detailWindow.AppendReceive(cmdJNA, tool, fail);
-									Global.menuMain.UpdateSuccessIndicator(fail);
-									if (fail)
+									success = cmdJNA.ExecuteCommand(tool.SerNum);
+									Global.detailWindow.AppendReceive(cmdJNA, tool, success);
+									Global.menuMain.UpdateSuccessIndicator(success);
+									if (success)
 									{
 										torque = cmdJNA.PresentTorque;
 										angle = cmdJNA.PresentAngle;
@@ -315,10 +315,10 @@ namespace GuideMaster
 							case MeasureType.GmMeasureType.JTA:
 								{
 									Global.detailWindow.AppendSend(cmdJTA, tool);
-									fail = cmdJTA.ExecuteCommand(tool.SerNum);
-									Global.detailWindow.AppendReceive(cmdJTA, tool, fail);
-									Global.menuMain.UpdateSuccessIndicator(fail);
-									if (fail)
+									success = cmdJTA.ExecuteCommand(tool.SerNum);
+									Global.detailWindow.AppendReceive(cmdJTA, tool, success);
+									Global.menuMain.UpdateSuccessIndicator(success);
+									if (success)
 									{
 										torque = cmdJTA.PresentTorque;
 										angle = cmdJTA.PresentAngle;
@@ -334,10 +334,10 @@ namespace GuideMaster
 							case MeasureType.GmMeasureType.JAT:
 								{
 									Global.detailWindow.AppendSend(cmdJAT, tool);
-									fail = cmdJAT.ExecuteCommand(tool.SerNum);
-									Global.detailWindow.AppendReceive(cmdJAT, tool, fail);
-									Global.menuMain.UpdateSuccessIndicator(fail);
-									if (fail)
+									success = cmdJAT.ExecuteCommand(tool.SerNum);
+									Global.detailWindow.AppendReceive(cmdJAT, tool, success);
+									Global.menuMain.UpdateSuccessIndicator(success);
+									if (success)
 									{
 										torque = cmdJAT.PresentTorque;
 										angle = cmdJAT.PresentAngle;
@@ -401,10 +401,10 @@ namespace GuideMaster
 								var cmdRKS = new Command_RKS(serialCore);
 								var cmdDKS = new Command_DKS(serialCore);
 								var cmdLCK = new Command_LCK(serialCore);
-								var cmdMSG = new Command_MSG(serialCore);
+								var cmdMsgClear = new Command_MSG(serialCore);
 								cmdDKS.ExecuteCommand(tool.SerNum);
 								cmdLCK.ExecuteCommand(tool.SerNum);
-								cmdMSG.ExecuteCommand(tool.SerNum);
+								cmdMsgClear.ExecuteCommand(tool.SerNum);
 								string headline = Global.GetLoc("Execution_Retry_WrenchError_ASCIImax10");   //  ASCII
 								headline = headline.Left(10);
 								// Centres the headline in 10 characters by padding half the gap on
@@ -449,8 +449,8 @@ namespace GuideMaster
 								// clicked.
 								while (box.Result == MessageBoxResult.None)
 								{
-									fail = cmdRKS.ExecuteCommand(tool.SerNum);
-									MyDebug.MyDbg.WriteLine($"############################################################### {fail}   {cmdRKS.KeyPressed}");
+									success = cmdRKS.ExecuteCommand(tool.SerNum);
+									MyDebug.MyDbg.WriteLine($"############################################################### {success}   {cmdRKS.KeyPressed}");
 									if (cmdRKS.KeyPressed == Command_RKS.Keys.SK_STERN)
 									{
 										Global.menuMain.Dispatcher.Invoke(() =>
@@ -463,12 +463,12 @@ namespace GuideMaster
 								}
 								MyDebug.MyDbg.WriteLine($"Closed with {box.Result}");
 								mbr = box.Result;
-								var command9 = new Command_EKS(serialCore);
-								var command10 = new Command_UCK(serialCore);
-								var command11 = new Command_MSG(serialCore);
-								command9.ExecuteCommand(tool.SerNum);
-								command10.ExecuteCommand(tool.SerNum);
-								command11.ExecuteCommand(tool.SerNum);
+								var cmdEKS = new Command_EKS(serialCore);
+								var cmdUCK = new Command_UCK(serialCore);
+								var cmdMsgClearAfterDialog = new Command_MSG(serialCore);
+								cmdEKS.ExecuteCommand(tool.SerNum);
+								cmdUCK.ExecuteCommand(tool.SerNum);
+								cmdMsgClearAfterDialog.ExecuteCommand(tool.SerNum);
 								// OK sets retry, so the same joint is set up and measured again.
 								if (mbr == MessageBoxResult.OK)
 								{
@@ -567,7 +567,7 @@ namespace GuideMaster
 			// The return value is the success flag of the last wrench command, not whether the
 			// tightenings passed. The results are in TighteningResultList and
 			// ResultConditionSubType.
-			return fail;
+			return success;
 		}
 
 		/// <summary>
@@ -1013,7 +1013,7 @@ namespace GuideMaster
 			// with 10 gives 9000 and 11000. Values that are all zero stay zero.
 			if (nomT == 0)
 			{
-				nomT = (int)((minT + maxT) / 2);
+				nomT = (minT + maxT) / 2;
 			}
 			else
 			{
@@ -1030,7 +1030,7 @@ namespace GuideMaster
 
 			if (nomA == 0)
 			{
-				nomA = (int)((minA + maxA) / 2);
+				nomA = (minA + maxA) / 2;
 			}
 			else
 			{

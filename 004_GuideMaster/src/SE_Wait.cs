@@ -320,7 +320,7 @@ namespace GuideMaster
 
             var replyMid = connection.GetReply();
             Global.menuMain.UpdateSuccessIndicator(replyMid);
-            if ((replyMid != null) && (replyMid.HeaderData.Mid == 5))
+            if ((replyMid != null) && (replyMid.HeaderData.Mid == (int)MidType.MID_0005))
             {
                 NewStatus = new ExtendedStatus(true);
                 return true;

@@ -51,7 +51,7 @@ namespace GuideMaster
 			return observableSequenceList.ToList();
 		}
 
-		public bool SaveList(string fileName = "sequencelist.xml")
+		public bool SaveList(string fileName = Constants.sequenceListFileName)
 		{
 			return SaveList(observableSequenceList, fileName);
 		}
@@ -84,7 +84,7 @@ namespace GuideMaster
 			return returnValue;
 		}
 
-		public bool LoadList(string fileName = "sequencelist.xml")
+		public bool LoadList(string fileName = Constants.sequenceListFileName)
 		{
 			MyDbg.WriteLine("SequenceRepository.LoadList() ...");
 			// wait until no other instance operates the repository database

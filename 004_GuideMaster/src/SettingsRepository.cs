@@ -490,7 +490,7 @@ namespace GuideMaster
         {
             PreSave();
 
-            var fileName = Path.Combine(Global.dataFolderName, "settings.xml");
+            var fileName = Path.Combine(Global.dataFolderName, Constants.settingsFileName);
             var serializer = new XmlSerializer(typeof(Settings));
             try
             {
@@ -517,7 +517,7 @@ namespace GuideMaster
         /// </summary>
         public bool Load()
         {
-            var fileName = Path.Combine(Global.dataFolderName, "settings.xml");
+            var fileName = Path.Combine(Global.dataFolderName, Constants.settingsFileName);
 
             XmlSerializer deserializer;
             try
@@ -613,7 +613,7 @@ namespace GuideMaster
             s.EnableMultiplier = false;
             s.AutoConnect = false;
             s.AskForDelete = true;
-            s.ConnectedDeviceType = 1;
+            s.ConnectedDeviceType = (int)ConnectionType.BaseStation;
             s.OpenWizardOnStartup = true;
             // Runs before anything else reads WindowDims; it fills all four window entries because
             // the new instance has none.

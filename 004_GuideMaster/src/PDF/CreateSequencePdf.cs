@@ -455,7 +455,7 @@ namespace GuideMaster.PDF {
 					foreach(PDF.Columns.Columns.ColumnType torqueType in new[] { PDF.Columns.Columns.ColumnType.MinTorque, PDF.Columns.Columns.ColumnType.TargetTorque, PDF.Columns.Columns.ColumnType.MaxTorque, PDF.Columns.Columns.ColumnType.FinalTorque })
 						((PDF.Columns.TorqueColumn)grid1.ElementColumns[torqueType]).Unit = values.Unit;
 					((PDF.Columns.AngleColumn)grid1.ElementColumns[PDF.Columns.Columns.ColumnType.StartTorque]).Unit = values.Unit;
-					foreach(GmResultValues values1 in tightening.TighteningResultList) {
+					foreach(GmResultValues resultValues in tightening.TighteningResultList) {
 
 						row = grid1.Grid.Rows.Add();
 						row.Style.Font = defs.FontTableData;
@@ -480,15 +480,15 @@ namespace GuideMaster.PDF {
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.StartTorque,
 							values.TorqueSnug);
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.FinalTorque,
-							values1.FinalTorque, values1.TighteningPassed);
+							resultValues.FinalTorque, resultValues.TighteningPassed);
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.FinalAngle,
-							values1.FinalAngle, values1.TighteningPassed);
+							resultValues.FinalAngle, resultValues.TighteningPassed);
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.Time,
-							values1.ExecutionTimeEnd);
+							resultValues.ExecutionTimeEnd);
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.TimeSpan,
-							values1.ExecutionTimeEnd - values1.ExecutionTimeStart);
+							resultValues.ExecutionTimeEnd - resultValues.ExecutionTimeStart);
 						grid1.SetValue(row, PDF.Columns.Columns.ColumnType.Valid,
-							values1.TighteningPassed);
+							resultValues.TighteningPassed);
 					}
 
 					// The previous step row's height again serves as the estimate for the result
@@ -540,7 +540,7 @@ namespace GuideMaster.PDF {
 
 			if(settings.EnableSignature || settings.EnableSignatureMark) {
 
-				float requiredHeight = 150;
+				float signatureLineLength = 150;
 				float stringDistance = 50;
 				float markHeight = 50;
 				float markWidth = 200;
@@ -559,14 +559,13 @@ namespace GuideMaster.PDF {
 							defs.BrushGray,
 							x, y + stringDistance + sy, defs.FormatRight
 						);
-						// requiredHeight is used here as the signature line's length, 150 pt
-						// ending at the right edge.
+						// The signature line is 150 pt long and ends at the right edge.
 						page.Canvas.DrawLine(
 							new PdfPen(defs.BrushGray),
-							new PointF(x - requiredHeight, y + stringDistance),
+							new PointF(x - signatureLineLength, y + stringDistance),
 							new PointF(x, y + stringDistance)
 						);
-						x -= requiredHeight;
+						x -= signatureLineLength;
 					}
 
 					// Signature mark image
@@ -687,7 +686,7 @@ namespace GuideMaster.PDF {
 			}
 
 			if(string.IsNullOrEmpty(filePathName)) {
-				filePathName = Path.Combine(Global.dataFolderName, "certificate.pdf");
+				filePathName = Path.Combine(Global.dataFolderName, Constants.pdfCertificateName);
 			}
 
 			// Repeats the save until it succeeds or the user does not answer OK.
@@ -702,7 +701,6 @@ namespace GuideMaster.PDF {
 
 				if(!success) {
 					MsgBox.ParentWindow = Global.menuMain;
-					string text3 = Global.GetLoc("PDF_Doc_UnableToShowDocument");
 					if(MsgBox.ShowQuestion(Global.GetLoc("PDF_Doc_UnableToShowDocument")) != MessageBoxResult.Yes) {
 						break;
 					}
@@ -766,7 +764,7 @@ namespace GuideMaster.PDF {
 			// Wenn der Platz reicht, sofortiger Rückgabewert
 			if(requiredHeight <= remainingHeight) return true;
 			// Bis 9 Seiten neue Seiten erzeugen
-			if(doc.Pages.Count < 10) {
+			if(doc.Pages.Count < Defs.MaxPages) {
 				try {
 					page = doc.Pages.Add();
 					y = 0;

@@ -319,13 +319,13 @@ namespace GuideMaster.RalreTroGui
 
             // The header takes the first 32 bytes and the XML follows it. For example, with 132
             // received bytes, SIZ may be at most 100.
-            if (vh.SIZ < 0 || vh.SIZ > data.Length - 32)
+            if (vh.SIZ < 0 || vh.SIZ > data.Length - VxHeader.Size)
             {
                 MyProt.WriteLine(ConsoleColor.Red, $"error in header: SIZ {vh.SIZ} exceeds received data length {data.Length}");
                 return false;
             }
 
-            string xml = System.Text.Encoding.UTF8.GetString(data, 32, vh.SIZ);
+            string xml = System.Text.Encoding.UTF8.GetString(data, VxHeader.Size, vh.SIZ);
 
             if (Global.settings.ShowDataTransferXml)
             {
@@ -440,13 +440,13 @@ namespace GuideMaster.RalreTroGui
                 return responseTelegram;
             }
 
-            if (responseTelegram.Header.SIZ < 0 || responseTelegram.Header.SIZ > data.Length - 32)
+            if (responseTelegram.Header.SIZ < 0 || responseTelegram.Header.SIZ > data.Length - VxHeader.Size)
             {
                 MyProt.WriteLine(ConsoleColor.Red, $"error in header: SIZ {responseTelegram.Header.SIZ} exceeds received data length {data.Length}");
                 return null;
             }
 
-            string xml = System.Text.Encoding.UTF8.GetString(data, 32, responseTelegram.Header.SIZ);
+            string xml = System.Text.Encoding.UTF8.GetString(data, VxHeader.Size, responseTelegram.Header.SIZ);
 
             if (Global.settings.ShowDataTransferXml)
             {
@@ -488,9 +488,9 @@ namespace GuideMaster.RalreTroGui
 
             if (Global.settings.SendKeepAlive)
             {
-                Tel_KeepAlive hcytelegram = new Tel_KeepAlive();
+                Tel_KeepAlive keepAliveTelegram = new Tel_KeepAlive();
                 // The response to a keep-alive is not evaluated.
-                distantConnection.SendGet(hcytelegram);
+                distantConnection.SendGet(keepAliveTelegram);
             }
         }
 

@@ -182,7 +182,7 @@ namespace GuideMaster.Remote
 			SetUploadLength((int)fileStream.Length);
 			MyDbg.WriteLine ("upload " + localFileName + " to " + distantFileName);
 			// The remote file is overwritten if it exists.
-			try{ sftpClient.UploadFile(fileStream, distantFileName, true, UpladCallback); }
+			try{ sftpClient.UploadFile(fileStream, distantFileName, true, UploadCallback); }
 			catch (Exception)
 			{
 				MyDbg.WriteLine ("upload failed");
@@ -470,7 +470,7 @@ namespace GuideMaster.Remote
 
 			if (sshCommand.ExitStatus != 0)
 			{
-				errorCode = (ErrorCode)(1000 + sshCommand.ExitStatus);
+				errorCode = (ErrorCode)((int)ErrorCode.ScriptError + sshCommand.ExitStatus);
 				return false;
 			}
 
@@ -560,7 +560,7 @@ namespace GuideMaster.Remote
 		/// <summary>
 		/// Stores the percentage only when it changes: 512 of 2048 bytes gives 25.
 		/// </summary>
-		private void UpladCallback(ulong u)
+		private void UploadCallback(ulong u)
 		{
 			int p = (int)Math.Round((double)(u * 100) / (double)fileSize);
 			if (p != percent)

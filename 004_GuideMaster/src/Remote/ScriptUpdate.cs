@@ -67,8 +67,7 @@ namespace GuideMaster.Remote
 
 
 						MyDbg.WriteLine ("Skript aufrufen");
-						// This path must match v6DataPathFile, the upload target.
-						ok = ExecuteV6Script("controller install /home/stw/install/files/new_revision.tar.bz2 " + 
+						ok = ExecuteV6Script("controller install " + v6DataPathFile + " " + 
 							QuoteArgument(versionNumber), ref errorCode);
 
 						if (ok)

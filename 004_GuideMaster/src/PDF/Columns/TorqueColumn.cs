@@ -56,13 +56,13 @@ namespace GuideMaster.PDF.Columns
 
         public override string GetValue()
         {
-            string commentTorque = Global.settings.Pdf.ShowUnits ? MeasureUnit.GetUnitName(Unit) : "";
+            string unitText = Global.settings.Pdf.ShowUnits ? MeasureUnit.GetUnitName(Unit) : "";
 
             // Zero means no numeric value, so the string form is returned instead. For example,
             // 12.345 gives "12.35" with the unit name appended directly, with no space.
             if (torque == 0) return torqueString;
 
-            return $"{torque:0.00}{commentTorque}";
+            return $"{torque:0.00}{unitText}";
         }
 
     }
