@@ -129,16 +129,16 @@ namespace GuideMaster
             ShowProgress("Loading sequences...");
             // Uses the controllerCore created at the top of this method.
             Global.sequenceRepository = new SequenceRepository(Global.controllerCore);
-            Global.sequenceRepository.LoadList("sequencelist.xml");
+            Global.sequenceRepository.LoadList(Constants.sequenceListFileName);
 
             ShowProgress("Loading database...");
             Global.gmResultRepository = new GmResultRepository(1, Int32.MaxValue);
 
             ShowProgress("Loading controller...");
-            Global.gmToolControllerRepository = new GmControllerRepository(@"controllerlist.xml");
+            Global.gmToolControllerRepository = new GmControllerRepository(Constants.gmToolControllerListFileName);
             Global.gmToolControllerRepository.Load();
 
-            Global.gmVxControllerRepository = new GmControllerRepository(@"controllerlist_vx.xml");
+            Global.gmVxControllerRepository = new GmControllerRepository(Constants.gmVxControllerListFileName);
             Global.gmVxControllerRepository.Load();
 
             Global.connectManager = new Connections.ConnectManager();
