@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class Header:
 // the 20-character header that starts every Open Protocol message.
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public description
+// Written from the callers in ControllerCore766 and GuideMaster and the public description
 // of the Open Protocol frame.
 using System;
 using System.Globalization;

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class Mid:
 // the base of every Open Protocol message (header, data fields per revision, Pack/Parse).
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public description
+// Written from the callers in ControllerCore766 and GuideMaster and the public description
 // of the Open Protocol frame.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.ApplicationController: MID 0270.
-// Written from the callers in 004_GuideMaster.
+// Written from the callers in GuideMaster.
 namespace OpenProtocolInterpreter.ApplicationController
 {
     /// <summary>

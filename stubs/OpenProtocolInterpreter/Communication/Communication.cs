@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.Communication: MID 0001-0006 and the Error enum.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 using System.Collections.Generic;
 using OpenProtocolInterpreter.Converters;
 

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class
 // OpenProtocolInterpreter.Converters.BoolConverter.
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster.
+// Written from the callers in ControllerCore766 and GuideMaster.
 namespace OpenProtocolInterpreter.Converters
 {
     /// <summary>

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class
 // OpenProtocolInterpreter.Converters.DateConverter.
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster.
+// Written from the callers in ControllerCore766 and GuideMaster.
 using System;
 using System.Globalization;
 

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), class
 // OpenProtocolInterpreter.Converters.DecimalTrucatedConverter (spelling as the callers write it).
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public description
+// Written from the callers in ControllerCore766 and GuideMaster and the public description
 // of Open Protocol, which sends torque values as whole numbers of hundredths (value x 100).
 using System;
 using System.Globalization;

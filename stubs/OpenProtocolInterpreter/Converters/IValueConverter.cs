@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), interface
 // OpenProtocolInterpreter.Converters.IValueConverter<T>.
-// Written from the callers in 003_ControllerCore766.
+// Written from the callers in ControllerCore766.
 namespace OpenProtocolInterpreter.Converters
 {
     /// <summary>

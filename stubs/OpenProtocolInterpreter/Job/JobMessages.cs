@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.Job: MID 0030-0038 and the job step class ParameterSet.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 // Job ids are 2 digits in revision 1 and 4 digits from revision 2 on.
 using System;
 using System.Collections.Generic;

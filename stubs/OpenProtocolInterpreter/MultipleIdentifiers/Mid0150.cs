@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.MultipleIdentifiers: MID 0150.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 namespace OpenProtocolInterpreter.MultipleIdentifiers
 {
     /// <summary>

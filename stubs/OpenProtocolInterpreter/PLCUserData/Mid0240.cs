@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.PLCUserData: MID 0240.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 namespace OpenProtocolInterpreter.PLCUserData
 {
     /// <summary>

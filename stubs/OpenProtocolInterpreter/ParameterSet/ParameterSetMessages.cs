@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.ParameterSet: MID 0010-0013 and 0018.
-// Written from the callers in 003_ControllerCore766 and 004_GuideMaster and the public
+// Written from the callers in ControllerCore766 and GuideMaster and the public
 // description of Open Protocol.
 using System.Collections.Generic;
 using OpenProtocolInterpreter.Converters;

@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.Tightening: MID 0060-0063, TighteningErrorStatus and the torque unit.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

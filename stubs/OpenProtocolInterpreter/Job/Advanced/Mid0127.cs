@@ -1,6 +1,6 @@
 // Replaces: OpenProtocolInterpreter (NuGet package, not served here), namespace
 // OpenProtocolInterpreter.Job.Advanced: MID 0127.
-// Written from the callers in 004_GuideMaster and the public description of Open Protocol.
+// Written from the callers in GuideMaster and the public description of Open Protocol.
 namespace OpenProtocolInterpreter.Job.Advanced
 {
     /// <summary>
