@@ -28,9 +28,7 @@ namespace GuideMaster.Diagram
 
             jpegEncoder.Frames.Add(BitmapFrame.Create(bmp));
 
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
-            Directory.CreateDirectory(folder);
-            using (var fs = File.Create(Path.Combine(folder, "testimage.jpg")))
+            using (var fs = File.Create(GetTestImageFileName()))
             {
                 jpegEncoder.Save(fs);
             }
@@ -68,14 +66,22 @@ namespace GuideMaster.Diagram
             targetBitmap.Render(visual);
             image.Source = targetBitmap;
 
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
-            Directory.CreateDirectory(folder);
-            using (FileStream stream = File.Create(Path.Combine(folder, "testimage.jpg")))
+            using (FileStream stream = File.Create(GetTestImageFileName()))
             {
                 var encoder = new JpegBitmapEncoder { QualityLevel = 90 };
                 encoder.Frames.Add(BitmapFrame.Create(targetBitmap));
                 encoder.Save(stream);
             }
+        }
+
+        /// <summary>
+        /// The test image goes to _GuideMaster in the user's documents, created if missing.
+        /// </summary>
+        private static string GetTestImageFileName()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "_GuideMaster");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, "testimage.jpg");
         }
     }
 }
