@@ -176,8 +176,9 @@ namespace GuideMaster
 
         /// <summary>
         /// Data arrives in chunks of up to 256 bytes. Chunks are collected while Available reports
-        /// pending bytes, and the batch is parsed once none are left. A zero-byte read posts no new
-        /// receive, so reception stops.
+        /// pending bytes, and the batch is parsed once none are left. A zero-byte read while the
+        /// socket is still connected means the peer closed the connection, and it is reported as
+        /// lost; after Disconnect it is not.
         /// </summary>
         private void ReceiveCallback(IAsyncResult ar)
         {
@@ -217,6 +218,10 @@ namespace GuideMaster
                         client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
                             new AsyncCallback(ReceiveCallback), state);
                     }
+                }
+                else if (client.Connected)
+                {
+                    Global.menuDevices.ConnectionLost();
                 }
             }
             catch (Exception e)
