@@ -462,6 +462,10 @@ namespace GuideMaster
             if (midReply == null)
             {
                 MyDebug.MyDbg.WriteLine("GetReply() failed");
+                if (Global.settings.ConnectionPortType == Settings.ConnectionPorts.Multi)
+                {
+                    Global.connectionRepository.OpenAllToolConnections(tools);
+                }
                 Global.ShowNormalPointer();
                 return;
             }
