@@ -71,15 +71,23 @@ namespace GuideMaster.Remote
                 // The session is no longer needed because packing and copying work on the local
                 // temp folder.
                 DisconnectSftpSsh();
-                if (zip)
+                try
                 {
-                    System.IO.Compression.ZipFile.CreateFromDirectory(tempDir, destination);
+                    if (zip)
+                    {
+                        System.IO.Compression.ZipFile.CreateFromDirectory(tempDir, destination);
+                    }
+                    else
+                    {
+                        // Replaces the target folder as a whole instead of merging into it.
+                        AlredorBasics.Basics.DeleteDir(destination);
+                        AlredorBasics.Basics.CopyDir(tempDir, destination);
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    // Replaces the target folder as a whole instead of merging into it.
-                    AlredorBasics.Basics.DeleteDir(destination);
-                    AlredorBasics.Basics.CopyDir(tempDir, destination);
+                    // As for a local source, a failure here is reported as a failed download.
+                    success = false;
                 }
                 AlredorBasics.Basics.DeleteDir(tempDir);
             }
