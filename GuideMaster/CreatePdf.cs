@@ -260,8 +260,9 @@ namespace GuideMaster
             // Closed only after the save loop.
             doc.Close();
 
-            // Hands the file to explorer, which opens it with the associated application.
-            Process.Start("explorer", path);
+            // Hands the saved file to explorer, which opens it with the associated application.
+            if (isSaved)
+                Process.Start("explorer", path);
         }
 
         private PdfImage GetPdfImage(Canvas canvas)

@@ -689,7 +689,7 @@ namespace GuideMaster.PDF {
 				filePathName = Path.Combine(Global.dataFolderName, Constants.pdfCertificateName);
 			}
 
-			// Repeats the save until it succeeds or the user does not answer OK.
+			// Repeats the save until it succeeds or the user does not answer Yes.
 			do {
 				try {
 					doc.SaveToFile(filePathName);
@@ -709,7 +709,7 @@ namespace GuideMaster.PDF {
 
 			doc.Close();
 
-			if(showDocument) {
+			if(showDocument && success) {
 				// The path is quoted so that paths with spaces reach explorer as one argument.
 				Process.Start("explorer", "\"" + filePathName + "\"");
 			}
