@@ -52,6 +52,10 @@ public class RalreTroTests
         Assert.Equal("1", t.Element("VAL").Value);
         Assert.Equal("2", t.Element("KNR").Value);
 
+        var (pnr, pnrXml) = Split(new Tel_PNR().GetDataToSend());
+        Assert.Equal(VxHeader.MessageType.RequestWithoutReply, pnr.TYP);
+        Assert.Equal(new[] { "PNR" }, XDocument.Parse(pnrXml).Root.Element("MSL_MSG").Elements().Select(e => e.Name.LocalName));
+
         // header only: MID, SIZ, REV, TYP, COD as ASCII digits, the rest reserved
         Assert.Equal("00000000000002013100000000000000", Encoding.ASCII.GetString(new Tel_KeepAlive().GetDataToSend()));
         Assert.Equal("00170000000002011101000000000000", Encoding.ASCII.GetString(new Tel_Reply(17, VxHeader.ErrorCode.c01_invalidMid).GetDataToSend()));

@@ -9,7 +9,8 @@ namespace RalreTro.Telegrams
     {
         public Tel_PNR() : base(VxHeader.MessageType.RequestWithoutReply)
         {
-            AddTag(new PNR());
+            // The frame already carries the PNR, so only the frame is built.
+            AddXml();
         }
     }
 }

@@ -43,7 +43,7 @@ namespace RalreTro.Telegrams
             container.AddElement(element);
         }
 
-        private void AddXml()
+        protected void AddXml()
         {
             AddElement(new XmlTitle());
             container = new XmlRoot();
