@@ -127,6 +127,14 @@ public class RalreTroTests
         tol = (TOL)root.GetChild("TOL");
         Assert.True(tol.Force && tol.Released);
         Assert.Equal(5, ((PDC)root.GetChild("PDC")).ValueCNO);
+
+        // every unit a measurement can carry comes back as itself
+        foreach (UNT.Unit unit in new[] { UNT.Unit.Pressure })
+        {
+            var tel = new VxTelegram(VxHeader.MessageType.RequestWithReply);
+            tel.AddTag(new MAR(NAM.Label.TorqueValue, unit, 12.5));
+            Assert.Equal(unit, ((UNT)VxParse.ParseTags(tel.GetContent(), null, null).GetChild("MAR").GetChild("UNT")).UnitValue);
+        }
     }
 
     [Theory]

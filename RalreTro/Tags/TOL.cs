@@ -194,9 +194,6 @@ namespace RalreTro.Tags {
       { Unit.Pressure, "mBar" },
       { Unit.Gradient, "Nm/Grad" } };
 
-    /// <summary>
-    /// Pressure has no entry, so GetDecimals(Unit.Pressure) throws KeyNotFoundException.
-    /// </summary>
     private static readonly Dictionary<Unit, int> unitDecimals = new() { { Unit.None, 0 },
       { Unit.NewtonMeter , 2 },
       { Unit.Angle, 1 },
@@ -204,6 +201,7 @@ namespace RalreTro.Tags {
       { Unit.Speed, 0 },
       { Unit.Current, 3 },
       { Unit.Frequency, 0 },
+      { Unit.Pressure, 0 },
       { Unit.Gradient, 4 } };
 
     public static int GetDecimals(Unit unit) => unitDecimals[unit];
