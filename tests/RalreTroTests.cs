@@ -129,7 +129,7 @@ public class RalreTroTests
         Assert.Equal(5, ((PDC)root.GetChild("PDC")).ValueCNO);
 
         // every unit a measurement can carry comes back as itself
-        foreach (UNT.Unit unit in new[] { UNT.Unit.Pressure })
+        foreach (UNT.Unit unit in new[] { UNT.Unit.Gradient, UNT.Unit.Pressure })
         {
             var tel = new VxTelegram(VxHeader.MessageType.RequestWithReply);
             tel.AddTag(new MAR(NAM.Label.TorqueValue, unit, 12.5));

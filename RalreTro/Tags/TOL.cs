@@ -153,9 +153,9 @@ namespace RalreTro.Tags {
   /// </summary>
   public class UNT : VxTag {
     /// <summary>
-    /// technical maximum length
+    /// technical maximum length, that of the longest unit name ("Nm/Grad")
     /// </summary>
-    public const int MaxLen = 6;
+    public const int MaxLen = 7;
 
     public bool? BoolValue { get; set; }
     public Unit? UnitValue { get; set; }
