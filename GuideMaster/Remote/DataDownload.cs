@@ -71,48 +71,14 @@ namespace GuideMaster.Remote
                 // The session is no longer needed because packing and copying work on the local
                 // temp folder.
                 DisconnectSftpSsh();
-                try
-                {
-                    if (zip)
-                    {
-                        System.IO.Compression.ZipFile.CreateFromDirectory(tempDir, destination);
-                    }
-                    else
-                    {
-                        // Replaces the target folder as a whole instead of merging into it.
-                        AlredorBasics.Basics.DeleteDir(destination);
-                        AlredorBasics.Basics.CopyDir(tempDir, destination);
-                    }
-                }
-                catch (Exception)
-                {
-                    // As for a local source, a failure here is reported as a failed download.
-                    success = false;
-                }
+                success &= ZipOrCopy(tempDir, destination, zip);
                 AlredorBasics.Basics.DeleteDir(tempDir);
             }
             if (!sourceIsExtern)
             {
                 // The folder where a controller running on this PC keeps its data.
                 string tempDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OBBETIX", "Controller766");
-                try
-                {
-                    if (zip)
-                    {
-                        System.IO.Compression.ZipFile.CreateFromDirectory(tempDir, destination);
-                    }
-                    else
-                    {
-                        AlredorBasics.Basics.DeleteDir(destination);
-                        AlredorBasics.Basics.CopyDir(tempDir, destination);
-                    }
-                    success = true;
-                }
-                catch (Exception)
-                {
-                    // Any failure while zipping or copying is reported as a failed download.
-                    success = false;
-                }
+                success = ZipOrCopy(tempDir, destination, zip);
             }
             Global.ShowNormalPointer();
 
@@ -127,6 +93,32 @@ namespace GuideMaster.Remote
                 MsgBoxDialog.MsgBox.Show(Global.GetLoc("Device_Req_Download_Failed_Text"), Global.GetLoc("Device_Req_Download_Failed_Title"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
             return success;
+        }
+
+        /// <summary>
+        /// Packs source into the zip file destination, or copies it to the folder destination,
+        /// which it replaces as a whole instead of merging into it. Any failure while zipping or
+        /// copying gives false, reported as a failed download.
+        /// </summary>
+        private static bool ZipOrCopy(string source, string destination, bool zip)
+        {
+            try
+            {
+                if (zip)
+                {
+                    System.IO.Compression.ZipFile.CreateFromDirectory(source, destination);
+                }
+                else
+                {
+                    AlredorBasics.Basics.DeleteDir(destination);
+                    AlredorBasics.Basics.CopyDir(source, destination);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
