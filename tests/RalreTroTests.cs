@@ -128,7 +128,7 @@ public class RalreTroTests
         Assert.True(tol.Force && tol.Released);
         Assert.Equal(5, ((PDC)root.GetChild("PDC")).ValueCNO);
 
-        // every unit a measurement can carry comes back as itself
+        // a measurement in gradient or pressure comes back with its own unit
         foreach (UNT.Unit unit in new[] { UNT.Unit.Gradient, UNT.Unit.Pressure })
         {
             var tel = new VxTelegram(VxHeader.MessageType.RequestWithReply);
